@@ -25,7 +25,7 @@ namespace Brivono.Algorithm.CSP
         {
             // Stays false on every path that reaches the end. Each "found" branch returns true
             // directly, so a false result means nothing was reported or an exception was logged.
-            bool result = false;
+            bool bReturn = false;
             defectData = new DefectData();
            
             TimeCount tc = new TimeCount();//计时器
@@ -1776,18 +1776,18 @@ namespace Brivono.Algorithm.CSP
                     HImage imageFun = new HImage();
                     HImage Rev = new HImage();
                     HImage imageClose = new HImage();
-                    HRegion resultRegion = new HRegion();
+                    HRegion result = new HRegion();
                     switch (defect.funtype)
                     {
                         case FunType.Mean:
                             // DynThreshold marks pixels that differ from the mean-filtered
                             // reference by at least threfun in the chosen polarity.
                             imageFun = imageReduce.MeanImage(defect.matrixwidth, defect.matrixheight);
-                            resultRegion = imageFun.DynThreshold(imageReduce, defect.threfun, scontrast);
+                            result = imageFun.DynThreshold(imageReduce, defect.threfun, scontrast);
                             break;
                         case FunType.Median:
                             imageFun = imageReduce.MedianRect(defect.matrixwidth, defect.matrixheight);
-                            resultRegion = imageFun.DynThreshold(imageReduce, defect.threfun, scontrast);
+                            result = imageFun.DynThreshold(imageReduce, defect.threfun, scontrast);
                             break;
                         case FunType.Gray:
                             // Gray uses an opening (erosion then dilation) as the reference for
@@ -1803,7 +1803,7 @@ namespace Brivono.Algorithm.CSP
                                 imageClose = imageReduce.GrayDilationRect(defect.matrixwidth, defect.matrixheight);
                                 imageFun = imageClose.GrayErosionRect(defect.matrixwidth, defect.matrixheight);
                             }
-                            resultRegion = imageFun.DynThreshold(imageReduce, defect.threfun, scontrast);
+                            result = imageFun.DynThreshold(imageReduce, defect.threfun, scontrast);
                             break;
                         case FunType.Standard:
                             // Standard: a 10 px ring just outside regionTrans is filled with the
@@ -1834,7 +1834,7 @@ namespace Brivono.Algorithm.CSP
                             // VarThreshold takes the local mean and standard deviation in a
                             // matrixwidth×matrixheight window. The 0.8 is the standard-deviation
                             // scale, and threfun is the absolute minimum difference.
-                            resultRegion = ImageRi.VarThreshold(defect.matrixwidth, defect.matrixheight, 0.8, defect.threfun, scontrast);
+                            result = ImageRi.VarThreshold(defect.matrixwidth, defect.matrixheight, 0.8, defect.threfun, scontrast);
                             // Writes the saved grey values back, so the ring pixels carry their
                             // original values again after the check.
                             if (needObContrast == true)
@@ -1874,7 +1874,7 @@ namespace Brivono.Algorithm.CSP
                                 if (cwls >= 255)
                                     cwls = 255;
                             }
-                            resultRegion = imageRed.Threshold(cwls, cwhs);
+                            result = imageRed.Threshold(cwls, cwhs);
                             imageRed.Dispose();
                             break;
                     }
@@ -1882,19 +1882,19 @@ namespace Brivono.Algorithm.CSP
                     // closevalue and openvalue.
                     if (defect.closevalue > 0)
                     {
-                        HRegion regionClosing = resultRegion.ClosingCircle(defect.closevalue);
-                        resultRegion.Dispose();
-                        resultRegion = regionClosing;
+                        HRegion regionClosing = result.ClosingCircle(defect.closevalue);
+                        result.Dispose();
+                        result = regionClosing;
                     }
                     if (defect.openvalue > 0)
                     {
-                        HRegion regionOpening = resultRegion.OpeningCircle(defect.openvalue);
-                        resultRegion.Dispose();
-                        resultRegion = regionOpening;
+                        HRegion regionOpening = result.OpeningCircle(defect.openvalue);
+                        result.Dispose();
+                        result = regionOpening;
                     }
-                    HRegion regionConnect = resultRegion.Connection();
-                    resultRegion.Dispose();
-                    resultRegion = regionConnect;
+                    HRegion regionConnect = result.Connection();
+                    result.Dispose();
+                    result = regionConnect;
                     if (defect.erovalue2 > 0)
                     {
                         // erovalue2 is the dynamic stage's own border erosion, with the same 0.5
@@ -1902,19 +1902,19 @@ namespace Brivono.Algorithm.CSP
                         HRegion regionBaseEro = regionTrans.ErosionCircle(defect.erovalue2 + 0.5);
                         if (AppCfg.Cfg.showMode)
                             defectData.TransRegionEro = regionBaseEro;
-                        HRegion intersection = resultRegion.Intersection(regionBaseEro);
-                        resultRegion.Dispose();
-                        resultRegion = intersection.Connection();
+                        HRegion intersection = result.Intersection(regionBaseEro);
+                        result.Dispose();
+                        result = intersection.Connection();
                         intersection.Dispose();
                     }
                     if (AppCfg.Cfg.showMode)
                     {
-                        for (int i = 1; i <= resultRegion.CountObj(); i++)
+                        for (int i = 1; i <= result.CountObj(); i++)
                         {
                             PreFlawInfo flawInfo = new PreFlawInfo();
                             flawInfo.desc = $"动态";
-                            HRegion reg = resultRegion.SelectObj(i);
-                            flawInfo.hRegion = resultRegion.SelectObj(i);
+                            HRegion reg = result.SelectObj(i);
+                            flawInfo.hRegion = result.SelectObj(i);
                             flawInfo.CalFeatures();
                             flawInfo.imgChannel = defect.imgchannel;
                             flawInfo.area_rate = (int)((double)reg.Area / (double)regionBase.Area * 100);
@@ -1927,7 +1927,7 @@ namespace Brivono.Algorithm.CSP
                     // them is a defect; there is no reverse mode here.
                     if (defect.num2 > 0)
                     {
-                        HRegion regionS = resultRegion.SelectShape("area", "and", defect.num2area, 9999999);
+                        HRegion regionS = result.SelectShape("area", "and", defect.num2area, 9999999);
                         num = regionS.CountObj();
                         if (num > defect.num2)
                         {
@@ -1959,8 +1959,8 @@ namespace Brivono.Algorithm.CSP
                             Rev = null;
                             imageClose.Dispose();
                             imageClose = null;
-                            resultRegion.Dispose();
-                            resultRegion = null;
+                            result.Dispose();
+                            result = null;
                             regionS.Dispose();
                             regionS = null;
                             features.Dispose();
@@ -1977,7 +1977,7 @@ namespace Brivono.Algorithm.CSP
                     // brightness checks.
                     if (defect.areafun > 0)
                     {
-                        selectArea = resultRegion.SelectShape("area", "and", defect.areafun, 9999999);
+                        selectArea = result.SelectShape("area", "and", defect.areafun, 9999999);
                         num = selectArea.CountObj();
                         if (num > 0)
                         {
@@ -2213,8 +2213,8 @@ namespace Brivono.Algorithm.CSP
                             Rev = null;
                             imageClose.Dispose();
                             imageClose = null;
-                            resultRegion.Dispose();
-                            resultRegion = null;
+                            result.Dispose();
+                            result = null;
                             features.Dispose();
                             features = null;
                             return true;
@@ -2226,7 +2226,7 @@ namespace Brivono.Algorithm.CSP
                     if (defect.areafunScale > 0)
                     {
                         double areaValue = (defect.areafunScale / 100) * regionBase.Area;
-                        HRegion regionSelectedArea = resultRegion.SelectShape("area", "and", defect.areafunScalearea, 9999999);
+                        HRegion regionSelectedArea = result.SelectShape("area", "and", defect.areafunScalearea, 9999999);
                         HRegion unionAll = regionSelectedArea.Union1();
                         selectArea.Dispose();
                         selectArea = unionAll.SelectShape("area", "and", areaValue, 9999999);
@@ -2265,8 +2265,8 @@ namespace Brivono.Algorithm.CSP
                             Rev = null;
                             imageClose.Dispose();
                             imageClose = null;
-                            resultRegion.Dispose();
-                            resultRegion = null;
+                            result.Dispose();
+                            result = null;
                             selectArea.Dispose();
                             selectArea = null;
                             features.Dispose();
@@ -2278,7 +2278,7 @@ namespace Brivono.Algorithm.CSP
                     // pixels must reach areafunAdd pixels, with no upper bound.
                     if (defect.areafunAdd > 0)
                     {
-                        HRegion unionAll1 = resultRegion.SelectShape("area", "and", defect.areafunAddarea, 9999999);
+                        HRegion unionAll1 = result.SelectShape("area", "and", defect.areafunAddarea, 9999999);
                         HRegion unionAll = unionAll1.Union1();
                         unionAll1.Dispose();
                         selectArea.Dispose();
@@ -2315,8 +2315,8 @@ namespace Brivono.Algorithm.CSP
                             Rev = null;
                             imageClose.Dispose();
                             imageClose = null;
-                            resultRegion.Dispose();
-                            resultRegion = null;
+                            result.Dispose();
+                            result = null;
                             selectArea.Dispose();
                             selectArea = null;
                             features.Dispose();
@@ -2332,8 +2332,8 @@ namespace Brivono.Algorithm.CSP
                     Rev = null;
                     imageClose.Dispose();
                     imageClose = null;
-                    resultRegion.Dispose();
-                    resultRegion = null;
+                    result.Dispose();
+                    result = null;
                     selectArea.Dispose();
                     selectArea = null;
                 }
@@ -2348,7 +2348,7 @@ namespace Brivono.Algorithm.CSP
                 // entry to show for it.
                 AppLog.Error("FindBlobDefect Error:" + ex.ToString());
             }
-            return result;
+            return bReturn;
         }
     }
 }
