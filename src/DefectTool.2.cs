@@ -1783,17 +1783,17 @@ namespace Brivono.Algorithm.CSP
                             // DynThreshold marks pixels that differ from the mean-filtered
                             // reference by at least threfun in the chosen polarity.
                             imageFun = imageReduce.MeanImage(defect.matrixwidth, defect.matrixheight);
-                            result = imageFun.DynThreshold(imageReduce, defect.threfun, scontrast);
+                            result = imageReduce.DynThreshold(imageFun, defect.threfun, scontrast);
                             break;
                         case FunType.Median:
                             imageFun = imageReduce.MedianRect(defect.matrixwidth, defect.matrixheight);
-                            result = imageFun.DynThreshold(imageReduce, defect.threfun, scontrast);
+                            result = imageReduce.DynThreshold(imageFun, defect.threfun, scontrast);
                             break;
                         case FunType.Gray:
-                            // Gray uses an opening (erosion then dilation) as the reference for
-                            // dark defects and a closing for light ones, and the original is then
+                            // Gray uses a closing (dilation then erosion) as the reference for
+                            // dark defects and an opening for light ones, and the original is then
                             // compared against that reference.
-                            if (scontrast == "dark")
+                            if (scontrast == "light")
                             {
                                 Rev = imageReduce.GrayErosionRect(defect.matrixwidth, defect.matrixheight);
                                 imageFun = Rev.GrayDilationRect(defect.matrixwidth, defect.matrixheight);
@@ -1803,7 +1803,7 @@ namespace Brivono.Algorithm.CSP
                                 imageClose = imageReduce.GrayDilationRect(defect.matrixwidth, defect.matrixheight);
                                 imageFun = imageClose.GrayErosionRect(defect.matrixwidth, defect.matrixheight);
                             }
-                            result = imageFun.DynThreshold(imageReduce, defect.threfun, scontrast);
+                            result = imageReduce.DynThreshold(imageFun, defect.threfun, scontrast);
                             break;
                         case FunType.Standard:
                             // Standard: a 10 px ring just outside regionTrans is filled with the

@@ -37,6 +37,29 @@ namespace Brivono.Algorithm.CSP.Tests
         }
 
         [Fact]
+        public void HeiXianMeanStageUnderDarkContrastFindsTheDarkSpotAndPassesTheBrightOne()
+        {
+            using (Wafer w = NewWafer())
+            {
+                w.Region.HeiDianDefect.enabled = false;
+                w.Files["1/Pos1/region_0_1.tif"] = Canvas.Mask(Wafer.Width, Wafer.Height, 16, 36, 43, 60).Tiff();
+                DefectInfo d = w.Region.HeiXianDefect;
+                StaticBlob(d, 0, 10, Wafer.DirtID);
+                d.funenable = true;
+                d.funtype = FunType.Mean;
+                d.contrast = DefectContrast.暗瑕疵;
+                d.matrixwidth = d.matrixheight = 15;
+                d.threfun = 30;
+                d.areafun = 10;
+                Canvas c = Wafer.Draw();
+                c.Fill(90 - 2, 200 + 6, 90 + 1, 200 + 9, (131, 131, 131));      // chip (1, 2): a dark spot
+                c.Fill(210 - 2, 360 + 6, 210 + 1, 360 + 9, (230, 230, 230));    // chip (3, 4): a bright spot
+
+                Wafer.AssertVerdicts(w.Run(c), (Wafer.Centre(1, 2), Wafer.DirtID));
+            }
+        }
+
+        [Fact]
         public void ElectrodeAreaGivesKpSpAndKnSnAndFlagsAnAreaOutOfRange()
         {
             using (Wafer w = NewWafer())
