@@ -79,11 +79,10 @@ namespace Brivono.Algorithm.CSP
                     {
 
 
-                        // The thread is aborted without first being joined; on .NET 6 Abort throws
-                        // and the exception is logged below.
+                        // The thread ends through _stopFlag; Stop waits up to nWait ms for it.
                         if (_threadRun.IsAlive)
                         {
-                            _threadRun.Abort();
+                            _threadRun.Join((int)nWait);
                         }
                     }
                 }
