@@ -1931,7 +1931,10 @@ namespace Brivono.Algorithm.CSP
                             }
                             else
                             {
-                                image.GenImageInterleaved(pObject1, "bgr", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, -1, "byte", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, 0, 0, -1, 0);
+                                Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pObject1);
+                    image.GenImageInterleaved(ms.Data, "bgr", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, -1, "byte", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, 0, 0, -1, 0);
+
+                    ms?.Dispose();
                             }
                             if (AppCfg.Cfg.SaveNoChip)
                             {
@@ -2055,7 +2058,10 @@ namespace Brivono.Algorithm.CSP
                 }
                 else
                 {
-                    image.GenImageInterleaved(pObject1, "bgr", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, -1, "byte", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, 0, 0, -1, 0);
+                    Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pObject1);
+                    image.GenImageInterleaved(ms.Data, "bgr", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, -1, "byte", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, 0, 0, -1, 0);
+
+                    ms?.Dispose();
                 }
                 hObject1.Free();
 
