@@ -104,12 +104,6 @@ namespace HalconDotNet
             return true;
         }
 
-        public IEnumerable<(int Row, int Col)> Pixels()
-        {
-            foreach (var r in Runs)
-                for (int c = r.C1; c <= r.C2; c++) yield return (r.Row, c);
-        }
-
         public Region Union(Region o) => o.IsEmpty ? this : IsEmpty ? o : FromRuns(Runs.Concat(o.Runs));
 
         public Region Intersect(Region o)

@@ -555,11 +555,11 @@ namespace HalconDotNet
             return RegionOps.Wrap(regions);
         }
 
-        /// <summary>derivate_gauss for the components "none" (smoothing), "gradient" (magnitude of the Gaussian gradient)
-        /// and "laplace" (g_rr + g_cc); the result is a real image with the input's domain.</summary>
+        /// <summary>derivate_gauss for the component "gradient" (magnitude of the Gaussian gradient);
+        /// the result is a real image with the input's domain.</summary>
         public HImage DerivateGauss(HTuple sigma, string component)
         {
-            if (component != "none" && component != "gradient" && component != "laplace")
+            if (component != "gradient")
                 throw new ArgumentException("HALCON stand-in: derivate_gauss component '" + component + "' not supported");
             // One sigma for both directions; two are (column, row).
             double sc = FilterOps.D(sigma, "Sigma"), sr = sigma.Length > 1 ? HTuple.ToD(sigma.V[1]) : sc;
@@ -573,16 +573,10 @@ namespace HalconDotNet
                     int h = r1 - r0 + 1, w = c1 - c0 + 1;
                     for (int ch = 0; ch < d.Channels; ch++)
                     {
-                        float[] v;
-                        if (component == "none") v = d.GaussWindow(ch, sr, sc, 0, 0, r0, c0, h, w);
-                        else
-                        {
-                            bool grad = component == "gradient";
-                            var fr = d.GaussWindow(ch, sr, sc, grad ? 1 : 2, 0, r0, c0, h, w);
-                            var fc = d.GaussWindow(ch, sr, sc, 0, grad ? 1 : 2, r0, c0, h, w);
-                            v = new float[fr.Length];
-                            for (int k = 0; k < v.Length; k++) v[k] = grad ? MathF.Sqrt(fr[k] * fr[k] + fc[k] * fc[k]) : fr[k] + fc[k];
-                        }
+                        var fr = d.GaussWindow(ch, sr, sc, 1, 0, r0, c0, h, w);
+                        var fc = d.GaussWindow(ch, sr, sc, 0, 1, r0, c0, h, w);
+                        var v = new float[fr.Length];
+                        for (int k = 0; k < v.Length; k++) v[k] = MathF.Sqrt(fr[k] * fr[k] + fc[k] * fc[k]);
                         var dst = o.Reals[ch];
                         foreach (var run in dom.Runs)
                             Array.Copy(v, (run.Row - r0) * w + run.C1 - c0, dst, run.Row * d.Width + run.C1, run.C2 - run.C1 + 1);

@@ -56,7 +56,6 @@ namespace HalconDotNet
         internal double[] ToDArr() => V.Select(ToD).ToArray();
         internal int[] ToIArr() => V.Select(ToI).ToArray();
         internal string[] ToSArr() => V.Select(v => v as string ?? Convert.ToString(v, CultureInfo.InvariantCulture)).ToArray();
-        internal bool IsNumber(int i) => V[i] is long || V[i] is double;
 
         internal static double ToD(object v) => v switch
         {

@@ -1,5 +1,5 @@
 // Stand-in for HALCON (HalconDotNet), which cannot be had here: image files. Reads BMP and TIFF, writes
-// BMP itself and JPEG/PNG through OpenCvSharp.
+// BMP itself and JPEG through OpenCvSharp.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -326,8 +326,8 @@ namespace HalconDotNet
 
     public partial class HImage
     {
-        /// <summary>write_image: format 'bmp' (8-bit grey or 24-bit colour, written here), 'jpeg'/'jpg' (optionally
-        /// followed by a quality, default 75) or 'png' (both through OpenCvSharp). The format's extension is
+        /// <summary>write_image: format 'bmp' (8-bit grey or 24-bit colour, written here) or 'jpeg'/'jpg' (optionally
+        /// followed by a quality, default 75, through OpenCvSharp). The format's extension is
         /// appended when fileName lacks it. Pixels outside the domain get fillColor (for colour images
         /// 0xRRGGBB). Writes the first image of the tuple; byte images only.</summary>
         public void WriteImage(string format, HTuple fillColor, string fileName)
@@ -343,8 +343,7 @@ namespace HalconDotNet
                 case "bmp": exts = new[] { ".bmp" }; break;
                 case "jpeg":
                 case "jpg": exts = new[] { ".jpg", ".jpeg", ".jpe" }; break;
-                case "png": exts = new[] { ".png" }; break;
-                default: throw new ArgumentException("HALCON stand-in: write_image: format '" + format + "' is not supported (bmp, jpeg/jpg, png)");
+                default: throw new ArgumentException("HALCON stand-in: write_image: format '" + format + "' is not supported (bmp, jpeg/jpg)");
             }
             string path = exts.Any(e => fileName.EndsWith(e, StringComparison.OrdinalIgnoreCase)) ? fileName : fileName + exts[0];
 
@@ -396,8 +395,7 @@ namespace HalconDotNet
                     }
                 }
             }
-            var prms = fmt == "png" ? Array.Empty<ImageEncodingParam>() : new[] { new ImageEncodingParam(ImwriteFlags.JpegQuality, quality) };
-            if (!Cv2.ImWrite(path, mat, prms)) throw new IOException("HALCON stand-in: write_image: could not write '" + path + "'");
+            if (!Cv2.ImWrite(path, mat, new ImageEncodingParam(ImwriteFlags.JpegQuality, quality))) throw new IOException("HALCON stand-in: write_image: could not write '" + path + "'");
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for HALCON (HalconDotNet), which cannot be had here: images: creation from memory, planes, domains, grey values, colour transforms, zoom, affine, tiling, image files.
+// Stand-in for HALCON (HalconDotNet), which cannot be had here: images: creation from memory, planes, domains, grey values (colour transforms, zoom, affine and tiling in Images.Transforms.cs, image files in Images.Files.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -191,19 +191,12 @@ namespace HalconDotNet
             Items = new List<object> { img };
         }
 
-        /// <summary>gen_image_interleaved: a 3-channel (R, G, B) byte image from interleaved 'bgr', 'rgb', 'bgrx' or 'rgbx' memory.</summary>
+        /// <summary>gen_image_interleaved: a 3-channel (R, G, B) byte image from interleaved 'bgr' memory.</summary>
         public void GenImageInterleaved(HTuple pixelPointer, string colorFormat, HTuple originalWidth, HTuple originalHeight, HTuple alignment, string type, HTuple imageWidth, HTuple imageHeight, HTuple startRow, HTuple startColumn, HTuple bitsPerChannel, HTuple bitShift)
         {
             const string op = "gen_image_interleaved";
-            int bpp, ri, gi, bi;
-            switch (colorFormat)
-            {
-                case "bgr": bpp = 3; bi = 0; gi = 1; ri = 2; break;
-                case "rgb": bpp = 3; ri = 0; gi = 1; bi = 2; break;
-                case "bgrx": bpp = 4; bi = 0; gi = 1; ri = 2; break;
-                case "rgbx": bpp = 4; ri = 0; gi = 1; bi = 2; break;
-                default: throw new ArgumentException("HALCON stand-in: " + op + ": color format '" + colorFormat + "' is not supported");
-            }
+            const int bpp = 3, bi = 0, gi = 1, ri = 2;
+            if (colorFormat != "bgr") throw new ArgumentException("HALCON stand-in: " + op + ": color format '" + colorFormat + "' is not supported");
             if (type != "byte") throw new ArgumentException("HALCON stand-in: " + op + ": type '" + type + "' is not supported (only 'byte')");
             int bits = bitsPerChannel.I, shift = bitShift.I;
             if ((bits != -1 && bits != 8) || shift != 0) throw new ArgumentException("HALCON stand-in: " + op + ": only 8 bits per channel without shift are supported");

@@ -13,12 +13,11 @@ namespace HalconDotNet
     public class HShapeModel : IDisposable
     {
         internal MatchTemplate Template;
-        internal readonly Dictionary<string, double> Params = new Dictionary<string, double>();
 
         public HShapeModel() { }
 
         /// <summary>Releases the template; the handle can be read again.</summary>
-        public void Dispose() { Template = null; Params.Clear(); }
+        public void Dispose() { Template = null; }
 
         /// <summary>Reads a model file (8-bit BMP of the template); throws if missing or unreadable.</summary>
         public void ReadShapeModel(string fileName) { Template = MatchTemplate.Read(fileName); }
@@ -35,12 +34,12 @@ namespace HalconDotNet
             return new HXLDCont { Items = new List<object> { t.Outline(1.0 / (1 << Math.Min(l - 1, 30))) } };
         }
 
-        /// <summary>Stores 'min_contrast' or 'timeout' (the NCC search does not use them).</summary>
+        /// <summary>Accepts 'min_contrast' or 'timeout' (the NCC search does not use them).</summary>
         public void SetShapeModelParam(string genParamName, HTuple genParamValue)
         {
             if (genParamName != "min_contrast" && genParamName != "timeout")
                 throw new ArgumentException("HALCON stand-in: shape model parameter not supported: " + genParamName);
-            Params[genParamName] = NccMatcher.First(genParamValue, genParamName);
+            NccMatcher.First(genParamValue, genParamName);
         }
     }
 

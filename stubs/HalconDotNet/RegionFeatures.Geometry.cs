@@ -95,12 +95,9 @@ namespace HalconDotNet
             return phi + 0.0; // no negative zero
         }
 
-        /// <summary>Equivalent ellipse from the second moments: radii ra >= rb and orientation phi.</summary>
-        internal static void Ellipse(double mrr, double mcc, double mrc, out double ra, out double rb, out double phi)
+        /// <summary>Orientation phi of the equivalent ellipse from the second moments.</summary>
+        internal static void Ellipse(double mrr, double mcc, double mrc, out double phi)
         {
-            double s = Math.Sqrt((mrr - mcc) * (mrr - mcc) + 4 * mrc * mrc);
-            ra = Math.Sqrt(Math.Max(0, 2 * (mrr + mcc + s)));
-            rb = Math.Sqrt(Math.Max(0, 2 * (mrr + mcc - s)));
             // Main axis angle from the column axis towards the row axis, then HALCON's orientation.
             double theta = 0.5 * Math.Atan2(2 * mrc, mcc - mrr);
             phi = AxisAngle(Math.Sin(theta), Math.Cos(theta));

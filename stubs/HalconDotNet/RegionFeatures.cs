@@ -300,32 +300,23 @@ namespace HalconDotNet
 
         private static readonly string[] Names =
         {
-            "area", "row", "column", "width", "height", "row1", "column1", "row2", "column2", "circularity", "compactness",
-            "contlength", "convexity", "rectangularity", "ra", "rb", "phi", "anisometry", "bulkiness", "struct_factor",
-            "outer_radius", "max_diameter", "rect2_phi", "rect2_len1", "rect2_len2", "holes_num", "area_holes", "roundness",
-            "dist_mean", "dist_deviation",
+            "area", "width", "height", "circularity", "compactness", "convexity", "rectangularity", "outer_radius",
+            "rect2_phi", "rect2_len1", "rect2_len2", "holes_num", "area_holes", "roundness", "dist_deviation",
         };
 
         private double Compute(string name)
         {
             int r1, c1, r2, c2;
-            double ra, rb, phi, d;
+            double d;
             switch (name)
             {
                 case "area": NeedMoments(); return area;
-                case "row": NeedMoments(); return row;
-                case "column": NeedMoments(); return col;
-                case "row1": reg.BoundingBox(out r1, out _, out _, out _); return r1;
-                case "column1": reg.BoundingBox(out _, out c1, out _, out _); return c1;
-                case "row2": reg.BoundingBox(out _, out _, out r2, out _); return r2;
-                case "column2": reg.BoundingBox(out _, out _, out _, out c2); return c2;
                 case "width": reg.BoundingBox(out _, out c1, out _, out c2); return c2 - c1 + 1;
                 case "height": reg.BoundingBox(out r1, out _, out r2, out _); return r2 - r1 + 1;
                 case "circularity":
                     NeedMoments();
                     d = RegionShape.MaxDistance(reg, row, col);
                     return d == 0 ? 1 : Math.Min(1, area / (Math.PI * d * d));
-                case "contlength": NeedContour(); return contLength;
                 case "compactness":
                     NeedContour();
                     return Math.Max(1, contLength * contLength / (4 * Math.PI * area));
@@ -336,31 +327,7 @@ namespace HalconDotNet
                     return hullArea == 0 ? 0 : Math.Min(1, (double)area / hullArea);
                 }
                 case "rectangularity": return Rectangularity();
-                case "ra": NeedMoments(); RegionShape.Ellipse(mrr, mcc, mrc, out ra, out _, out _); return ra;
-                case "rb": NeedMoments(); RegionShape.Ellipse(mrr, mcc, mrc, out _, out rb, out _); return rb;
-                case "phi": NeedMoments(); RegionShape.Ellipse(mrr, mcc, mrc, out _, out _, out phi); return phi;
-                case "anisometry":
-                    NeedMoments(); RegionShape.Ellipse(mrr, mcc, mrc, out ra, out rb, out _);
-                    return rb == 0 ? 0 : ra / rb;
-                case "bulkiness":
-                    NeedMoments(); RegionShape.Ellipse(mrr, mcc, mrc, out ra, out rb, out _);
-                    return Math.PI * ra * rb / area;
-                case "struct_factor":
-                    NeedMoments(); RegionShape.Ellipse(mrr, mcc, mrc, out ra, out rb, out _);
-                    return rb == 0 ? 0 : (ra / rb) * (Math.PI * ra * rb / area) - 1;
                 case "outer_radius": RegionShape.SmallestCircle(reg, out _, out _, out d); return d;
-                case "max_diameter":
-                {
-                    var h = reg.ConvexHullPoints();
-                    long best = 0;
-                    for (int i = 0; i < h.Length; i++)
-                        for (int j = i + 1; j < h.Length; j++)
-                        {
-                            long dr = h[i].Row - h[j].Row, dc = h[i].Col - h[j].Col;
-                            best = Math.Max(best, dr * dr + dc * dc);
-                        }
-                    return Math.Sqrt(best);
-                }
                 case "rect2_phi": NeedRect2(); return rectPhi;
                 case "rect2_len1": NeedRect2(); return rectLen1;
                 case "rect2_len2": NeedRect2(); return rectLen2;
@@ -370,7 +337,6 @@ namespace HalconDotNet
                     cache["holes_num"] = RegionOps.LinkRuns(holes.Runs, false).Distinct().Count(); cache["area_holes"] = holes.Area;
                     return cache[name];
                 case "roundness": NeedContour(); return distMean == 0 ? 0 : 1 - distDev / distMean;
-                case "dist_mean": NeedContour(); return distMean;
                 case "dist_deviation": NeedContour(); return distDev;
                 default: throw new ArgumentException("HALCON stand-in: region feature '" + name + "' is not supported");
             }
@@ -385,7 +351,7 @@ namespace HalconDotNet
             NeedMoments();
             double s = Math.Sqrt((mrr - mcc) * (mrr - mcc) + 4 * mrc * mrc);
             double l1 = Math.Sqrt(Math.Max(0, 3 * (mrr + mcc + s) / 2)), l2 = Math.Sqrt(Math.Max(0, 3 * (mrr + mcc - s) / 2));
-            RegionShape.Ellipse(mrr, mcc, mrc, out _, out _, out double phi);
+            RegionShape.Ellipse(mrr, mcc, mrc, out double phi);
             var rect = RegionOps.Rectangle2(row, col, phi, l1, l2);
             long rectArea = rect.Area;
             if (rectArea == 0) return 0;

@@ -321,13 +321,10 @@ namespace HalconDotNet
         /// <summary>The image frame that regions are clipped to (system parameters 'width' and 'height').</summary>
         internal static int Width = 10000, Height = 10000;
 
-        /// <summary>Every system parameter set so far, by name.</summary>
-        internal static readonly Dictionary<string, HTuple> Params = new Dictionary<string, HTuple>();
-
         /// <summary>Seconds on a monotonic clock (for timing differences).</summary>
         public static double CountSeconds() => Stopwatch.GetTimestamp() / (double)Stopwatch.Frequency;
 
-        /// <summary>Sets 'width'/'height' (the clipping frame), 'parallelize_operators' and 'init_new_image' ('true'/'false', kept only).</summary>
+        /// <summary>Sets 'width'/'height' (the clipping frame), 'parallelize_operators' and 'init_new_image' ('true'/'false', checked only).</summary>
         public static void SetSystem(HTuple systemParameter, HTuple value)
         {
             string name = systemParameter.V.Count == 1 && systemParameter.V[0] is string s ? s
@@ -349,7 +346,6 @@ namespace HalconDotNet
                 default:
                     throw new ArgumentException($"HALCON stand-in: system parameter '{name}' is not supported");
             }
-            lock (Params) Params[name] = new HTuple(value);
         }
     }
 
