@@ -408,7 +408,7 @@ namespace Brivono.Algorithm.PCB
                 HImage iamgeToMatchReduced = imageLaser.ReduceDomain(laserRegion);
                 // The mark is searched only inside the laser region, within about ±0.39 rad
                 // (roughly ±22°); with no match the call returns empty.
-                iamgeToMatchReduced.FindShapeModel(markModel, -0.39, 0.39, 0.5, 1, 0.5, "least_squares", 0, 0.9, out HTuple findR, out HTuple findC, out HTuple scale, out HTuple score);
+                iamgeToMatchReduced.FindShapeModel(markModel, -0.39, 0.78, 0.5, 1, 0.5, "least_squares", 0, 0.9, out HTuple findR, out HTuple findC, out HTuple scale, out HTuple score);
                 if (findR.Length == 0)
                 {
                     return string.Empty;
