@@ -195,7 +195,7 @@ namespace Brivono.Algorithm.CSP
                         byte[] packet = new byte[socketbuflen];
                         // A TCP receive may return fewer bytes than asked for, so a short read is
                         // not an error on its own.
-                        int num_value = client.Client.Receive(packet, socketbuflen, SocketFlags.None);
+                        int num_value = client.Client.Receive(packet, socketbuflen - pos, SocketFlags.None);
 
                          
                         // A return of 0 means the peer closed the connection; the loop then ends
@@ -227,9 +227,8 @@ namespace Brivono.Algorithm.CSP
                                     AppLog.Error("socket丢包：" + num_value + "，暂存数据:" + pos);
                                     byte[] temp_packet = new byte[num_value];
                                     temp_packet = packet.Skip(0).Take(num_value).ToArray();
-                                    // If pos plus num_value goes past 1024, CopyTo throws and the
-                                    // partial bytes are kept; only an exact fill of 1024 passes
-                                    // the check below.
+                                    // The receive asks for at most the rest of the frame, so pos
+                                    // plus num_value never passes 1024.
                                     temp_packet.CopyTo(incomplete_packet, pos);
                                     pos = pos + num_value;
                                     if(pos >= socketbuflen)
