@@ -1,4 +1,4 @@
-// Stand-in for HALCON (HalconDotNet), which cannot be had here: the template search behind shape, NCC and deformable matching.
+// Stand-in for HALCON (HalconDotNet), which cannot be had here: the template search behind shape, NCC and deformable matching, and the shape model's edge contours.
 // Every model is a grey template whose origin is its centre. The search is normalised
 // cross-correlation over an angle range, coarse to fine: exhaustive on the top pyramid level,
 // candidates tracked down the levels in a small neighbourhood, subpixel refinement at level 0.
@@ -104,6 +104,21 @@ namespace HalconDotNet
         {
             double hr = (Height - 1) / 2.0 * factor, hc = (Width - 1) / 2.0 * factor;
             return new Contour(new[] { -hr, -hr, hr, hr, -hr }, new[] { -hc, hc, hc, -hc, -hc });
+        }
+
+        /// <summary>
+        /// The template's edges relative to the origin, scaled by factor: sub-pixel Canny edges (sigma 1),
+        /// hysteresis at a quarter and at half the strongest gradient amplitude of the template.
+        /// </summary>
+        public List<Contour> Edges(double factor)
+        {
+            var img = new ImageData(Width, Height, "real", 1);
+            Array.Copy(levels[0].P, img.Reals[0], img.Reals[0].Length);
+            float[] gr = img.Gauss(0, 1, 1, 0), gc = img.Gauss(0, 1, 0, 1);
+            double max = 0;
+            for (int i = 0; i < gr.Length; i++) max = Math.Max(max, Math.Sqrt((double)gr[i] * gr[i] + (double)gc[i] * gc[i]));
+            return XldExtract.Edges(img, 1, max / 4, max / 2).Select(c => new Contour(
+                c.Rows.Select(r => (r - OriginRow) * factor).ToArray(), c.Cols.Select(v => (v - OriginCol) * factor).ToArray())).ToList();
         }
 
         /// <summary>The outline placed at a match: rotated by angle about the origin, origin moved to (row, col).</summary>
@@ -246,21 +261,25 @@ namespace HalconDotNet
         }
 
         /// <summary>
-        /// Searches every model (null entries find nothing) in the first channel of the image, inside the
-        /// bounding box of its domain, with the origin inside the domain. Results best first, without
-        /// overlaps beyond MaxOverlap (also across models), at most NumMatches of all models together (0 = all).
+        /// Searches every model (a null entry, a handle never read, throws) in the first channel of the
+        /// image, with the origin inside the domain; the template is compared with the image around it,
+        /// beyond the domain but inside the image. Results best first, without overlaps beyond MaxOverlap
+        /// (also across models), at most NumMatches of all models together (0 = all).
         /// </summary>
         public static List<MatchResult> Find(ImageData image, IList<MatchTemplate> models, MatchParams p)
         {
             var all = new List<MatchResult>();
-            if (models.All(t => t == null)) return all;
+            if (models.Any(t => t == null)) throw new InvalidOperationException("HALCON stand-in: model handle not read");
             var area = image.Domain.Intersect(Region.Rectangle(0, 0, image.Height - 1, image.Width - 1));
-            if (!area.BoundingBox(out int ar1, out int ac1, out int ar2, out int ac2)) return all;
+            if (models.Count == 0 || !area.BoundingBox(out int ar1, out int ac1, out int ar2, out int ac2)) return all;
+            int reach = models.Max(t => (int)Math.Ceiling(Math.Sqrt((double)t.Width * t.Width + (double)t.Height * t.Height) / 2) + 1);
+            ar1 = Math.Max(0, ar1 - reach); ac1 = Math.Max(0, ac1 - reach);
+            ar2 = Math.Min(image.Height - 1, ar2 + reach); ac2 = Math.Min(image.Width - 1, ac2 + reach);
             var pyr = new List<Plane> { Crop(image, ar1, ac1, ar2, ac2) };
             for (int m = 0; m < models.Count; m++)
             {
                 var tpl = models[m];
-                if (tpl == null || tpl.Height > pyr[0].H || tpl.Width > pyr[0].W) continue;
+                if (tpl.Height > pyr[0].H || tpl.Width > pyr[0].W) continue;
                 var search = new ModelSearch(tpl, pyr, p);
                 foreach (var r in search.Run())
                 {

@@ -26,13 +26,13 @@ namespace HalconDotNet
         /// <summary>Same as Dispose.</summary>
         public void ClearShapeModel() { Dispose(); }
 
-        /// <summary>The template's outline relative to the origin: the closed rectangle through its corner pixels' centres; level 1 = full size.</summary>
+        /// <summary>The template's edges relative to the origin (see MatchTemplate.Edges); level 1 = full size.</summary>
         public HXLDCont GetShapeModelContours(HTuple level)
         {
             var t = Template ?? throw new InvalidOperationException("HALCON stand-in: shape model not read");
             int l = (int)NccMatcher.First(level, "Level");
             if (l < 1) throw new ArgumentException("HALCON stand-in: pyramid level must be at least 1");
-            return new HXLDCont { Items = new List<object> { t.Outline(1.0 / (1 << Math.Min(l - 1, 30))) } };
+            return HXLDCont.Of(t.Edges(1.0 / (1 << Math.Min(l - 1, 30))));
         }
 
         /// <summary>Stores 'min_contrast' or 'timeout' (the NCC search does not use them).</summary>
@@ -128,7 +128,7 @@ namespace HalconDotNet
             var p = NccMatcher.Params(angleStart, angleExtent, minScore, numMatches, maxOverlap, "least_squares", numLevels);
             var img = NccMatcher.FirstImage(this);
             var tpl = modelID?.Template;
-            var found = tpl == null ? new List<MatchResult>() : NccMatcher.Find(img, new[] { tpl }, p);
+            var found = NccMatcher.Find(img, new[] { tpl }, p);
             var rect = new HImage { Items = new List<object>() };
             vectorField = new HImage { Items = new List<object>() };
             deformedContour = new HXLDCont { Items = new List<object>() };
@@ -144,7 +144,7 @@ namespace HalconDotNet
             return rect;
         }
 
-        /// <summary>NCC search of one model (see NccMatcher.Find); no model: empty tuples.</summary>
+        /// <summary>NCC search of one model (see NccMatcher.Find).</summary>
         public void FindNccModel(HNCCModel modelID, HTuple angleStart, HTuple angleExtent, HTuple minScore, HTuple numMatches, HTuple maxOverlap, string subPixel, HTuple numLevels, out HTuple row, out HTuple column, out HTuple angle, out HTuple score)
         {
             var p = NccMatcher.Params(angleStart, angleExtent, minScore, numMatches, maxOverlap, subPixel, numLevels);
@@ -174,22 +174,19 @@ namespace HalconDotNet
     {
         /// <summary>
         /// Reads one character per region (see OcrFont): label per region and confidence 0..1.
-        /// No classifier read: empty tuples.
+        /// A classifier never read throws.
         /// </summary>
         public HTuple DoOcrMultiClassMlp(HImage image, HOCRMlp ocrHandle, out HTuple confidence)
         {
             var regions = Objs<Region>().ToList();
             image.Req();
-            var font = ocrHandle?.Font;
+            var font = ocrHandle?.Font ?? throw new InvalidOperationException("HALCON stand-in: OCR classifier not read");
             var labels = new List<string>();
             var conf = new List<double>();
-            if (font != null)
+            foreach (var r in regions)
             {
-                foreach (var r in regions)
-                {
-                    labels.Add(font.Classify(r, out double c));
-                    conf.Add(c);
-                }
+                labels.Add(font.Classify(r, out double c));
+                conf.Add(c);
             }
             confidence = HTuple.FromD(conf);
             return HTuple.FromS(labels);

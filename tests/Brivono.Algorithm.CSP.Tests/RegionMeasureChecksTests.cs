@@ -78,24 +78,7 @@ namespace Brivono.Algorithm.CSP.Tests
         {
             using (Wafer w = NewWafer())
             {
-                Canvas image = Wafer.Draw();
-                for (int i = 0; i < 6; i++)
-                    for (int j = 0; j < 6; j++)
-                        if (i != 3 || j != 2) Paint(image, i, j, -3, 12, 3, 18, Ink);
-                Paint(image, 3, 2, 2, 12, 8, 18, Ink);
-                // Model 1 the pad, model 2 the dot, taught on chip (0, 0).
-                w.Files["1/Pos1/region_0_2_1.shm"] = image.Crop(30, 25, 12, 7).Bmp();
-                w.Files["1/Pos1/region_0_2_2.shm"] = image.Crop(30, 55, 6, 6).Bmp();
-                LocOffsetInfo o = Region(w, 2, (-16, -23, 15, 22)).OffsetDefect;
-                o.enabled = true;
-                o.defectID = OffID;
-                o.imgSpace = ImageSpace.灰度;
-                o.rowModel1 = 30; o.colModel1 = 25; o.rowModel2 = 30; o.colModel2 = 55;
-                o.rowOffMin = 2; o.colOffMin = 2; o.angleOffMin = 5;
-                o.matchInfo1 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70 };
-                o.matchInfo2 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70 };
-                o.OutputType = MeaOutType.作为中心偏移输出;
-                BigResult r = w.Run(image);
+                BigResult r = RunOffset(w, 3, 2, 5, 0, (-16, -23, 15, 22));
 
                 SmallResult ng = Chip(r, 3, 2), ok = Chip(r, 1, 4);
                 Wafer.AssertVerdicts(r, (Wafer.Centre(3, 2), OffID));
@@ -103,6 +86,44 @@ namespace Brivono.Algorithm.CSP.Tests
                 Assert.Equal(0, ok.ElectrodeData.OffsetY, 0.5);
                 Assert.Equal(0, ok.ElectrodeData.OffsetX, 0.5);
             }
+        }
+
+        /// <summary>The region is one column narrower than the pad model and ends at the dot model's right edge: the models reach beyond it.</summary>
+        [Fact]
+        public void OffsetFindsModelsReachingBeyondATightRegion()
+        {
+            using (Wafer w = NewWafer())
+            {
+                BigResult r = RunOffset(w, 2, 1, 0, 3, (-12, -21, 12, 21));
+
+                Wafer.AssertVerdicts(r, (Wafer.Centre(2, 1), OffID));
+                Assert.Equal(-3, Chip(r, 2, 1).ElectrodeData.OffsetX, 0.5);
+            }
+        }
+
+        /// <summary>
+        /// OffsetDefect in region 2 (rectangles relative to a chip centre) on chips with a dot right of
+        /// the pad, the dot of chip (i, j) moved by (dr, dc). Model 1 the pad, model 2 the dot, taught on chip (0, 0).
+        /// </summary>
+        private static BigResult RunOffset(Wafer w, int i, int j, int dr, int dc, params (int R1, int C1, int R2, int C2)[] rects)
+        {
+            Canvas image = Wafer.Draw();
+            for (int a = 0; a < 6; a++)
+                for (int b = 0; b < 6; b++)
+                    if (a == i && b == j) Paint(image, a, b, -3 + dr, 12 + dc, 3 + dr, 18 + dc, Ink);
+                    else Paint(image, a, b, -3, 12, 3, 18, Ink);
+            w.Files["1/Pos1/region_0_2_1.shm"] = image.Crop(30, 25, 12, 7).Bmp();
+            w.Files["1/Pos1/region_0_2_2.shm"] = image.Crop(30, 55, 6, 6).Bmp();
+            LocOffsetInfo o = Region(w, 2, rects).OffsetDefect;
+            o.enabled = true;
+            o.defectID = OffID;
+            o.imgSpace = ImageSpace.灰度;
+            o.rowModel1 = 30; o.colModel1 = 25; o.rowModel2 = 30; o.colModel2 = 55;
+            o.rowOffMin = 2; o.colOffMin = 2; o.angleOffMin = 5;
+            o.matchInfo1 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70 };
+            o.matchInfo2 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70 };
+            o.OutputType = MeaOutType.作为中心偏移输出;
+            return w.Run(image);
         }
 
         /// <summary>Digits 0-9 of a 5 x 7 font, '#' ink.</summary>

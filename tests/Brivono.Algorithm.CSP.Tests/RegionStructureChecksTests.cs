@@ -79,15 +79,15 @@ namespace Brivono.Algorithm.CSP.Tests
                 g.Fill(r - 10, col - 20, r + 9, col - 11, Wafer.Body);
                 foreach (int d in dies)
                     if (!(r == AR && col + d == AC + 15) && !(r == BR && col + d == BC - 1))
-                        Bar(g, r, col + d, 5.5, 2.5, 0);
+                        Bar(g, r, col + d, 8.5, 2.5, 0);
             });
-            Bar(c, BR, BC - 1, 5.5, 2.5, 12);
+            Bar(c, BR, BC - 1, 8.5, 2.5, 12);
             BigResult res = Run(c, w =>
             {
                 ChipErrorInfo e = w.Region.ChipErrorDefect;
                 e.enabled = true; e.defectID = Wafer.SpotID; e.defectID1 = Wafer.SpotID; e.imgSpace = ImageSpace.灰度; e.DistanceDiff = 2;
                 e.RedLoc.AngleDiff = 30; e.GreenLoc.AngleDiff = 5; e.BlueLoc.AngleDiff = 5;
-                w.Files["1/Pos1/chip.shm"] = c.Crop(30, 40 + dies[0], 7, 4).Bmp();
+                w.Files["1/Pos1/chip.shm"] = c.Crop(30, 40 + dies[0], 10, 4).Bmp();
             }, Wafer.Mask(dies.Select(d => (-10, d - 7, 10, d + 7)).ToArray()));
             Wafer.AssertVerdicts(res, ((AR, AC), Wafer.SpotID), ((BR, BC), Wafer.SpotID));
         }
