@@ -19,15 +19,7 @@ namespace Brivono.Algorithm.CSP.Tests
         {
             using (Wafer w = NewWafer())
             {
-                w.Region.HeiDianDefect.enabled = false;
-                // The body right of the pad, flat grey 191.
-                w.Files["1/Pos1/region_0_1.tif"] = Canvas.Mask(Wafer.Width, Wafer.Height, 16, 36, 43, 60).Tiff();
-                DefectInfo d = w.Region.HeiXianDefect;
-                StaticBlob(d, 240, 255, Wafer.DirtID);
-                d.funenable = true;
-                d.funtype = FunType.Standard;
-                d.matrixwidth = d.matrixheight = 15;
-                d.areafun = 10;
+                HeiXianOnTheBody(w, 240, 255, FunType.Standard);
                 Canvas c = Wafer.Draw();
                 c.Fill(90 - 2, 200 + 6, 90 + 1, 200 + 9, (255, 255, 255));      // chip (1, 2): in the static band only
                 c.Fill(210 - 3, 360 + 5, 210 + 2, 360 + 10, (150, 150, 150));   // chip (3, 4): darker than around it only
@@ -41,16 +33,9 @@ namespace Brivono.Algorithm.CSP.Tests
         {
             using (Wafer w = NewWafer())
             {
-                w.Region.HeiDianDefect.enabled = false;
-                w.Files["1/Pos1/region_0_1.tif"] = Canvas.Mask(Wafer.Width, Wafer.Height, 16, 36, 43, 60).Tiff();
-                DefectInfo d = w.Region.HeiXianDefect;
-                StaticBlob(d, 0, 10, Wafer.DirtID);
-                d.funenable = true;
-                d.funtype = FunType.Mean;
+                DefectInfo d = HeiXianOnTheBody(w, 0, 10, FunType.Mean);
                 d.contrast = DefectContrast.暗瑕疵;
-                d.matrixwidth = d.matrixheight = 15;
                 d.threfun = 30;
-                d.areafun = 10;
                 Canvas c = Wafer.Draw();
                 c.Fill(90 - 2, 200 + 6, 90 + 1, 200 + 9, (131, 131, 131));      // chip (1, 2): a dark spot
                 c.Fill(210 - 2, 360 + 6, 210 + 1, 360 + 9, (230, 230, 230));    // chip (3, 4): a bright spot
@@ -195,6 +180,23 @@ namespace Brivono.Algorithm.CSP.Tests
             w.AddChipModelAndRegion();
             w.Cfg.save_ng = false;
             return w;
+        }
+
+        /// <summary>
+        /// HeiXian alone, on the body right of the pad (flat grey 191): the static band [lo, hi] and
+        /// the dynamic stage of the given filter, 15 x 15, components of 10 pixels or more.
+        /// </summary>
+        private static DefectInfo HeiXianOnTheBody(Wafer w, long lo, long hi, FunType funtype)
+        {
+            w.Region.HeiDianDefect.enabled = false;
+            w.Files["1/Pos1/region_0_1.tif"] = Canvas.Mask(Wafer.Width, Wafer.Height, 16, 36, 43, 60).Tiff();
+            DefectInfo d = w.Region.HeiXianDefect;
+            StaticBlob(d, lo, hi, Wafer.DirtID);
+            d.funenable = true;
+            d.funtype = funtype;
+            d.matrixwidth = d.matrixheight = 15;
+            d.areafun = 10;
+            return d;
         }
 
         /// <summary>FindBlobDefect's static stage: components of 5 pixels or more in [lo, hi] of the grey plane.</summary>
