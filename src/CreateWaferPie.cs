@@ -1932,9 +1932,9 @@ namespace Brivono.Algorithm.CSP
                             else
                             {
                                 Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pObject1);
-                    image.GenImageInterleaved(ms.Data, "bgr", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, -1, "byte", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, 0, 0, -1, 0);
+                                image.GenImageInterleaved(ms.Data, "bgr", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, -1, "byte", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, 0, 0, -1, 0);
 
-                    ms?.Dispose();
+                                ms?.Dispose();
                             }
                             if (AppCfg.Cfg.SaveNoChip)
                             {
