@@ -221,11 +221,13 @@ public partial class DefectTool
             var union_regions = thre.Union1();
             HRegion selected_regions = new HRegion();
             // With selectMax, only the largest connected piece is measured. Otherwise all pieces
-            // together are measured as one region.
+            // together are measured as one region. With no piece at all the empty union is
+            // measured, so a missing electrode has area 0.
             if (defect.selectMax)
             {
                 selected_regions.Dispose();
                 selected_regions = union_regions.Connection().SelectShapeStd("max_area", 70.0);
+                if (selected_regions.CountObj() == 0) selected_regions = union_regions.Clone();
                 
             }
             else

@@ -72,6 +72,20 @@ namespace Brivono.Algorithm.CSP.Tests
         }
 
         [Fact]
+        public void ElectrodeAreaOfTheLargestPieceFlagsAMissingElectrode()
+        {
+            using (Wafer w = NewWafer())
+            {
+                w.Region.HeiDianDefect.enabled = false;
+                Electrode(w.Region.ElectrodeAreaDefect, 200, AreaOutType.作为KpSp输出);
+                w.Region.ElectrodeAreaDefect.selectMax = true;
+                Canvas c = Wafer.Draw().Fill(150 - 10, 280 - 20, 150 + 9, 280 - 11, (80, 80, 80));   // chip (2, 3): no pad in the band
+
+                Wafer.AssertVerdicts(w.Run(c), (Wafer.Centre(2, 3), Wafer.DirtID));
+            }
+        }
+
+        [Fact]
         public void SizeGrayMeasuresTheChipsGreyValueAndNeverFlags()
         {
             using (Wafer w = NewWafer())
