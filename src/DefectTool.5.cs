@@ -370,7 +370,7 @@ namespace Brivono.Algorithm.CSP
                 // Only the largest dark component is kept. Its outer radius must be at least half
                 // the configured diameter to count as the ring.
                 obregin = obregin.SelectShapeStd("max_area", 70);
-                obregin = obregin.ClosingCircle(defect.smoothvalue);
+                if (defect.smoothvalue > 0) obregin = obregin.ClosingCircle(defect.smoothvalue);
                 obregin = obregin.SelectShape("outer_radius", "and", defect.diameter / 2, 99999);
                 int slowdefectcot = obregin.CountObj();
                 // No ring large enough means the ring is missing. This is the only path that
@@ -411,7 +411,7 @@ namespace Brivono.Algorithm.CSP
                 HRegion differRegion = fillupRegion.Difference(obregin);
 
                 differRegion = differRegion.Connection();
-                differRegion = differRegion.OpeningCircle(defect.smoothvalue);
+                if (defect.smoothvalue > 0) differRegion = differRegion.OpeningCircle(defect.smoothvalue);
                 differRegion = differRegion.Connection();
                 differRegion = differRegion.SelectShape("area", "and", 1, 99999);
                 int differRegioncount = differRegion.CountObj();
@@ -420,7 +420,7 @@ namespace Brivono.Algorithm.CSP
                     HRegion Region2 = obregin.ShapeTrans("convex");
                     differRegion = Region2.Difference(obregin);
                     differRegion = differRegion.Connection();
-                    differRegion = differRegion.OpeningCircle(defect.smoothvalue);
+                    if (defect.smoothvalue > 0) differRegion = differRegion.OpeningCircle(defect.smoothvalue);
                     differRegion = differRegion.Connection();
                     differRegion = differRegion.SelectShape("area", "and", 1, 99999);
                 }

@@ -70,8 +70,11 @@ namespace Brivono.Algorithm.CSP.Tests
             Wafer.AssertVerdicts(Inspect(img, (finger, Wafer.Mask((-14, -6, 13, 20)))), ((r, c), Fault));
         }
 
-        [Fact]
-        public void CbRingMissingFromAChipIsFound()
+        /// <summary>Smoothing 0 switches off the dilation, the closing and the openings of the ring.</summary>
+        [Theory]
+        [InlineData(1.5)]
+        [InlineData(0.0)]
+        public void CbRingMissingFromAChipIsFound(double smooth)
         {
             // Every chip has its CB ring, a darker circle on the body, except chip (1, 4).
             var (r, c) = Wafer.Centre(1, 4);
@@ -84,6 +87,7 @@ namespace Brivono.Algorithm.CSP.Tests
             ring.CBHuanDefect.threfun = 30;
             ring.CBHuanDefect.diameter = 8;
             ring.CBHuanDefect.circularity = 0.5;
+            ring.CBHuanDefect.smoothvalue = smooth;
             ring.CBHuanDefect.defectID = Fault;
             Wafer.AssertVerdicts(Inspect(img, (ring, Wafer.Mask((-7, 3, 7, 17)))), ((r, c), Fault));
         }
