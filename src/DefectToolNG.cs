@@ -70,6 +70,12 @@ namespace Brivono.Algorithm.CSP
                     defectData.flawInfos.Add(flawInfo);
                     return true;
                 }
+                if (matchInfo1.crop_match)
+                {
+                    // The first match is moved back into full-image coordinates as well.
+                    rows[0].D += row1Rgn;
+                    cols[0].D += col1Rgn;
+                }
 
                 MatchInfo matchInfo2 = defect.matchInfo2;
                 // The first image is released only after the first match is known to exist,
@@ -106,16 +112,16 @@ namespace Brivono.Algorithm.CSP
                     return true;
                 }
 
-                // matchRow and matchCol are read before the crop shift below. Without fit_circle
-                // they keep the cropped frame's coordinates.
                 double matchRow = rowsT[0].D;
                 double matchCol = colsT[0].D;
                 if (matchInfo2.crop_match)
                 {
                     // This shift moves the second match back into full-image coordinates before
-                    // its contours are drawn or a circle is fitted.
+                    // its contours are drawn, a circle is fitted or the offset is taken.
                     rowsT[0].D += row1Rgn;
                     colsT[0].D += col1Rgn;
+                    matchRow += row1Rgn;
+                    matchCol += col1Rgn;
                 }
                 // With fit_circle, the second position becomes the center of a circle fitted to
                 // its placed model contours, not the match origin.

@@ -78,7 +78,7 @@ namespace Brivono.Algorithm.CSP.Tests
         {
             using (Wafer w = NewWafer())
             {
-                BigResult r = RunOffset(w, 3, 2, 5, 0, (-16, -23, 15, 22));
+                BigResult r = RunOffset(w, 3, 2, 5, 0, false, false, (-16, -23, 15, 22));
 
                 SmallResult ng = Chip(r, 3, 2), ok = Chip(r, 1, 4);
                 Wafer.AssertVerdicts(r, (Wafer.Centre(3, 2), OffID));
@@ -94,18 +94,34 @@ namespace Brivono.Algorithm.CSP.Tests
         {
             using (Wafer w = NewWafer())
             {
-                BigResult r = RunOffset(w, 2, 1, 0, 3, (-12, -21, 12, 21));
+                BigResult r = RunOffset(w, 2, 1, 0, 3, false, false, (-12, -21, 12, 21));
 
                 Wafer.AssertVerdicts(r, (Wafer.Centre(2, 1), OffID));
                 Assert.Equal(-3, Chip(r, 2, 1).ElectrodeData.OffsetX, 0.5);
             }
         }
 
+        /// <summary>One of the two models matched in the region cropped out of the image: its match is taken back to the image's frame.</summary>
+        [Theory]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public void OffsetOfACroppedMatchIsTakenInTheImage(bool crop1, bool crop2)
+        {
+            using (Wafer w = NewWafer())
+            {
+                BigResult r = RunOffset(w, 3, 2, 5, 0, crop1, crop2, (-16, -23, 15, 22));
+
+                Wafer.AssertVerdicts(r, (Wafer.Centre(3, 2), OffID));
+                Assert.Equal(-5, Chip(r, 3, 2).ElectrodeData.OffsetY, 0.5);
+            }
+        }
+
         /// <summary>
         /// OffsetDefect in region 2 (rectangles relative to a chip centre) on chips with a dot right of
-        /// the pad, the dot of chip (i, j) moved by (dr, dc). Model 1 the pad, model 2 the dot, taught on chip (0, 0).
+        /// the pad, the dot of chip (i, j) moved by (dr, dc). Model 1 the pad, model 2 the dot, taught on chip (0, 0);
+        /// crop1 and crop2 match each in the region cropped out of the image.
         /// </summary>
-        private static BigResult RunOffset(Wafer w, int i, int j, int dr, int dc, params (int R1, int C1, int R2, int C2)[] rects)
+        private static BigResult RunOffset(Wafer w, int i, int j, int dr, int dc, bool crop1, bool crop2, params (int R1, int C1, int R2, int C2)[] rects)
         {
             Canvas image = Wafer.Draw();
             for (int a = 0; a < 6; a++)
@@ -120,8 +136,8 @@ namespace Brivono.Algorithm.CSP.Tests
             o.imgSpace = ImageSpace.灰度;
             o.rowModel1 = 30; o.colModel1 = 25; o.rowModel2 = 30; o.colModel2 = 55;
             o.rowOffMin = 2; o.colOffMin = 2; o.angleOffMin = 5;
-            o.matchInfo1 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70 };
-            o.matchInfo2 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70 };
+            o.matchInfo1 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70, crop_match = crop1 };
+            o.matchInfo2 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70, crop_match = crop2 };
             o.OutputType = MeaOutType.作为中心偏移输出;
             return w.Run(image);
         }
