@@ -551,7 +551,7 @@ namespace Brivono.Algorithm.CSP
                 var unitRegion = hMaxRegion.Union1();
                 // This block runs only when some chip area remains. Otherwise no distances are set
                 // and no defect is raised.
-                if (unitRegion.IsInitialized() & unitRegion.Area.TupleLength() > 0)
+                if (unitRegion.IsInitialized() & hMaxRegion.CountObj() > 0)
                 {
                     var aera = unitRegion.AreaCenter(out double fRow, out double fCol);
                     // Pixels are converted with a linear K and B. For example, 100 px with K 0.01

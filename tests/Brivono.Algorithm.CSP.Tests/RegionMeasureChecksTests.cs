@@ -254,6 +254,29 @@ namespace Brivono.Algorithm.CSP.Tests
             }
         }
     
+        /// <summary>Chip (2, 3) lacks the pad that Chip2Edge measures: it gets no distances, and so no distance out of range.</summary>
+        [Fact]
+        public void Chip2EdgeGivesNoDistancesWithoutAChip()
+        {
+            using (Wafer w = NewWafer())
+            {
+                ChipToEdgeInfo edge = Region(w, 1, (-22, -29, 21, 28)).Chip2EdgeDefect;
+                edge.enabled = true;
+                edge.defectID = EdgeID;
+                edge.imgSpace = ImageSpace.灰度;
+                edge.edgeThreDown = 90; edge.edgeThreUp = 255;
+                edge.chipThreDown = 90; edge.chipThreUp = 130;
+                edge.areaMin = 20;
+                edge.SizeKValue = 1;
+                edge.leftMax = 20;
+                BigResult r = w.Run(Paint(Wafer.Draw(), 2, 3, -10, -20, 9, -11, Wafer.Body));
+
+                Wafer.AssertVerdicts(r);
+                Assert.Equal(0, Chip(r, 2, 3).EdgeData.DistanceLeft);
+                Assert.Equal(9.5, Chip(r, 1, 1).EdgeData.DistanceLeft, 0.5);
+            }
+        }
+
         /// <summary>The pad is the chip to locate on its substrate, the chip body: the pad of (1, 2) six rows low, (3, 4) without pad.</summary>
         [Fact]
         public void ExtractFlagsTheShiftedPadAndTheMissingPadWithItsFailType()
