@@ -217,15 +217,8 @@ namespace Brivono.Algorithm.CSP.Tests
                 cut.edgePolarity = EdgePolarity.白到黑;
                 cut.minDistance = 3;
 
-                ChipToEdgeInfo edge = Region(w, 1, 2, (-22, -29, 21, 28)).Chip2EdgeDefect;
-                edge.enabled = true;
+                ChipToEdgeInfo edge = Chip2Edge(Region(w, 1, 2, (-22, -29, 21, 28)));
                 edge.modelChannel = edge.imgchannel = 2;
-                edge.defectID = EdgeID;
-                edge.imgSpace = ImageSpace.灰度;
-                edge.edgeThreDown = 90; edge.edgeThreUp = 255;
-                edge.chipThreDown = 90; edge.chipThreUp = 130;
-                edge.areaMin = 20;
-                edge.SizeKValue = 1;
                 edge.widthMin = 46; edge.widthMax = 52;
 
                 // Four areas across the chip's top edge, the pad's top and bottom edges and the chip's bottom edge.
@@ -260,21 +253,27 @@ namespace Brivono.Algorithm.CSP.Tests
         {
             using (Wafer w = NewWafer())
             {
-                ChipToEdgeInfo edge = Region(w, 1, (-22, -29, 21, 28)).Chip2EdgeDefect;
-                edge.enabled = true;
-                edge.defectID = EdgeID;
-                edge.imgSpace = ImageSpace.灰度;
-                edge.edgeThreDown = 90; edge.edgeThreUp = 255;
-                edge.chipThreDown = 90; edge.chipThreUp = 130;
-                edge.areaMin = 20;
-                edge.SizeKValue = 1;
-                edge.leftMax = 20;
+                Chip2Edge(Region(w, 1, (-22, -29, 21, 28))).leftMax = 20;
                 BigResult r = w.Run(Paint(Wafer.Draw(), 2, 3, -10, -20, 9, -11, Wafer.Body));
 
                 Wafer.AssertVerdicts(r);
                 Assert.Equal(0, Chip(r, 2, 3).EdgeData.DistanceLeft);
                 Assert.Equal(9.5, Chip(r, 1, 1).EdgeData.DistanceLeft, 0.5);
             }
+        }
+
+        /// <summary>Chip2Edge in region r: the package is the chip's body and pad, the chip its pad, one pixel a unit.</summary>
+        private static ChipToEdgeInfo Chip2Edge(RegionInfo r)
+        {
+            ChipToEdgeInfo edge = r.Chip2EdgeDefect;
+            edge.enabled = true;
+            edge.defectID = EdgeID;
+            edge.imgSpace = ImageSpace.灰度;
+            edge.edgeThreDown = 90; edge.edgeThreUp = 255;
+            edge.chipThreDown = 90; edge.chipThreUp = 130;
+            edge.areaMin = 20;
+            edge.SizeKValue = 1;
+            return edge;
         }
 
         /// <summary>The pad is the chip to locate on its substrate, the chip body: the pad of (1, 2) six rows low, (3, 4) without pad.</summary>
