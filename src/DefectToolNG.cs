@@ -312,9 +312,9 @@ namespace Brivono.Algorithm.CSP
                 int CountRegion = hThresh.CountObj();
                 if (CountRegion > 0)
                 {
-                    // Sorting by row on the first point fixes the order the characters are
-                    // concatenated in before the string comparison.
-                    hThresh = hThresh.SortRegion("first_point", "true", "row");
+                    // Sorting by column on the first point puts the characters left to right
+                    // before they are concatenated for the string comparison.
+                    hThresh = hThresh.SortRegion("first_point", "true", "column");
                     // The classifier reads the inverted gray values of the reduced image.
                     imageReduce = imageReduce.InvertImage();
                     HTuple confidence = new HTuple();

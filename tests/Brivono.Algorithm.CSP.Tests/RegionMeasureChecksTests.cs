@@ -158,6 +158,7 @@ namespace Brivono.Algorithm.CSP.Tests
                 if (Digits[d][k] == '#') Paint(image, i, j, r + 2 * (k / 5), c + 2 * (k % 5), r + 2 * (k / 5) + 1, c + 2 * (k % 5) + 1, Ink);
         }
 
+        /// <summary>The string 13 read left to right on every chip; chip (1, 4) reads 18, chip (4, 1) has no characters.</summary>
         [Fact]
         public void OcrFlagsTheWrongAndTheMissingDigit()
         {
@@ -173,12 +174,16 @@ namespace Brivono.Algorithm.CSP.Tests
                 Canvas image = Wafer.Draw();
                 for (int i = 0; i < 6; i++)
                     for (int j = 0; j < 6; j++)
-                        if (i == 1 && j == 4) PaintDigit(image, i, j, 8, -7, 5);
-                        else if (i != 4 || j != 1) PaintDigit(image, i, j, 3, -7, 5);
-                OcrInfo o = Region(w, 1, (-12, 0, 11, 20)).OcrDefect;
+                        if (i != 4 || j != 1)
+                        {
+                            // The 1 stands a row lower than the digit right of it.
+                            PaintDigit(image, i, j, 1, -6, 0);
+                            PaintDigit(image, i, j, i == 1 && j == 4 ? 8 : 3, -7, 12);
+                        }
+                OcrInfo o = Region(w, 1, (-12, -2, 11, 23)).OcrDefect;
                 o.enabled = true;
                 o.defectID = OcrID;
-                o.strOCR = "3";
+                o.strOCR = "13";
                 o.imgSpace = ImageSpace.灰度;
                 o.threDown = 0; o.threUp = 80;
                 o.rect2Length1Down = 8; o.rect2Length1Up = 30;
