@@ -70,6 +70,12 @@ namespace Brivono.Algorithm.CSP
                     defectData.flawInfos.Add(flawInfo);
                     return true;
                 }
+                if (matchInfo1.crop_match)
+                {
+                    // The first match is moved back into full-image coordinates as well.
+                    rows[0].D += row1Rgn;
+                    cols[0].D += col1Rgn;
+                }
 
                 MatchInfo matchInfo2 = defect.matchInfo2;
                 // The first image is released only after the first match is known to exist,
@@ -106,16 +112,16 @@ namespace Brivono.Algorithm.CSP
                     return true;
                 }
 
-                // matchRow and matchCol are read before the crop shift below. Without fit_circle
-                // they keep the cropped frame's coordinates.
                 double matchRow = rowsT[0].D;
                 double matchCol = colsT[0].D;
                 if (matchInfo2.crop_match)
                 {
                     // This shift moves the second match back into full-image coordinates before
-                    // its contours are drawn or a circle is fitted.
+                    // its contours are drawn, a circle is fitted or the offset is taken.
                     rowsT[0].D += row1Rgn;
                     colsT[0].D += col1Rgn;
+                    matchRow += row1Rgn;
+                    matchCol += col1Rgn;
                 }
                 // With fit_circle, the second position becomes the center of a circle fitted to
                 // its placed model contours, not the match origin.
@@ -306,9 +312,9 @@ namespace Brivono.Algorithm.CSP
                 int CountRegion = hThresh.CountObj();
                 if (CountRegion > 0)
                 {
-                    // Sorting by row on the first point fixes the order the characters are
-                    // concatenated in before the string comparison.
-                    hThresh = hThresh.SortRegion("first_point", "true", "row");
+                    // Sorting by column on the first point puts the characters left to right
+                    // before they are concatenated for the string comparison.
+                    hThresh = hThresh.SortRegion("first_point", "true", "column");
                     // The classifier reads the inverted gray values of the reduced image.
                     imageReduce = imageReduce.InvertImage();
                     HTuple confidence = new HTuple();
@@ -545,7 +551,7 @@ namespace Brivono.Algorithm.CSP
                 var unitRegion = hMaxRegion.Union1();
                 // This block runs only when some chip area remains. Otherwise no distances are set
                 // and no defect is raised.
-                if (unitRegion.IsInitialized() & unitRegion.Area.TupleLength() > 0)
+                if (unitRegion.IsInitialized() & hMaxRegion.CountObj() > 0)
                 {
                     var aera = unitRegion.AreaCenter(out double fRow, out double fCol);
                     // Pixels are converted with a linear K and B. For example, 100 px with K 0.01

@@ -78,7 +78,7 @@ namespace Brivono.Algorithm.CSP.Tests
         {
             using (Wafer w = NewWafer())
             {
-                BigResult r = RunOffset(w, 3, 2, 5, 0, (-16, -23, 15, 22));
+                BigResult r = RunOffset(w, 3, 2, 5, 0, false, false, (-16, -23, 15, 22));
 
                 SmallResult ng = Chip(r, 3, 2), ok = Chip(r, 1, 4);
                 Wafer.AssertVerdicts(r, (Wafer.Centre(3, 2), OffID));
@@ -94,18 +94,34 @@ namespace Brivono.Algorithm.CSP.Tests
         {
             using (Wafer w = NewWafer())
             {
-                BigResult r = RunOffset(w, 2, 1, 0, 3, (-12, -21, 12, 21));
+                BigResult r = RunOffset(w, 2, 1, 0, 3, false, false, (-12, -21, 12, 21));
 
                 Wafer.AssertVerdicts(r, (Wafer.Centre(2, 1), OffID));
                 Assert.Equal(-3, Chip(r, 2, 1).ElectrodeData.OffsetX, 0.5);
             }
         }
 
+        /// <summary>One of the two models matched in the region cropped out of the image: its match is taken back to the image's frame.</summary>
+        [Theory]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public void OffsetOfACroppedMatchIsTakenInTheImage(bool crop1, bool crop2)
+        {
+            using (Wafer w = NewWafer())
+            {
+                BigResult r = RunOffset(w, 3, 2, 5, 0, crop1, crop2, (-16, -23, 15, 22));
+
+                Wafer.AssertVerdicts(r, (Wafer.Centre(3, 2), OffID));
+                Assert.Equal(-5, Chip(r, 3, 2).ElectrodeData.OffsetY, 0.5);
+            }
+        }
+
         /// <summary>
         /// OffsetDefect in region 2 (rectangles relative to a chip centre) on chips with a dot right of
-        /// the pad, the dot of chip (i, j) moved by (dr, dc). Model 1 the pad, model 2 the dot, taught on chip (0, 0).
+        /// the pad, the dot of chip (i, j) moved by (dr, dc). Model 1 the pad, model 2 the dot, taught on chip (0, 0);
+        /// crop1 and crop2 match each in the region cropped out of the image.
         /// </summary>
-        private static BigResult RunOffset(Wafer w, int i, int j, int dr, int dc, params (int R1, int C1, int R2, int C2)[] rects)
+        private static BigResult RunOffset(Wafer w, int i, int j, int dr, int dc, bool crop1, bool crop2, params (int R1, int C1, int R2, int C2)[] rects)
         {
             Canvas image = Wafer.Draw();
             for (int a = 0; a < 6; a++)
@@ -120,8 +136,8 @@ namespace Brivono.Algorithm.CSP.Tests
             o.imgSpace = ImageSpace.灰度;
             o.rowModel1 = 30; o.colModel1 = 25; o.rowModel2 = 30; o.colModel2 = 55;
             o.rowOffMin = 2; o.colOffMin = 2; o.angleOffMin = 5;
-            o.matchInfo1 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70 };
-            o.matchInfo2 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70 };
+            o.matchInfo1 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70, crop_match = crop1 };
+            o.matchInfo2 = new MatchInfo { angleStart = 0, angleEnd = 0, minScore = 70, crop_match = crop2 };
             o.OutputType = MeaOutType.作为中心偏移输出;
             return w.Run(image);
         }
@@ -142,6 +158,7 @@ namespace Brivono.Algorithm.CSP.Tests
                 if (Digits[d][k] == '#') Paint(image, i, j, r + 2 * (k / 5), c + 2 * (k % 5), r + 2 * (k / 5) + 1, c + 2 * (k % 5) + 1, Ink);
         }
 
+        /// <summary>The string 13 read left to right on every chip; chip (1, 4) reads 18, chip (4, 1) has no characters.</summary>
         [Fact]
         public void OcrFlagsTheWrongAndTheMissingDigit()
         {
@@ -157,12 +174,16 @@ namespace Brivono.Algorithm.CSP.Tests
                 Canvas image = Wafer.Draw();
                 for (int i = 0; i < 6; i++)
                     for (int j = 0; j < 6; j++)
-                        if (i == 1 && j == 4) PaintDigit(image, i, j, 8, -7, 5);
-                        else if (i != 4 || j != 1) PaintDigit(image, i, j, 3, -7, 5);
-                OcrInfo o = Region(w, 1, (-12, 0, 11, 20)).OcrDefect;
+                        if (i != 4 || j != 1)
+                        {
+                            // The 1 stands a row lower than the digit right of it.
+                            PaintDigit(image, i, j, 1, -6, 0);
+                            PaintDigit(image, i, j, i == 1 && j == 4 ? 8 : 3, -7, 12);
+                        }
+                OcrInfo o = Region(w, 1, (-12, -2, 11, 23)).OcrDefect;
                 o.enabled = true;
                 o.defectID = OcrID;
-                o.strOCR = "3";
+                o.strOCR = "13";
                 o.imgSpace = ImageSpace.灰度;
                 o.threDown = 0; o.threUp = 80;
                 o.rect2Length1Down = 8; o.rect2Length1Up = 30;
@@ -201,15 +222,8 @@ namespace Brivono.Algorithm.CSP.Tests
                 cut.edgePolarity = EdgePolarity.白到黑;
                 cut.minDistance = 3;
 
-                ChipToEdgeInfo edge = Region(w, 1, 2, (-22, -29, 21, 28)).Chip2EdgeDefect;
-                edge.enabled = true;
+                ChipToEdgeInfo edge = Chip2Edge(Region(w, 1, 2, (-22, -29, 21, 28)));
                 edge.modelChannel = edge.imgchannel = 2;
-                edge.defectID = EdgeID;
-                edge.imgSpace = ImageSpace.灰度;
-                edge.edgeThreDown = 90; edge.edgeThreUp = 255;
-                edge.chipThreDown = 90; edge.chipThreUp = 130;
-                edge.areaMin = 20;
-                edge.SizeKValue = 1;
                 edge.widthMin = 46; edge.widthMax = 52;
 
                 // Four areas across the chip's top edge, the pad's top and bottom edges and the chip's bottom edge.
@@ -238,6 +252,35 @@ namespace Brivono.Algorithm.CSP.Tests
             }
         }
     
+        /// <summary>Chip (2, 3) lacks the pad that Chip2Edge measures: it gets no distances, and so no distance out of range.</summary>
+        [Fact]
+        public void Chip2EdgeGivesNoDistancesWithoutAChip()
+        {
+            using (Wafer w = NewWafer())
+            {
+                Chip2Edge(Region(w, 1, (-22, -29, 21, 28))).leftMax = 20;
+                BigResult r = w.Run(Paint(Wafer.Draw(), 2, 3, -10, -20, 9, -11, Wafer.Body));
+
+                Wafer.AssertVerdicts(r);
+                Assert.Equal(0, Chip(r, 2, 3).EdgeData.DistanceLeft);
+                Assert.Equal(9.5, Chip(r, 1, 1).EdgeData.DistanceLeft, 0.5);
+            }
+        }
+
+        /// <summary>Chip2Edge in region r: the package is the chip's body and pad, the chip its pad, one pixel a unit.</summary>
+        private static ChipToEdgeInfo Chip2Edge(RegionInfo r)
+        {
+            ChipToEdgeInfo edge = r.Chip2EdgeDefect;
+            edge.enabled = true;
+            edge.defectID = EdgeID;
+            edge.imgSpace = ImageSpace.灰度;
+            edge.edgeThreDown = 90; edge.edgeThreUp = 255;
+            edge.chipThreDown = 90; edge.chipThreUp = 130;
+            edge.areaMin = 20;
+            edge.SizeKValue = 1;
+            return edge;
+        }
+
         /// <summary>The pad is the chip to locate on its substrate, the chip body: the pad of (1, 2) six rows low, (3, 4) without pad.</summary>
         [Fact]
         public void ExtractFlagsTheShiftedPadAndTheMissingPadWithItsFailType()
