@@ -298,11 +298,22 @@ namespace Brivono.Algorithm.CSP
                                                 List3.Add(image3);//value
                                                 SpaceImgs.Add(List3);
                                             }
+                                            else
+                                            {
+                                                // A grey image is its own gray, red, green and
+                                                // blue plane; hue, saturation and value follow from
+                                                // it as from three equal colours, in the same order.
+                                                var grayImg = CmdResults[key].result.Imgs[m].Clone();
+                                                var hueImg = grayImg.TransFromRgb(grayImg, grayImg, out HImage satImg, out HImage valImg, "hsv");
+                                                SpaceImgs.Add(new List<HImage> { grayImg, grayImg, grayImg, grayImg, hueImg, satImg, valImg });
+                                            }
 
                                         }
+                                        else
+                                            SpaceImgs.Add(null);
                                     }
-                                    // The SpaceImgs index counts only the 3-channel images,
-                                    // because the loop above skips grey ones. imgspace is 1-based
+                                    // SpaceImgs is indexed by channel like Imgs, null where the
+                                    // channel's image is null. imgspace is 1-based
                                     // over gray, R, G, B, H, S, V. The chosen plane is shrunk by
                                     // 1/ResizeRate before matching, so every match coordinate is
                                     // in reduced pixels.

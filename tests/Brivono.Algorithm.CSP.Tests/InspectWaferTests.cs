@@ -120,6 +120,27 @@ namespace Brivono.Algorithm.CSP.Tests
         }
 
         [Fact]
+        public void GreyImageOfTheSecondChannelIsInspectedWhileTheFirstIsOff()
+        {
+            using (Wafer w = new Wafer())
+            {
+                w.AddChipModelAndRegion();
+                w.Files["1/Pos1/region_1_1.tif"] = w.Files["1/Pos1/region_0_1.tif"];
+                w.Pos.ImageChannelCount = 1;
+                w.Pos.ChannelCount = 2;
+                w.Pos.model_channel = 2;
+                w.Pos.LightModelEnables.Insert(0, false);
+                w.Pos.FineMatchs.Add(new MatchInfo { enabled = false });
+                w.Pos.MulRegions.Insert(0, new List<RegionInfo>());
+                w.Region.HeiDianDefect.imgchannel = 2;
+                Start(w);
+                Canvas c = SpottedWafer();
+
+                AssertSpotVerdicts(Wafer.Inspect(new List<byte[]> { null, Enumerable.Range(0, c.W * c.H).Select(c.Gray).ToArray() }));
+            }
+        }
+
+        [Fact]
         public void MissingCoarseLocationChannelImageIsLoggedWithoutResultAndNextImageIsInspected()
         {
             using (Wafer w = new Wafer())
