@@ -606,7 +606,8 @@ namespace Brivono.Algorithm.CSP
 												}
 												// Deform mode replaces the transformed region with
 												// the deformed template contour, moved by the pose
-												// of channel m (not k). Then it is inverted, opened,
+												// of channel m (not k), or of channel 0 when only
+												// channel 0 is matched. Then it is inverted, opened,
 												// closed, eroded and dilated, and that order decides
 												// the final shape.
 												if (currRegion.SegType == RegionSegType.形变动态分割)
@@ -619,7 +620,8 @@ namespace Brivono.Algorithm.CSP
 														if (lxr.TupleLength() > 0)
 														{
 															HHomMat2D lxhommat = new HHomMat2D();
-															lxhommat.VectorAngleToRigid(Deforms[m][j].Row, Deforms[m][j].Col, Deforms[m][j].Angle, (double)lxr[m], (double)lxc[m], (double)lxa[m]);
+															int deformPose = smalInspectCutLineCount == 1 ? 0 : m;
+															lxhommat.VectorAngleToRigid(Deforms[m][j].Row, Deforms[m][j].Col, Deforms[m][j].Angle, (double)lxr[deformPose], (double)lxc[deformPose], (double)lxa[deformPose]);
 															HXLDCont contour = Deforms[m][j].deformedContour.AffineTransContourXld(lxhommat);
 															_regionTemp?.Dispose();
 															_regionTemp = contour.GenRegionContourXld("filled");

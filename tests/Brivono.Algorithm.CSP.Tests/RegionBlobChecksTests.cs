@@ -121,6 +121,24 @@ namespace Brivono.Algorithm.CSP.Tests
         }
 
         [Fact]
+        public void DeformableSegmentationOnTheSecondChannelTakesTheOnlyMatchedPose()
+        {
+            using (Wafer w = NewWafer())
+            {
+                // Two channels, mul_model_channel off (only channel 0 is matched), the region on channel 1.
+                w.Pos.ChannelCount = 2;
+                w.Pos.LightModelEnables.Add(true);
+                w.Pos.FineMatchs.Add(new MatchInfo { enabled = false });
+                w.Pos.MulRegions.Insert(0, new List<RegionInfo>());
+                w.Region.SegType = RegionSegType.形变动态分割;
+                w.Files["1/Pos1/region_1_1.tif"] = w.Files["1/Pos1/region_0_1.tif"];
+                w.Files["1/Pos1/region_1_1.dfm"] = PadTemplate();
+                w.Files["1/Pos1/small_a.shm"] = w.Files["1/Pos1/small_b.shm"] = Wafer.Draw().Crop(30, 40, 15, 22).Bmp();
+                AssertPadIsInspectedOnly(w);
+            }
+        }
+
+        [Fact]
         public void MatchSegmentationTakesTheMatchedPartModel()
         {
             using (Wafer w = NewWafer())
