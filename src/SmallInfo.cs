@@ -308,6 +308,24 @@ public class SmallInfo : IDisposable
             RegionTrans = null;
         }
 
+        // RegionTransEro is laid out like RegionTrans and holds the eroded regions, null where a
+        // region was not eroded.
+        if (RegionTransEro != null && RegionTransEro.Count > 0)
+        {
+            foreach (List<HRegion> regions in RegionTransEro)
+                regions?.ForEach(r => r?.Dispose());
+            RegionTransEro.Clear();
+            RegionTransEro = null;
+        }
+
+        // The show-mode overlay contours, one per channel, null for a channel without one.
+        if (hMatchContours != null && hMatchContours.Count > 0)
+        {
+            hMatchContours.ForEach(c => c?.Dispose());
+            hMatchContours.Clear();
+            hMatchContours = null;
+        }
+
         // FlawInfo.Dispose releases each flaw's region and contour.
         if (Flaws != null && Flaws.Count > 0)
         {

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using Brivono.Socket.AOIClient;
+using HalconDotNet;
 using Xunit;
 
 namespace Brivono.Algorithm.CSP.Tests
@@ -92,6 +95,40 @@ namespace Brivono.Algorithm.CSP.Tests
                 w.Pos.FineMatchs[0] = new MatchInfo { enabled = true, useThreshold = false, imgspace = ImageSpace.灰度, minScore = 70, angleStart = -5, angleEnd = 10 };
 
                 AssertSpotVerdicts(InspectSpotted(w));
+            }
+        }
+
+        [Fact]
+        public void ShowModeResultHandedToTheHostReleasesMatchContoursAndErodedRegionsOnDispose()
+        {
+            using (Wafer w = new Wafer())
+            {
+                w.AddChipModelAndRegion();
+                w.Files["1/Pos1/small_a.shm"] = w.Files["1/Pos1/smallrough.shm"];
+                w.Files["1/Pos1/model_contour_0.hobj"] = Encoding.ASCII.GetBytes("BHOBJ1\n1\ncontour 2\n12 15\n48 65\n");
+                w.Pos.FineMatchs[0] = new MatchInfo { enabled = true, imgspace = ImageSpace.灰度, minScore = 70, angleStart = -5, angleEnd = 10 };
+                w.Pos.ModelRows.Add(30); w.Pos.ModelCols.Add(40); w.Pos.ModelAngles.Add(0);
+                w.Region.HeiDianDefect.erovalue1 = 2;
+                w.Cfg.showMode = true;
+                Start(w);
+                ResultInfo shown = null;
+                using (ManualResetEventSlim done = new ManualResetEventSlim())
+                {
+                    // The host's show screen queues the request with its listener; the image follows under the same key.
+                    ResultInfo request = new ResultInfo { KeyTitle = "W001_x", BigIndex = 1, CmdIndex = "W001|1|1", WaferTitle = "W001" };
+                    request.Imgs.Add(null);
+                    BLL.CWP.AddShmImg(new ICmd(request) { title = "W001", CmdIndex = request.CmdIndex, InspectDoneEvent = (big, r) => { shown = r; done.Set(); } });
+                    BLL.CWP.AddProcImages(1, 1, "W001_x", new List<byte[]> { Wafer.Draw().Bgr() });
+                    Assert.True(done.Wait(60000));
+                }
+                SmallInfo chip = shown.SmallsByRow[1].SmallInfos[0];
+                HXLDCont contour = chip.hMatchContours[0];
+                HRegion eroded = chip.RegionTransEro[0][0];
+                Assert.True(contour.IsInitialized() && eroded.IsInitialized());
+
+                shown.Dispose();
+
+                Assert.False(contour.IsInitialized() || eroded.IsInitialized());
             }
         }
 
