@@ -489,7 +489,7 @@ public class DefectLevelInfo : IComparable<DefectLevelInfo>
     {
         if (LevelID > other.LevelID)
             return 1;
-        return -1;
+        return LevelID < other.LevelID ? -1 : 0;
     }
 }
 
