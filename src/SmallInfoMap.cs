@@ -291,7 +291,7 @@ namespace Brivono.Algorithm.CSP
 			// This is reset on every call. When IsReduceSave is on, it gathers the union of all
 			// regions marked isReduce across all chips in the row.
 			ReduceRegion = null;
-			if (CurrProduct.GetPos((int)Pos).IsReduceSave)
+			if (CurrProduct != null && CurrProduct.GetPos((int)Pos).IsReduceSave)
 			{
 				ReduceRegion = new HRegion();
 				ReduceRegion.GenEmptyRegion();
