@@ -456,9 +456,9 @@ namespace Brivono.Algorithm.CSP
 						}
 						else
 						{
-							// A channel with matching turned off uses the chip's coarse position.
-							// found[m] is not set, so the showMode contour check below reads an
-							// unset element.
+							// A channel with matching turned off uses the chip's coarse position
+							// and counts as not found, so it gets no overlay contour below.
+							found[m] = 0;
 							lxr[m] = currSmallInfo.Row;
 							lxc[m] = currSmallInfo.Column;
 							lxa[m] = currSmallInfo.Angle;
