@@ -198,8 +198,7 @@ namespace Brivono.Algorithm.CSP
                         int num_value = client.Client.Receive(packet, socketbuflen - pos, SocketFlags.None);
 
                          
-                        // A return of 0 means the peer closed the connection; the loop then ends
-                        // once client.Connected turns false.
+                        // A return of 0 means the peer closed the connection, and the loop ends.
                         if (num_value != 0)
                         {
                             //symbol server
@@ -270,6 +269,10 @@ namespace Brivono.Algorithm.CSP
                             }
  
 
+                        }
+                        else
+                        {
+                            break;
                         }
 
                     }
@@ -353,9 +356,19 @@ namespace Brivono.Algorithm.CSP
                 {
                     byte[] datas = (byte[])item;
 
-                    NetworkStream stream = client.GetStream();
-                    stream.Write(datas, 0, datas.Length);
-                    stream.Flush();
+                    // A write after the connection dropped or Close throws; the loop then ends on
+                    // stopFlag or client.Connected.
+                    try
+                    {
+                        NetworkStream stream = client.GetStream();
+                        stream.Write(datas, 0, datas.Length);
+                        stream.Flush();
+                    }
+                    catch (Exception ex)
+                    {
+                        AppLog.Error("发送消息出错：" + ex.ToString());
+                        break;
+                    }
                     // A 50 ms pause between messages keeps separate messages from being joined
                     // into one TCP write by timing.
                     System.Threading.Thread.Sleep(50);

@@ -103,5 +103,21 @@ namespace Brivono.Algorithm.CSP.Tests
                 client.Close();
             });
         }
+
+        [Fact]
+        public void ServerClosingEndsReceiveThreadAndSendsOverTheDroppedLinkEndSendThread()
+        {
+            Serve("127.0.0.1", (client, s, logged) =>
+            {
+                s.Close();
+                Assert.True(logged("接收客户端消息线程退出"));
+                // The first write draws the server's reset, the second fails.
+                client.Send("a");
+                client.Send("b");
+                Assert.True(logged("发送消息出错"));
+                Assert.True(logged("发送消息线程退出"));
+                client.Close();
+            });
+        }
     }
 }
