@@ -416,7 +416,7 @@ namespace Brivono.Algorithm.CSP
             AppLog.Info("python path:" + path);
             instance.p.StartInfo.FileName = "python.exe";
             instance.p.StartInfo.WorkingDirectory = "config/";
-            string arguments = path;
+            string arguments = "\"" + path + "\"";
             foreach (string teps2 in teps)
             {
                 arguments += " " + teps2;
@@ -436,9 +436,11 @@ namespace Brivono.Algorithm.CSP
             // dropped.
             instance.p.BeginOutputReadLine();
             instance.p.OutputDataReceived += new DataReceivedEventHandler(p_OutputDataReceived);
+            instance.p.ErrorDataReceived += new DataReceivedEventHandler(p_OutputDataReceived);
+            instance.p.BeginErrorReadLine();
             instance.isPython = isStart;
-            // Blocks the caller until the Python process exits. stderr is redirected but never
-            // read, so a full error pipe can stall the script.
+            // Blocks the caller until the Python process exits. stderr is read like stdout, so a
+            // full error pipe cannot stall the script.
             instance.p.WaitForExit();
             return isStart;
         }
