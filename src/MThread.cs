@@ -321,8 +321,8 @@ namespace Brivono.Algorithm.CSP
 			
 			while (true)
 			{
-				//判断线程是否停止
-				if (_StopFlag)
+				//判断线程是否停止; a thread that Stop gave up on and Start replaced also ends here
+				if (_StopFlag || _threadRun != Thread.CurrentThread)
 				{
 					AppLog.Debug("处理线程(" + this.TName + ")请求停止:" + TName);
 					break;
@@ -366,10 +366,13 @@ namespace Brivono.Algorithm.CSP
 
 			
 
-			_IsRuning = false;
 			// Resetting the flag here lets a later Start reuse the object without a stale stop
-			// request.
-			_StopFlag = false;
+			// request; a thread that Start replaced leaves the flags to the new one.
+			if (_threadRun == null || _threadRun == Thread.CurrentThread)
+			{
+				_IsRuning = false;
+				_StopFlag = false;
+			}
 			 
             AppLog.Info("处理线程(" + this.TName + ")退出"); 
 		}

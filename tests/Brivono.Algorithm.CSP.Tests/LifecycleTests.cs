@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using Xunit;
 
 namespace Brivono.Algorithm.CSP.Tests
@@ -40,6 +41,26 @@ namespace Brivono.Algorithm.CSP.Tests
                 Assert.Equal(Wafer.DirtID, Wafer.At(r, 150, 280).defectID);
                 Assert.Equal(Wafer.OkID, Wafer.At(r, 30, 40).defectID);
             }
+        }
+
+        [Fact]
+        public void WorkerLeftBusyByStopEndsWhenStartReplacesIt()
+        {
+            MThread worker = new MThread { TName = "Proc-1" };
+            ProductInfo product = new ProductInfo();
+            product.Positions.Add(new PositionInfo { id = 1 });
+            Thread first = null;
+            ManualResetEventSlim busy = new ManualResetEventSlim(), release = new ManualResetEventSlim();
+            worker.SmallMapDone += map => { first = Thread.CurrentThread; busy.Set(); release.Wait(); };
+            worker.Start();
+            worker.AddSmall(new SmallInfoMap { CurrProduct = product });
+            Assert.True(busy.Wait(5000));
+
+            worker.Stop(0);
+            worker.Start();
+            release.Set();
+            Assert.True(first.Join(5000));
+            worker.Stop();
         }
     }
 }
