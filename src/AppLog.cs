@@ -57,10 +57,9 @@ namespace Brivono.Algorithm.CSP
         /// </summary>
         public static void  Error(object message, Exception exception)
         {
-            // The exception argument is not written anywhere, only the message, and the file entry
-            // carries the "debug" tag rather than "Error".
-            LogHelper.WriteLogs("debug ; ", message.ToString());
-            Client.SDK.Logger.LogError(message.ToString());
+            // Same two sinks as Error(message), with the exception after the message.
+            LogHelper.WriteLogs("Error ; ", message.ToString() + "，" + exception);
+            Client.SDK.Logger.LogError(message.ToString() + "，" + exception);
         }
         public static void  Info(object message)
         {

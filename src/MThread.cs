@@ -214,7 +214,7 @@ namespace Brivono.Algorithm.CSP
 		{
             bool bRet = false;
             // Start does nothing if a thread is already running or not yet cleared by Stop; it
-            // always returns false, even when the thread starts.
+            // returns true only when the thread starts.
             if (_IsRuning == false && _threadRun == null)
             {
                 _StopFlag = false;
@@ -231,6 +231,7 @@ namespace Brivono.Algorithm.CSP
                     _threadRun.Name = TName;
                 }
                 _threadRun.Start();
+                bRet = true;
             }
             return bRet;
 		}

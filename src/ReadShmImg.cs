@@ -50,7 +50,8 @@ namespace Brivono.Algorithm.CSP
         public bool Start()
         {
             bool bRet = false;
-            // Always returns false; a second Start is ignored until Stop clears _threadRun.
+            // Returns true when the thread starts; a second Start is ignored and returns false
+            // until Stop clears _threadRun.
             if (_isRunning == false && _threadRun == null)
             {
                 _stopFlag = false;
@@ -64,6 +65,7 @@ namespace Brivono.Algorithm.CSP
                     _threadRun.Name = TName;
                 }
                 _threadRun.Start();
+                bRet = true;
             }
             return bRet;
         }

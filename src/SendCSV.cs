@@ -36,9 +36,9 @@ namespace Brivono.Algorithm.CSP
                 {
                     if (_threadRun.IsAlive)
                     {
-                        // Abort is not supported on .NET 6; the throw is caught and logged, and
-                        // the thread ends on its own via stopFlag within about 10 ms.
-                        _threadRun.Abort();
+                        // The thread ends on its own via stopFlag within about 10 ms; waiting for
+                        // it keeps a quick Start from running a second loop beside it.
+                        _threadRun.Join();
                     }
                 }
             }
