@@ -214,7 +214,7 @@ namespace Brivono.Algorithm.CSP
 		{
             bool bRet = false;
             // Start does nothing if a thread is already running or not yet cleared by Stop; it
-            // always returns false, even when the thread starts.
+            // returns true only when the thread starts.
             if (_IsRuning == false && _threadRun == null)
             {
                 _StopFlag = false;
@@ -231,6 +231,7 @@ namespace Brivono.Algorithm.CSP
                     _threadRun.Name = TName;
                 }
                 _threadRun.Start();
+                bRet = true;
             }
             return bRet;
 		}
@@ -321,8 +322,8 @@ namespace Brivono.Algorithm.CSP
 			
 			while (true)
 			{
-				//判断线程是否停止
-				if (_StopFlag)
+				//判断线程是否停止; a thread that Stop gave up on and Start replaced also ends here
+				if (_StopFlag || _threadRun != Thread.CurrentThread)
 				{
 					AppLog.Debug("处理线程(" + this.TName + ")请求停止:" + TName);
 					break;
@@ -366,10 +367,13 @@ namespace Brivono.Algorithm.CSP
 
 			
 
-			_IsRuning = false;
 			// Resetting the flag here lets a later Start reuse the object without a stale stop
-			// request.
-			_StopFlag = false;
+			// request; a thread that Start replaced leaves the flags to the new one.
+			if (_threadRun == null || _threadRun == Thread.CurrentThread)
+			{
+				_IsRuning = false;
+				_StopFlag = false;
+			}
 			 
             AppLog.Info("处理线程(" + this.TName + ")退出"); 
 		}
