@@ -12,7 +12,8 @@ namespace Brivono.Algorithm.CSP
         {
             AppLog.Info("读取线程(" + this.TName + ")启动");
             _isRunning = true;
-            while (!_stopFlag)
+            // A thread that Stop gave up on and Start replaced also ends here, and leaves the flag to the new one.
+            while (!_stopFlag && _threadRun == Thread.CurrentThread)
             {
                 try
                 {
@@ -36,7 +37,10 @@ namespace Brivono.Algorithm.CSP
                 }
                 Thread.Sleep(1);
             }
-            _isRunning = false;
+            if (_threadRun == null || _threadRun == Thread.CurrentThread)
+            {
+                _isRunning = false;
+            }
             AppLog.Info("读取线程(" + this.TName + ")退出");
         }
     }
