@@ -60,10 +60,8 @@ namespace Brivono.Algorithm.CSP
             SetPropertyAttribute(this, nameof(SeleType1), typeof(BrowsableAttribute), "browsable", !bShow);
             SetPropertyAttribute(this, nameof(EdgePola2), typeof(BrowsableAttribute), "browsable", !bShow);
             SetPropertyAttribute(this, nameof(SeleType2), typeof(BrowsableAttribute), "browsable", !bShow);
-            // This passes a literal name, not nameof. The properties declared here are EdgeThre1
-            // and EdgeThre2. If no property has this exact name, the collection lookup in
-            // SetPropertyAttribute returns null and the attribute access throws.
-            SetPropertyAttribute(this, "EdgeThre", typeof(BrowsableAttribute), "browsable", !bShow);
+            SetPropertyAttribute(this, nameof(EdgeThre1), typeof(BrowsableAttribute), "browsable", !bShow);
+            SetPropertyAttribute(this, nameof(EdgeThre2), typeof(BrowsableAttribute), "browsable", !bShow);
         }
 
         /// <summary>
@@ -85,9 +83,10 @@ namespace Brivono.Algorithm.CSP
             // changes.
             Attribute attr = pdCollection[propertyName].Attributes[attrType];
             // This writes the attribute's non-public instance field by name through reflection.
-            // attrField must match the private field name inside the attribute type exactly,
-            // including case. If it does not, GetField returns null and SetValue throws.
-            FieldInfo fd = attrType.GetField(attrField, BindingFlags.Instance | BindingFlags.NonPublic);
+            // attrField is the field name of .NET Framework ("browsable"); in .NET the value sits in
+            // the backing field of the property of the same name ("<Browsable>k__BackingField").
+            FieldInfo fd = attrType.GetField(attrField, BindingFlags.Instance | BindingFlags.NonPublic)
+                ?? attrType.GetField("<" + char.ToUpper(attrField[0]) + attrField.Substring(1) + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
             // value must be assignable to the field's type, here a bool for "browsable". Otherwise
             // SetValue throws an ArgumentException.
             fd.SetValue(attr, value);
