@@ -233,8 +233,8 @@ public class LanInfoConverter : ExpandableObjectConverter
 {
     public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
     {
-        // 仅允许转换为 LanInfo 类型
-        if (destinationType == typeof(LanInfo))
+        // 仅允许转换为 string 类型
+        if (destinationType == typeof(string))
             return true;
         // 否则调用基类方法
         return base.CanConvertTo(context, destinationType);
@@ -281,7 +281,12 @@ public class LanInfoConverter : ExpandableObjectConverter
                     string name = inputString.Substring(nameLength + 1, pswdLength - nameLength - 1);
                     nameLength = inputString.IndexOf(':', pswdLength + 1);
                     string pswd = inputString.Substring(nameLength + 1);
-                    return new LanInfo();
+                    // The address and file name keep the edited object's values: a copy of it when
+                    // the property grid gives it, else the defaults.
+                    LanInfo lanInfo = context?.PropertyDescriptor?.GetValue(context.Instance) is LanInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new LanInfo();
+                    lanInfo.AccountName = name;
+                    lanInfo.PassWord = pswd;
+                    return lanInfo;
                 }
             }
             catch (Exception err)
