@@ -112,9 +112,8 @@ namespace Brivono.Algorithm.CSP
         /// <returns></returns>
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            // Only formatting to string is handled by ConvertTo; asking for AverageInfo is
-            // reported as supported but still passes to the base.
-            if (destinationType == typeof(AverageInfo)) return true;
+            // Only formatting to string is handled by ConvertTo.
+            if (destinationType == typeof(string)) return true;
             return base.CanConvertTo(context, destinationType);
         }
 
@@ -126,9 +125,8 @@ namespace Brivono.Algorithm.CSP
         /// <returns></returns>
         public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
         {
-            // Only AverageInfo is accepted as a source type, not string, so the string branch of
-            // ConvertFrom is reached only when a caller invokes it directly.
-            if (sourceType == typeof(AverageInfo))
+            // Accepting string is what makes the one-line text editable in the grid.
+            if (sourceType == typeof(string))
                 return true;
             else
                 return base.CanConvertFrom(context, sourceType);
@@ -149,11 +147,11 @@ namespace Brivono.Algorithm.CSP
             {
                 AverageInfo objvalue = (AverageInfo)value;
                 // The order and separators here must stay in step with ConvertFrom's positional
-                // parse. imgSpace is not written, so it returns to its default after a round trip.
-                // The low and high labels show the properties whose names are swapped against
+                // parse. The low and high labels show the properties whose names are swapped against
                 // their display names.
                 return "启用:" + objvalue.enabled.ToString()
                     + ",检测通道:" + objvalue.imgchannel.ToString()
+                    + ",图片空间:" + objvalue.imgSpace.ToString()
                     + ",缺陷类型:" + objvalue.defect.ToString()
                     + ",低阈值:" + objvalue.lowthreshold.ToString()
                     + ",高阈值:" + objvalue.highthreshold.ToString()
@@ -190,6 +188,10 @@ namespace Brivono.Algorithm.CSP
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
                     endpos = input.IndexOf(',', endpos + 1);
                     string p_imgchannel = input.Substring(startpos + 1, endpos - startpos - 1);
+
+                    startpos = input.IndexOf(':', endpos + 1);//冒号位置
+                    endpos = input.IndexOf(',', endpos + 1);
+                    string p_imgSpace = input.Substring(startpos + 1, endpos - startpos - 1);
 
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
                     endpos = input.IndexOf(',', endpos + 1);
@@ -234,6 +236,7 @@ namespace Brivono.Algorithm.CSP
                     {
                         enabled = bool.Parse(p_enabled),
                         imgchannel = int.Parse(p_imgchannel),
+                        imgSpace = (ImageSpace)Enum.Parse(typeof(ImageSpace), p_imgSpace),
                         defect = (DefectType)Enum.Parse(typeof(DefectType), p_type),
                         lowthreshold = int.Parse(p_lowthreshold),
                         highthreshold = int.Parse(p_highthreshold),

@@ -212,10 +212,9 @@ namespace Brivono.Algorithm.CSP
         /// <returns></returns>
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            // Returning true for the object's own type lets the grid ask for a conversion to
-            // DarkSplitInfo; ConvertTo itself only formats when the target is string and otherwise
-            // defers to the base converter.
-            if (destinationType == typeof(DarkSplitInfo)) return true;
+            // ConvertTo formats only when the target is string and otherwise defers to the base
+            // converter.
+            if (destinationType == typeof(string)) return true;
             return base.CanConvertTo(context, destinationType);
         }
 
@@ -251,23 +250,27 @@ namespace Brivono.Algorithm.CSP
                 DarkSplitInfo objvalue = (DarkSplitInfo)value;
                 // The field order and the "label:value" pairs split by commas are the exact
                 // contract that ConvertFrom reads back by position, so any reorder, insert or
-                // removal here must be mirrored there. imgSpace and splitClose are not written, so
-                // a round trip through text resets them to their defaults.
+                // removal here must be mirrored there. Doubles are written in the invariant
+                // culture, so a comma decimal separator never adds a field.
                 return "启用:" + objvalue.enabled.ToString()
                     + ",检测通道:" + objvalue.imgchannel.ToString()
+                    + ",图片空间:" + objvalue.imgSpace.ToString()
                     + ",缺陷类型:" + objvalue.defectID.ToString()
                     + ",缺陷名称:" + objvalue.defectClass
                     + ",模板序号:" + objvalue.modelChannel.ToString()
                     + ",对比度:" + objvalue.contrast.ToString()
                     + ",是否连接:" + objvalue.isconnect.ToString()
+                    + ",检测方式:" + objvalue.thretype.ToString()
                     + ",灰度下限:" + objvalue.thredown.ToString()
                     + ",灰度上限:" + objvalue.threup.ToString()
                     + ",平均灰度:" + objvalue.threfun.ToString()
                     + ",参考灰度区域序号:" + objvalue.threfunid.ToString()
-                    + ",最小面积:" + objvalue.area.ToString()
-                    + ",断开:" + objvalue.splitOpen.ToString()
-                    + ",最小断开距离X向:" + objvalue.splitLenX.ToString()
-                    + ",最小断开距离Y向:" + objvalue.splitLenY.ToString()
+                    + ",最小面积:" + objvalue.area.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                    + ",断开:" + objvalue.splitOpen.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                    + ",连接:" + objvalue.splitClose.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                    + ",最小断开距离X向:" + objvalue.splitLenX.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                    + ",最小断开距离Y向:" + objvalue.splitLenY.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                    + ",最小长度%:" + objvalue.splitRate.ToString(System.Globalization.CultureInfo.InvariantCulture)
                     + ",单条断开数:" + objvalue.splitCount.ToString()
                     + ",总断开条数:" + objvalue.splitNum.ToString()
                     + ",闭合:" + objvalue.needClose.ToString();
@@ -310,6 +313,10 @@ namespace Brivono.Algorithm.CSP
 
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
                     endpos = input.IndexOf(',', endpos + 1);
+                    string p_imgSpace = input.Substring(startpos + 1, endpos - startpos - 1);
+
+                    startpos = input.IndexOf(':', endpos + 1);//冒号位置
+                    endpos = input.IndexOf(',', endpos + 1);
                     string p_defectID = input.Substring(startpos + 1, endpos - startpos - 1);
                     
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
@@ -327,6 +334,10 @@ namespace Brivono.Algorithm.CSP
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
                     endpos = input.IndexOf(',', endpos + 1);
                     string p_isconnect = input.Substring(startpos + 1, endpos - startpos - 1);
+
+                    startpos = input.IndexOf(':', endpos + 1);//冒号位置
+                    endpos = input.IndexOf(',', endpos + 1);
+                    string p_thretype = input.Substring(startpos + 1, endpos - startpos - 1);
 
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
                     endpos = input.IndexOf(',', endpos + 1);
@@ -354,11 +365,19 @@ namespace Brivono.Algorithm.CSP
 
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
                     endpos = input.IndexOf(',', endpos + 1);
+                    string p_splitClose = input.Substring(startpos + 1, endpos - startpos - 1);
+
+                    startpos = input.IndexOf(':', endpos + 1);//冒号位置
+                    endpos = input.IndexOf(',', endpos + 1);
                     string p_splitLenX = input.Substring(startpos + 1, endpos - startpos - 1);
 
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
                     endpos = input.IndexOf(',', endpos + 1);
                     string p_splitLenY = input.Substring(startpos + 1, endpos - startpos - 1);
+
+                    startpos = input.IndexOf(':', endpos + 1);//冒号位置
+                    endpos = input.IndexOf(',', endpos + 1);
+                    string p_splitRate = input.Substring(startpos + 1, endpos - startpos - 1);
 
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
                     endpos = input.IndexOf(',', endpos + 1);
@@ -380,6 +399,7 @@ namespace Brivono.Algorithm.CSP
                     // names); any other text throws and the edit is rejected.
                     SetValue.enabled = bool.Parse(p_enabled);
                     SetValue.imgchannel = int.Parse(p_imgchannel);
+                    SetValue.imgSpace = (ImageSpace)Enum.Parse(typeof(ImageSpace), p_imgSpace);
                     SetValue.defectID = int.Parse(p_defectID);
                     SetValue.defectClass = p_defectClass;
                     SetValue.modelChannel = int.Parse(p_modelChannel);                    
@@ -387,21 +407,22 @@ namespace Brivono.Algorithm.CSP
                     // by member name, as ConvertTo writes it.
                     SetValue.contrast = (DefectContrast)Enum.Parse(typeof(DefectContrast), p_constract);
                     SetValue.isconnect = bool.Parse(p_isconnect);
+                    SetValue.thretype = int.Parse(p_thretype);
                     SetValue.thredown = int.Parse(p_thredown);
                     SetValue.threup = int.Parse(p_threup);
                     SetValue.threfun = int.Parse(p_threfun);
                     SetValue.threfunid = int.Parse(p_threfunid);
-                    // double.Parse uses the current culture and ignores the culture argument,
-                    // matching ConvertTo, which also formats with the current culture.
-                    SetValue.area = double.Parse(p_area);
-                    SetValue.splitOpen = double.Parse(p_splitOpen);
-                    SetValue.splitLenX = double.Parse(p_splitLenX);
-                    SetValue.splitLenY = double.Parse(p_splitLenY);
+                    // double.Parse uses the invariant culture and ignores the culture argument,
+                    // matching ConvertTo, which also formats with the invariant culture.
+                    SetValue.area = double.Parse(p_area, System.Globalization.CultureInfo.InvariantCulture);
+                    SetValue.splitOpen = double.Parse(p_splitOpen, System.Globalization.CultureInfo.InvariantCulture);
+                    SetValue.splitClose = double.Parse(p_splitClose, System.Globalization.CultureInfo.InvariantCulture);
+                    SetValue.splitLenX = double.Parse(p_splitLenX, System.Globalization.CultureInfo.InvariantCulture);
+                    SetValue.splitLenY = double.Parse(p_splitLenY, System.Globalization.CultureInfo.InvariantCulture);
+                    SetValue.splitRate = double.Parse(p_splitRate, System.Globalization.CultureInfo.InvariantCulture);
                     SetValue.splitCount = int.Parse(p_splitCount);
                     SetValue.splitNum = int.Parse(p_splitNum);
                     SetValue.needClose = bool.Parse(p_needClose);
-                    // Fields missing from the text (imgSpace, splitClose) keep the constructor
-                    // defaults rather than the previous values.
                     return SetValue;
                 }
             }

@@ -194,12 +194,11 @@ namespace Brivono.Algorithm.CSP
     public class DynDefectInfoConverter : ExpandableObjectConverter
     {
         /// <summary>
-        /// Reports that conversion to this same type is supported. String output is supported
-        /// through the base converter.
+        /// Reports that conversion to the one-line string is supported; ConvertTo writes it.
         /// </summary>
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            if (destinationType == typeof(DynDefectInfo))
+            if (destinationType == typeof(string))
                 return true;
             return base.CanConvertTo(context, destinationType);
         }
@@ -213,10 +212,9 @@ namespace Brivono.Algorithm.CSP
             if (destinationType == typeof(string) && value is DynDefectInfo)
             {
                 DynDefectInfo info = (DynDefectInfo)value;
-                // The interpolation uses the current culture, not the culture argument. A double
-                // printed with a comma as its decimal mark adds a separator to the line, which
-                // shifts every later field on read-back.
-                return $"序号:{info.id},启用:{info.enabled},区域序号:{info.regionid},缺陷类型:{info.defectID},缺陷名称:{info.defectClass},模板序号:{info.modelChannel},面积下限:{info.area},面积上限:{info.areaUp}";
+                // The numbers are written in the invariant culture, so a comma decimal mark never
+                // adds a separator to the line; ConvertFrom parses them the same way.
+                return FormattableString.Invariant($"序号:{info.id},启用:{info.enabled},区域序号:{info.regionid},缺陷类型:{info.defectID},缺陷名称:{info.defectClass},模板序号:{info.modelChannel},面积下限:{info.area},面积上限:{info.areaUp}");
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }
@@ -274,251 +272,16 @@ namespace Brivono.Algorithm.CSP
                         string strModelChannel = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
                         startIndex1 = s.IndexOf(':', endIndex1 + 1);
                         endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strSpace = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strChannel = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strThreFun = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strFunType = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strmatrixwidth = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strmatrixheight = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strCloseValue = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strOpenValue = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
                         string strArea = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
                         startIndex1 = s.IndexOf(':', endIndex1 + 1);
                         endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string straread = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum1 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum2 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum3 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum4 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum5 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum6 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum7 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum8 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum9 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strarea = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strareaup = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum11 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum12 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum13 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum14 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum15 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum16 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum17 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum18 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum19 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum21 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum22 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum23 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum24 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum25 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum26 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum27 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum28 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum29 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum31 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum32 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum33 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum34 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum35 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum36 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum37 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum38 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum39 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum41 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum42 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum43 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum44 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum45 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum46 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum47 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum48 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum49 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum51 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum52 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum53 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum54 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum55 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum56 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum57 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum58 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum59 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum61 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum62 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum63 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum64 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum65 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum66 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum67 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum68 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum69 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum71 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum72 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum73 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum74 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum75 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
-                        startIndex1 = s.IndexOf(':', endIndex1 + 1);
-                        endIndex1 = s.IndexOf(',', endIndex1 + 1);
-                        string strnum76 = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
+                        // The area upper bound is the last field and has no trailing comma.
+                        if (endIndex1 == -1) endIndex1 = s.Length;
+                        string strAreaUp = s.Substring(startIndex1 + 1, endIndex1 - startIndex1 - 1);
 
-                        // The new object starts with the property defaults. Any field not assigned
-                        // here keeps its default, not its value from the edited text.
-                        DynDefectInfo info = new DynDefectInfo();
+                        // The fields the text does not carry keep the edited object's values: a copy
+                        // of it when the property grid gives it, else the property defaults.
+                        DynDefectInfo info = context?.PropertyDescriptor?.GetValue(context.Instance) is DynDefectInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new DynDefectInfo();
                         // int.Parse and bool.Parse use the current culture and throw on
                         // surrounding spaces or unexpected text. Those exceptions are caught
                         // below.
@@ -529,10 +292,8 @@ namespace Brivono.Algorithm.CSP
                         // The name is taken verbatim, including any leading or trailing spaces.
                         info.defectClass = strDefectClass;
                         info.modelChannel = int.Parse(strModelChannel);
-                        info.area = double.Parse(strnum1);
-                        info.areaUp = double.Parse(strnum2);
-                        info.num1 = int.Parse(strnum9);
-                        info.erovalue = int.Parse(strarea);
+                        info.area = double.Parse(strArea, System.Globalization.CultureInfo.InvariantCulture);
+                        info.areaUp = double.Parse(strAreaUp, System.Globalization.CultureInfo.InvariantCulture);
 
                         return info;
                     }

@@ -166,8 +166,8 @@ namespace Brivono.Algorithm.CSP
         public MatchInfo matchInfo2 { get; set; } = new MatchInfo();
 
         /// <summary>
-        /// Defaults to MeaOutType.不输出 for new instances and when the summary text is parsed back,
-        /// because ConvertFrom does not set this property.
+        /// Defaults to MeaOutType.不输出 for new instances. The summary text does not carry it, so
+        /// parsing the summary back keeps the edited object's value.
         /// </summary>
         [System.ComponentModel.CategoryAttribute("1基本信息")]
         [global::System.ComponentModel.Description("输出给软件时需要设置")]
@@ -186,7 +186,7 @@ namespace Brivono.Algorithm.CSP
         /// </summary>
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            if (destinationType == typeof(LocOffsetInfo))
+            if (destinationType == typeof(string))
             {
                 return true;
             }
@@ -201,9 +201,9 @@ namespace Brivono.Algorithm.CSP
             {
                 LocOffsetInfo infoTemp = (LocOffsetInfo)value;
                 // Only five fields go into the summary. defectID, the model reference values, both
-                // MatchInfo objects and OutputType are left out, so parsing the summary back keeps
-                // them at their defaults.
-                return "启用:" + infoTemp.enabled.ToString() + ",检测通道:" + infoTemp.imgchannel.ToString() + ",行最小值:" + infoTemp.rowOffMin.ToString() + ",列最小值:" + infoTemp.colOffMin.ToString() + ",角度最小值:" + infoTemp.angleOffMin.ToString();
+                // MatchInfo objects and OutputType are left out; parsing the summary back takes
+                // them from the edited object. The offsets are written in the invariant culture.
+                return "启用:" + infoTemp.enabled.ToString() + ",检测通道:" + infoTemp.imgchannel.ToString() + ",行最小值:" + infoTemp.rowOffMin.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",列最小值:" + infoTemp.colOffMin.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",角度最小值:" + infoTemp.angleOffMin.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }
@@ -232,16 +232,15 @@ namespace Brivono.Algorithm.CSP
                     // their order must stay the same as in ConvertTo. For example "行最小值:2.5" at
                     // index 2 sets rowOffMin to 2.5.
                     string[] v = text.Split(',');
-                    LocOffsetInfo offsetTemp = new LocOffsetInfo();
+                    // The fields the summary does not carry keep the edited object's values: a copy
+                    // of it when the property grid gives it, else the property defaults.
+                    LocOffsetInfo offsetTemp = context?.PropertyDescriptor?.GetValue(context.Instance) is LocOffsetInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new LocOffsetInfo();
                     offsetTemp.enabled = bool.Parse(v[0].Substring(v[0].IndexOf(':') + 1));
                     offsetTemp.imgchannel = int.Parse(v[1].Substring(v[1].IndexOf(':') + 1));
-                    // double.Parse uses the current culture, which matches the ToString calls in
-                    // ConvertTo only when both run under the same culture.
-                    offsetTemp.rowOffMin = double.Parse(v[2].Substring(v[2].IndexOf(':') + 1));
-                    offsetTemp.colOffMin = double.Parse(v[3].Substring(v[3].IndexOf(':') + 1));
-                    offsetTemp.angleOffMin = double.Parse(v[4].Substring(v[4].IndexOf(':') + 1));
-                    // The new instance keeps new MatchInfo objects for matchInfo1 and matchInfo2,
-                    // not the ones from the edited object.
+                    // double.Parse uses the invariant culture, as the ToString calls in ConvertTo.
+                    offsetTemp.rowOffMin = double.Parse(v[2].Substring(v[2].IndexOf(':') + 1), System.Globalization.CultureInfo.InvariantCulture);
+                    offsetTemp.colOffMin = double.Parse(v[3].Substring(v[3].IndexOf(':') + 1), System.Globalization.CultureInfo.InvariantCulture);
+                    offsetTemp.angleOffMin = double.Parse(v[4].Substring(v[4].IndexOf(':') + 1), System.Globalization.CultureInfo.InvariantCulture);
                     return offsetTemp;
                 }
             }

@@ -125,7 +125,7 @@ namespace Brivono.Algorithm.CSP
         /// </summary>
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            if (destinationType == typeof(MatchInfo))
+            if (destinationType == typeof(string))
             {
                 return true;
             }
@@ -141,9 +141,10 @@ namespace Brivono.Algorithm.CSP
             if (destinationType == typeof(string) && value is MatchInfo)
             {
                 MatchInfo infoTemp = (MatchInfo)value;
-                // Each value goes through ToString, which uses the current culture; a culture with
-                // a comma decimal separator would add extra commas and shift every field.
-                return "起始角度:" + infoTemp.angleStart.ToString() + ",角度范围:" + infoTemp.angleEnd.ToString() + ",最小分数:" + infoTemp.minScore.ToString() + ",重叠度:" + infoTemp.overLap.ToString() + ",金字塔层数:" + infoTemp.numLevels.ToString() + ",贪婪度:" + infoTemp.greediness.ToString();
+                // Each value goes through ToString in the invariant culture, so a comma decimal
+                // separator never adds extra commas that would shift every field.
+                System.Globalization.CultureInfo ic = System.Globalization.CultureInfo.InvariantCulture;
+                return "起始角度:" + infoTemp.angleStart.ToString(ic) + ",角度范围:" + infoTemp.angleEnd.ToString(ic) + ",最小分数:" + infoTemp.minScore.ToString(ic) + ",重叠度:" + infoTemp.overLap.ToString(ic) + ",金字塔层数:" + infoTemp.numLevels.ToString(ic) + ",贪婪度:" + infoTemp.greediness.ToString(ic);
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }
@@ -171,17 +172,18 @@ namespace Brivono.Algorithm.CSP
                     // Fields are taken by index, so fewer than six parts throws
                     // IndexOutOfRangeException, and extra parts are ignored.
                     string[] v = text.Split(',');
-                    MatchInfo matchInfoTemp = new MatchInfo();
+                    // The fields the summary does not carry keep the edited object's values: a copy
+                    // of it when the property grid gives it, else the property defaults.
+                    MatchInfo matchInfoTemp = context?.PropertyDescriptor?.GetValue(context.Instance) is MatchInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new MatchInfo();
+                    System.Globalization.CultureInfo ic = System.Globalization.CultureInfo.InvariantCulture;
                     // The labels are skipped, not checked: everything after the first colon in
                     // each part is parsed. For example "最小分数:0.5" gives 0.5.
-                    matchInfoTemp.angleStart =double.Parse(v[0].Substring(v[0].IndexOf(':') + 1));
-                    // angleEnd is parsed with int.Parse, so a summary that shows a fractional
-                    // value, such as "角度范围:0.5", throws FormatException here.
-                    matchInfoTemp.angleEnd = int.Parse(v[1].Substring(v[1].IndexOf(':') + 1));
-                    matchInfoTemp.minScore = double.Parse(v[2].Substring(v[2].IndexOf(':') + 1));
-                    matchInfoTemp.overLap = double.Parse(v[3].Substring(v[3].IndexOf(':') + 1));
-                    matchInfoTemp.numLevels = double.Parse(v[4].Substring(v[4].IndexOf(':') + 1));            
-                    matchInfoTemp.greediness = double.Parse(v[5].Substring(v[5].IndexOf(':') + 1));
+                    matchInfoTemp.angleStart =double.Parse(v[0].Substring(v[0].IndexOf(':') + 1), ic);
+                    matchInfoTemp.angleEnd = double.Parse(v[1].Substring(v[1].IndexOf(':') + 1), ic);
+                    matchInfoTemp.minScore = double.Parse(v[2].Substring(v[2].IndexOf(':') + 1), ic);
+                    matchInfoTemp.overLap = double.Parse(v[3].Substring(v[3].IndexOf(':') + 1), ic);
+                    matchInfoTemp.numLevels = double.Parse(v[4].Substring(v[4].IndexOf(':') + 1), ic);            
+                    matchInfoTemp.greediness = double.Parse(v[5].Substring(v[5].IndexOf(':') + 1), ic);
                     return matchInfoTemp;
                 }
             }

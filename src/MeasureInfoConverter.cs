@@ -16,9 +16,8 @@ namespace Brivono.Algorithm.CSP
         /// <returns></returns>
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            // Reports that a MeasureInfo can be converted to MeasureInfo. The string case used by
-            // ConvertTo below is answered by the base ExpandableObjectConverter.
-            if (destinationType == typeof(MeasureInfo))
+            // Reports that a MeasureInfo can be converted to the string ConvertTo below writes.
+            if (destinationType == typeof(string))
             {
                 return true;
             }
@@ -37,17 +36,16 @@ namespace Brivono.Algorithm.CSP
         {
             // Builds the one-line summary shown in the grid row. The fields are joined with the
             // ASCII comma, and each label ends with an ASCII colon, which is the layout
-            // ConvertFrom scans for. Numbers use ToString() with the current culture, not the
-            // culture parameter, so in a locale with a comma decimal separator, 1,5 adds an extra
-            // comma.
+            // ConvertFrom scans for. Numbers are written in the invariant culture, so a comma
+            // decimal separator never adds an extra comma.
             if (destinationType == typeof(string) && value is MeasureInfo)
             {
                 MeasureInfo info = (MeasureInfo)value;
                 // Example with the defaults: "测量位置:其他,启用:False,测量类型:圆直径,转换比例:1,转换补偿:0,真值下限:5". The
                 // last field has no trailing comma.
                 return "测量位置:" + info.MeaPosition + ",启用:" + info.Enabled.ToString() +
-                    ",测量类型:" + info.MeaType.ToString()+ ",转换比例:" + info.SizeKValue.ToString()+ ",转换补偿:" + info.SizeBValue.ToString() +
-                    ",真值下限:" + info.RealSizeDown.ToString();
+                    ",测量类型:" + info.MeaType.ToString()+ ",转换比例:" + info.SizeKValue.ToString(System.Globalization.CultureInfo.InvariantCulture)+ ",转换补偿:" + info.SizeBValue.ToString(System.Globalization.CultureInfo.InvariantCulture) +
+                    ",真值下限:" + info.RealSizeDown.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }
@@ -88,8 +86,8 @@ namespace Brivono.Algorithm.CSP
                     // aligned if no value contains ':' or ','.
                     string enable = v.Substring(start + 1, end - start - 1);
                     // If a later ':' or ',' is missing, IndexOf returns -1 and Substring throws.
-                    // For example, the summary above has six values but only five commas, so the
-                    // sixth value has no closing comma.
+                    // Only the sixth value, the last one, has no closing comma and ends with the
+                    // text.
                     start = v.IndexOf(':', end + 1);
                     end = v.IndexOf(',', end + 1);
                     string w = v.Substring(start + 1, end - start - 1);
@@ -104,10 +102,18 @@ namespace Brivono.Algorithm.CSP
                     string a = v.Substring(start + 1, end - start - 1);
                     start = v.IndexOf(':', end + 1);
                     end = v.IndexOf(',', end + 1);
+                    if (end == -1) end = v.Length;
                     string t = v.Substring(start + 1, end - start - 1);
-                    // The returned object is a new MeasureInfo with default values. The substrings
-                    // extracted above are not assigned to it.
-                    MeasureInfo info = new MeasureInfo();
+                    // The values are, in order: position, enabled, measure type, scale, offset and
+                    // lower bound. The fields the text does not carry keep the edited object's
+                    // values: a copy of it when the property grid gives it, else the defaults.
+                    MeasureInfo info = context?.PropertyDescriptor?.GetValue(context.Instance) is MeasureInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new MeasureInfo();
+                    info.MeaPosition = enable;
+                    info.Enabled = bool.Parse(w);
+                    info.MeaType = (MeaShapeType)Enum.Parse(typeof(MeaShapeType), h);
+                    info.SizeKValue = double.Parse(c, System.Globalization.CultureInfo.InvariantCulture);
+                    info.SizeBValue = double.Parse(a, System.Globalization.CultureInfo.InvariantCulture);
+                    info.RealSizeDown = double.Parse(t, System.Globalization.CultureInfo.InvariantCulture);
 
                     return info;
                 }

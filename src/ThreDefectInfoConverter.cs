@@ -12,12 +12,12 @@ namespace Brivono.Algorithm.CSP
     public class ThreDefectInfoConverter:ExpandableObjectConverter
     {
         /// <summary>
-        /// Reports that conversion to ThreDefectInfo itself is supported; every other target type
+        /// Reports that conversion to the one-line string is supported; every other target type
         /// is left to the base converter.
         /// </summary>
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            if (destinationType == typeof(ThreDefectInfo))
+            if (destinationType == typeof(string))
                 return true;
             return base.CanConvertTo(context, destinationType);
         }
@@ -38,7 +38,7 @@ namespace Brivono.Algorithm.CSP
         {
             if (destinationType == typeof(string) && value is ThreDefectInfo defect)
             {
-                return $"序号:{defect.id},启用:{defect.enabled},区域序号:{defect.regionid},缺陷类型:{defect.defectID},缺陷名称:{defect.defectClass},模板序号:{defect.modelChannel},灰度下限:{defect.thresholddown},灰度下限:{defect.thresholddown},灰度上限:{defect.thresholdup},面积下限:{defect.area},面积上限:{defect.areaUp}";
+                return FormattableString.Invariant($"序号:{defect.id},启用:{defect.enabled},区域序号:{defect.regionid},缺陷类型:{defect.defectID},缺陷名称:{defect.defectClass},模板序号:{defect.modelChannel},灰度下限:{defect.thresholddown},灰度下限:{defect.thresholddown},灰度上限:{defect.thresholdup},面积下限:{defect.area},面积上限:{defect.areaUp}");
             }
            return base.ConvertTo(context, culture, value, destinationType);
         }
@@ -56,36 +56,35 @@ namespace Brivono.Algorithm.CSP
 
                     if (start != -1 && end != -1)
                     {
-                        string[] fields = new string[87];
+                        string[] fields = new string[11];
                         fields[0] = defectString.Substring(start+1, end-start-1);
 
-                        // Each later value is searched for after the previous comma. When no comma
-                        // remains, IndexOf returns -1 and Substring throws, which the catch below
-                        // handles.
+                        // Each later value is searched for after the previous comma; the last one
+                        // has no trailing comma and ends with the text. Fewer fields leave IndexOf
+                        // at -1 and Substring throws, which the catch below handles.
                         for (int i = 1; i < fields.Length; i++)
                         {
                             start = defectString.IndexOf(':',end+1);
                             end = defectString.IndexOf(',',end+1);
+                            if (i == fields.Length - 1 && end == -1) end = defectString.Length;
                             fields[i] = defectString.Substring(start+1, end - start-1);
                         }
 
                         // The field indices are positions in the comma-split text. A defectClass
-                        // that contains a comma or a colon shifts every index after it.
-                        ThreDefectInfo defect = new ThreDefectInfo
-                        {
-                             id= int.Parse(fields[0]), 
-                             enabled=bool.Parse(fields[1]),
-                             regionid=int.Parse(fields[2]),
-                             defectID=int.Parse(fields[3]),
-                             defectClass=fields[4],
-                             modelChannel=int.Parse(fields[5]),
-                             thresholddown=int.Parse(fields[8]),
-                             thresholdup=int.Parse(fields[9]),
-                             area= double.Parse(fields[16]),
-                             areaUp= double.Parse(fields[17]),
-                             num1= int.Parse(fields[24]),
-                             erovalue1= int.Parse(fields[25]),
-                        };
+                        // that contains a comma or a colon shifts every index after it. The fields
+                        // the text does not carry keep the edited object's values: a copy of it
+                        // when the property grid gives it, else the property defaults.
+                        ThreDefectInfo defect = context?.PropertyDescriptor?.GetValue(context.Instance) is ThreDefectInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new ThreDefectInfo();
+                        defect.id= int.Parse(fields[0]);
+                        defect.enabled=bool.Parse(fields[1]);
+                        defect.regionid=int.Parse(fields[2]);
+                        defect.defectID=int.Parse(fields[3]);
+                        defect.defectClass=fields[4];
+                        defect.modelChannel=int.Parse(fields[5]);
+                        defect.thresholddown=double.Parse(fields[6], CultureInfo.InvariantCulture);
+                        defect.thresholdup=double.Parse(fields[8], CultureInfo.InvariantCulture);
+                        defect.area= double.Parse(fields[9], CultureInfo.InvariantCulture);
+                        defect.areaUp= double.Parse(fields[10], CultureInfo.InvariantCulture);
 
                         return defect;
                     }
