@@ -651,13 +651,13 @@ namespace Brivono.Algorithm.CSP
                     {
                         defectRegion = defectRegion.ConcatObj(black);
                     }
-                    // The clamped pixels and the band are written back only when the band was
-                    // painted. Their values came from the full image.
-                    if (e_blurflag)
+                    // The clamped pixels are written back whenever they were clamped, and the band
+                    // when it was painted. Their values came from the full image.
+                    if (e_blurflag || e_blurflag1 || e_blurflag2)
                     {
                         if (e_blurflag1) foreimage1.SetGrayval(ROW1, COL1, gray_values1);//灰度替换回来
                         if (e_blurflag2) foreimage1.SetGrayval(ROW2, COL2, gray_values2);
-                        foreimage.SetGrayval(row, col, tpcon4);//灰度替换回来
+                        if (e_blurflag) foreimage.SetGrayval(row, col, tpcon4);//灰度替换回来
                     }
                     expanDomain.Dispose();
                     expanDomain = null;
