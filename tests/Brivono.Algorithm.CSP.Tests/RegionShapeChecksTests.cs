@@ -135,18 +135,14 @@ namespace Brivono.Algorithm.CSP.Tests
             // border; it clamps dark pixels to the body grey. A later region finds chip (5, 2)'s dark spot.
             var (r, c) = Wafer.Centre(5, 2);
             Canvas img = Wafer.Draw().Fill(r + 12, c, r + 16, c + 4, Grey(20));
-            RegionInfo strip = new RegionInfo();
-            strip.CBZhuTiaoDefect.enabled = true;
-            strip.CBZhuTiaoDefect.imgSpace = ImageSpace.灰度;
-            strip.CBZhuTiaoDefect.threpaint = 191;
-            strip.CBZhuTiaoDefect.thredown = 60;
-            strip.CBZhuTiaoDefect.defectID = Fault;
-            RegionInfo spot = new RegionInfo();
-            spot.HeiDianDefect.enabled = true;
-            spot.HeiDianDefect.imgSpace = ImageSpace.灰度;
-            spot.HeiDianDefect.thresholdup = 60;
-            spot.HeiDianDefect.area = 20;
-            spot.HeiDianDefect.defectID = Fault2;
+            RegionInfo strip = new RegionInfo
+            {
+                CBZhuTiaoDefect = new CBZhuTiaoInfo { enabled = true, imgSpace = ImageSpace.灰度, threpaint = 191, thredown = 60, defectID = Fault },
+            };
+            RegionInfo spot = new RegionInfo
+            {
+                HeiDianDefect = new ThreDefectInfo { enabled = true, imgSpace = ImageSpace.灰度, thresholdup = 60, area = 20, defectID = Fault2 },
+            };
             BigResult res = Inspect(img, (strip, Wafer.Mask((12, -5, 22, 15))), (spot, Wafer.Mask((12, -5, 16, 15))));
             Wafer.AssertVerdicts(res, ((r, c), Fault2));
         }
