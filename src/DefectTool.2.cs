@@ -626,6 +626,7 @@ namespace Brivono.Algorithm.CSP
                             region = selected1.Difference(shapeTrans).Connection();
                             selected1.Dispose();
                             selected1 = region;
+                            num = selected1.CountObj();
                             imageReduceArea.Dispose();
                             differenceReg.Dispose();
                             shapeTrans.Dispose();
@@ -650,7 +651,7 @@ namespace Brivono.Algorithm.CSP
                                 case SideSizeSelectType.右:
                                     SideSize = selected1.SortRegion("first_point", "true", "column");
                                     selected1.Dispose();
-                                    // num here is the count from before the area-reduce step.
+                                    // num here is the count after the area-reduce step.
                                     selected1 = SideSize.SelectObj(num);
                                     break;
                                 case SideSizeSelectType.上:

@@ -44,6 +44,31 @@ namespace Brivono.Algorithm.CSP.Tests
             }
         }
 
+        /// <summary>
+        /// Chip (2, 3) has a diagonal chain of three dark squares (4, 16 and 36 pixels); a grey patch
+        /// beside it boxes out the middle one, leaving two components. The right one is large enough.
+        /// </summary>
+        [Fact]
+        public void AreaReduceSplittingTheDefectLetsTheRightSideChoiceTakeTheRightPiece()
+        {
+            using (Wafer w = NewWafer())
+            {
+                w.Region.HeiDianDefect.enabled = false;
+                DefectInfo d = w.Region.HeiXianDefect;
+                StaticBlob(d, 0, 60, Wafer.DirtID);
+                d.area = 10;
+                d.areaReduce = true;
+                d.areaReduceThreMin = 140;
+                d.areaReduceThreMax = 160;
+                d.areaSelect = SideSizeSelectType.右;
+                int r = 142, c = 280;
+                Canvas img = Wafer.Draw().Fill(r + 2, c + 2, r + 3, c + 3, Dark).Fill(r + 4, c + 4, r + 7, c + 7, Dark).Fill(r + 8, c + 8, r + 13, c + 13, Dark);
+                img.Fill(r, c + 4, r + 3, c + 7, (150, 150, 150)).Fill(r + 4, c + 8, r + 7, c + 11, (150, 150, 150));
+
+                Wafer.AssertVerdicts(w.Run(img), (Wafer.Centre(2, 3), Wafer.DirtID));
+            }
+        }
+
         [Fact]
         public void ElectrodeAreaGivesKpSpAndKnSnAndFlagsAnAreaOutOfRange()
         {
