@@ -129,6 +129,25 @@ namespace Brivono.Algorithm.CSP.Tests
         }
 
         [Fact]
+        public void CbStripClampedPixelsAreRestoredForALaterCheckAtTheImageBorder()
+        {
+            // The strip region reaches below the chips of the bottom row, within 10 pixels of the image
+            // border; it clamps dark pixels to the body grey. A later region finds chip (5, 2)'s dark spot.
+            var (r, c) = Wafer.Centre(5, 2);
+            Canvas img = Wafer.Draw().Fill(r + 12, c, r + 16, c + 4, Grey(20));
+            RegionInfo strip = new RegionInfo
+            {
+                CBZhuTiaoDefect = new CBZhuTiaoInfo { enabled = true, imgSpace = ImageSpace.灰度, threpaint = 191, thredown = 60, defectID = Fault },
+            };
+            RegionInfo spot = new RegionInfo
+            {
+                HeiDianDefect = new ThreDefectInfo { enabled = true, imgSpace = ImageSpace.灰度, thresholdup = 60, area = 20, defectID = Fault2 },
+            };
+            BigResult res = Inspect(img, (strip, Wafer.Mask((12, -5, 22, 15))), (spot, Wafer.Mask((12, -5, 16, 15))));
+            Wafer.AssertVerdicts(res, ((r, c), Fault2));
+        }
+
+        [Fact]
         public void DarkRingIsARingShapedDefectAndASolidDotIsNot()
         {
             var (r, c) = Wafer.Centre(2, 2);
