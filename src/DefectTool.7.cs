@@ -383,7 +383,8 @@ namespace Brivono.Algorithm.CSP
                     }
                 }
                 #endregion
-            } catch (Exception ex) { AppLog.Error("FindSideSizeDefect Error:" + ex.ToString()); }
+                isOk = true;
+            } catch (Exception ex) { defectData.Found = true; AppLog.Error("FindSideSizeDefect Error:" + ex.ToString()); }
             //总时间
             defectData.ProcTime = timeCount.GetTime();
             return isOk;

@@ -226,18 +226,7 @@ namespace Brivono.Algorithm.CSP.Tests
                 edge.modelChannel = edge.imgchannel = 2;
                 edge.widthMin = 46; edge.widthMax = 52;
 
-                // Four areas across the chip's top edge, the pad's top and bottom edges and the chip's bottom edge.
-                SideSizeInfo side = Region(w, 1, (-24, -19, -14, -12), (-12, -19, -4, -12), (4, -19, 14, -12), (16, -19, 22, -12)).SideSizeDefect;
-                side.enabled = true;
-                side.defectID = SideID;
-                side.EdgeDir = EdgeDir.水平;
-                side.EdgePola1 = EdgePolarity.黑到白;
-                side.EdgePola2 = EdgePolarity.白到黑;
-                side.EdgePola3 = EdgePolarity.黑到白;
-                side.EdgePola4 = EdgePolarity.白到黑;
-                side.RoiWidth = 4;
-                side.MinPointCount = 1;
-                side.ValueDown = 0; side.ValueUp = 2;
+                SideSize(w).MinPointCount = 1;
                 BigResult r = w.Run(image);
 
                 SmallResult narrow = Chip(r, 2, 4), ok = Chip(r, 3, 3);
@@ -265,6 +254,37 @@ namespace Brivono.Algorithm.CSP.Tests
                 Assert.Equal(0, Chip(r, 2, 3).EdgeData.DistanceLeft);
                 Assert.Equal(9.5, Chip(r, 1, 1).EdgeData.DistanceLeft, 0.5);
             }
+        }
+
+        /// <summary>With no least number of edge points, a notch in the top edge of chip (3, 1) leaves one point there, too few
+        /// for a line: the chip that cannot be measured is flagged.</summary>
+        [Fact]
+        public void SideSizeFlagsTheChipItCannotMeasure()
+        {
+            using (Wafer w = NewWafer())
+            {
+                SideSize(w).MinPointCount = 0;
+                BigResult r = w.Run(Paint(Wafer.Draw(), 3, 1, -18, -16, -13, -12, Wafer.Back));
+
+                Wafer.AssertVerdicts(r, (Wafer.Centre(3, 1), SideID));
+            }
+        }
+
+        /// <summary>SideSize in region 1 on four areas across the chip's top edge, the pad's top and bottom edges and the chip's
+        /// bottom edge: the gaps above and below the pad may differ by up to 2 pixels.</summary>
+        private static SideSizeInfo SideSize(Wafer w)
+        {
+            SideSizeInfo side = Region(w, 1, (-24, -19, -14, -12), (-12, -19, -4, -12), (4, -19, 14, -12), (16, -19, 22, -12)).SideSizeDefect;
+            side.enabled = true;
+            side.defectID = SideID;
+            side.EdgeDir = EdgeDir.水平;
+            side.EdgePola1 = EdgePolarity.黑到白;
+            side.EdgePola2 = EdgePolarity.白到黑;
+            side.EdgePola3 = EdgePolarity.黑到白;
+            side.EdgePola4 = EdgePolarity.白到黑;
+            side.RoiWidth = 4;
+            side.ValueDown = 0; side.ValueUp = 2;
+            return side;
         }
 
         /// <summary>Chip2Edge in region r: the package is the chip's body and pad, the chip its pad, one pixel a unit.</summary>
