@@ -240,7 +240,8 @@ namespace Brivono.Algorithm.CSP
                 regionConn?.Dispose();
                 regionConn = regSelect;
 
-                if (AppCfg.Cfg.showMode)
+                // With no blob at all there is no colour class to show.
+                if (AppCfg.Cfg.showMode && regionConn.CountObj() > 0)
                 {
                     PreFlawInfo flawData = new PreFlawInfo();
                     flawData.desc = "颜色分类";
@@ -472,14 +473,17 @@ namespace Brivono.Algorithm.CSP
                         FlawInfo flawData = new FlawInfo();
                         flawData.desc = "未找到芯片";
                         // regSelect holds the largest blob before the size filter, so it shows the
-                        // candidate that was rejected.
+                        // candidate that was rejected. With no blob at all the flaw has no region.
                         HRegion regTemp = regSelect.SelectShapeStd("max_area", 70);
                         double hv_RectRow, hv_RectColumn, hv_RectPhi, hv_RectLen1, hv_RectLen2;
-                        regTemp.SmallestRectangle2(out hv_RectRow, out hv_RectColumn, out hv_RectPhi,
-                            out hv_RectLen1, out hv_RectLen2);
-                        defectData.locationResult.Length = Math.Round(hv_RectLen1 * 2, 2);
-                        defectData.locationResult.Width = Math.Round(hv_RectLen2 * 2, 2);
-                        flawData.CalFeatures(regTemp);
+                        if (regTemp.CountObj() > 0)
+                        {
+                            regTemp.SmallestRectangle2(out hv_RectRow, out hv_RectColumn, out hv_RectPhi,
+                                out hv_RectLen1, out hv_RectLen2);
+                            defectData.locationResult.Length = Math.Round(hv_RectLen1 * 2, 2);
+                            defectData.locationResult.Width = Math.Round(hv_RectLen2 * 2, 2);
+                            flawData.CalFeatures(regTemp);
+                        }
                         flawData.imgChannel = defect.imgchannel;
                         defectData.flawInfos.Add(flawData);
                         regTemp?.Dispose();

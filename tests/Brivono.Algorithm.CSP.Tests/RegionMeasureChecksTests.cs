@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
+using HalconDotNet;
 using Xunit;
 
 namespace Brivono.Algorithm.CSP.Tests
@@ -330,6 +332,30 @@ namespace Brivono.Algorithm.CSP.Tests
                 BigResult r = w.Run(image);
 
                 Wafer.AssertVerdicts(r, (Wafer.Centre(1, 2), ExtID), (Wafer.Centre(3, 4), NoChipID));
+            }
+        }
+
+        /// <summary>In show mode, the threshold chain on the reference chip, where no pixel is as bright as 250: the chip is
+        /// reported missing, with its flaw, and the check returns true as it ran to its end.</summary>
+        [Fact]
+        public void ExtractReportsAChipWithNoPixelsInShowMode()
+        {
+            using (Wafer w = NewWafer())
+            {
+                w.Cfg.showMode = true;
+                w.Save();
+                Assert.True(BLL.InitCfg(true));
+                File.WriteAllBytes("chip.bmp", Wafer.Draw().Bmp());
+                HImage image = new HImage("chip.bmp");
+                HRegion chip = new HRegion();
+                chip.GenRectangle1(12, 15, 47, 64);
+                ExtractChipLocInfo e = new ExtractChipLocInfo { inspectType = 1, grayDown = 250, baseGrayDown = 150 };
+
+                bool ok = new DefectTool().FindExtractDefect(e, null, chip, chip, image, image, Enumerable.Repeat(image, 7).ToList(), new TransInfo(), out DefectData d);
+
+                Assert.True(ok);
+                Assert.True(d.Found && d.locationResult.NoChip);
+                Assert.Equal("未找到芯片", Assert.Single(d.flawInfos).desc);
             }
         }
     }
