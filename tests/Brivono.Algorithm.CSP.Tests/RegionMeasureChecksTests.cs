@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
+using HalconDotNet;
 using Xunit;
 
 namespace Brivono.Algorithm.CSP.Tests
@@ -226,18 +228,7 @@ namespace Brivono.Algorithm.CSP.Tests
                 edge.modelChannel = edge.imgchannel = 2;
                 edge.widthMin = 46; edge.widthMax = 52;
 
-                // Four areas across the chip's top edge, the pad's top and bottom edges and the chip's bottom edge.
-                SideSizeInfo side = Region(w, 1, (-24, -19, -14, -12), (-12, -19, -4, -12), (4, -19, 14, -12), (16, -19, 22, -12)).SideSizeDefect;
-                side.enabled = true;
-                side.defectID = SideID;
-                side.EdgeDir = EdgeDir.水平;
-                side.EdgePola1 = EdgePolarity.黑到白;
-                side.EdgePola2 = EdgePolarity.白到黑;
-                side.EdgePola3 = EdgePolarity.黑到白;
-                side.EdgePola4 = EdgePolarity.白到黑;
-                side.RoiWidth = 4;
-                side.MinPointCount = 1;
-                side.ValueDown = 0; side.ValueUp = 2;
+                SideSize(w).MinPointCount = 1;
                 BigResult r = w.Run(image);
 
                 SmallResult narrow = Chip(r, 2, 4), ok = Chip(r, 3, 3);
@@ -265,6 +256,37 @@ namespace Brivono.Algorithm.CSP.Tests
                 Assert.Equal(0, Chip(r, 2, 3).EdgeData.DistanceLeft);
                 Assert.Equal(9.5, Chip(r, 1, 1).EdgeData.DistanceLeft, 0.5);
             }
+        }
+
+        /// <summary>With no least number of edge points, a notch in the top edge of chip (3, 1) leaves one point there, too few
+        /// for a line: the chip that cannot be measured is flagged.</summary>
+        [Fact]
+        public void SideSizeFlagsTheChipItCannotMeasure()
+        {
+            using (Wafer w = NewWafer())
+            {
+                SideSize(w).MinPointCount = 0;
+                BigResult r = w.Run(Paint(Wafer.Draw(), 3, 1, -18, -16, -13, -12, Wafer.Back));
+
+                Wafer.AssertVerdicts(r, (Wafer.Centre(3, 1), SideID));
+            }
+        }
+
+        /// <summary>SideSize in region 1 on four areas across the chip's top edge, the pad's top and bottom edges and the chip's
+        /// bottom edge: the gaps above and below the pad may differ by up to 2 pixels.</summary>
+        private static SideSizeInfo SideSize(Wafer w)
+        {
+            SideSizeInfo side = Region(w, 1, (-24, -19, -14, -12), (-12, -19, -4, -12), (4, -19, 14, -12), (16, -19, 22, -12)).SideSizeDefect;
+            side.enabled = true;
+            side.defectID = SideID;
+            side.EdgeDir = EdgeDir.水平;
+            side.EdgePola1 = EdgePolarity.黑到白;
+            side.EdgePola2 = EdgePolarity.白到黑;
+            side.EdgePola3 = EdgePolarity.黑到白;
+            side.EdgePola4 = EdgePolarity.白到黑;
+            side.RoiWidth = 4;
+            side.ValueDown = 0; side.ValueUp = 2;
+            return side;
         }
 
         /// <summary>Chip2Edge in region r: the package is the chip's body and pad, the chip its pad, one pixel a unit.</summary>
@@ -310,6 +332,30 @@ namespace Brivono.Algorithm.CSP.Tests
                 BigResult r = w.Run(image);
 
                 Wafer.AssertVerdicts(r, (Wafer.Centre(1, 2), ExtID), (Wafer.Centre(3, 4), NoChipID));
+            }
+        }
+
+        /// <summary>In show mode, the threshold chain on the reference chip, where no pixel is as bright as 250: the chip is
+        /// reported missing, with its flaw, and the check returns true as it ran to its end.</summary>
+        [Fact]
+        public void ExtractReportsAChipWithNoPixelsInShowMode()
+        {
+            using (Wafer w = NewWafer())
+            {
+                w.Cfg.showMode = true;
+                w.Save();
+                Assert.True(BLL.InitCfg(true));
+                File.WriteAllBytes("chip.bmp", Wafer.Draw().Bmp());
+                HImage image = new HImage("chip.bmp");
+                HRegion chip = new HRegion();
+                chip.GenRectangle1(12, 15, 47, 64);
+                ExtractChipLocInfo e = new ExtractChipLocInfo { inspectType = 1, grayDown = 250, baseGrayDown = 150 };
+
+                bool ok = new DefectTool().FindExtractDefect(e, null, chip, chip, image, image, Enumerable.Repeat(image, 7).ToList(), new TransInfo(), out DefectData d);
+
+                Assert.True(ok);
+                Assert.True(d.Found && d.locationResult.NoChip);
+                Assert.Equal("未找到芯片", Assert.Single(d.flawInfos).desc);
             }
         }
     }
