@@ -2157,16 +2157,20 @@ namespace Brivono.Algorithm.CSP
                 if (CmdResults.ContainsKey(key))
                 {
                     int rowIndex = smalls.RowIndex;
+                    bool lastRow;
                     // Workers call back on their own threads, so the row store and the counter
                     // increment are serialised on locker1.
                     lock (locker1)
                     {
                         CmdResults[key].result.SmallsByRow[rowIndex] = smalls;
                         CmdResults[key].result.ProcCount++;
+                        lastRow = CmdResults[key].result.ProcCount == CmdResults[key].result.SmallsByRow.Count;
                     }
                     // The result is final only once as many row callbacks have arrived as there
                     // are rows. ProcCount was reset to 0 in SegRun before the rows were queued.
-                    if (CmdResults[key].result.ProcCount >= CmdResults[key].result.SmallsByRow.Count)
+                    // Only the callback whose increment, tested under the lock, made the count
+                    // finalises it, so two rows finishing together do not both finalise.
+                    if (lastRow)
                     {
                         CmdResults[key].result.ProcTime = (int)CmdResults[key].result.tk.GetTime();
                         AppLog.Info("Title:" + CmdResults[key].result.WaferTitle + "，大图：" + key + "，处理完成。耗时:" + CmdResults[key].result.ProcTime);
