@@ -176,7 +176,10 @@ namespace Brivono.Algorithm.CSP
                                     CmdResults[key].result.Dispose();
                                     CmdResults[key].result = null;
                                     CmdResults[key] = null;
-                                    CmdResults.Remove(key);
+                                    lock (locker1)
+                                    {
+                                        CmdResults.Remove(key);
+                                    }
                                     continue;
                                 }
                             }
@@ -760,7 +763,10 @@ namespace Brivono.Algorithm.CSP
                                             CmdResults[key].result.Dispose();
                                             CmdResults[key].result = null;
                                             CmdResults[key] = null;
-                                            CmdResults.Remove(key);
+                                            lock (locker1)
+                                            {
+                                                CmdResults.Remove(key);
+                                            }
                                         }
                                     }
                                 }
@@ -2550,7 +2556,10 @@ namespace Brivono.Algorithm.CSP
                                 if ((CmdResults[key].InspectDoneEvent != null))
                                 {
                                     CmdResults[key].InspectDoneEvent(index, CmdResults[key].result);
-                                    CmdResults.Remove(key);
+                                    lock (locker1)
+                                    {
+                                        CmdResults.Remove(key);
+                                    }
                                 }
                                 else
                                 {
