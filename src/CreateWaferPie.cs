@@ -252,10 +252,10 @@ namespace Brivono.Algorithm.CSP
                                         if (tuple_rs.TupleLength() > 0)
                                         {
                                             CmdResults[key].result.SmallMark = new SmallInfo();
-                                            // Mark coordinates are multiplied by ResizeRate, the
-                                            // same scaling applied to chip positions later.
-                                            CmdResults[key].result.SmallMark.Row = tuple_rs[0].D * currProduct.GetPos(pos).ResizeRate;
-                                            CmdResults[key].result.SmallMark.Column = tuple_cs[0].D * currProduct.GetPos(pos).ResizeRate;
+                                            // The mark is searched on the full-size image, so its
+                                            // coordinates are not scaled by ResizeRate.
+                                            CmdResults[key].result.SmallMark.Row = tuple_rs[0].D;
+                                            CmdResults[key].result.SmallMark.Column = tuple_cs[0].D;
                                             CmdResults[key].result.SmallMark.defectID = currProduct.MarkClassID();
                                             AppLog.Debug("识别到mark点，" + "Row：" + CmdResults[key].result.SmallMark.Row.ToString("0.00") + ",Column:" + CmdResults[key].result.SmallMark.Column.ToString("0.00") + ",Score:" + scores[0].D.ToString("0.00"));
                                         }
@@ -610,15 +610,17 @@ namespace Brivono.Algorithm.CSP
                                         // The deformable branch runs only when Init loaded a
                                         // deformable or region match model for some region. It
                                         // searches a wafer-sized rectangle around the first chip,
-                                        // shifted by RectOffRow and RectOffCol.
+                                        // shifted by RectOffRow and RectOffCol. The chip was found
+                                        // in reduced pixels, so it is scaled up by ResizeRate to the
+                                        // full-size images searched here.
                                         if (deformable)
                                         {
                                             int channel = 1;
                                             AppLog.Debug("有可形变区域处理！");
                                             HRegion SearchRegion = new HRegion();
                                             SearchRegion.GenEmptyRegion();
-                                            SearchRegion.GenRectangle2(tuple_r[0] + CurrProduct.GetPos(pos).RectOffRow,
-                                            tuple_c[0] + CurrProduct.GetPos(pos).RectOffCol,
+                                            SearchRegion.GenRectangle2(tuple_r[0].D * CurrProduct.GetPos(pos).ResizeRate + CurrProduct.GetPos(pos).RectOffRow,
+                                            tuple_c[0].D * CurrProduct.GetPos(pos).ResizeRate + CurrProduct.GetPos(pos).RectOffCol,
                                             0, CurrProduct.GetPos(pos).WaferWidth / 2, CurrProduct.GetPos(pos).WaferHeight / 2);
                                             var Deformables = paramFile.Deformables[pos];
                                             for (int i = 0; i < Deformables.Count; i++)

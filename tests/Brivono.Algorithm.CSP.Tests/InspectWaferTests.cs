@@ -119,6 +119,45 @@ namespace Brivono.Algorithm.CSP.Tests
             }
         }
 
+        /// <summary>The canvas at half size, each pixel the mean of a 2 x 2 block.</summary>
+        private static Canvas Half(Canvas c)
+        {
+            Canvas h = new Canvas(c.W / 2, c.H / 2);
+            foreach (byte[][] p in new[] { new[] { c.R, h.R }, new[] { c.G, h.G }, new[] { c.B, h.B } })
+                for (int i = 0; i < h.W * h.H; i++)
+                {
+                    int s = i / h.W * 2 * c.W + i % h.W * 2;
+                    p[1][i] = (byte)((p[0][s] + p[0][s + 1] + p[0][s + c.W] + p[0][s + c.W + 1]) / 4);
+                }
+            return h;
+        }
+
+        [Fact]
+        public void AtHalfSizeLocationTheMarkAndTheDeformableSearchStayInFullSizePixels()
+        {
+            using (Wafer w = new Wafer())
+            {
+                w.AddChipModelAndRegion();
+                w.Pos.ResizeRate = 2;
+                w.Files["1/Pos1/smallrough.shm"] = Half(Wafer.Draw()).Crop(15, 20, 11, 15).Bmp();
+                w.Files["1/Pos1/smallmark1.ncm"] = SpottedWafer().Crop(60, 80, 8, 8).Bmp();
+                w.Pos.MarkMatchs.Add(new MatchInfo { minScore = 80, angleStart = 0, angleEnd = 0 });
+                // The region covers the chip; the deformable pad template keeps only the pad.
+                w.Region.SegType = RegionSegType.形变动态分割;
+                w.Files["1/Pos1/region_0_1.dfm"] = Wafer.Draw().Crop(30, 25, 12, 7).Bmp();
+                w.Files["1/Pos1/small_a.shm"] = Wafer.Draw().Crop(30, 40, 15, 22).Bmp();
+                Start(w);
+                Canvas c = SpottedWafer().Fill(90 - 2, 120 - 18, 90 + 2, 120 - 14, (20, 20, 20));
+
+                BigResult r = Wafer.Inspect(new List<byte[]> { c.Bgr() });
+
+                Assert.Equal(36, r?.SmallLst.Count);
+                Wafer.AssertVerdicts(r, (Wafer.Centre(1, 1), Wafer.SpotID));
+                Assert.Equal(60, r.SmallMark.Row, 0);
+                Assert.Equal(80, r.SmallMark.Column, 0);
+            }
+        }
+
         [Fact]
         public void GreyImageOfTheSecondChannelIsInspectedWhileTheFirstIsOff()
         {
