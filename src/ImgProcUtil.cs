@@ -797,9 +797,9 @@ namespace Brivono.Algorithm.CSP
                                     map.SmallInfos.Add(infos[TmpMap1[countY, countX].CSI]);
                                 }
                             }
-                            // Rows are numbered from 1 across all clusters in turn. The fill step
-                            // below indexes rows by countX + 1, which lines up with these keys
-                            // only for the first cluster.
+                            // Rows are numbered from 1 across all clusters in turn. This cluster's
+                            // tmpCount1 rows end just below index, so the fill step below finds
+                            // row countX at index - tmpCount1 + countX.
                             if (!result.SmallsByRow.ContainsKey(index))
                             {
                                 result.SmallsByRow.Add(index, map);
@@ -865,7 +865,7 @@ namespace Brivono.Algorithm.CSP
                                         info.RegionX = finalResult[z, 0];
                                         info.RegionY = finalResult[z, 1];
 
-                                        result.SmallsByRow[countX + 1].SmallInfos.Add(info);
+                                        result.SmallsByRow[index - tmpCount1 + countX].SmallInfos.Add(info);
                                     }
                                     else
                                     {

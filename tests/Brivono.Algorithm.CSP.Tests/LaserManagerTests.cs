@@ -237,6 +237,8 @@ namespace Brivono.Algorithm.CSP.Tests
                 Assert.Equal(5 - i - 2 / 30.0 - 0.2, row, 6);
             }
             Assert.False(laserPoints.Single(p => p.LabelX == 4 && p.LabelY == 1).IsFound);
+            // Listed row by row of each area, the filled chip in its own area's second row.
+            Assert.Equal("0,0 1,0 0,1 1,1 3,0 4,0 3,1 4,1", string.Join(" ", laserPoints.Select(p => p.LabelX + "," + p.LabelY)));
         }
     }
 }
