@@ -355,11 +355,11 @@ namespace Brivono.Algorithm.CSP
                         for (int j = 0; j < newProduct.GetPos((int)result.Pos).ChannelCount; j++)
                         {
                             // The same averaged offset is written to every row. A channel with no
-                            // successful match has an empty list, and Average throws, so the catch
-                            // block ends the call.
-                            result.SmallsByRow[i].RowOffset[j] = matchOffsetRows[j].Average();
-                            result.SmallsByRow[i].ColOffset[j] = matchOffsetCols[j].Average();
-                            result.SmallsByRow[i].AngleOffset[j] = matchOffsetAngle[j].Average();
+                            // successful match has an empty list and keeps offset 0, so the other
+                            // channels' offsets are still written.
+                            result.SmallsByRow[i].RowOffset[j] = matchOffsetRows[j].DefaultIfEmpty().Average();
+                            result.SmallsByRow[i].ColOffset[j] = matchOffsetCols[j].DefaultIfEmpty().Average();
+                            result.SmallsByRow[i].AngleOffset[j] = matchOffsetAngle[j].DefaultIfEmpty().Average();
                         }
                     }
                 }

@@ -35,6 +35,38 @@ namespace Brivono.Algorithm.CSP.Tests
             }
         }
 
+        [Fact]
+        public void MergedChannelsKeepTheOffsetOfAMatchedChannelWhenAnotherMatchesNothing()
+        {
+            using (Wafer w = new Wafer())
+            {
+                w.Cfg.save_ng = false;
+                w.AddChipModelAndRegion();
+                // Channel 3 sees the chips 8 columns further right; channel 2's model matches nothing.
+                w.Files["1/Pos1/region_2_1.tif"] = w.Files["1/Pos1/region_0_1.tif"];
+                w.Files["1/Pos1/small_b.shm"] = new Canvas(16, 16).Fill(4, 4, 11, 11, (255, 255, 255)).Bmp();
+                w.Files["1/Pos1/small_c.shm"] = Wafer.Draw(8).Crop(30, 48, 15, 22).Bmp();
+                w.Pos.ChannelCount = 3;
+                w.Pos.MergeChannel = true;
+                w.Pos.LightModelEnables.AddRange(new[] { true, true });
+                w.Pos.FineMatchs.AddRange(new[] { new MatchInfo { enabled = false }, new MatchInfo { enabled = false } });
+                w.Pos.RegionModelRows.AddRange(new double[] { 30, 30 });
+                w.Pos.RegionModelCols.AddRange(new double[] { 40, 40 });
+                w.Pos.RegionModelAngles.AddRange(new double[] { 0, 0 });
+                w.Pos.MulRegions.Insert(0, new List<RegionInfo>());
+                w.Pos.MulRegions.Insert(0, new List<RegionInfo>());
+                w.Region.HeiDianDefect.imgchannel = 3;
+                w.Save();
+                w.Init(out _, out _);
+                byte[] shifted = Wafer.Draw(8).Fill(150 - 3, 280 + 8 + 12, 150 + 2, 280 + 8 + 17, (20, 20, 20)).Bgr();
+
+                BigResult r = Wafer.Inspect(new List<byte[]> { Wafer.Draw().Bgr(), Wafer.Draw().Bgr(), shifted });
+
+                Assert.Equal(36, r?.SmallLst.Count);
+                Wafer.AssertVerdicts(r, (Wafer.Centre(2, 3), Wafer.SpotID));
+            }
+        }
+
         private static (int Left, int Right, int Up, int Down) Neighbours(int index)
         {
             BLL.CWP.CalIndex(index, out int l, out int r, out int u, out int d);

@@ -71,13 +71,14 @@ namespace Brivono.Algorithm.CSP.Tests
                     yield return (30 + PitchY * i, 40 + PitchX * j);
         }
 
-        /// <summary>The chip grid in colour; each chip a body with a darker pad on its left.</summary>
-        public static Canvas Draw()
+        /// <summary>The chip grid in colour, shifted dc columns right; each chip a body with a darker pad on its left.</summary>
+        public static Canvas Draw(int dc = 0)
         {
             Canvas c = new Canvas(Width, Height);
             c.Fill(0, 0, Height - 1, Width - 1, Back);
-            foreach (var (r, col) in Chips())
+            foreach (var (r, col0) in Chips())
             {
+                int col = col0 + dc;
                 c.Fill(r - ChipH / 2, col - ChipW / 2, r + ChipH / 2 - 1, col + ChipW / 2 - 1, Body);
                 c.Fill(r - 10, col - 20, r + 9, col - 11, Pad);
             }
