@@ -1,12 +1,14 @@
 using HalconDotNet;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Brivono.Algorithm.CSP
 {
     /// <summary>
     /// Owns the HALCON handles loaded for inspection, keyed by image channel. Dispose releases the
-    /// regions, shape models, contours, OCR classifier and mark models it holds.
+    /// regions, shape models, contours, OCR classifier and mark models it holds, and the rough,
+    /// deformable, region match and classifier models.
     /// </summary>
     public class ParamFile : IDisposable
     {
@@ -152,6 +154,34 @@ namespace Brivono.Algorithm.CSP
                 item?.Dispose();
             }
             MarkModels.Clear();
+
+            // The rough NCC models, classifiers, deformable models and region match models are
+            // released the same way and their dictionaries emptied.
+            foreach (var item in RoughModels.Values.Cast<IDisposable>().Concat(RoughModelTuple.Values).Concat(ClassifyMlps.Values))
+            {
+                item?.Dispose();
+            }
+            RoughModels.Clear();
+            RoughModelTuple.Clear();
+            ClassifyMlps.Clear();
+
+            foreach (var camCom in Deformables.Values)
+            {
+                foreach (var models in camCom)
+                {
+                    models?.ForEach(model => model?.Dispose());
+                }
+            }
+            Deformables.Clear();
+
+            foreach (var camCom in MatchRegionModels.Values)
+            {
+                foreach (var regionModels in camCom)
+                {
+                    regionModels?.ForEach(models => models?.ForEach(model => model?.Dispose()));
+                }
+            }
+            MatchRegionModels.Clear();
         }
     }
 

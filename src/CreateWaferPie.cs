@@ -1083,6 +1083,13 @@ namespace Brivono.Algorithm.CSP
                         paramFile.ModelContours = new Dictionary<int, List<HXLDCont>>();
 
                         paramFile.Regions = new Dictionary<int, List<List<HRegion>>>();
+                        foreach (var posLst in paramFile.Deformables.Values)
+                        {
+                            foreach (var chanLst in posLst)
+                            {
+                                chanLst?.ForEach(model => model?.Dispose());
+                            }
+                        }
                         paramFile.Deformables = new Dictionary<int, List<List<HDeformableModel>>>();
 
 
