@@ -59,10 +59,11 @@ namespace Brivono.Algorithm.CSP.Tests
         }
 
         [Fact]
-        public void ColourTileBytesAreStitchedInTheirColours()
+        public void ColourTileBytesAreStitchedInTheirColoursAndReleasedWithTheMosaic()
         {
             Canvas m = Mosaic();
-            using (TileImage t = NewTiles())
+            TileImage t = NewTiles();
+            using (t)
             {
                 for (int k = 1; k <= 6; k++)
                 {
@@ -75,6 +76,8 @@ namespace Brivono.Algorithm.CSP.Tests
                 Assert.Equal(m.G, Pixels(g));
                 Assert.Equal(m.B, Pixels(b));
             }
+            Assert.False(t.Images.IsInitialized());
+            Assert.Equal(0, t.CutTuple.Length);
         }
     }
 }

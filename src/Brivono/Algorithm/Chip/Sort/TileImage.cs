@@ -197,6 +197,8 @@ namespace Brivono.Algorithm.Chip.Sort
                     img.WriteImage("bmp", 0, dir + fName);
                 }
                 result = this.AddImage(img, index);
+                // Images holds the tile through its own concatenated object, so this one is freed.
+                img.Dispose();
             }
             catch (Exception ee)
             {
@@ -211,8 +213,10 @@ namespace Brivono.Algorithm.Chip.Sort
         public void Dispose()
         {
             TiledImage?.Dispose();
+            Images?.Dispose();
             OffsetRow?.Dispose();
             OffsetCol?.Dispose();
+            CutTuple?.Dispose();
         }
     }
 }
