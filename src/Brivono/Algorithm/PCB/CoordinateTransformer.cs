@@ -40,15 +40,16 @@ namespace Brivono.Algorithm.PCB
         public void Initialize(List<CalibrationPoint> points)
         {
             // Two points are the minimum because a single point gives zero row and column spans. A
-            // zero span makes the cell width zero and the cell division meaningless.
+            // zero span would make the cell width zero, so each maximum is kept at least one pixel
+            // above its minimum, as when all points share a row or a column.
             if (points == null || points.Count < 2)
                 throw new ArgumentException("至少需要2个标定点");
 
             // 计算边界
             _minRow = points.Min(p => p.PixelRow);
-            _maxRow = points.Max(p => p.PixelRow);
+            _maxRow = Math.Max(points.Max(p => p.PixelRow), _minRow + 1);
             _minCol = points.Min(p => p.PixelCol);
-            _maxCol = points.Max(p => p.PixelCol);
+            _maxCol = Math.Max(points.Max(p => p.PixelCol), _minCol + 1);
 
             // 构建网格索引（O(1)查找）
             BuildGridIndex(points);
@@ -124,8 +125,9 @@ namespace Brivono.Algorithm.PCB
 
             CalibrationPoint nearest = null;
 
-            // Only the query's own cell is searched. The point found there can be farther away
-            // than a point in a neighbouring cell.
+            // The query's own cell gives a first candidate. The point found there can be farther
+            // away than a point in a neighbouring cell, so the KD-tree search below, seeded with
+            // it, keeps it only if no point is nearer.
             if (_gridLookup.ContainsKey(key))
             {            //当前所处的网格 寻找最近点
                 nearest = FindNearestInGrid(pixelRow, pixelCol, _gridLookup[key]);
@@ -137,6 +139,10 @@ namespace Brivono.Algorithm.PCB
                 // Falls back to the KD-tree when the cell is empty or missing. This throws if
                 // Initialize has not run, since _gridLookup is null.
                 nearest = FindNearestKdTree(pixelRow, pixelCol);
+            }
+            else
+            {
+                nearest = FindNearestKdTreeRecursive(_kdTreeRoot, pixelRow, pixelCol, nearest, DistanceSquared(pixelRow, pixelCol, nearest.PixelRow, nearest.PixelCol));
             }
             // Fixed scale of 1/30 physical unit per pixel. Example: a 60-pixel offset becomes 2.0.
             double pixelPitch = 1.0 / 30.0;
