@@ -1023,7 +1023,7 @@ namespace Brivono.Algorithm.CSP
                         selected1.Dispose();
                         selected1 = selected5;
                         HRegion retRegion = new HRegion();
-                        retRegion.GenEmptyRegion();
+                        retRegion.GenEmptyObj();
                         if (num > 0)
                         {
                             // Neighbour check: each component is shifted by OffSetValue and the

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using HalconDotNet;
 using Xunit;
 
 namespace Brivono.Algorithm.CSP.Tests
@@ -66,6 +68,33 @@ namespace Brivono.Algorithm.CSP.Tests
                 img.Fill(r, c + 4, r + 3, c + 7, (150, 150, 150)).Fill(r + 4, c + 8, r + 7, c + 11, (150, 150, 150));
 
                 Wafer.AssertVerdicts(w.Run(img), (Wafer.Centre(2, 3), Wafer.DirtID));
+            }
+        }
+
+        /// <summary>FindBlobDefect in display mode with the neighbour samples shown: one dark spot gives one flaw.</summary>
+        [Fact]
+        public void NeighbourSamplesShownGiveOneFlawPerSpot()
+        {
+            using (Wafer w = NewWafer())
+            {
+                w.Cfg.showMode = true;
+                w.Save();
+                Assert.True(AppCfg.Instance.ReadCfg(out _, true, true, false, false));
+                try
+                {
+                    File.WriteAllBytes("chip.bmp", Wafer.Draw().Fill(30 - 2, 40 + 6, 30 + 1, 40 + 9, Dark).Bmp());
+                    HImage image = new HImage("chip.bmp");
+                    HRegion body = new HRegion();
+                    body.GenRectangle1(16, 36, 43, 60);
+                    DefectInfo d = new DefectInfo { fitRect = true, NeiberEnabled = true, ShowNeiber = true, NeiberThreUp = 255 };
+                    StaticBlob(d, 0, 60, Wafer.DirtID);
+
+                    new DefectTool().FindBlobDefect(d, body, body, image, new List<HImage> { image }, out DefectData data);
+
+                    Assert.True(data.Found);
+                    Assert.Single(data.flawInfos);
+                }
+                finally { AppCfg.Cfg.showMode = false; }
             }
         }
 
