@@ -2345,9 +2345,10 @@ namespace Brivono.Algorithm.CSP
             }
             catch (Exception ex)
             {
-                // Any HALCON or indexing error ends the check as "not found", with only a log
-                // entry to show for it.
+                // Any HALCON or indexing error ends the check as found, so a part that could not
+                // be inspected is not passed as defect-free; the log entry gives the cause.
                 AppLog.Error("FindBlobDefect Error:" + ex.ToString());
+                defectData.Found = true;
             }
             return bReturn;
         }

@@ -71,6 +71,20 @@ namespace Brivono.Algorithm.CSP.Tests
             }
         }
 
+        /// <summary>A blob check that cannot run (its static stage has no colour entry) flags the chips instead of passing them.</summary>
+        [Fact]
+        public void BlobCheckThatFailsFlagsEveryChip()
+        {
+            using (Wafer w = NewWafer())
+            {
+                w.Region.HeiDianDefect.enabled = false;
+                StaticBlob(w.Region.HeiXianDefect, 0, 60, Wafer.DirtID);
+                w.Region.HeiXianDefect.colorPlus.Clear();
+
+                Assert.All(w.Run(Wafer.Draw()).SmallLst, s => Assert.Equal(Wafer.DirtID, s.defectID));
+            }
+        }
+
         /// <summary>FindBlobDefect in display mode with the neighbour samples shown: one dark spot gives one flaw.</summary>
         [Fact]
         public void NeighbourSamplesShownGiveOneFlawPerSpot()
