@@ -165,7 +165,7 @@ namespace Brivono.Algorithm.CSP
                 //绒毛总数过滤
                 if (statisticsNum > defect.splitCount)
                 {
-                    IsNGResult = false;
+                    IsNGResult = true;
                     if (AppCfg.Cfg.showMode)
                     {
                         defectData.TransRegion = regionTrans.Clone();

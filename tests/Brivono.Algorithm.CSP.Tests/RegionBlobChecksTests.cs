@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using HalconDotNet;
 using Xunit;
@@ -92,12 +91,9 @@ namespace Brivono.Algorithm.CSP.Tests
             using (Wafer w = NewWafer())
             {
                 w.Cfg.showMode = true;
-                w.Save();
-                Assert.True(AppCfg.Instance.ReadCfg(out _, true, true, false, false));
+                HImage image = w.ReadCfgAndImage(Wafer.Draw().Fill(30 - 2, 40 + 6, 30 + 1, 40 + 9, Dark));
                 try
                 {
-                    File.WriteAllBytes("chip.bmp", Wafer.Draw().Fill(30 - 2, 40 + 6, 30 + 1, 40 + 9, Dark).Bmp());
-                    HImage image = new HImage("chip.bmp");
                     HRegion body = new HRegion();
                     body.GenRectangle1(16, 36, 43, 60);
                     DefectInfo d = new DefectInfo { fitRect = true, NeiberEnabled = true, ShowNeiber = true, NeiberThreUp = 255 };

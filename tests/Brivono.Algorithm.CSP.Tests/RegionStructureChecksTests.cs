@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using HalconDotNet;
 using Xunit;
 
 namespace Brivono.Algorithm.CSP.Tests
@@ -26,6 +27,21 @@ namespace Brivono.Algorithm.CSP.Tests
                 s.enabled = true; s.defectID = Wafer.SpotID; s.threshold = 20; s.area = 10;
             }, Wafer.Mask((-4, -6, 4, 20)));
             Wafer.AssertVerdicts(res, ((AR, AC), Wafer.SpotID));
+        }
+
+        /// <summary>FindSplitDefect as the flow calls it: the strand broken in two is NG, and its result says so.</summary>
+        [Fact]
+        public void SplitDefectReportsTheBrokenStrandAsNg()
+        {
+            using (Wafer w = new Wafer())
+            {
+                HImage image = w.ReadCfgAndImage(Wafer.Draw().Fill(29, 34, 31, 60, Dark).Fill(29, 44, 31, 49, Wafer.Body));
+                HRegion strand = new HRegion();
+                strand.GenRectangle1(26, 34, 34, 60);
+
+                Assert.True(new DefectTool().FindSplitDefect(new SplitInfo(), strand, image, out DefectData data));
+                Assert.True(data.Found);
+            }
         }
 
         [Fact]

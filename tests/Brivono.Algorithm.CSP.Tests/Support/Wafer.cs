@@ -118,6 +118,15 @@ namespace Brivono.Algorithm.CSP.Tests
                 new XmlSerializer(typeof(T)).Serialize(w, obj);
         }
 
+        /// <summary>For a DefectTool method called directly: saves and reads the settings, and gives the image's grey plane as HALCON reads it.</summary>
+        public HalconDotNet.HImage ReadCfgAndImage(Canvas image)
+        {
+            Save();
+            Assert.True(AppCfg.Instance.ReadCfg(out _, true, true, false, false));
+            File.WriteAllBytes("direct.bmp", image.Bmp());
+            return new HalconDotNet.HImage("direct.bmp");
+        }
+
         /// <summary>BLL.InitBLL as the host calls it; asserts success.</summary>
         public void Init(out List<int> modelIDs, out List<int> priority, bool offline = true)
         {
