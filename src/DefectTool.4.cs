@@ -109,6 +109,7 @@ namespace Brivono.Algorithm.CSP
                         defectData.meaData.Col = threshold.Column - 20;
                         defectData.meaData.hObjects.Add((HRegion)threshold.Clone());
                         threshold?.Dispose();
+                        result = true;
                     }
                 }
                 else if (defect.MeaType == MeaShapeType.平行边距离)
@@ -1117,6 +1118,7 @@ namespace Brivono.Algorithm.CSP
                         defectData.meaData.Row = threshold.Row - 20;
                         defectData.meaData.Col = threshold.Column - 20;
                         defectData.meaData.hObjects.Add(threshold.Clone());
+                        result = true;
                     }
                 }
                 else if (defect.MeaType == MeaShapeType.矩形宽)
@@ -1165,6 +1167,7 @@ namespace Brivono.Algorithm.CSP
                         defectData.meaData.Row = threshold.Row - 20;
                         defectData.meaData.Col = threshold.Column - 20;
                         defectData.meaData.hObjects.Add(threshold.Clone());
+                        result = true;
                     }
                 }
                 else if (defect.MeaType == MeaShapeType.直线角度)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using HalconDotNet;
 using Xunit;
 
 namespace Brivono.Algorithm.CSP.Tests
@@ -70,6 +71,25 @@ namespace Brivono.Algorithm.CSP.Tests
                 Wafer.AssertVerdicts(r, (Wafer.Centre(2, 3), MeaID));
                 Assert.Equal(16, ng.ElectrodeData.Width, 0.5);
                 Assert.Equal(10, ok.ElectrodeData.Width, 0.5);
+            }
+        }
+
+        /// <summary>FindMeasureDefect as the flow calls it: a diameter, length or width of the reference chip's pad is measured, and its result says so.</summary>
+        [Theory]
+        [InlineData(MeaShapeType.圆直径)]
+        [InlineData(MeaShapeType.矩形长)]
+        [InlineData(MeaShapeType.矩形宽)]
+        public void MeasureOfThePadReportsSuccess(MeaShapeType type)
+        {
+            using (Wafer w = NewWafer())
+            {
+                HImage image = w.ReadCfgAndImage(Wafer.Draw());
+                HRegion area = new HRegion();
+                area.GenRectangle1(16, 16, 43, 33);
+                MeasureInfo m = new MeasureInfo { MeaType = type, ThreDown = 90, ThreUp = 130 };
+
+                Assert.True(new DefectTool().FindMeasureDefect(new TransInfo(), new TransInfo(), m, area, new List<HImage> { image }, out HRegion _, out DefectData data));
+                Assert.False(data.Found);
             }
         }
 
