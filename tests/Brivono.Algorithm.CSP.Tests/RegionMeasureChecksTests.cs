@@ -75,6 +75,25 @@ namespace Brivono.Algorithm.CSP.Tests
             }
         }
 
+        /// <summary>FindMeasureDefect as the flow calls it: a diameter, length or width of the reference chip's pad is measured, and its result says so.</summary>
+        [Theory]
+        [InlineData(MeaShapeType.圆直径)]
+        [InlineData(MeaShapeType.矩形长)]
+        [InlineData(MeaShapeType.矩形宽)]
+        public void MeasureOfThePadReportsSuccess(MeaShapeType type)
+        {
+            using (Wafer w = NewWafer())
+            {
+                HImage image = w.ReadCfgAndImage(Wafer.Draw());
+                HRegion area = new HRegion();
+                area.GenRectangle1(16, 16, 43, 33);
+                MeasureInfo m = new MeasureInfo { MeaType = type, ThreDown = 90, ThreUp = 130 };
+
+                Assert.True(new DefectTool().FindMeasureDefect(new TransInfo(), new TransInfo(), m, area, new List<HImage> { image }, out HRegion _, out DefectData data));
+                Assert.False(data.Found);
+            }
+        }
+
         [Fact]
         public void OffsetFlagsTheDotMovedAgainstThePadAndGivesTheOffset()
         {
