@@ -144,7 +144,8 @@ namespace Brivono.Algorithm.CSP
                                 // This finds which rectangle edge lies closest to the blob's
                                 // centre. minDis becomes the length of that edge, and hHomMat2D
                                 // becomes a pure translation of convexvalue + 5 pixels: up for
-                                // this edge, +columns for the next, down for the third.
+                                // this edge, +columns for the next, down for the third and
+                                // -columns for the fourth.
                                 tempdis = HMisc.DistancePl(r1, c1, test_x[0], test_y[0], test_x[1], test_y[1]);
                                 if (tempdis < condis)
                                 {
@@ -176,9 +177,7 @@ namespace Brivono.Algorithm.CSP
                                 {
                                     condis = tempdis;
                                     minDis = HMisc.DistancePp(test_x[2], test_y[2], test_x[0], test_y[0]);
-                                    // This is a translation of +(convexvalue + 5) columns, because
-                                    // the start point is shifted and the end point is not.
-                                    hHomMat2D.VectorAngleToRigid(row, col - defect.convexvalue - 5, 0, row, col, 0);
+                                    hHomMat2D.VectorAngleToRigid(row, col, 0, row, col - defect.convexvalue - 5, 0);
                                 }
 
                                 // The part rectangle, shifted out by convexvalue + 5, is

@@ -52,6 +52,21 @@ namespace Brivono.Algorithm.CSP.Tests
             Wafer.AssertVerdicts(res, ((AR, AC), Wafer.SpotID));
         }
 
+        /// <summary>The pad, taller than wide, is the part; a dark die left of it is a twin only where the gap between them is
+        /// dark too (chip B), not where the body's grey shows in the gap (chip A).</summary>
+        [Fact]
+        public void DoubleDDefectFilterLooksInTheGapLeftOfATallPart()
+        {
+            Canvas c = Wafer.Draw().Fill(AR - 5, AC - 24, AR + 5, AC - 23, Dark).Fill(BR - 5, BC - 24, BR + 5, BC - 21, Dark);
+            BigResult res = Run(c, w =>
+            {
+                DoubleDDefectInfo d = w.Region.DoubleDDefect;
+                d.enabled = true; d.defectID = Wafer.SpotID; d.imgSpace = ImageSpace.灰度; d.thredown = 0; d.threup = 80; d.area = 5;
+                d.convexvalue = 2; d.connrate = 1; d.filter = true; d.thresholddown = 150; d.thresholdup = 255; d.touarea = 2;
+            }, Wafer.Mask((-10, -20, 9, -11)));
+            Wafer.AssertVerdicts(res, ((BR, BC), Wafer.SpotID));
+        }
+
         [Fact]
         public void DarkSplitDefectFlagsTheChipWhoseLineIsBrokenAgainstTheReferenceRegion()
         {
