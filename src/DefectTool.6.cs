@@ -523,10 +523,10 @@ namespace Brivono.Algorithm.CSP
                 }
 
                 // Only lines counted at the break-count test add to splitnum. Paths that break
-                // early leave it unchanged. res is set to false on this path.
+                // early leave it unchanged.
                 if (splitnum > defect.splitNum)
                 {
-                    res = false;
+                    res = true;
                     if (AppCfg.Cfg.showMode)
                     {
                         defectData.TransRegion = regionTrans.Clone();
@@ -541,6 +541,7 @@ namespace Brivono.Algorithm.CSP
 
                 DefectRegion.Dispose();
                 DefectRegion = null;
+                res = true;
             }
             catch (Exception ex)
             {
@@ -708,6 +709,7 @@ namespace Brivono.Algorithm.CSP
                 }
                 // ProcTime is recorded only when no exception occurs.
                 defectData.ProcTime = timer.GetTime();
+                res = true;
             }
             catch (Exception ex)
             {
@@ -1014,7 +1016,7 @@ namespace Brivono.Algorithm.CSP
                         }
                     }
                 }
-
+                res = true;
             }
             catch (Exception ex)
             {
@@ -1022,7 +1024,6 @@ namespace Brivono.Algorithm.CSP
             }
 
             defectData.ProcTime = timer.GetTime();
-            // res is never set to true, so every path that does not return early returns false.
             return res;
         }
     }

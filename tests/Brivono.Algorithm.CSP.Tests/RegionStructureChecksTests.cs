@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using HalconDotNet;
 using Xunit;
 
 namespace Brivono.Algorithm.CSP.Tests
@@ -155,6 +157,29 @@ namespace Brivono.Algorithm.CSP.Tests
                     Assert.InRange(a.w, 300u, 380u);
                 });
                 Assert.Empty(none.AIDetectInfos);
+            }
+        }
+
+        /// <summary>On the reference chip, with nothing to find: the dark-line check on the pad (one piece, long enough),
+        /// the scratch check on the body, the chip check on a region of one zone; each ran to its end and returns true.</summary>
+        [Fact]
+        public void StructureChecksReturnTrueWhenTheyRunToTheEnd()
+        {
+            using (Wafer w = new Wafer())
+            {
+                w.Save();
+                Assert.True(BLL.InitCfg(true));
+                File.WriteAllBytes("chip.bmp", Wafer.Draw().Bmp());
+                HImage image = new HImage("chip.bmp");
+                HRegion pad = new HRegion(), body = new HRegion();
+                pad.GenRectangle1(20, 20, 39, 29);
+                body.GenRectangle1(16, 32, 44, 62);
+                DefectTool tool = new DefectTool();
+
+                Assert.True(tool.FindDarkSplit(new DarkSplitInfo { threup = 130 }, pad, pad, image, out DefectData split));
+                Assert.True(tool.FindScratchesDefect(new ScratchesInfo { enabled = true }, body, image, out DefectData scratch));
+                Assert.True(tool.FindChipError(new ChipErrorInfo(), new TransInfo(), body, image, null, out DefectData chip, out _));
+                Assert.False(split.Found || scratch.Found || chip.Found);
             }
         }
 
