@@ -195,7 +195,7 @@ namespace Brivono.Algorithm.CSP
                     {
                         // With no usable contour, the part is flagged as defective and the method
                         // returns early. The shared cleanup at the end of the method is skipped on
-                        // this path.
+                        // this path, so its regions, images and contours are released here.
                         if (AppCfg.Cfg.showMode)
                         {
                             //未找到满足阈值的轮廓
@@ -219,6 +219,8 @@ namespace Brivono.Algorithm.CSP
                         }
 
 
+                        imageReduced?.Dispose(); imageBaseReduce?.Dispose(); xldCannyContours?.Dispose(); xldCannyContoursSelect?.Dispose();
+                        regInspect?.Dispose(); regionPost?.Dispose(); regMaxSubstrate?.Dispose();
                         // This counts as a defect found, yet the method still returns true because
                         // processing itself completed.
                         defectData.Found = true;
