@@ -84,7 +84,8 @@ namespace Brivono.Algorithm.CSP
 
                 // This bubble sort orders the corners by row + column, ascending, so index 0 is
                 // the corner nearest the image origin and index 3 the farthest. The edge pairs
-                // 0-1, 1-3, 3-2 and 2-0 below rely on this order.
+                // 0-1, 1-3, 3-2 and 2-0 below rely on this order, with 1 the upper of the two
+                // middle corners.
                 for (int i = 0; i < Num; i++)
                 {
                     for (int j = 0; j < Num; j++)
@@ -102,6 +103,14 @@ namespace Brivono.Algorithm.CSP
                             }
                         }
                     }
+                }
+                // For a part wider than tall the sum puts the lower-left corner before the
+                // upper-right one, so the two change places.
+                if (test_x[1].D > test_x[2].D)
+                {
+                    double tempx = test_x[1], tempy = test_y[1];
+                    test_x[1] = test_x[2]; test_y[1] = test_y[2];
+                    test_x[2] = tempx; test_y[2] = tempy;
                 }
 
                 HImage imageReduced = image.ReduceDomain(regionRingTrans);
@@ -144,8 +153,8 @@ namespace Brivono.Algorithm.CSP
                                 // This finds which rectangle edge lies closest to the blob's
                                 // centre. minDis becomes the length of that edge, and hHomMat2D
                                 // becomes a pure translation of convexvalue + 5 pixels: up for
-                                // this edge, +columns for the next, down for the third and
-                                // -columns for the fourth.
+                                // this upper edge, +columns for the right one, down for the lower
+                                // one and -columns for the left one.
                                 tempdis = HMisc.DistancePl(r1, c1, test_x[0], test_y[0], test_x[1], test_y[1]);
                                 if (tempdis < condis)
                                 {

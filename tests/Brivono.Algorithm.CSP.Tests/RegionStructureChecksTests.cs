@@ -69,6 +69,21 @@ namespace Brivono.Algorithm.CSP.Tests
             Wafer.AssertVerdicts(res, ((BR, BC), Wafer.SpotID));
         }
 
+        /// <summary>The chip, wider than tall, is the part; a die right of it is a twin only where the gap between them is
+        /// bright too (chip B), not where the dark background shows in the gap (chip A).</summary>
+        [Fact]
+        public void DoubleDDefectFilterLooksInTheGapRightOfAWidePart()
+        {
+            Canvas c = Wafer.Draw().Fill(AR - 3, AC + 29, AR + 3, AC + 34, Wafer.Body).Fill(BR - 3, BC + 24, BR + 3, BC + 34, Wafer.Body);
+            BigResult res = Run(c, w =>
+            {
+                DoubleDDefectInfo d = w.Region.DoubleDDefect;
+                d.enabled = true; d.defectID = Wafer.SpotID; d.imgSpace = ImageSpace.灰度; d.thredown = 128; d.threup = 255; d.area = 5;
+                d.convexvalue = 5; d.connrate = 1; d.filter = true;
+            }, Wafer.Mask((-Wafer.ChipH / 2, -Wafer.ChipW / 2, Wafer.ChipH / 2 - 1, Wafer.ChipW / 2 - 1)));
+            Wafer.AssertVerdicts(res, ((BR, BC), Wafer.SpotID));
+        }
+
         [Fact]
         public void DarkSplitDefectFlagsTheChipWhoseLineIsBrokenAgainstTheReferenceRegion()
         {
