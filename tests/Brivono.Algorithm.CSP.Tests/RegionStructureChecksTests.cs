@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using HalconDotNet;
 using Xunit;
@@ -66,6 +67,36 @@ namespace Brivono.Algorithm.CSP.Tests
                 d.enabled = true; d.defectID = Wafer.SpotID; d.imgSpace = ImageSpace.灰度; d.thredown = 128; d.threup = 255; d.area = 5; d.convexvalue = 5;
             }, Wafer.Mask((-Wafer.ChipH / 2, -Wafer.ChipW / 2, Wafer.ChipH / 2 - 1, Wafer.ChipW / 2 - 1)));
             Wafer.AssertVerdicts(res, ((AR, AC), Wafer.SpotID));
+        }
+
+        /// <summary>The pad, taller than wide, is the part; a dark die left of it is a twin only where the gap between them is
+        /// dark too (chip B), not where the body's grey shows in the gap (chip A).</summary>
+        [Fact]
+        public void DoubleDDefectFilterLooksInTheGapLeftOfATallPart()
+        {
+            Canvas c = Wafer.Draw().Fill(AR - 5, AC - 24, AR + 5, AC - 23, Dark).Fill(BR - 5, BC - 24, BR + 5, BC - 21, Dark);
+            BigResult res = Run(c, w =>
+            {
+                DoubleDDefectInfo d = w.Region.DoubleDDefect;
+                d.enabled = true; d.defectID = Wafer.SpotID; d.imgSpace = ImageSpace.灰度; d.thredown = 0; d.threup = 80; d.area = 5;
+                d.convexvalue = 2; d.connrate = 1; d.filter = true; d.thresholddown = 150; d.thresholdup = 255; d.touarea = 2;
+            }, Wafer.Mask((-10, -20, 9, -11)));
+            Wafer.AssertVerdicts(res, ((BR, BC), Wafer.SpotID));
+        }
+
+        /// <summary>The chip, wider than tall, is the part; a die right of it is a twin only where the gap between them is
+        /// bright too (chip B), not where the dark background shows in the gap (chip A).</summary>
+        [Fact]
+        public void DoubleDDefectFilterLooksInTheGapRightOfAWidePart()
+        {
+            Canvas c = Wafer.Draw().Fill(AR - 3, AC + 29, AR + 3, AC + 34, Wafer.Body).Fill(BR - 3, BC + 24, BR + 3, BC + 34, Wafer.Body);
+            BigResult res = Run(c, w =>
+            {
+                DoubleDDefectInfo d = w.Region.DoubleDDefect;
+                d.enabled = true; d.defectID = Wafer.SpotID; d.imgSpace = ImageSpace.灰度; d.thredown = 128; d.threup = 255; d.area = 5;
+                d.convexvalue = 5; d.connrate = 1; d.filter = true;
+            }, Wafer.Mask((-Wafer.ChipH / 2, -Wafer.ChipW / 2, Wafer.ChipH / 2 - 1, Wafer.ChipW / 2 - 1)));
+            Wafer.AssertVerdicts(res, ((BR, BC), Wafer.SpotID));
         }
 
         [Fact]
@@ -156,6 +187,29 @@ namespace Brivono.Algorithm.CSP.Tests
                     Assert.InRange(a.w, 300u, 380u);
                 });
                 Assert.Empty(none.AIDetectInfos);
+            }
+        }
+
+        /// <summary>On the reference chip, with nothing to find: the dark-line check on the pad (one piece, long enough),
+        /// the scratch check on the body, the chip check on a region of one zone; each ran to its end and returns true.</summary>
+        [Fact]
+        public void StructureChecksReturnTrueWhenTheyRunToTheEnd()
+        {
+            using (Wafer w = new Wafer())
+            {
+                w.Save();
+                Assert.True(BLL.InitCfg(true));
+                File.WriteAllBytes("chip.bmp", Wafer.Draw().Bmp());
+                HImage image = new HImage("chip.bmp");
+                HRegion pad = new HRegion(), body = new HRegion();
+                pad.GenRectangle1(20, 20, 39, 29);
+                body.GenRectangle1(16, 32, 44, 62);
+                DefectTool tool = new DefectTool();
+
+                Assert.True(tool.FindDarkSplit(new DarkSplitInfo { threup = 130 }, pad, pad, image, out DefectData split));
+                Assert.True(tool.FindScratchesDefect(new ScratchesInfo { enabled = true }, body, image, out DefectData scratch));
+                Assert.True(tool.FindChipError(new ChipErrorInfo(), new TransInfo(), body, image, null, out DefectData chip, out _));
+                Assert.False(split.Found || scratch.Found || chip.Found);
             }
         }
 
