@@ -10,7 +10,8 @@ namespace Brivono.Algorithm.CSP.Tests
     /// <summary>
     /// The measuring region checks (MeasureDefect, OffsetDefect, OcrDefect, CutWavesDefect,
     /// Chip2EdgeDefect, SideSizeDefect, ExtractDefect), each through InitBLL and AddProcImages on the
-    /// 6 x 6 chip grid, with the fault painted on one chip and the other chips OK.
+    /// 6 x 6 chip grid, with the fault painted on one chip and the other chips OK; ExtractDefect's
+    /// show-mode flaws are read from a direct call of the check.
     /// </summary>
     public class RegionMeasureChecksTests
     {

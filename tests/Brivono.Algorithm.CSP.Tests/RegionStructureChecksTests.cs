@@ -10,7 +10,8 @@ namespace Brivono.Algorithm.CSP.Tests
     /// <summary>
     /// The region checks that look at a part's structure (broken strands and lines, automatic-threshold
     /// blobs, twin dies, missing or tilted dies, scratches) and the dark-crack check, each through
-    /// InitBLL and AddProcImages on a chip grid where one or two chips have the fault.
+    /// InitBLL and AddProcImages on a chip grid where one or two chips have the fault; the checks'
+    /// return values are read from direct calls.
     /// </summary>
     public class RegionStructureChecksTests
     {
