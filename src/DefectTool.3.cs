@@ -144,6 +144,8 @@ namespace Brivono.Algorithm.CSP
                         // path below does.
                         if (exceed)
                             imageBack.SetGrayval(hv_outRowsOrg, hv_outColsOrg, tupOriginE);
+                        regionSinSplit.Dispose(); regionDilaSplit.Dispose(); regionSub.Dispose();
+                        imageBack.Dispose(); imageBackRemove.Dispose(); regionDefects.Dispose();
                         break;
                     }
 

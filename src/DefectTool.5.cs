@@ -389,6 +389,7 @@ namespace Brivono.Algorithm.CSP
                     defectData.funtype = "CB环缺失";
                     Himage2.SetGrayval(ROWline, COLline, colorvalue);
                     defectData.Found = true;
+                    defectData.ProcTime = timeCount.GetTime();
                     return true;
                 }
 

@@ -151,6 +151,7 @@ public partial class DefectTool
             selected_regions.Dispose();
             union_regions.Dispose();
             thre.Dispose();
+            image_reduced.Dispose();
 
             defectData.ProcTime = tc.GetTime();
         }
@@ -297,6 +298,7 @@ public partial class DefectTool
 
             union_regions.Dispose();
             thre.Dispose();
+            image_reduced.Dispose();
 
             defectData.ProcTime = tc.GetTime();
         }
