@@ -764,9 +764,10 @@ namespace Brivono.Algorithm.CSP
                 HRegion connectdefect = Intersectionblack.FillUp();
                 connectdefect = connectdefect.Connection();
                 connectdefect = connectdefect.SelectShapeStd("max_area", 70);
-                double rectangularity = (double)connectdefect.Rectangularity();
-                // The part fails when the filled piece's rectangularity is below the limit. area
-                // carries rectangularity, in the range 0..1.
+                double rectangularity = connectdefect.CountObj() > 0 ? (double)connectdefect.Rectangularity() : 0;
+                // The part fails when the filled piece's rectangularity is below the limit; with
+                // no dark piece at all the Mesa is missing and counts as 0. area carries
+                // rectangularity, in the range 0..1.
                 if (rectangularity < defect.rectangularity)
                 {
                     if (AppCfg.Cfg.showMode)

@@ -129,6 +129,20 @@ namespace Brivono.Algorithm.CSP.Tests
         }
 
         [Fact]
+        public void MesaMissingWhollyIsFound()
+        {
+            // Chip (4, 4)'s mesa (the pad) is no darker than the base's (the body's) mean minus threfun anywhere.
+            var (r, c) = Wafer.Centre(4, 4);
+            Canvas img = Wafer.Draw().Fill(r - 10, c - 20, r + 9, c - 11, Grey(150));
+            RegionInfo mesa = new RegionInfo
+            {
+                MesaLostDefect = new MesaLostInfo { enabled = true, imgSpace = ImageSpace.灰度, funtype = 1, threfun = 60, rectangularity = 0.9, defectID = Fault },
+            };
+            BigResult res = Inspect(img, (new RegionInfo(), Wafer.Mask((6, -8, 14, 22))), (mesa, Wafer.Mask((-12, -22, 11, -9))));
+            Wafer.AssertVerdicts(res, ((r, c), Fault));
+        }
+
+        [Fact]
         public void CbStripClampedPixelsAreRestoredForALaterCheckAtTheImageBorder()
         {
             // The strip region reaches below the chips of the bottom row, within 10 pixels of the image
