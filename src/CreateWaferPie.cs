@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -73,7 +74,7 @@ namespace Brivono.Algorithm.CSP
         public CreateWaferPie()
         {
             this.paramFile = new ParamFile();
-            CmdResults = new Dictionary<string, ICmd>();
+            CmdResults = new ConcurrentDictionary<string, ICmd>();
             _isRunning = false;
             deformable = false;
             TimeOutTitles = new List<string>();
@@ -178,7 +179,7 @@ namespace Brivono.Algorithm.CSP
                                     CmdResults[key] = null;
                                     lock (locker1)
                                     {
-                                        CmdResults.Remove(key);
+                                        CmdResults.TryRemove(key, out _);
                                     }
                                     continue;
                                 }
@@ -767,7 +768,7 @@ namespace Brivono.Algorithm.CSP
                                             CmdResults[key] = null;
                                             lock (locker1)
                                             {
-                                                CmdResults.Remove(key);
+                                                CmdResults.TryRemove(key, out _);
                                             }
                                         }
                                     }
@@ -1891,14 +1892,14 @@ namespace Brivono.Algorithm.CSP
                         CmdResults[keys[i]].result.Dispose();
                         CmdResults[keys[i]].result = null;
                         CmdResults[keys[i]] = null;
-                        CmdResults.Remove(keys[i]);
+                        CmdResults.TryRemove(keys[i], out _);
                     }
                 }
                 keys.Clear();
                 keys = null;
             }
             CmdResults.Clear();
-            CmdResults = new Dictionary<string, ICmd>();
+            CmdResults = new ConcurrentDictionary<string, ICmd>();
 
             _isRunning = false;
 
@@ -2113,7 +2114,7 @@ namespace Brivono.Algorithm.CSP
                 // Later calls fill only the non-null slots of the stored entry.
                 if (!CmdResults.ContainsKey(cmd.CmdIndex))
                 {
-                    CmdResults.Add(cmd.CmdIndex, cmd);
+                    CmdResults.TryAdd(cmd.CmdIndex, cmd);
                 }
                 else
                 {
@@ -2567,7 +2568,7 @@ namespace Brivono.Algorithm.CSP
                                     CmdResults[key].InspectDoneEvent(index, CmdResults[key].result);
                                     lock (locker1)
                                     {
-                                        CmdResults.Remove(key);
+                                        CmdResults.TryRemove(key, out _);
                                     }
                                 }
                                 else
@@ -2579,7 +2580,7 @@ namespace Brivono.Algorithm.CSP
                                         CmdResults[key].result.Dispose();
                                         CmdResults[key].result = null;
                                         CmdResults[key] = null;
-                                        CmdResults.Remove(key);
+                                        CmdResults.TryRemove(key, out _);
                                     }
                                 }
 
@@ -2606,7 +2607,7 @@ namespace Brivono.Algorithm.CSP
                                     CmdResults[key].result.Dispose();
                                     CmdResults[key].result = null;
                                     CmdResults[key] = null;
-                                    CmdResults.Remove(key);
+                                    CmdResults.TryRemove(key, out _);
                                 }
                             }
                         }
@@ -2626,7 +2627,7 @@ namespace Brivono.Algorithm.CSP
         public int TitleIndex { get; set; }
         public int ScanRows { get; set; }
         public int ScanCols { get; set; }
-        public Dictionary<string, ICmd> CmdResults { get; set; }
+        public ConcurrentDictionary<string, ICmd> CmdResults { get; set; }
 
         #region 新增内容
         /// <summary>
