@@ -721,8 +721,10 @@ namespace Brivono.Algorithm.CSP
                                         #region 队列任务增加
                                         // SmallsByRow is keyed from 1 up to Count. Row k goes to
                                         // worker k % worker count, so with 12 workers row 12 lands
-                                        // on worker 0.
-                                        for (int k = 1; k <= CmdResults[key].result.SmallsByRow.Count; k++)
+                                        // on worker 0. The row count is read once: once the last
+                                        // row is queued, its callback may already have removed
+                                        // the entry.
+                                        for (int k = 1, rowCount = CmdResults[key].result.SmallsByRow.Count; k <= rowCount; k++)
                                         {
                                             // Every row shares the same source images and colour
                                             // planes. These are not copied per row, so they must
