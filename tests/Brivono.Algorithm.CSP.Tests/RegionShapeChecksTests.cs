@@ -6,7 +6,7 @@ using Xunit;
 namespace Brivono.Algorithm.CSP.Tests
 {
     /// <summary>
-    /// The shape checks of DefectTool.5 (finger extra gold, CB ring, CB main strip, missing mesa,
+    /// The shape checks of DefectTool.Shape.cs (finger extra gold, CB ring, CB main strip, missing mesa,
     /// ring-shaped defect, PV residue, cross-region defect), each turned on in a region of the
     /// recipe and run through the whole pipeline on the chip grid: the chip painted with the fault
     /// gets the check's defect id, every other chip the OK id.
