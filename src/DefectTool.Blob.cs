@@ -894,19 +894,19 @@ namespace Brivono.Algorithm.CSP
                                 bool enable = true;
                                 // Each of the four channel checks compares the component's mean
                                 // grey value with the mean of the whole regionTrans in images[k].
-                                // The variable named min1 holds a mean. The channel being
+                                // blobMean is the component's mean. The channel being
                                 // inspected (imgchannel) is skipped, and a check is skipped when
                                 // images has too few entries.
                                 if ((defect.logicType1 != LogicType.不启用) && defect.imgchannel != 1 && enable && images.Count >= 1)
                                 {
-                                    double min1 = temp.Intensity(images[0], out double _);
+                                    double blobMean = temp.Intensity(images[0], out double _);
                                     double mean1 = regionTrans.Intensity(images[0], out double _);
                                     // Dark: the component must be at least logicvalue below the
                                     // region mean. For example, a mean of 120 with value 20 needs
                                     // a component mean of 100 or less.
                                     if (defect.logicType1 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue1)
+                                        if (blobMean > mean1 - defect.logicvalue1)
                                         {
                                             enable = false;
                                         }
@@ -915,14 +915,14 @@ namespace Brivono.Algorithm.CSP
                                     {
                                         // Bright: the component must be at least logicvalue above
                                         // the region mean.
-                                        if (min1 < mean1 + defect.logicvalue1)
+                                        if (blobMean < mean1 + defect.logicvalue1)
                                             enable = false;
                                     }
                                     else if (defect.logicType1 == LogicType.相等)
                                     {
                                         // Equal: the component mean must stay within ±logicvalue
                                         // of the region mean.
-                                        if (min1 < mean1 - defect.logicvalue1 || min1 > mean1 + defect.logicvalue1)
+                                        if (blobMean < mean1 - defect.logicvalue1 || blobMean > mean1 + defect.logicvalue1)
                                             enable = false;
                                     }
                                 }
@@ -930,67 +930,67 @@ namespace Brivono.Algorithm.CSP
                                 // remaining channel checks are skipped through the enable term.
                                 if ((defect.logicType2 != LogicType.不启用) && defect.imgchannel != 2 && enable && images.Count >= 2)
                                 {
-                                    double min1 = temp.Intensity(images[1], out double _);
+                                    double blobMean = temp.Intensity(images[1], out double _);
                                     double mean1 = regionTrans.Intensity(images[1], out double _);
                                     if (defect.logicType2 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue2)
+                                        if (blobMean > mean1 - defect.logicvalue2)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType2 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue2)
+                                        if (blobMean < mean1 + defect.logicvalue2)
                                             enable = false;
                                     }
                                     else if (defect.logicType2 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue2 || min1 > mean1 + defect.logicvalue2)
+                                        if (blobMean < mean1 - defect.logicvalue2 || blobMean > mean1 + defect.logicvalue2)
                                             enable = false;
                                     }
                                 }
                                 if ((defect.logicType3 != LogicType.不启用) && defect.imgchannel != 3 && enable && images.Count >= 3)
                                 {
-                                    double min1 = temp.Intensity(images[2], out double _);
+                                    double blobMean = temp.Intensity(images[2], out double _);
                                     double mean1 = regionTrans.Intensity(images[2], out double _);
                                     if (defect.logicType3 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue3)
+                                        if (blobMean > mean1 - defect.logicvalue3)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType3 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue3)
+                                        if (blobMean < mean1 + defect.logicvalue3)
                                             enable = false;
                                     }
                                     else if (defect.logicType3 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue3 || min1 > mean1 + defect.logicvalue3)
+                                        if (blobMean < mean1 - defect.logicvalue3 || blobMean > mean1 + defect.logicvalue3)
                                             enable = false;
                                     }
                                 }
                                 if ((defect.logicType4 != LogicType.不启用) && defect.imgchannel != 4 && enable && images.Count >= 4)
                                 {
-                                    double min1 = temp.Intensity(images[3], out double _);
+                                    double blobMean = temp.Intensity(images[3], out double _);
                                     double mean1 = regionTrans.Intensity(images[3], out double _);
                                     if (defect.logicType4 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue4)
+                                        if (blobMean > mean1 - defect.logicvalue4)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType4 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue4)
+                                        if (blobMean < mean1 + defect.logicvalue4)
                                             enable = false;
                                     }
                                     else if (defect.logicType4 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue4 || min1 > mean1 + defect.logicvalue4)
+                                        if (blobMean < mean1 - defect.logicvalue4 || blobMean > mean1 + defect.logicvalue4)
                                             enable = false;
                                     }
                                 }
@@ -1223,89 +1223,89 @@ namespace Brivono.Algorithm.CSP
                                 bool enable = true;
                                 if ((defect.logicType1 != LogicType.不启用) && defect.imgchannel != 1 && enable && images.Count >= 1)
                                 {
-                                    double min1 = temp.Intensity(images[0], out double _);
+                                    double blobMean = temp.Intensity(images[0], out double _);
                                     double mean1 = regionTrans.Intensity(images[0], out double _);
                                     if (defect.logicType1 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue1)
+                                        if (blobMean > mean1 - defect.logicvalue1)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType1 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue1)
+                                        if (blobMean < mean1 + defect.logicvalue1)
                                             enable = false;
                                     }
                                     else if (defect.logicType1 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue1 || min1 > mean1 + defect.logicvalue1)
+                                        if (blobMean < mean1 - defect.logicvalue1 || blobMean > mean1 + defect.logicvalue1)
                                             enable = false;
                                     }
                                 }
                                 if ((defect.logicType2 != LogicType.不启用) && defect.imgchannel != 2 && enable && images.Count >= 2)
                                 {
-                                    double min1 = temp.Intensity(images[1], out double _);
+                                    double blobMean = temp.Intensity(images[1], out double _);
                                     double mean1 = regionTrans.Intensity(images[1], out double _);
                                     if (defect.logicType2 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue2)
+                                        if (blobMean > mean1 - defect.logicvalue2)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType2 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue2)
+                                        if (blobMean < mean1 + defect.logicvalue2)
                                             enable = false;
                                     }
                                     else if (defect.logicType2 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue2 || min1 > mean1 + defect.logicvalue2)
+                                        if (blobMean < mean1 - defect.logicvalue2 || blobMean > mean1 + defect.logicvalue2)
                                             enable = false;
                                     }
                                 }
                                 if ((defect.logicType3 != LogicType.不启用) && defect.imgchannel != 3 && enable && images.Count >= 3)
                                 {
-                                    double min1 = temp.Intensity(images[2], out double _);
+                                    double blobMean = temp.Intensity(images[2], out double _);
                                     double mean1 = regionTrans.Intensity(images[2], out double _);
                                     if (defect.logicType3 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue3)
+                                        if (blobMean > mean1 - defect.logicvalue3)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType3 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue3)
+                                        if (blobMean < mean1 + defect.logicvalue3)
                                             enable = false;
                                     }
                                     else if (defect.logicType3 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue3 || min1 > mean1 + defect.logicvalue3)
+                                        if (blobMean < mean1 - defect.logicvalue3 || blobMean > mean1 + defect.logicvalue3)
                                             enable = false;
                                     }
                                 }
                                 if ((defect.logicType4 != LogicType.不启用) && defect.imgchannel != 4 && enable && images.Count >= 4)
                                 {
-                                    double min1 = temp.Intensity(images[3], out double _);
+                                    double blobMean = temp.Intensity(images[3], out double _);
                                     double mean1 = regionTrans.Intensity(images[3], out double _);
                                     if (defect.logicType4 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue4)
+                                        if (blobMean > mean1 - defect.logicvalue4)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType4 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue4)
+                                        if (blobMean < mean1 + defect.logicvalue4)
                                             enable = false;
                                     }
                                     else if (defect.logicType4 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue4 || min1 > mean1 + defect.logicvalue4)
+                                        if (blobMean < mean1 - defect.logicvalue4 || blobMean > mean1 + defect.logicvalue4)
                                             enable = false;
                                     }
                                 }
@@ -1590,89 +1590,89 @@ namespace Brivono.Algorithm.CSP
                                 bool enable = true;
                                 if ((defect.logicType1 != LogicType.不启用) && defect.imgchannel != 1 && enable && images.Count >= 1)
                                 {
-                                    double min1 = temp.Intensity(images[0], out double _);
+                                    double blobMean = temp.Intensity(images[0], out double _);
                                     double mean1 = regionTrans.Intensity(images[0], out double _);
                                     if (defect.logicType1 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue1)
+                                        if (blobMean > mean1 - defect.logicvalue1)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType1 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue1)
+                                        if (blobMean < mean1 + defect.logicvalue1)
                                             enable = false;
                                     }
                                     else if (defect.logicType1 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue1 || min1 > mean1 + defect.logicvalue1)
+                                        if (blobMean < mean1 - defect.logicvalue1 || blobMean > mean1 + defect.logicvalue1)
                                             enable = false;
                                     }
                                 }
                                 if ((defect.logicType2 != LogicType.不启用) && defect.imgchannel != 2 && enable && images.Count >= 2)
                                 {
-                                    double min1 = temp.Intensity(images[1], out double _);
+                                    double blobMean = temp.Intensity(images[1], out double _);
                                     double mean1 = regionTrans.Intensity(images[1], out double _);
                                     if (defect.logicType2 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue2)
+                                        if (blobMean > mean1 - defect.logicvalue2)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType2 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue2)
+                                        if (blobMean < mean1 + defect.logicvalue2)
                                             enable = false;
                                     }
                                     else if (defect.logicType2 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue2 || min1 > mean1 + defect.logicvalue2)
+                                        if (blobMean < mean1 - defect.logicvalue2 || blobMean > mean1 + defect.logicvalue2)
                                             enable = false;
                                     }
                                 }
                                 if ((defect.logicType3 != LogicType.不启用) && defect.imgchannel != 3 && enable && images.Count >= 3)
                                 {
-                                    double min1 = temp.Intensity(images[2], out double _);
+                                    double blobMean = temp.Intensity(images[2], out double _);
                                     double mean1 = regionTrans.Intensity(images[2], out double _);
                                     if (defect.logicType3 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue3)
+                                        if (blobMean > mean1 - defect.logicvalue3)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType3 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue3)
+                                        if (blobMean < mean1 + defect.logicvalue3)
                                             enable = false;
                                     }
                                     else if (defect.logicType3 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue3 || min1 > mean1 + defect.logicvalue3)
+                                        if (blobMean < mean1 - defect.logicvalue3 || blobMean > mean1 + defect.logicvalue3)
                                             enable = false;
                                     }
                                 }
                                 if ((defect.logicType4 != LogicType.不启用) && defect.imgchannel != 4 && enable && images.Count >= 4)
                                 {
-                                    double min1 = temp.Intensity(images[3], out double _);
+                                    double blobMean = temp.Intensity(images[3], out double _);
                                     double mean1 = regionTrans.Intensity(images[3], out double _);
                                     if (defect.logicType4 == LogicType.暗)
                                     {
-                                        if (min1 > mean1 - defect.logicvalue4)
+                                        if (blobMean > mean1 - defect.logicvalue4)
                                         {
                                             enable = false;
                                         }
                                     }
                                     else if (defect.logicType4 == LogicType.亮)
                                     {
-                                        if (min1 < mean1 + defect.logicvalue4)
+                                        if (blobMean < mean1 + defect.logicvalue4)
                                             enable = false;
                                     }
                                     else if (defect.logicType4 == LogicType.相等)
                                     {
-                                        if (min1 < mean1 - defect.logicvalue4 || min1 > mean1 + defect.logicvalue4)
+                                        if (blobMean < mean1 - defect.logicvalue4 || blobMean > mean1 + defect.logicvalue4)
                                             enable = false;
                                     }
                                 }
