@@ -708,7 +708,7 @@ namespace Brivono.Algorithm.CSP
                                     // pairs with temp1[k]. Index 0 (area) is read from temp.Area
                                     // instead.
                                     double tempArea = temp.Area.TupleMax();
-                                    double efeature = features1[1].D;
+                                    double circularity = features1[1].D;
                                     double width = features1[2].D;
                                     double height = features1[3].D;
                                     double roundness = features1[4].D;
@@ -721,7 +721,7 @@ namespace Brivono.Algorithm.CSP
                                     // example, 20/5 gives 4.0; a zero short axis gives infinity by
                                     // double division, which fails any finite upper bound.
                                     double rect2Rate = rect2_len1 / rect2_len2;
-                                    double holesnnm = features1[10].D;
+                                    double holesNum = features1[10].D;
                                     double holeArea = features1[11].D;
                                     double dis_d = features1[12].D;
                                     double rect2Angle = features1[13].D;
@@ -736,7 +736,7 @@ namespace Brivono.Algorithm.CSP
                                     bool enable = false;
                                     if (!enable)
                                     {
-                                        if (efeature >= defect.CircularityDown && efeature <= defect.CircularityUp && defect.CircularityEnable)
+                                        if (circularity >= defect.CircularityDown && circularity <= defect.CircularityUp && defect.CircularityEnable)
                                             enable = true;
                                     }
                                     if (!enable)
@@ -776,7 +776,7 @@ namespace Brivono.Algorithm.CSP
                                     }
                                     if (!enable)
                                     {
-                                        if (holesnnm >= defect.HolenumDown && holesnnm <= defect.HolenumUp && defect.HolenumEnable)
+                                        if (holesNum >= defect.HolenumDown && holesNum <= defect.HolenumUp && defect.HolenumEnable)
                                             enable = true;
                                     }
                                     if (!enable)
@@ -838,7 +838,7 @@ namespace Brivono.Algorithm.CSP
                                     temp1[13] = "rect2_phi";
                                     HTuple features1 = temp.RegionFeatures(temp1);
                                     double tempArea = temp.Area.TupleMax();
-                                    double efeature = features1[1].D;
+                                    double circularity = features1[1].D;
                                     double width = features1[2].D;
                                     double height = features1[3].D;
                                     double roundness = features1[4].D;
@@ -848,7 +848,7 @@ namespace Brivono.Algorithm.CSP
                                     double rect2_len1 = features1[8].D;
                                     double rect2_len2 = features1[9].D;
                                     double rect2Rate = rect2_len1 / rect2_len2;
-                                    double holesnnm = features1[10].D;
+                                    double holesNum = features1[10].D;
                                     double holeArea = features1[11].D;
                                     double dis_d = features1[12].D;
                                     double rect2Angle = features1[13].D;
@@ -857,7 +857,7 @@ namespace Brivono.Algorithm.CSP
                                     rect2Angle = new HTuple(rect2Angle).TupleDeg()[0].D;
                                     tempskeleton.Dispose();
                                     bool enable =
-                                        (efeature >= defect.CircularityDown && efeature <= defect.CircularityUp && defect.CircularityEnable || !defect.CircularityEnable) &&
+                                        (circularity >= defect.CircularityDown && circularity <= defect.CircularityUp && defect.CircularityEnable || !defect.CircularityEnable) &&
                                         (roundness >= defect.RoundnessDown && roundness <= defect.RoundnessUp && defect.RoundnessEnable || !defect.RoundnessEnable) &&
                                         (compactness >= defect.CompactnessDown && compactness <= defect.CompactnessUp && defect.CompactnessEnable || !defect.CompactnessEnable) &&
                                         (convexity >= defect.ConvextyDown && convexity <= defect.ConvextyUp && defect.ConvextyEnable || !defect.ConvextyEnable) &&
@@ -865,7 +865,7 @@ namespace Brivono.Algorithm.CSP
                                         (rect2_len1 >= defect.Rect2_len1Down && rect2_len1 <= defect.Rect2_len1Up && defect.Rect2_len1Enable || !defect.Rect2_len1Enable) &&
                                         (rect2_len2 >= defect.Rect2_len2Down && rect2_len2 <= defect.Rect2_len2Up && defect.Rect2_len2Enable || !defect.Rect2_len2Enable) &&
                                         (rect2Rate >= defect.Rect2_rateDown && rect2Rate <= defect.Rect2_rateUp && defect.Rect2_rateEnable || !defect.Rect2_rateEnable) &&
-                                        (holesnnm >= defect.HolenumDown && holesnnm <= defect.HolenumUp || !defect.HolenumEnable) &&
+                                        (holesNum >= defect.HolenumDown && holesNum <= defect.HolenumUp || !defect.HolenumEnable) &&
                                         (holeArea >= defect.HoleAreaDown && holeArea <= defect.HoleAreaUp || !defect.HoleAreaEnable) &&
                                         (dis_d >= defect.Dis_devDown && dis_d <= defect.Dis_devUp || !defect.Dis_devEnabled) &&
                                         (tempskeletonArea >= defect.SkeletonDown && tempskeletonArea <= defect.SkeletonUp || !defect.SkeletonEnabled) &&
@@ -1412,7 +1412,7 @@ namespace Brivono.Algorithm.CSP
                                     // valid and rect2_phi is absent.
                                     HTuple features1 = temp.RegionFeatures(temp1);
                                     double tempArea = temp.Area.TupleMax();
-                                    double efeature = features1[1].D;
+                                    double circularity = features1[1].D;
                                     double width = features1[2].D;
                                     double height = features1[3].D;
                                     double roundness = features1[4].D;
@@ -1422,14 +1422,14 @@ namespace Brivono.Algorithm.CSP
                                     double rect2_len1 = features1[8].D;
                                     double rect2_len2 = features1[9].D;
                                     double Rect2Ratio = rect2_len1 / rect2_len2;
-                                    double holesnnm = features1[10].D;
+                                    double holesNum = features1[10].D;
                                     double holeArea = features1[11].D;
                                     double dis_d = features1[12].D;
 
                                     bool enable = false;
                                     if (!enable)
                                     {
-                                        if (efeature >= defect.CircularityDown && efeature <= defect.CircularityUp && defect.CircularityEnable)
+                                        if (circularity >= defect.CircularityDown && circularity <= defect.CircularityUp && defect.CircularityEnable)
                                         {
                                             index = index.TupleConcat(i);
                                             enable = true;
@@ -1494,7 +1494,7 @@ namespace Brivono.Algorithm.CSP
                                     }
                                     if (!enable)
                                     {
-                                        if (holesnnm >= defect.HolenumDown && holesnnm <= defect.HolenumUp && defect.HolenumEnable)
+                                        if (holesNum >= defect.HolenumDown && holesNum <= defect.HolenumUp && defect.HolenumEnable)
                                         {
                                             index = index.TupleConcat(i);
                                             enable = true;
@@ -1545,7 +1545,7 @@ namespace Brivono.Algorithm.CSP
                                     temp1[12] = "dist_deviation";
                                     HTuple features1 = temp.RegionFeatures(temp1);
                                     double tempArea = temp.Area.TupleMax();
-                                    double efeature = features1[1].D;
+                                    double circularity = features1[1].D;
                                     double width = features1[2].D;
                                     double height = features1[3].D;
                                     double roundness = features1[4].D;
@@ -1555,11 +1555,11 @@ namespace Brivono.Algorithm.CSP
                                     double rect2_len1 = features1[8].D;
                                     double rect2_len2 = features1[9].D;
                                     double Rect2Ratio = rect2_len1 / rect2_len2;
-                                    double holesnnm = features1[10].D;
+                                    double holesNum = features1[10].D;
                                     double holeArea = features1[11].D;
                                     double dis_d = features1[12].D;
                                     bool enable =
-                                        (efeature >= defect.CircularityDown && efeature <= defect.CircularityUp && defect.CircularityEnable || !defect.CircularityEnable) &&
+                                        (circularity >= defect.CircularityDown && circularity <= defect.CircularityUp && defect.CircularityEnable || !defect.CircularityEnable) &&
                                         (roundness >= defect.RoundnessDown && roundness <= defect.RoundnessUp && defect.RoundnessEnable || !defect.RoundnessEnable) &&
                                         (compactness >= defect.CompactnessDown && compactness <= defect.CompactnessUp && defect.CompactnessEnable || !defect.CompactnessEnable) &&
                                         (convexity >= defect.ConvextyDown && convexity <= defect.ConvextyUp && defect.ConvextyEnable || !defect.ConvextyEnable) &&
@@ -1567,7 +1567,7 @@ namespace Brivono.Algorithm.CSP
                                         (rect2_len1 >= defect.Rect2_len1Down && rect2_len1 <= defect.Rect2_len1Up && defect.Rect2_len1Enable || !defect.Rect2_len1Enable) &&
                                         (rect2_len2 >= defect.Rect2_len2Down && rect2_len2 <= defect.Rect2_len2Up && defect.Rect2_len2Enable || !defect.Rect2_len2Enable) &&
                                         (Rect2Ratio >= defect.Rect2_rateDown && Rect2Ratio <= defect.Rect2_rateUp && defect.Rect2_rateEnable || !defect.Rect2_rateEnable) &&
-                                        (holesnnm >= defect.HolenumDown && holesnnm <= defect.HolenumUp || !defect.HolenumEnable) &&
+                                        (holesNum >= defect.HolenumDown && holesNum <= defect.HolenumUp || !defect.HolenumEnable) &&
                                         (holeArea >= defect.HoleAreaDown && holeArea <= defect.HoleAreaUp || !defect.HoleAreaEnable) &&
                                         (dis_d >= defect.Dis_devDown && dis_d <= defect.Dis_devUp || !defect.Dis_devEnabled);
                                     if (enable)
@@ -2004,7 +2004,7 @@ namespace Brivono.Algorithm.CSP
                                     temp1[12] = "dist_deviation";
                                     HTuple features1 = temp.RegionFeatures(temp1);
                                     double tempArea = temp.Area.TupleMax();
-                                    double efeature = features1[1].D;
+                                    double circularity = features1[1].D;
                                     double width = features1[2].D;
                                     double height = features1[3].D;
                                     double roundness = features1[4].D;
@@ -2014,14 +2014,14 @@ namespace Brivono.Algorithm.CSP
                                     double rect2_len1 = features1[8].D;
                                     double rect2_len2 = features1[9].D;
                                     double Rect2Ratio = rect2_len1 / rect2_len2;
-                                    double holesnnm = features1[10].D;
+                                    double holesNum = features1[10].D;
                                     double holeArea = features1[11].D;
                                     double dis_d = features1[12].D;
 
                                     bool enable = false;
                                     if (!enable)
                                     {
-                                        if (efeature >= defect.CircularityDown && efeature <= defect.CircularityUp && defect.CircularityEnable)
+                                        if (circularity >= defect.CircularityDown && circularity <= defect.CircularityUp && defect.CircularityEnable)
                                         {
                                             index = index.TupleConcat(i);
                                             enable = true;
@@ -2085,7 +2085,7 @@ namespace Brivono.Algorithm.CSP
                                     }
                                     if (!enable)
                                     {
-                                        if (holesnnm >= defect.HolenumDown && holesnnm <= defect.HolenumUp && defect.HolenumEnable)
+                                        if (holesNum >= defect.HolenumDown && holesNum <= defect.HolenumUp && defect.HolenumEnable)
                                         {
                                             index = index.TupleConcat(i);
                                             enable = true;
@@ -2135,7 +2135,7 @@ namespace Brivono.Algorithm.CSP
                                     temp1[12] = "dist_deviation";
                                     HTuple features1 = temp.RegionFeatures(temp1);
                                     double tempArea = temp.Area.TupleMax();
-                                    double efeature = features1[1].D;
+                                    double circularity = features1[1].D;
                                     double width = features1[2].D;
                                     double height = features1[3].D;
                                     double roundness = features1[4].D;
@@ -2145,11 +2145,11 @@ namespace Brivono.Algorithm.CSP
                                     double rect2_len1 = features1[8].D;
                                     double rect2_len2 = features1[9].D;
                                     double Rect2Ratio = rect2_len1 / rect2_len2;
-                                    double holesnnm = features1[10].D;
+                                    double holesNum = features1[10].D;
                                     double holeArea = features1[11].D;
                                     double dis_d = features1[12].D;
                                     bool enable =
-                                        (efeature >= defect.CircularityDown && efeature <= defect.CircularityUp && defect.CircularityEnable || !defect.CircularityEnable) &&
+                                        (circularity >= defect.CircularityDown && circularity <= defect.CircularityUp && defect.CircularityEnable || !defect.CircularityEnable) &&
                                         (roundness >= defect.RoundnessDown && roundness <= defect.RoundnessUp && defect.RoundnessEnable || !defect.RoundnessEnable) &&
                                         (compactness >= defect.CompactnessDown && compactness <= defect.CompactnessUp && defect.CompactnessEnable || !defect.CompactnessEnable) &&
                                         (convexity >= defect.ConvextyDown && convexity <= defect.ConvextyUp && defect.ConvextyEnable || !defect.ConvextyEnable) &&
@@ -2157,7 +2157,7 @@ namespace Brivono.Algorithm.CSP
                                         (rect2_len1 >= defect.Rect2_len1Down && rect2_len1 <= defect.Rect2_len1Up && defect.Rect2_len1Enable || !defect.Rect2_len1Enable) &&
                                         (rect2_len2 >= defect.Rect2_len2Down && rect2_len2 <= defect.Rect2_len2Up && defect.Rect2_len2Enable || !defect.Rect2_len2Enable) &&
                                         (Rect2Ratio >= defect.Rect2_rateDown && Rect2Ratio <= defect.Rect2_rateUp && defect.Rect2_rateEnable || !defect.Rect2_rateEnable) &&
-                                        (holesnnm >= defect.HolenumDown && holesnnm <= defect.HolenumUp || !defect.HolenumEnable) &&
+                                        (holesNum >= defect.HolenumDown && holesNum <= defect.HolenumUp || !defect.HolenumEnable) &&
                                         (holeArea >= defect.HoleAreaDown && holeArea <= defect.HoleAreaUp || !defect.HoleAreaEnable) &&
                                         (dis_d >= defect.Dis_devDown && dis_d <= defect.Dis_devUp || !defect.Dis_devEnabled);
                                     if (enable)
