@@ -184,33 +184,33 @@ namespace Brivono.Algorithm.CSP
                                 }
                                 // Reducing to regionR is what turns the G test into an
                                 // intersection with the R result.
-                                HImage imageSpaceDomainR = spaceImages[2].ReduceDomain(regionR);
+                                HImage imageSpaceG = spaceImages[2].ReduceDomain(regionR);
                                 HRegion regionG = new HRegion();
                                 if (plus.threDownG > plus.threUpG)
                                 {
-                                    HRegion region01 = imageSpaceDomainR.Threshold(plus.threDownG, 255);
-                                    HRegion region02 = imageSpaceDomainR.Threshold(0, plus.threUpG);
+                                    HRegion region01 = imageSpaceG.Threshold(plus.threDownG, 255);
+                                    HRegion region02 = imageSpaceG.Threshold(0, plus.threUpG);
                                     regionG = region01.Union2(region02);
                                     region01.Dispose();
                                     region02.Dispose();
                                 }
                                 else
                                 {
-                                    regionG = imageSpaceDomainR.Threshold(plus.threDownG, plus.threUpG);
+                                    regionG = imageSpaceG.Threshold(plus.threDownG, plus.threUpG);
                                 }
-                                HImage imageSpaceG = spaceImages[3].ReduceDomain(regionG);
+                                HImage imageSpaceB = spaceImages[3].ReduceDomain(regionG);
                                 HRegion regionB = new HRegion();
                                 if (plus.threDownB > plus.threUpB)
                                 {
-                                    HRegion region01 = imageSpaceG.Threshold(plus.threDownB, 255);
-                                    HRegion region02 = imageSpaceG.Threshold(0, plus.threUpB);
+                                    HRegion region01 = imageSpaceB.Threshold(plus.threDownB, 255);
+                                    HRegion region02 = imageSpaceB.Threshold(0, plus.threUpB);
                                     regionB = region01.Union2(region02);
                                     region01.Dispose();
                                     region02.Dispose();
                                 }
                                 else
                                 {
-                                    regionB = imageSpaceG.Threshold(plus.threDownB, plus.threUpB);
+                                    regionB = imageSpaceB.Threshold(plus.threDownB, plus.threUpB);
                                 }
                                 // The colour result replaces the grey-threshold region outright;
                                 // the thresholddown/up pairs play no part in these modes.
@@ -218,9 +218,9 @@ namespace Brivono.Algorithm.CSP
                                 regionDefect = regionB;
                                 imageSpaceR.Dispose();
                                 regionR.Dispose();
-                                imageSpaceDomainR.Dispose();
-                                regionG.Dispose();
                                 imageSpaceG.Dispose();
+                                regionG.Dispose();
+                                imageSpaceB.Dispose();
                                 break;
                             }
                         case ThresholdType.颜色HSV:
@@ -296,33 +296,33 @@ namespace Brivono.Algorithm.CSP
                                 {
                                     regionR = imageSpaceR.Threshold(plus.threDownR, plus.threUpR);
                                 }
-                                HImage imageSpaceDomainR = spaceImages[2].ReduceDomain(regionR);
+                                HImage imageSpaceG = spaceImages[2].ReduceDomain(regionR);
                                 HRegion regionG = new HRegion();
                                 if (plus.threDownG > plus.threUpG)
                                 {
-                                    HRegion region01 = imageSpaceDomainR.Threshold(plus.threDownG, 255);
-                                    HRegion region02 = imageSpaceDomainR.Threshold(0, plus.threUpG);
+                                    HRegion region01 = imageSpaceG.Threshold(plus.threDownG, 255);
+                                    HRegion region02 = imageSpaceG.Threshold(0, plus.threUpG);
                                     regionG = region01.Union2(region02);
                                     region01.Dispose();
                                     region02.Dispose();
                                 }
                                 else
                                 {
-                                    regionG = imageSpaceDomainR.Threshold(plus.threDownG, plus.threUpG);
+                                    regionG = imageSpaceG.Threshold(plus.threDownG, plus.threUpG);
                                 }
-                                HImage imageSpaceG = spaceImages[3].ReduceDomain(regionG);
+                                HImage imageSpaceB = spaceImages[3].ReduceDomain(regionG);
                                 HRegion regionB = new HRegion();
                                 if (plus.threDownB > plus.threUpB)
                                 {
-                                    HRegion region01 = imageSpaceG.Threshold(plus.threDownB, 255);
-                                    HRegion region02 = imageSpaceG.Threshold(0, plus.threUpB);
+                                    HRegion region01 = imageSpaceB.Threshold(plus.threDownB, 255);
+                                    HRegion region02 = imageSpaceB.Threshold(0, plus.threUpB);
                                     regionB = region01.Union2(region02);
                                     region01.Dispose();
                                     region02.Dispose();
                                 }
                                 else
                                 {
-                                    regionB = imageSpaceG.Threshold(plus.threDownB, plus.threUpB);
+                                    regionB = imageSpaceB.Threshold(plus.threDownB, plus.threUpB);
                                 }
                                 // H is evaluated only inside the region that passed the B band, so
                                 // RGB and HSV bounds must all hold together.
@@ -372,9 +372,9 @@ namespace Brivono.Algorithm.CSP
                                 regionDefect = regionV;
                                 imageSpaceR.Dispose();
                                 regionR.Dispose();
-                                imageSpaceDomainR.Dispose();
-                                regionG.Dispose();
                                 imageSpaceG.Dispose();
+                                regionG.Dispose();
+                                imageSpaceB.Dispose();
                                 imageSpaceH.Dispose();
                                 regionH.Dispose();
                                 imageSpaceS.Dispose();
