@@ -1038,32 +1038,32 @@ namespace Brivono.Algorithm.CSP
                                     HRegion temp = selected1.SelectObj(i);
                                     temp.AreaCenter(out double rowTran, out double anti);
                                     // The distances are measured from the component centre to the
-                                    // sides of regionTrans's bounding box. Despite the names,
-                                    // disUp and disDown compare columns and disLeft and disRight
+                                    // sides of regionTrans's bounding box:
+                                    // disLeft and disRight compare columns and disUp and disDown
                                     // compare rows.
-                                    double disUp = Math.Abs(anti - ColGZ);
-                                    double disDown = Math.Abs(anti - Col2GZ);
-                                    double disLeft = Math.Abs(rowTran - RowGZ);
-                                    double disRight = Math.Abs(rowTran - Row2GZ);
+                                    double disLeft = Math.Abs(anti - ColGZ);
+                                    double disRight = Math.Abs(anti - Col2GZ);
+                                    double disUp = Math.Abs(rowTran - RowGZ);
+                                    double disDown = Math.Abs(rowTran - Row2GZ);
                                     HHomMat2D home = new HHomMat2D();
                                     // Only a centre within 10 px of a side picks a shift, and the
                                     // checks run in a fixed order. A centre near no side leaves an
                                     // identity transform, so the region is sampled in place.
-                                    if (disUp < 10)
+                                    if (disLeft < 10)
                                     {
                                         // Near the first column the copy moves OffSetValue columns
                                         // toward smaller column values.
                                         home.VectorAngleToRigid(rowTran, anti, 0, rowTran, anti - defect.OffSetValue, 0);
                                     }
-                                    else if (disDown < 10)
+                                    else if (disRight < 10)
                                     {
                                         home.VectorAngleToRigid(rowTran, anti, 0, rowTran, anti + defect.OffSetValue, 0);
                                     }
-                                    else if (disLeft < 10)
+                                    else if (disUp < 10)
                                     {
                                         home.VectorAngleToRigid(rowTran, anti, 0, rowTran - defect.OffSetValue, anti, 0);
                                     }
-                                    else if (disRight < 10)
+                                    else if (disDown < 10)
                                     {
                                         home.VectorAngleToRigid(rowTran, anti, 0, rowTran + defect.OffSetValue, anti, 0);
                                     }
