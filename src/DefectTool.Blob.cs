@@ -1036,16 +1036,16 @@ namespace Brivono.Algorithm.CSP
                                 for (int i = 1; i <= num; i++)
                                 {
                                     HRegion temp = selected1.SelectObj(i);
-                                    temp.AreaCenter(out double rowTran, out double anti);
+                                    temp.AreaCenter(out double rowTran, out double colTran);
                                     // The distances are measured from the component centre to the
                                     // sides of regionTrans's bounding box:
                                     // disLeft and disRight compare columns and disUp and disDown
                                     // compare rows.
-                                    double disLeft = Math.Abs(anti - ColGZ);
-                                    double disRight = Math.Abs(anti - Col2GZ);
+                                    double disLeft = Math.Abs(colTran - ColGZ);
+                                    double disRight = Math.Abs(colTran - Col2GZ);
                                     double disUp = Math.Abs(rowTran - RowGZ);
                                     double disDown = Math.Abs(rowTran - Row2GZ);
-                                    HHomMat2D home = new HHomMat2D();
+                                    HHomMat2D homMat = new HHomMat2D();
                                     // Only a centre within 10 px of a side picks a shift, and the
                                     // checks run in a fixed order. A centre near no side leaves an
                                     // identity transform, so the region is sampled in place.
@@ -1053,21 +1053,21 @@ namespace Brivono.Algorithm.CSP
                                     {
                                         // Near the first column the copy moves OffSetValue columns
                                         // toward smaller column values.
-                                        home.VectorAngleToRigid(rowTran, anti, 0, rowTran, anti - defect.OffSetValue, 0);
+                                        homMat.VectorAngleToRigid(rowTran, colTran, 0, rowTran, colTran - defect.OffSetValue, 0);
                                     }
                                     else if (disRight < 10)
                                     {
-                                        home.VectorAngleToRigid(rowTran, anti, 0, rowTran, anti + defect.OffSetValue, 0);
+                                        homMat.VectorAngleToRigid(rowTran, colTran, 0, rowTran, colTran + defect.OffSetValue, 0);
                                     }
                                     else if (disUp < 10)
                                     {
-                                        home.VectorAngleToRigid(rowTran, anti, 0, rowTran - defect.OffSetValue, anti, 0);
+                                        homMat.VectorAngleToRigid(rowTran, colTran, 0, rowTran - defect.OffSetValue, colTran, 0);
                                     }
                                     else if (disDown < 10)
                                     {
-                                        home.VectorAngleToRigid(rowTran, anti, 0, rowTran + defect.OffSetValue, anti, 0);
+                                        homMat.VectorAngleToRigid(rowTran, colTran, 0, rowTran + defect.OffSetValue, colTran, 0);
                                     }
-                                    var regionAffineTrans = temp.AffineTransRegion(home, "nearest_neighbor");
+                                    var regionAffineTrans = temp.AffineTransRegion(homMat, "nearest_neighbor");
                                     double hvMeanBase = regionAffineTrans.Intensity(image, out double _);
                                     if (hvMeanBase >= defect.NeiberThreDown && hvMeanBase <= defect.NeiberThreUp)
                                     {
