@@ -1937,7 +1937,7 @@ namespace Brivono.Algorithm.CSP
                             defectData.area = features.TupleLength();
                             defectData.DefectCount = num;
                             HRegion regionUnion1 = regionS.Union1();
-                            regionUnion1.SmallestRectangle1(out int out1, out int out2, out int out3, out int out4);
+                            regionUnion1.SmallestRectangle1(out int Row, out int Col, out int Row2, out int Col2);
                             if (AppCfg.Cfg.showMode)
                             {
                                 FlawInfo flawInfo = new FlawInfo();
@@ -2183,10 +2183,9 @@ namespace Brivono.Algorithm.CSP
                             for (int i = 1; i <= selectArea.CountObj(); i++)
                             {
                                 HRegion xxregion3 = selectArea.SelectObj(i);
-                                xxregion3.SmallestRectangle1(out int x2, out int y2, out int width, out int height);
-                                // The bounding box's second corner is passed through names that
-                                // read as width and height; the outputs are not stored.
-                                GetCropPoints(x2, y2, width, height, RowCenter, ColCenter, imgSizeW, imgSizeH, out int Xout, out int Yout, out int WidthOut, out int HeightOut);
+                                xxregion3.SmallestRectangle1(out int Row, out int Col, out int Row2, out int Col2);
+                                // The crop outputs are computed but not stored.
+                                GetCropPoints(Row, Col, Row2, Col2, RowCenter, ColCenter, imgSizeW, imgSizeH, out int Xout, out int Yout, out int WidthOut, out int HeightOut);
                                 if (AppCfg.Cfg.showMode)
                                 {
                                     FlawInfo flawInfo = new FlawInfo();
