@@ -2278,9 +2278,9 @@ namespace Brivono.Algorithm.CSP
                     // pixels must reach areafunAdd pixels, with no upper bound.
                     if (defect.areafunAdd > 0)
                     {
-                        HRegion unionAll1 = result.SelectShape("area", "and", defect.areafunAddarea, 9999999);
-                        HRegion unionAll = unionAll1.Union1();
-                        unionAll1.Dispose();
+                        HRegion regionSelectedArea = result.SelectShape("area", "and", defect.areafunAddarea, 9999999);
+                        HRegion unionAll = regionSelectedArea.Union1();
+                        regionSelectedArea.Dispose();
                         selectArea.Dispose();
                         selectArea = unionAll.SelectShape("area", "and", defect.areafunAdd, 9999999);
                         unionAll.Dispose();
