@@ -1104,9 +1104,9 @@ namespace Brivono.Algorithm.CSP
                             }
                             for (int i = 1; i <= selected1.CountObj(); i++)
                             {
-                                HRegion xxregion3 = selected1.SelectObj(i);
+                                HRegion component = selected1.SelectObj(i);
 
-                                xxregion3.SmallestRectangle1(out int Row, out int Col, out int Row2, out int Col2);
+                                component.SmallestRectangle1(out int Row, out int Col, out int Row2, out int Col2);
                                 // The crop outputs are computed but not kept in defectData.
                                 GetCropPoints(Row, Col, Row2, Col2, RowCenter, ColCenter, imgSizeW, imgSizeH, out int Xout, out int Yout, out int WidthOut, out int HeightOut);
 
@@ -1136,7 +1136,7 @@ namespace Brivono.Algorithm.CSP
                                     tempRe = null;
                                     if (retSelected != null) retSelected.Dispose();
                                 }
-                                xxregion3.Dispose();
+                                component.Dispose();
                             }
 
                             imageReduce.Dispose();
@@ -2182,8 +2182,8 @@ namespace Brivono.Algorithm.CSP
                             }
                             for (int i = 1; i <= selectArea.CountObj(); i++)
                             {
-                                HRegion xxregion3 = selectArea.SelectObj(i);
-                                xxregion3.SmallestRectangle1(out int Row, out int Col, out int Row2, out int Col2);
+                                HRegion component = selectArea.SelectObj(i);
+                                component.SmallestRectangle1(out int Row, out int Col, out int Row2, out int Col2);
                                 // The crop outputs are computed but not stored.
                                 GetCropPoints(Row, Col, Row2, Col2, RowCenter, ColCenter, imgSizeW, imgSizeH, out int Xout, out int Yout, out int WidthOut, out int HeightOut);
                                 if (AppCfg.Cfg.showMode)
@@ -2198,7 +2198,7 @@ namespace Brivono.Algorithm.CSP
                                     defectData.flawInfos.Add(flawInfo);
                                     tempRe.Dispose();
                                 }
-                                xxregion3.Dispose();
+                                component.Dispose();
                             }
                             defectData.DefectCount = num;
                             defectData.Found = true;
