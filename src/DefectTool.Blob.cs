@@ -1811,12 +1811,12 @@ namespace Brivono.Algorithm.CSP
                             // region's mean grey, so VarThreshold windows near the edge do not mix
                             // in outside pixels.
                             HRegion dilationCircle = regionTrans.DilationCircle(10);
-                            HRegion Rend = dilationCircle.Difference(regionTrans);
+                            HRegion ring = dilationCircle.Difference(regionTrans);
                             double dwGrayval = regionTrans.Intensity(image, out double _);
                             HImage imageExp = image.ReduceDomain(dilationCircle);
-                            Rend.GetRegionPoints(out HTuple row1, out HTuple col1);
+                            ring.GetRegionPoints(out HTuple row1, out HTuple col1);
                             HTuple hv_Value = null;
-                            bool needObContrast = false;
+                            bool ringFilled = false;
                             if (row1.TupleLength() >= 0)
                             {
                                 // Writes only when every ring pixel lies inside the image, because
@@ -1826,9 +1826,9 @@ namespace Brivono.Algorithm.CSP
                                 {
                                     hv_Value = image.GetGrayval(row1, col1);
                                     int num1 = row1.TupleLength();
-                                    HTuple genconstVX = HTuple.TupleGenConst(num1, dwGrayval);
-                                    imageExp.SetGrayval(row1, col1, genconstVX);
-                                    needObContrast = true;
+                                    HTuple fillValues = HTuple.TupleGenConst(num1, dwGrayval);
+                                    imageExp.SetGrayval(row1, col1, fillValues);
+                                    ringFilled = true;
                                 }
                             }
                             HImage ImageRi = imageExp.ReduceDomain(regionTrans);
@@ -1838,12 +1838,12 @@ namespace Brivono.Algorithm.CSP
                             result = ImageRi.VarThreshold(defect.matrixwidth, defect.matrixheight, 0.8, defect.threfun, scontrast);
                             // Writes the saved grey values back, so the ring pixels carry their
                             // original values again after the check.
-                            if (needObContrast == true)
+                            if (ringFilled == true)
                                 imageExp.SetGrayval(row1, col1, hv_Value);
                             dilationCircle.Dispose();
                             dilationCircle = null;
-                            Rend.Dispose();
-                            Rend = null;
+                            ring.Dispose();
+                            ring = null;
                             imageExp.Dispose();
                             imageExp = null;
                             ImageRi.Dispose();
