@@ -320,10 +320,10 @@ namespace Brivono.Algorithm.CSP
                                 double x2_ = Row1_ + Length1_ * new HTuple(Phi_).TupleSin();
                                 double y2_ = Column1_ - Length1_ * new HTuple(Phi_).TupleCos();
 
-                                HRegion regio_ = new HRegion();
-                                regio_.GenRegionLine(x1_, y1_, x2_, y2_);
+                                HRegion region_ = new HRegion();
+                                region_.GenRegionLine(x1_, y1_, x2_, y2_);
                                 HTuple Row_, Column_;
-                                regio_.GetRegionPoints(out Row_, out Column_);
+                                region_.GetRegionPoints(out Row_, out Column_);
                                 HTuple lineRows2 = new HTuple(); HTuple lineCols2 = new HTuple();
                                 HTuple tupleIndex2 = Column_.TupleSortIndex();
                                 for (int i = 0; i < Column_.TupleLength(); i++)
@@ -789,9 +789,9 @@ namespace Brivono.Algorithm.CSP
                                 double x2_ = Row1_ + Length1_ * new HTuple(Phi_).TupleSin();
                                 double y2_ = Column1_ - Length1_ * new HTuple(Phi_).TupleCos();
 
-                                HRegion regio_ = new HRegion();
-                                regio_.GenRegionLine(x1_, y1_, x2_, y2_);
-                                regio_.GetRegionPoints(out var Row_, out var Column_);
+                                HRegion region_ = new HRegion();
+                                region_.GenRegionLine(x1_, y1_, x2_, y2_);
+                                region_.GetRegionPoints(out var Row_, out var Column_);
                                 double angle2 = 0;
                                 if (Phi_ > 0)
                                 {
