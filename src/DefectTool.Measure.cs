@@ -107,7 +107,7 @@ namespace Brivono.Algorithm.CSP
                         // The label anchor sits 20 px above and to the left of the blob centre.
                         defectData.meaData.Row = threshold.Row - 20;
                         defectData.meaData.Col = threshold.Column - 20;
-                        defectData.meaData.hObjects.Add((HRegion)threshold.Clone());
+                        defectData.meaData.hObjects.Add(threshold.Clone());
                         threshold?.Dispose();
                         result = true;
                     }
