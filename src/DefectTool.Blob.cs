@@ -1775,7 +1775,7 @@ namespace Brivono.Algorithm.CSP
                     // Every branch assigns to these variables, so the placeholders keep the later
                     // Dispose calls valid for any filter type.
                     HImage imageFun = new HImage();
-                    HImage Rev = new HImage();
+                    HImage imageErosion = new HImage();
                     HImage imageClose = new HImage();
                     HRegion result = new HRegion();
                     switch (defect.funtype)
@@ -1796,8 +1796,8 @@ namespace Brivono.Algorithm.CSP
                             // compared against that reference.
                             if (scontrast == "light")
                             {
-                                Rev = imageReduce.GrayErosionRect(defect.matrixwidth, defect.matrixheight);
-                                imageFun = Rev.GrayDilationRect(defect.matrixwidth, defect.matrixheight);
+                                imageErosion = imageReduce.GrayErosionRect(defect.matrixwidth, defect.matrixheight);
+                                imageFun = imageErosion.GrayDilationRect(defect.matrixwidth, defect.matrixheight);
                             }
                             else
                             {
@@ -1956,8 +1956,8 @@ namespace Brivono.Algorithm.CSP
                             imageReduce = null;
                             imageFun.Dispose();
                             imageFun = null;
-                            Rev.Dispose();
-                            Rev = null;
+                            imageErosion.Dispose();
+                            imageErosion = null;
                             imageClose.Dispose();
                             imageClose = null;
                             result.Dispose();
@@ -2209,8 +2209,8 @@ namespace Brivono.Algorithm.CSP
                             selectArea = null;
                             imageFun.Dispose();
                             imageFun = null;
-                            Rev.Dispose();
-                            Rev = null;
+                            imageErosion.Dispose();
+                            imageErosion = null;
                             imageClose.Dispose();
                             imageClose = null;
                             result.Dispose();
@@ -2261,8 +2261,8 @@ namespace Brivono.Algorithm.CSP
                             imageReduce = null;
                             imageFun.Dispose();
                             imageFun = null;
-                            Rev.Dispose();
-                            Rev = null;
+                            imageErosion.Dispose();
+                            imageErosion = null;
                             imageClose.Dispose();
                             imageClose = null;
                             result.Dispose();
@@ -2311,8 +2311,8 @@ namespace Brivono.Algorithm.CSP
                             imageReduce = null;
                             imageFun.Dispose();
                             imageFun = null;
-                            Rev.Dispose();
-                            Rev = null;
+                            imageErosion.Dispose();
+                            imageErosion = null;
                             imageClose.Dispose();
                             imageClose = null;
                             result.Dispose();
@@ -2328,8 +2328,8 @@ namespace Brivono.Algorithm.CSP
                     imageReduce = null;
                     imageFun.Dispose();
                     imageFun = null;
-                    Rev.Dispose();
-                    Rev = null;
+                    imageErosion.Dispose();
+                    imageErosion = null;
                     imageClose.Dispose();
                     imageClose = null;
                     result.Dispose();
