@@ -193,14 +193,14 @@ namespace Brivono.Algorithm.CSP
                             // The probe axis is turned perpendicular to the area's main axis, so
                             // each probe crosses the edge.
                             var angle1 = Phi - Math.PI / 2;
-                            string tStr1 = "";
+                            string transition1 = "";
                             if (defect.EdgePola1 == EdgePolarity.白到黑)
                             {
-                                tStr1 = "negative";
+                                transition1 = "negative";
                             }
                             else
                             {
-                                tStr1 = "positive";
+                                transition1 = "positive";
                             }
                             // When the second edge is probed as the reference, its own polarity
                             // and selection settings replace those of the first edge.
@@ -208,31 +208,31 @@ namespace Brivono.Algorithm.CSP
                             {
                                 if (defect.EdgePola2 == EdgePolarity.白到黑)
                                 {
-                                    tStr1 = "negative";
+                                    transition1 = "negative";
                                 }
                                 else
                                 {
-                                    tStr1 = "positive";
+                                    transition1 = "positive";
                                 }
                             }
-                            string tStr2 = "";
+                            string select1 = "";
                             if (defect.SeleType1 == SelectType.第一个)
                             {
-                                tStr2 = "first";
+                                select1 = "first";
                             }
                             else
                             {
-                                tStr2 = "last";
+                                select1 = "last";
                             }
                             if (defect.useThre && defect.EdgeStd == EdgeStd.第二条边)
                             {
                                 if (defect.SeleType2 == SelectType.第一个)
                                 {
-                                    tStr2 = "first";
+                                    select1 = "first";
                                 }
                                 else
                                 {
-                                    tStr2 = "last";
+                                    select1 = "last";
                                 }
                             }
                             int k = 0;
@@ -247,11 +247,11 @@ namespace Brivono.Algorithm.CSP
                                 HTuple amplitude, distance1;
                                 if (defect.useThre && defect.EdgeStd == EdgeStd.第二条边)
                                 {
-                                    hm.MeasurePos(imgs[m], 1, defect.EdgeThre2, tStr1, tStr2, out Row, out Column2, out amplitude, out distance1);
+                                    hm.MeasurePos(imgs[m], 1, defect.EdgeThre2, transition1, select1, out Row, out Column2, out amplitude, out distance1);
                                 }
                                 else
                                 {
-                                    hm.MeasurePos(imgs[m], 1, defect.EdgeThre1, tStr1, tStr2, out Row, out Column2, out amplitude, out distance1);
+                                    hm.MeasurePos(imgs[m], 1, defect.EdgeThre1, transition1, select1, out Row, out Column2, out amplitude, out distance1);
                                 }
                                 // Only the first edge each probe returns is kept. k advances only
                                 // on a hit, so the point list has no gaps.
@@ -334,30 +334,30 @@ namespace Brivono.Algorithm.CSP
                                 Row_?.Dispose(); Column_?.Dispose(); tupleIndex2?.Dispose();
 
                                 var angle2 = Phi_ - Math.PI / 2;
-                                string tStr3 = "";
+                                string transition2 = "";
                                 if (defect.EdgePola2 == EdgePolarity.白到黑)
                                 {
-                                    tStr3 = "negative";
+                                    transition2 = "negative";
                                 }
                                 else
                                 {
-                                    tStr3 = "positive";
+                                    transition2 = "positive";
                                 }
-                                string tStr4 = "";
+                                string select2 = "";
                                 if (defect.SeleType2 == SelectType.第一个)
                                 {
-                                    tStr4 = "first";
+                                    select2 = "first";
                                 }
                                 else
                                 {
-                                    tStr4 = "last";
+                                    select2 = "last";
                                 }
                                 int k2 = 0;
                                 for (int i = 0; i < lineRows2.TupleLength(); i = i + 5)
                                 {
                                     HMeasure hm = new HMeasure();
                                     hm.GenMeasureRectangle2(lineRows2[i], lineCols2[i], angle2, Length2_, 5, Width, Height, "nearest_neighbor");
-                                    hm.MeasurePos(imgs[m2], 1, defect.EdgeThre2, tStr3, tStr4, out var Row2_, out var Column2_, out var amplitude, out var distance1);
+                                    hm.MeasurePos(imgs[m2], 1, defect.EdgeThre2, transition2, select2, out var Row2_, out var Column2_, out var amplitude, out var distance1);
                                     if (Row2_.TupleLength() > 0)
                                     {
                                         hv_Rows2[k2] = Row2_[0];
@@ -677,44 +677,44 @@ namespace Brivono.Algorithm.CSP
                             {
                                 angle1 = Phi + Math.PI / 2;
                             }
-                            string tStr1 = "";
+                            string transition1 = "";
                             if (defect.EdgePola1 == EdgePolarity.白到黑)
                             {
-                                tStr1 = "negative";
+                                transition1 = "negative";
                             }
                             else
                             {
-                                tStr1 = "positive";
+                                transition1 = "positive";
                             }
                             if (defect.useThre && defect.EdgeStd == EdgeStd.第二条边)
                             {
                                 if (defect.EdgePola2 == EdgePolarity.白到黑)
                                 {
-                                    tStr1 = "negative";
+                                    transition1 = "negative";
                                 }
                                 else
                                 {
-                                    tStr1 = "positive";
+                                    transition1 = "positive";
                                 }
                             }
-                            string tStr2= "";
+                            string select1= "";
                             if (defect.SeleType1 == SelectType.第一个)
                             {
-                                tStr2 = "first";
+                                select1 = "first";
                             }
                             else
                             {
-                                tStr2 = "last";
+                                select1 = "last";
                             }
                             if (defect.useThre && defect.EdgeStd == EdgeStd.第二条边)
                             {
                                 if (defect.SeleType2 == SelectType.第一个)
                                 {
-                                    tStr2 = "first";
+                                    select1 = "first";
                                 }
                                 else
                                 {
-                                    tStr2 = "last";
+                                    select1 = "last";
                                 }
                             }
                             int k = 0;
@@ -727,11 +727,11 @@ namespace Brivono.Algorithm.CSP
                                 HTuple amplitude, distance;
                                 if (defect.useThre && defect.EdgeStd == EdgeStd.第二条边)
                                 {
-                                    hm.MeasurePos(imgs[m], 1, defect.EdgeThre2, tStr1, tStr2, out Row2, out Column2, out amplitude, out distance);
+                                    hm.MeasurePos(imgs[m], 1, defect.EdgeThre2, transition1, select1, out Row2, out Column2, out amplitude, out distance);
                                 }
                                 else
                                 {
-                                    hm.MeasurePos(imgs[m], 1, defect.EdgeThre1, tStr1, tStr2, out Row2, out Column2, out amplitude, out distance);
+                                    hm.MeasurePos(imgs[m], 1, defect.EdgeThre1, transition1, select1, out Row2, out Column2, out amplitude, out distance);
                                 }
                                 if (Row2.TupleLength() > 0)
                                 {
@@ -801,23 +801,23 @@ namespace Brivono.Algorithm.CSP
                                 {
                                     angle2 = Phi_ + Math.PI / 2;
                                 }
-                                string tStr3 = "";
+                                string transition2 = "";
                                 if (defect.EdgePola2 == EdgePolarity.白到黑)
                                 {
-                                    tStr3 = "negative";
+                                    transition2 = "negative";
                                 }
                                 else
                                 {
-                                    tStr3 = "positive";
+                                    transition2 = "positive";
                                 }
-                                string tStr4 = "";
+                                string select2 = "";
                                 if (defect.SeleType2 == SelectType.第一个)
                                 {
-                                    tStr4 = "first";
+                                    select2 = "first";
                                 }
                                 else
                                 {
-                                    tStr4 = "last";
+                                    select2 = "last";
                                 }
 
                                 int k2 = 0;
@@ -825,7 +825,7 @@ namespace Brivono.Algorithm.CSP
                                 {
                                     HMeasure hm = new HMeasure();
                                     hm.GenMeasureRectangle2(Row_[i], Column_[i], angle2, Length2_, 5, Width, Height, "nearest_neighbor");
-                                    hm.MeasurePos(imgs[m2], 1, defect.EdgeThre2, tStr3, tStr4, out var Row2_, out var Column2_, out var amplitude, out var distance1);
+                                    hm.MeasurePos(imgs[m2], 1, defect.EdgeThre2, transition2, select2, out var Row2_, out var Column2_, out var amplitude, out var distance1);
                                     if (Row2_.TupleLength() > 0)
                                     {
                                         hv_Rows2[k2] = Row2_[0];
@@ -1204,23 +1204,23 @@ namespace Brivono.Algorithm.CSP
                                 angle1 = Phi1 + Math.PI / 2;
                             }
                         }
-                        string tStr1 = "";
+                        string transition1 = "";
                         if (defect.EdgePola1 == EdgePolarity.白到黑)
                         {
-                            tStr1 = "negative";
+                            transition1 = "negative";
                         }
                         else
                         {
-                            tStr1 = "positive";
+                            transition1 = "positive";
                         }
-                        string tStr2 = "";
+                        string select1 = "";
                         if (defect.SeleType1 == SelectType.第一个)
                         {
-                            tStr2 = "first";
+                            select1 = "first";
                         }
                         else
                         {
-                            tStr2 = "last";
+                            select1 = "last";
                         }
                         HTuple hv_Rows1 = new HTuple();
                         HTuple hv_Cols1 = new HTuple();
@@ -1229,7 +1229,7 @@ namespace Brivono.Algorithm.CSP
                         {
                             HMeasure hm = new HMeasure();
                             hm.GenMeasureRectangle2(Rows1[i], Cols1[i], angle1, Length21, defect.EdgeWidth1, Width, Height, "nearest_neighbor");
-                            hm.MeasurePos(images[0], 1, defect.EdgeThre1, tStr1, tStr2, out var Row2, out var Column2, out var amplitude, out var distance1);
+                            hm.MeasurePos(images[0], 1, defect.EdgeThre1, transition1, select1, out var Row2, out var Column2, out var amplitude, out var distance1);
                             if (Row2.TupleLength() > 0)
                             {
                                 hv_Rows1[k1] = Row2[0];
@@ -1294,23 +1294,23 @@ namespace Brivono.Algorithm.CSP
                                 angle2 = Phi2 + Math.PI / 2;
                             }
                         }
-                        string tStr3 = "";
+                        string transition2 = "";
                         if (defect.EdgePola2 == EdgePolarity.白到黑)
                         {
-                            tStr3 = "negative";
+                            transition2 = "negative";
                         }
                         else
                         {
-                            tStr3 = "positive";
+                            transition2 = "positive";
                         }
-                        string tStr4 = "";
+                        string select2 = "";
                         if (defect.SeleType2 == SelectType.第一个)
                         {
-                            tStr4 = "first";
+                            select2 = "first";
                         }
                         else
                         {
-                            tStr4 = "last";
+                            select2 = "last";
                         }
                         HTuple hv_Rows2 = new HTuple();
                         HTuple hv_Cols2 = new HTuple();
@@ -1321,7 +1321,7 @@ namespace Brivono.Algorithm.CSP
                             hm.GenMeasureRectangle2(Rows2[i], Cols2[i], angle2, Length22, defect.EdgeWidth2, Width, Height, "nearest_neighbor");
                             // The second edge is probed on image 1, so the caller must supply at
                             // least two images.
-                            hm.MeasurePos(images[1], 1, defect.EdgeThre2, tStr3, tStr4, out var Row2, out var Column2, out var amplitude, out var distance2);
+                            hm.MeasurePos(images[1], 1, defect.EdgeThre2, transition2, select2, out var Row2, out var Column2, out var amplitude, out var distance2);
                             if (Row2.TupleLength() > 0)
                             {
                                 hv_Rows2[k2] = Row2[0];
