@@ -21,11 +21,11 @@ public partial class DefectTool
         bool retValue = true;
         try
         {
-            double mean, mean1;
+            double mean, deviation;
             // Compares the mean gray value of roi with that of roiTrans on the same image. For
             // example, with mean2 = 120 and logicvalue = 20, the 暗 case keeps true only for mean
             // <= 100.
-            mean = roi.Intensity(imgSpace, out mean1);
+            mean = roi.Intensity(imgSpace, out deviation);
             double mean2, deviation1;
             mean2 = roiTrans.Intensity(imgSpace, out deviation1);
             switch (spaceLogic.logicType)
