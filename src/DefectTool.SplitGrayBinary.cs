@@ -52,15 +52,15 @@ namespace Brivono.Algorithm.CSP
                     int yMax = hv_outColsOrg.TupleMax()[0];
 
                     HTuple tupOriginE = new HTuple();
-                    bool exceed = false;
+                    bool ringInside = false;
                     int xMin = hv_outRowsOrg.TupleMin()[0];
                     int yMin = hv_outColsOrg.TupleMin()[0];
                     // GetGrayval and SetGrayval are used only when every ring point lies inside
-                    // the image. Otherwise exceed stays false, and the ring is neither overwritten
+                    // the image. Otherwise ringInside stays false, and the ring is neither overwritten
                     // nor restored.
                     if ((xMax < height) && (yMax < width) && (xMin >= 0) && (yMin >= 0))
                     {
-                        exceed = true;
+                        ringInside = true;
                         // The original ring grays are saved here, so they can be written back
                         // after thresholding.
                         tupOriginE = image.GetGrayval(hv_outRowsOrg, hv_outColsOrg);
@@ -142,14 +142,14 @@ namespace Brivono.Algorithm.CSP
                         defectData.funtype = "灰度差";
                         // Restores the saved ring grays before leaving the loop, as the normal
                         // path below does.
-                        if (exceed)
+                        if (ringInside)
                             imageBack.SetGrayval(hv_outRowsOrg, hv_outColsOrg, tupOriginE);
                         regionSinSplit.Dispose(); regionDilaSplit.Dispose(); regionSub.Dispose();
                         imageBack.Dispose(); imageBackRemove.Dispose(); regionDefects.Dispose();
                         break;
                     }
 
-                    if (exceed)
+                    if (ringInside)
                         imageBack.SetGrayval(hv_outRowsOrg, hv_outColsOrg, tupOriginE);
                     regionSinSplit.Dispose();
                     regionSinSplit = null;
