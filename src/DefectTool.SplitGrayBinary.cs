@@ -84,7 +84,7 @@ namespace Brivono.Algorithm.CSP
                     // Dilation runs before Connection, so nearby fragments within dilaWidth merge
                     // into one region before the filters count them.
                     if (defect.dilaWidth > 0)
-                        regionDefects = regionDefects.DilationCircle((double)defect.dilaWidth);
+                        regionDefects = regionDefects.DilationCircle(defect.dilaWidth);
                     regionDefects = regionDefects.Connection();
                     //绒毛参数过滤
                     regionDefects = regionDefects.SelectShape("area", "and", defect.area, 99999);
@@ -260,7 +260,7 @@ namespace Brivono.Algorithm.CSP
                 outRegionTarget = outRegionTarget.Connection();
                 // Regions larger than half of the inspected area are dropped, along with those
                 // below defect.area.
-                outRegionTarget = outRegionTarget.SelectShape("area", "and", (double)defect.area, (double)regionTrans.Area / 2);
+                outRegionTarget = outRegionTarget.SelectShape("area", "and", defect.area, (double)regionTrans.Area / 2);
 
                 int num = outRegionTarget.CountObj();
                 if (num > 0)
