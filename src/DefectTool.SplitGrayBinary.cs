@@ -212,8 +212,7 @@ namespace Brivono.Algorithm.CSP
 
                 // The mean gray of that band is rounded to the nearest integer. This method never
                 // changes IsNGResult, so it always returns false.
-                double grayvalue = Math.Round(image.Intensity(outRegionTarget, out double deviation), 0);
-                grayValue = (int)grayvalue;
+                grayValue = (int)Math.Round(image.Intensity(outRegionTarget, out double deviation), 0);
 
                 outRegionTarget.Dispose();
                 outRegionTarget = null;
