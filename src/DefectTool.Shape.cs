@@ -77,7 +77,7 @@ namespace Brivono.Algorithm.CSP
                     int obcount = obline.CountObj();
                     if (obcount > 0)
                     {
-                        HTuple arealine = (HTuple)obline.RegionFeatures("area");
+                        HTuple arealine = obline.RegionFeatures("area");
                         defectData.funtype = "大缺陷";
                         // The return value stays false. Callers must read defectData.Found.
                         bReturn = false;
@@ -94,7 +94,7 @@ namespace Brivono.Algorithm.CSP
                         // example, numsmall 3 needs 4 spots of at least areasmall pixels.
                         if (obcountspot > defect.numsmall)
                         {
-                            HTuple areaspot = (HTuple)obspot.RegionFeatures("area");
+                            HTuple areaspot = obspot.RegionFeatures("area");
                             defectData.funtype = "小缺陷";
                             bReturn = false;
                             if (AppCfg.Cfg.showMode) defectData.TransRegion = regionTrans.Clone();
@@ -346,7 +346,7 @@ namespace Brivono.Algorithm.CSP
                 HImage Himage1 = image.ReduceDomain(WHITE);
                 // Bright pixels at or above thredown are closed, filled and opened. This gives the
                 // solid ring body, without small gaps and bright specks.
-                HRegion white3 = Himage1.Threshold((double)defect.thredown, 255);
+                HRegion white3 = Himage1.Threshold(defect.thredown, 255);
                 white3 = white3.ClosingCircle(8);
                 white3 = white3.FillUp();
                 white3 = white3.OpeningCircle(10.5);
@@ -363,7 +363,7 @@ namespace Brivono.Algorithm.CSP
 
                 // A 6x6 local window finds the ring's darker outline. Dilating by smoothvalue
                 // joins broken stretches before components are formed.
-                HRegion obregin = Himage2.VarThreshold(6, 6, 0.2, (double)defect.threfun, "dark");
+                HRegion obregin = Himage2.VarThreshold(6, 6, 0.2, defect.threfun, "dark");
                 if (defect.smoothvalue > 0) obregin = obregin.DilationCircle(defect.smoothvalue);
 
                 obregin = obregin.Connection();
@@ -596,11 +596,11 @@ namespace Brivono.Algorithm.CSP
                     {
                         if (defect.thredown > 0)
                         {
-                            HRegion tmpspotobj1 = foreimage1.Threshold(0, (double)defect.thredown);
+                            HRegion tmpspotobj1 = foreimage1.Threshold(0, defect.thredown);
                             tmpspotobj1.GetRegionPoints(out ROW1, out COL1);
                             gray_values1 = image.GetGrayval(ROW1, COL1);
                             Length2 = ROW1.TupleLength();
-                            tpcon = HTuple.TupleGenConst(Length2, (double)defect.threpaint);
+                            tpcon = HTuple.TupleGenConst(Length2, defect.threpaint);
                             e_blurflag1 = true;
                         }
                         if (defect.threup > 0)
@@ -610,7 +610,7 @@ namespace Brivono.Algorithm.CSP
                             tmpspotobj2.GetRegionPoints(out ROW2, out COL2);
                             gray_values2 = image.GetGrayval(ROW2, COL2);
                             Length2 = ROW2.TupleLength();
-                            tpcon3 = HTuple.TupleGenConst(Length2, (double)defect.threpaint);
+                            tpcon3 = HTuple.TupleGenConst(Length2, defect.threpaint);
                             e_blurflag2 = true;
                         }
                         if (e_blurflag1) foreimage1.SetGrayval(ROW1, COL1, tpcon);
@@ -695,7 +695,7 @@ namespace Brivono.Algorithm.CSP
                     }
                     defectData.funtype = "CB主条异常";
                     bReturn = false;
-                    defectData.area = (double)defectRegion.Area.TupleMax();
+                    defectData.area = defectRegion.Area.TupleMax();
                     defectData.Found = true;
                 }
                 domainok.Dispose();
@@ -831,7 +831,7 @@ namespace Brivono.Algorithm.CSP
                 // The band between thresholdDown and thresholdUp, taken within 8 pixels of the
                 // area, gives the main body. The largest filled piece of it and its convex hull
                 // set where residue can be.
-                black = resImage.Threshold((double)defect.thresholdDown, (double)defect.thresholdUp);
+                black = resImage.Threshold(defect.thresholdDown, defect.thresholdUp);
                 if (defect.openValue > 0)
                 {
                     black = black.ClosingCircle(defect.openValue);
@@ -844,7 +844,7 @@ namespace Brivono.Algorithm.CSP
                 // Pixels in the zhen band are also excluded from the result. When zhenDila is
                 // positive, they are first kept one pixel inside the hull and then grown by
                 // zhenDila.
-                black1 = resImage1.Threshold((double)defect.zhenthreDown, (double)defect.zhenthreUp);
+                black1 = resImage1.Threshold(defect.zhenthreDown, defect.zhenthreUp);
                 if (defect.zhenDila > 0)
                 {
                     black1 = black1.Intersection(temp.ErosionCircle(1));
@@ -883,14 +883,14 @@ namespace Brivono.Algorithm.CSP
                 int blackcot = black2.CountObj();
                 if (blackcot > 0)
                 {
-                    HTuple area = (HTuple)black2.RegionFeatures("area");
+                    HTuple area = black2.RegionFeatures("area");
                     defectData.funtype = "pv残留";
                     bReturn = true;
                     if (AppCfg.Cfg.showMode) //use for debug
                     {
                         // area and DefectRegion are filled in only in show mode. Otherwise area
                         // stays at its default.
-                        defectData.area = (double)area.TupleMax();
+                        defectData.area = area.TupleMax();
                         defectData.DefectRegion = black2.Union1();
                         int count = black2.CountObj();
                         for (int i = 1; i <= count; i++)
@@ -956,7 +956,7 @@ namespace Brivono.Algorithm.CSP
                 HRegion domain = regionTrans.DilationCircle(defect.dilavalue);
                 HRegion domainDif = domain.Difference(regionTrans);//获取两个绳域外扩的差异区域
                 HImage resimage11 = image.ReduceDomain(domainDif);//扩充域灰度
-                HRegion grayregiongood = resimage11.Threshold((double)defect.thredown, (double)defect.threup);//某些平台要设定最小100，大于目标灰度
+                HRegion grayregiongood = resimage11.Threshold(defect.thredown, defect.threup);//某些平台要设定最小100，大于目标灰度
                 grayregiongood = grayregiongood.Connection();
                 grayregiongood = grayregiongood.SelectShape("area", "and", defect.area, 99999);//选出所有区域
                 int grayregiongoodcot = grayregiongood.CountObj();
@@ -965,15 +965,15 @@ namespace Brivono.Algorithm.CSP
                     for (int i = 1; i <= grayregiongoodcot - 1; i++)
                     {
                         var objtmp1 = grayregiongood.SelectObj(i);
-                        double area1 = (double)objtmp1.Area;
-                        double Row1 = (double)objtmp1.Row;
-                        double Col1 = (double)objtmp1.Column;
+                        double area1 = objtmp1.Area;
+                        double Row1 = objtmp1.Row;
+                        double Col1 = objtmp1.Column;
                         for (int j = i + 1; j <= grayregiongoodcot; j++)
                         {
                             var objtmp2 = grayregiongood.SelectObj(j);
-                            double area2 = (double)objtmp2.Area;
-                            double Row2 = (double)objtmp2.Row;
-                            double Col2 = (double)objtmp2.Column;
+                            double area2 = objtmp2.Area;
+                            double Row2 = objtmp2.Row;
+                            double Col2 = objtmp2.Column;
 
                             double Dis = HMisc.DistancePp(Row1, Col1, Row2, Col2);
                             if (Dis >= defect.dismin && Dis <= defect.dismax)
