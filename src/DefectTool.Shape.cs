@@ -617,7 +617,7 @@ namespace Brivono.Algorithm.CSP
                         if (e_blurflag2) foreimage1.SetGrayval(ROW2, COL2, tpcon3);
                     }
                     HRegion black = null;
-                    string variationModel = (int)defect.contrast == 0 ? "dark" : "light";
+                    string variationModel = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
                     // funtype > 0 switches to a fixed threshold of the CB area's mean minus
                     // threfun. If that comes out at or below 0, it becomes 5. Otherwise a local
                     // threshold is used, dark or light depending on contrast.

@@ -582,7 +582,7 @@ namespace Brivono.Algorithm.CSP
                 if (AppCfg.Cfg.showMode) defectData.TransRegion = regionTrans.Clone();
 
                 // A contrast value of 0 selects dark lines. Any other value selects light lines.
-                string strContrast = (int)defect.contrast == 0 ? "dark" : "light";
+                string strContrast = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
                 if (defect.enabled)
                 {
                     if (defect.useDerivate == true)

@@ -399,7 +399,7 @@ namespace Brivono.Algorithm.CSP
                 regionTrans.SmallestRectangle2(out double row, out double column, out double phi, out double length1, out double length2);
                 image.GetImageSize(out int width, out int height);
                 var edgePolarity = defect.edgePolarity == EdgePolarity.黑到白 ? "positive" : "negative";
-                var selectType = defect.selectType == 0 ? "first" : "last";
+                var selectType = defect.selectType == SelectType.第一个 ? "first" : "last";
 
                 HTuple scanArrowRow = new HTuple();
                 HTuple scanArrowColumn = new HTuple();
