@@ -240,13 +240,13 @@ namespace Brivono.Algorithm.CSP
                 // VarThreshold's 30x30 mean window near the border then averages in
                 // background-like values instead of whatever lies outside, so the edge is not
                 // flagged as dark.
-                HRegion foreach2 = regionTrans.DilationCircle(10);
-                HRegion foreach3 = foreach2.Difference(regionTrans);
+                HRegion dilatedRegion = regionTrans.DilationCircle(10);
+                HRegion bandRegion = dilatedRegion.Difference(regionTrans);
                 double gray;
-                gray = regionTrans.Intensity(image, out double devBcakground);
-                HImage foreimage = image.ReduceDomain(foreach2);
+                gray = regionTrans.Intensity(image, out double devBackground);
+                HImage foreimage = image.ReduceDomain(dilatedRegion);
                 image.GetImageSize(out int width, out int height);
-                foreach3.GetRegionPoints(out HTuple row, out HTuple col);
+                bandRegion.GetRegionPoints(out HTuple row, out HTuple col);
                 bool blurflag = false;
                 HTuple gray_values = new HTuple();
                 gray_values.Dispose();
@@ -275,8 +275,8 @@ namespace Brivono.Algorithm.CSP
                 HRegion black = foreimage1.VarThreshold(30, 30, 0.2, defect.threfun, "dark");
                 // The opening radius is never below 2, so one- or two-pixel specks are always
                 // removed, even when openvalue is 0 or 1.
-                double dilavalue = Math.Max(2, defect.openvalue);
-                black = black.OpeningCircle(dilavalue);
+                double openRadius = Math.Max(2, defect.openvalue);
+                black = black.OpeningCircle(openRadius);
                 black = black.Connection();
                 black = black.SelectShape("area", "and", defect.area, 9999999);
                 int black_cot = black.CountObj();
@@ -305,10 +305,10 @@ namespace Brivono.Algorithm.CSP
                 // Writes the saved gray values back into the band. foreimage is disposed right
                 // after this.
                 if (blurflag) foreimage.SetGrayval(row, col, gray_values);
-                foreach2.Dispose();
-                foreach2 = null;
-                foreach3.Dispose();
-                foreach3 = null;
+                dilatedRegion.Dispose();
+                dilatedRegion = null;
+                bandRegion.Dispose();
+                bandRegion = null;
                 foreimage.Dispose();
                 foreimage = null;
                 foreimage1.Dispose();
@@ -372,10 +372,10 @@ namespace Brivono.Algorithm.CSP
                 obregin = obregin.SelectShapeStd("max_area", 70);
                 if (defect.smoothvalue > 0) obregin = obregin.ClosingCircle(defect.smoothvalue);
                 obregin = obregin.SelectShape("outer_radius", "and", defect.diameter / 2, 99999);
-                int slowdefectcot = obregin.CountObj();
+                int ringCount = obregin.CountObj();
                 // No ring large enough means the ring is missing. This is the only path that
                 // returns true together with Found set.
-                if (slowdefectcot == 0)
+                if (ringCount == 0)
                 {
                     if (AppCfg.Cfg.showMode)
                     {
@@ -556,7 +556,7 @@ namespace Brivono.Algorithm.CSP
                 {
                     HRegion regionobj = domainok.SelectObj(i);
                     double gray;
-                    gray = regionobj.Intensity(image, out double devBcakground);
+                    gray = regionobj.Intensity(image, out double devBackground);
                     // As in the finger check, a 10-pixel band around each part is painted with
                     // that part's mean gray. This only happens when the band lies fully inside the
                     // image, so that the 15x15 VarThreshold is not skewed at the border.
@@ -623,8 +623,8 @@ namespace Brivono.Algorithm.CSP
                     // threshold is used, dark or light depending on contrast.
                     if (defect.funtype > 0)
                     {
-                        double devBcakground1;
-                        double gray1 = image.Intensity(regionBase, out devBcakground1);
+                        double devBackground1;
+                        double gray1 = image.Intensity(regionBase, out devBackground1);
                         double thresholdvalue = gray1 - defect.threfun;
                         if (thresholdvalue <= 0)
                         {
@@ -741,8 +741,8 @@ namespace Brivono.Algorithm.CSP
                 // positive. Otherwise a local dark threshold with offset 2 is used.
                 if (defect.funtype > 0)
                 {
-                    double devBcakground1;
-                    double gray1 = image.Intensity(baseRegion, out devBcakground1);
+                    double devBackground1;
+                    double gray1 = image.Intensity(baseRegion, out devBackground1);
                     double thresholdvalue = gray1 - defect.threfun;
                     if (thresholdvalue <= 0)
                     {
