@@ -117,7 +117,7 @@ namespace Brivono.Algorithm.CSP
 
                 // Thresholding is done only inside the band, so grey values inside the part itself
                 // never produce a blob here.
-                HRegion Region = imageReduced.Threshold((double)defect.thredown, (double)defect.threup);
+                HRegion Region = imageReduced.Threshold(defect.thredown, defect.threup);
 
                 Region = Region.Connection();
                 // When area is zero or less, the whole detection is skipped and Found stays false.
@@ -276,7 +276,7 @@ namespace Brivono.Algorithm.CSP
                             if (AppCfg.Cfg.showMode)
                             {
                                 // The reported area is that of the largest blob.
-                                defectData.area = (double)Features.TupleMax();
+                                defectData.area = Features.TupleMax();
                                 defectData.DefectRegion = Region.Union1();
                             }
                             defectData.Found = true;
@@ -660,8 +660,8 @@ namespace Brivono.Algorithm.CSP
                             data[0] = "rect2_len1";
                             data[1] = "rect2_len2";
                             data1 = temp.RegionFeatures(data);
-                            double win = (double)data1[0];
-                            double hin = (double)data1[1];
+                            double win = data1[0];
+                            double hin = data1[1];
                             double hwRatio = (win / hin);
                             // Only regions whose long-to-short ratio exceeds whRatio are kept. A
                             // zero half-length gives an infinite or NaN ratio in double, and the
@@ -793,7 +793,7 @@ namespace Brivono.Algorithm.CSP
                         // 0; with phi = 80° it is 10°.
                         double recAngleValue = Math.PI / 2 - Math.Abs(phi);
                         HTuple recTempValue1 = new HTuple(recAngleValue);
-                        double recAngleResult = (double)recTempValue1.TupleDeg();
+                        double recAngleResult = recTempValue1.TupleDeg();
                         if (recAngleResult > defect.RedLoc.AngleDiff)
                         {
                             defectData.Found = true;
@@ -836,7 +836,7 @@ namespace Brivono.Algorithm.CSP
                         FindGreenRegion.SmallestRectangle2(out row, out col, out phi, out Length1, out Length2);
                         double recAngleValue = Math.PI / 2 - Math.Abs(phi);
                         HTuple recTempValue1 = new HTuple(recAngleValue);
-                        double recAngleResult = (double)recTempValue1.TupleDeg();
+                        double recAngleResult = recTempValue1.TupleDeg();
                         if (recAngleResult > defect.GreenLoc.AngleDiff)
                         {
                             defectData.Found = true;
@@ -879,7 +879,7 @@ namespace Brivono.Algorithm.CSP
                         FindBlueRegion.SmallestRectangle2(out row, out col, out phi, out Length1, out Length2);
                         double recAngleValue = Math.PI / 2 - Math.Abs(phi);
                         HTuple recTempValue1 = new HTuple(recAngleValue);
-                        double recAngleResult = (double)recTempValue1.TupleDeg();
+                        double recAngleResult = recTempValue1.TupleDeg();
                         if (recAngleResult > defect.BlueLoc.AngleDiff)
                         {
                             defectData.Found = true;
