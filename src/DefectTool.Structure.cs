@@ -58,29 +58,29 @@ namespace Brivono.Algorithm.CSP
                 regionTrans = regionRingTrans.Clone();
 
                 //外延矩形轮廓4点
-                HTuple test_x = new HTuple(), test_y = new HTuple();
-                // These are the four corners of the unexpanded rectangle. test_x holds row values
-                // and test_y holds column values, whatever the names suggest.
+                HTuple cornerRow = new HTuple(), cornerCol = new HTuple();
+                // These are the four corners of the unexpanded rectangle, their rows in cornerRow and
+                // their columns in cornerCol.
                 double cosValue = Math.Cos(ang);
                 double sinValue = Math.Sin(ang);
                 double tx = (-L * cosValue - W * sinValue);
                 double ty = (-L * sinValue + W * cosValue);
-                test_x[0] = row - ty;
-                test_y[0] = col + tx;
+                cornerRow[0] = row - ty;
+                cornerCol[0] = col + tx;
                 tx = (L * cosValue - W * sinValue);
                 ty = (L * sinValue + W * cosValue);
-                test_x[1] = row - ty;
-                test_y[1] = col + tx;
+                cornerRow[1] = row - ty;
+                cornerCol[1] = col + tx;
                 tx = (L * cosValue + W * sinValue);
                 ty = (L * sinValue - W * cosValue);
-                test_x[2] = row - ty;
-                test_y[2] = col + tx;
+                cornerRow[2] = row - ty;
+                cornerCol[2] = col + tx;
                 tx = (-L * cosValue + W * sinValue);
                 ty = (-L * sinValue - W * cosValue);
-                test_x[3] = row - ty;
-                test_y[3] = col + tx;
+                cornerRow[3] = row - ty;
+                cornerCol[3] = col + tx;
 
-                int Num = test_x.TupleLength();
+                int Num = cornerRow.TupleLength();
 
                 // This bubble sort orders the corners by row + column, ascending, so index 0 is
                 // the corner nearest the image origin and index 3 the farthest. The edge pairs
@@ -92,25 +92,25 @@ namespace Brivono.Algorithm.CSP
                     {
                         if (j < Num - 1)
                         {
-                            if ((test_x[j] + test_y[j]) > (test_x[j + 1] + test_y[j + 1]))
+                            if ((cornerRow[j] + cornerCol[j]) > (cornerRow[j + 1] + cornerCol[j + 1]))
                             {
-                                double tempx = test_x[j];
-                                double tempy = test_y[j];
-                                test_x[j] = test_x[j + 1];
-                                test_y[j] = test_y[j + 1];
-                                test_x[j + 1] = tempx;
-                                test_y[j + 1] = tempy;
+                                double tempx = cornerRow[j];
+                                double tempy = cornerCol[j];
+                                cornerRow[j] = cornerRow[j + 1];
+                                cornerCol[j] = cornerCol[j + 1];
+                                cornerRow[j + 1] = tempx;
+                                cornerCol[j + 1] = tempy;
                             }
                         }
                     }
                 }
                 // For a part wider than tall the sum puts the lower-left corner before the
                 // upper-right one, so the two change places.
-                if (test_x[1].D > test_x[2].D)
+                if (cornerRow[1].D > cornerRow[2].D)
                 {
-                    double tempx = test_x[1], tempy = test_y[1];
-                    test_x[1] = test_x[2]; test_y[1] = test_y[2];
-                    test_x[2] = tempx; test_y[2] = tempy;
+                    double tempx = cornerRow[1], tempy = cornerCol[1];
+                    cornerRow[1] = cornerRow[2]; cornerCol[1] = cornerCol[2];
+                    cornerRow[2] = tempx; cornerCol[2] = tempy;
                 }
 
                 HImage imageReduced = image.ReduceDomain(regionRingTrans);
@@ -136,9 +136,9 @@ namespace Brivono.Algorithm.CSP
                             {
                                 //计算缺陷面积及面积和总和
                                 HRegion tempRegion = Region.SelectObj(i);
-                                double xxx;
-                                double yyy;
-                                double area = tempRegion.AreaCenter(out yyy, out xxx);
+                                double centerCol;
+                                double centerRow;
+                                double area = tempRegion.AreaCenter(out centerRow, out centerCol);
 
 
                                 double r1, c1, pa1, len12, len21;
@@ -155,37 +155,37 @@ namespace Brivono.Algorithm.CSP
                                 // becomes a pure translation of convexvalue + 5 pixels: up for
                                 // this upper edge, +columns for the right one, down for the lower
                                 // one and -columns for the left one.
-                                tempdis = HMisc.DistancePl(r1, c1, test_x[0], test_y[0], test_x[1], test_y[1]);
+                                tempdis = HMisc.DistancePl(r1, c1, cornerRow[0], cornerCol[0], cornerRow[1], cornerCol[1]);
                                 if (tempdis < condis)
                                 {
                                     condis = tempdis;
-                                    minDis = HMisc.DistancePp(test_x[0], test_y[0], test_x[1], test_y[1]);
+                                    minDis = HMisc.DistancePp(cornerRow[0], cornerCol[0], cornerRow[1], cornerCol[1]);
                                     hHomMat2D.VectorAngleToRigid(row, col, 0, row - defect.convexvalue - 5, col, 0);
                                 }
 
-                                tempdis = HMisc.DistancePl(r1, c1, test_x[1], test_y[1], test_x[3], test_y[3]);
+                                tempdis = HMisc.DistancePl(r1, c1, cornerRow[1], cornerCol[1], cornerRow[3], cornerCol[3]);
                                 if (tempdis < condis)
                                 {
                                     condis = tempdis;
-                                    minDis = HMisc.DistancePp(test_x[1], test_y[1], test_x[3], test_y[3]);
+                                    minDis = HMisc.DistancePp(cornerRow[1], cornerCol[1], cornerRow[3], cornerCol[3]);
                                     hHomMat2D.VectorAngleToRigid(row, col, 0, row, col + defect.convexvalue + 5, 0);
                                 }
 
 
-                                tempdis = HMisc.DistancePl(r1, c1, test_x[2], test_y[2], test_x[3], test_y[3]);
+                                tempdis = HMisc.DistancePl(r1, c1, cornerRow[2], cornerCol[2], cornerRow[3], cornerCol[3]);
                                 if (tempdis < condis)
                                 {
                                     condis = tempdis;
-                                    minDis = HMisc.DistancePp(test_x[2], test_y[2], test_x[3], test_y[3]);
+                                    minDis = HMisc.DistancePp(cornerRow[2], cornerCol[2], cornerRow[3], cornerCol[3]);
                                     hHomMat2D.VectorAngleToRigid(row, col, 0, row + defect.convexvalue + 5, col, 0);
                                 }
 
 
-                                tempdis = HMisc.DistancePl(r1, c1, test_x[2], test_y[2], test_x[0], test_y[0]);
+                                tempdis = HMisc.DistancePl(r1, c1, cornerRow[2], cornerCol[2], cornerRow[0], cornerCol[0]);
                                 if (tempdis < condis)
                                 {
                                     condis = tempdis;
-                                    minDis = HMisc.DistancePp(test_x[2], test_y[2], test_x[0], test_y[0]);
+                                    minDis = HMisc.DistancePp(cornerRow[2], cornerCol[2], cornerRow[0], cornerCol[0]);
                                     hHomMat2D.VectorAngleToRigid(row, col, 0, row, col - defect.convexvalue - 5, 0);
                                 }
 
@@ -211,8 +211,8 @@ namespace Brivono.Algorithm.CSP
                                         HRegion RealUnion = regionRect.Union2(interRegion);
                                         RealUnion = RealUnion.ClosingCircle(defect.convexvalue);
                                         HRegion regionreal = RealUnion.Difference(regionRect).Difference(interRegion);
-                                        HImage imggggg = image.ReduceDomain(regionreal);
-                                        HRegion hRegiontou = imggggg.Threshold(defect.thresholddown, defect.thresholdup);
+                                        HImage gapImage = image.ReduceDomain(regionreal);
+                                        HRegion hRegiontou = gapImage.Threshold(defect.thresholddown, defect.thresholdup);
                                         hRegiontou = hRegiontou.Connection();
                                         hRegiontou = hRegiontou.SelectShape("area", "and", defect.touarea, 9999999);
                                         if (hRegiontou.CountObj() == 0)
@@ -333,13 +333,13 @@ namespace Brivono.Algorithm.CSP
 
                 for (int i = 1; i <= connectedRegionCount; i++)
                 {
-                    HRegion ConnetedRegion = connectedRegions.SelectObj(i);
-                    double row, col, width, w, h;
-                    // w receives the long half-length. The third output, named width, is the
-                    // angle. w is the reference length for the ratio further down.
-                    ConnetedRegion.SmallestRectangle2(out row, out col, out width, out w, out h);
+                    HRegion lineRegion = connectedRegions.SelectObj(i);
+                    double row, col, phi, length1, length2;
+                    // length1 is the long half-length, the reference length for the ratio further
+                    // down.
+                    lineRegion.SmallestRectangle2(out row, out col, out phi, out length1, out length2);
 
-                    HImage imageReduced = image.ReduceDomain(ConnetedRegion);
+                    HImage imageReduced = image.ReduceDomain(lineRegion);
                     HRegion imageThreshold;
                     if (defect.thretype == 0)
                     {
@@ -390,7 +390,7 @@ namespace Brivono.Algorithm.CSP
                         //缺陷信息
                         FlawInfo flaw = new FlawInfo();
                         flaw.desc = "灰度或线段长度不合适";
-                        flaw.hRegion = ConnetedRegion.Clone();
+                        flaw.hRegion = lineRegion.Clone();
                         flaw.CalFeatures();
                         flaw.imgChannel = defect.imgchannel;
                         defectData.flawInfos.Add(flaw);
@@ -429,7 +429,7 @@ namespace Brivono.Algorithm.CSP
                             // This is the segment's long half-length as a percentage of the
                             // line's. For example, 40 against 50 gives 80.0, which is flagged when
                             // splitRate exceeds it.
-                            double rate = Math.Round(len12 / w * 100, 1);
+                            double rate = Math.Round(len12 / length1 * 100, 1);
                             if (rate < defect.splitRate)
                             {
                                 defectData.Found = true;
@@ -521,8 +521,8 @@ namespace Brivono.Algorithm.CSP
 
                     // These disposals are reached only on passes that do not break out of the
                     // loop.
-                    ConnetedRegion.Dispose();
-                    ConnetedRegion = null;
+                    lineRegion.Dispose();
+                    lineRegion = null;
 
                     imageReduced.Dispose();
                     imageReduced = null;
@@ -763,8 +763,8 @@ namespace Brivono.Algorithm.CSP
                     // matched pose.
                     hHomMat2D.VectorAngleToRigid(transData.ModelRow, transData.ModelCol, transData.ModelAngle, transData.MatchRow, transData.MatchCol, transData.MatchAngle);
 
-                    HRegion redegion = RegionSort.SelectObj(3);
-                    HRegion redRegionTrans = redegion.AffineTransRegion(hHomMat2D, "nearest_neighbor");
+                    HRegion redRegion = RegionSort.SelectObj(3);
+                    HRegion redRegionTrans = redRegion.AffineTransRegion(hHomMat2D, "nearest_neighbor");
 
                     HRegion OutRegion = null;
                     // A null result means no chip was found in that zone. OutRegion holds the
@@ -811,8 +811,8 @@ namespace Brivono.Algorithm.CSP
                         }
                     }
                     //绿色
-                    HRegion greenegion = RegionSort.SelectObj(2);
-                    HRegion greenRegionTrans = greenegion.AffineTransRegion(hHomMat2D, "nearest_neighbor");
+                    HRegion greenRegion = RegionSort.SelectObj(2);
+                    HRegion greenRegionTrans = greenRegion.AffineTransRegion(hHomMat2D, "nearest_neighbor");
 
                     HRegion OutGreenRegion = null;
                     HRegion FindGreenRegion = CheckChip(greenRegionTrans, image, defect.GreenLoc, chipModel, out OutGreenRegion);
@@ -853,8 +853,8 @@ namespace Brivono.Algorithm.CSP
                     }
 
                     //蓝色
-                    HRegion blueegion = RegionSort.SelectObj(1);
-                    HRegion blueRegionTrans = blueegion.AffineTransRegion(hHomMat2D, "nearest_neighbor");
+                    HRegion blueRegion = RegionSort.SelectObj(1);
+                    HRegion blueRegionTrans = blueRegion.AffineTransRegion(hHomMat2D, "nearest_neighbor");
 
                     HRegion OutBlueRegion = null;
                     HRegion FindBlueRegion = CheckChip(blueRegionTrans, image, defect.BlueLoc, chipModel, out OutBlueRegion);
