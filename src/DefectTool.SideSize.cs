@@ -458,7 +458,7 @@ namespace Brivono.Algorithm.CSP
                 int centerRow = (row1 + row2) / 2;
                 int centerCol = (column1 + column2) / 2;
                 HMeasure outMeasure = new();
-                HRegion circle = new();
+                HRegion probeLine = new();
                 HTuple rows = new();
                 HTuple cols = new();
                 HTuple hv_RowMeas1 = new();
@@ -473,7 +473,7 @@ namespace Brivono.Algorithm.CSP
                     // For horizontal edges, a probe line runs along the middle row of the region's
                     // bounding box. Each caliper at a point on this line is turned by -π/2 so that
                     // it searches along the rows, across the edge.
-                    circle.GenRegionLine(centerRow, column1, centerRow, column2);
+                    probeLine.GenRegionLine(centerRow, column1, centerRow, column2);
                     // The caliper's half length equals half the bounding box extent across the
                     // edge, so each probe spans the whole region. A 60-row box gives a half length
                     // of 30.
@@ -482,10 +482,10 @@ namespace Brivono.Algorithm.CSP
                 } else {
                     // For vertical edges, the probe line runs down the middle column with angle 0,
                     // so the calipers search along the columns.
-                    circle.GenRegionLine(row1, centerCol, row2, centerCol);
+                    probeLine.GenRegionLine(row1, centerCol, row2, centerCol);
                     r = (column2 - column1) / 2;
                 }
-                circle.GetRegionPoints(out rows, out cols);
+                probeLine.GetRegionPoints(out rows, out cols);
                 long[] longs0 = rows.LArr;
                 long[] longs1 = cols.LArr;
                 int Index = 0;
@@ -520,7 +520,7 @@ namespace Brivono.Algorithm.CSP
                     }
                 }
                 outMeasure.Dispose();
-                circle.Dispose();
+                probeLine.Dispose();
                 rows.Dispose();
                 cols.Dispose();
                 hv_RowMeas1.Dispose();
