@@ -14,7 +14,7 @@ namespace Brivono.Algorithm.CSP
         /// Returns false only when an exception is caught; a detected defect is reported through
         /// defectData.Found while the return value stays true.
         /// </summary>
-        public bool FindExtractDefect(ExtractChipLocInfo defect, HClassMlp classMlp, HRegion regionInpsect, HRegion regionMatch, HImage imageColor, HImage image, List<HImage> imgSpaces, TransInfo transData, out DefectData defectData)
+        public bool FindExtractDefect(ExtractChipLocInfo defect, HClassMlp classMlp, HRegion regionInspect, HRegion regionMatch, HImage imageColor, HImage image, List<HImage> imgSpaces, TransInfo transData, out DefectData defectData)
         {
             bool isOK = false;
             TimeCount timeCount = new TimeCount();
@@ -26,7 +26,7 @@ namespace Brivono.Algorithm.CSP
                 // Rigid transform from the model pose to the match pose, so the taught inspection
                 // region follows the part as it was found in this image.
                 homMat2D_sadip.VectorAngleToRigid(transData.ModelRow, transData.ModelCol, transData.ModelAngle, transData.MatchRow, transData.MatchCol, transData.MatchAngle);
-                HRegion regInspect = regionInpsect.AffineTransRegion(homMat2D_sadip, "nearest_neighbor");
+                HRegion regInspect = regionInspect.AffineTransRegion(homMat2D_sadip, "nearest_neighbor");
 
                 // The chip search area is widened by 20 pixels on each axis so a chip lying partly
                 // outside the taught region is still segmented.
@@ -99,9 +99,9 @@ namespace Brivono.Algorithm.CSP
                     HImage imageV = imgSpaces[6].ReduceDomain(regTreshB);
                     HRegion regTreshV = imageV.Threshold(defect.valueDown, defect.valueUp);
                     HRegion regOpen2 = regTreshV.OpeningCircle(3.5);
-                    HRegion regClosing2 = regOpen2.FillUp();
+                    HRegion regFillUp2 = regOpen2.FillUp();
                     regOpen2?.Dispose();
-                    regOpen2 = regClosing2;
+                    regOpen2 = regFillUp2;
                     //计算饱和度
                     HImage imageS = imgSpaces[5].ReduceDomain(regOpen2);
                     //需要判断上下限大小
@@ -261,7 +261,7 @@ namespace Brivono.Algorithm.CSP
                     HRegion regionUnion = regionSelectShape.Union1();
                     HRegion regionFindRect = new HRegion();
                     double hv_RectRow, hv_RectColumn, hv_RectPhi, hv_RectLen1, hv_RectLen2, hv_RowOff, hv_ColOff, hv_Angle, hv_AngleOff,
-                        hv_RowOffReal, hv_ColOffReal, hv_StdAngle, hv_dis;
+                        hv_RowOffReal, hv_ColOffReal, hv_StdAngle, hv_RoundStdAngle;
                     // With sideSeg set, only the left and right quarters of the bounding box are
                     // used for the rectangle fit. This keeps material in the middle of the chip
                     // from skewing it.
@@ -327,15 +327,15 @@ namespace Brivono.Algorithm.CSP
                             regTempRect.GenRectangle2(Row1, Column1, Phi1, Length11, value);
 
                             HRegion unionTemp = regTempRect.Intersection(regionFindRect);
-                            HXLDCont xldCannyContours = unionTemp.GenContourRegionXld("border");
-                            string peramName;
-                            xldCannyContours.FitRectangle2ContourXld("tukey", -1, 0, 0, 3, 2, out hv_RectRow, out hv_RectColumn,
-                                out hv_RectPhi, out hv_RectLen1, out hv_RectLen2, out peramName);
+                            HXLDCont xldBorder = unionTemp.GenContourRegionXld("border");
+                            string pointOrder;
+                            xldBorder.FitRectangle2ContourXld("tukey", -1, 0, 0, 3, 2, out hv_RectRow, out hv_RectColumn,
+                                out hv_RectPhi, out hv_RectLen1, out hv_RectLen2, out pointOrder);
 
                             temprect?.Dispose();
                             regTempRect?.Dispose();
                             unionTemp?.Dispose();
-                            xldCannyContours?.Dispose();
+                            xldBorder?.Dispose();
                         }
 
                         if (AppCfg.Cfg.showMode)
@@ -436,16 +436,16 @@ namespace Brivono.Algorithm.CSP
                     {
                         hv_StdAngle = hv_StdAngle + 90;
                     }
-                    hv_dis = Math.Round(hv_StdAngle, 2);
+                    hv_RoundStdAngle = Math.Round(hv_StdAngle, 2);
                     // Any one of row offset, column offset or angle difference beyond its limit
                     // marks the chip as shifted.
                     if (hv_RowOffReal > defect.rowOffset || hv_ColOffReal > defect.colOffset ||
-                        Math.Abs(hv_Angle - hv_dis) > defect.angleOffset)
+                        Math.Abs(hv_Angle - hv_RoundStdAngle) > defect.angleOffset)
                     {
                         if (AppCfg.Cfg.showMode)
                         {
                             FlawInfo flawData = new FlawInfo();
-                            flawData.desc = $"芯片偏移,row:{hv_RowOffReal},column:{hv_ColOffReal},angle:{hv_Angle},std_angle:{hv_dis}";
+                            flawData.desc = $"芯片偏移,row:{hv_RowOffReal},column:{hv_ColOffReal},angle:{hv_Angle},std_angle:{hv_RoundStdAngle}";
                             flawData.CalFeatures(regionFindRect);
                             flawData.imgChannel = defect.imgchannel;
                             defectData.flawInfos.Add(flawData);
