@@ -553,7 +553,7 @@ namespace Brivono.Algorithm.CSP
                 // and no defect is raised.
                 if (unitRegion.IsInitialized() & hMaxRegion.CountObj() > 0)
                 {
-                    var aera = unitRegion.AreaCenter(out double fRow, out double fCol);
+                    var area = unitRegion.AreaCenter(out double fRow, out double fCol);
                     // Pixels are converted with a linear K and B. For example, 100 px with K 0.01
                     // and B 0.02 gives 1.02. Width and height use the box sides in the same way.
                     defectData.edgeData.DistanceLeft = Math.Round(HMisc.DistancePl(fRow, fCol, edgeRow1, edgeCol1, edgeRow2, edgeCol1) * defect.SizeKValue + defect.SizeBValue, 2);
