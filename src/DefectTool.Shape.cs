@@ -342,8 +342,8 @@ namespace Brivono.Algorithm.CSP
             {
                 // The search is limited to a band 10.5 pixels beyond the ring area, where the CB
                 // ring is expected.
-                HRegion WHITE = regionTrans.DilationCircle(10.5);
-                HImage Himage1 = image.ReduceDomain(WHITE);
+                HRegion searchRegion = regionTrans.DilationCircle(10.5);
+                HImage Himage1 = image.ReduceDomain(searchRegion);
                 // Bright pixels at or above thredown are closed, filled and opened. This gives the
                 // solid ring body, without small gaps and bright specks.
                 HRegion white3 = Himage1.Threshold(defect.thredown, 255);
@@ -497,8 +497,8 @@ namespace Brivono.Algorithm.CSP
                 Himage2.SetGrayval(ROWline, COLline, colorvalue);//还原像素
 
                 //回收资源
-                WHITE.Dispose();
-                WHITE = null;
+                searchRegion.Dispose();
+                searchRegion = null;
                 Himage1.Dispose();
                 Himage1 = null;
                 white3.Dispose();
@@ -731,9 +731,9 @@ namespace Brivono.Algorithm.CSP
                 // The search area is grown by 16x16 so the Mesa's outer edge lies inside it.
                 HRegion region1 = regionTrans.DilationRectangle1(16, 16);
                 HImage resImage = image.ReduceDomain(region1);
-                HRegion black = resImage.VarThreshold(15, 15, 0.2, 2, "light");
-                black = black.ClosingCircle(10.5);
-                black = black.FillUp();
+                HRegion lightRegion = resImage.VarThreshold(15, 15, 0.2, 2, "light");
+                lightRegion = lightRegion.ClosingCircle(10.5);
+                lightRegion = lightRegion.FillUp();
 
                 //用变异直接会漏孔
                 HRegion black1 = null;
@@ -790,8 +790,8 @@ namespace Brivono.Algorithm.CSP
                 region1 = null;
                 resImage.Dispose();
                 resImage = null;
-                black.Dispose();
-                black = null;
+                lightRegion.Dispose();
+                lightRegion = null;
                 black1.Dispose();
                 black1 = null;
                 Intersectionblack.Dispose();
