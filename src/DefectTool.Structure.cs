@@ -131,7 +131,7 @@ namespace Brivono.Algorithm.CSP
                     {
                         if (defect.connrate > 0)
                         {
-                            HTuple temp = new HTuple();
+                            HTuple keptIdx = new HTuple();
                             for (int i = 1; i <= RegionCount; i++)
                             {
                                 //计算缺陷面积及面积和总和
@@ -217,7 +217,7 @@ namespace Brivono.Algorithm.CSP
                                         hRegiontou = hRegiontou.SelectShape("area", "and", defect.touarea, 9999999);
                                         if (hRegiontou.CountObj() == 0)
                                         {
-                                            temp = temp.TupleConcat(i);
+                                            keptIdx = keptIdx.TupleConcat(i);
 
                                             if (AppCfg.Cfg.showMode)
                                             {
@@ -237,7 +237,7 @@ namespace Brivono.Algorithm.CSP
                                     }
                                     else
                                     {
-                                        temp = temp.TupleConcat(i);
+                                        keptIdx = keptIdx.TupleConcat(i);
                                         if (AppCfg.Cfg.showMode)
                                         {
                                             //缺陷信息
@@ -258,12 +258,12 @@ namespace Brivono.Algorithm.CSP
 
                             // RegionCount now counts only the blobs that passed. When connrate is
                             // zero or less, every area-selected blob remains.
-                            RegionCount = temp.TupleLength();
+                            RegionCount = keptIdx.TupleLength();
                             if (RegionCount > 0)
                             {
                                 // SelectObj takes the collected 1-based indices. It runs only when
                                 // at least one blob passed.
-                                Region = Region.SelectObj(temp).Connection();
+                                Region = Region.SelectObj(keptIdx).Connection();
                             }
                         }
 
