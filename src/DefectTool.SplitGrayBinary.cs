@@ -25,7 +25,7 @@ namespace Brivono.Algorithm.CSP
             try
             {
                 HRegion regionSplit = regionTrans.Connection();
-                int Num = regionSplit.CountObj();
+                int strandCount = regionSplit.CountObj();
                 int statisticsNum = 0;
                 //统计所有绒毛区域
                 HRegion regionAll = new HRegion();
@@ -33,8 +33,8 @@ namespace Brivono.Algorithm.CSP
                 //防止图像越界
                 image.GetImageSize(out int width, out int height);
 
-                // HALCON object indices start at 1, so the loop runs from 1 to Num inclusive.
-                for (int index = 1; index <= Num; index++)
+                // HALCON object indices start at 1, so the loop runs from 1 to strandCount inclusive.
+                for (int index = 1; index <= strandCount; index++)
                 {
                     //单个绒毛区域
                     HRegion regionSinSplit = regionSplit.SelectObj(index);
@@ -261,8 +261,8 @@ namespace Brivono.Algorithm.CSP
                 // below defect.area.
                 outRegionTarget = outRegionTarget.SelectShape("area", "and", defect.area, (double)regionTrans.Area / 2);
 
-                int num = outRegionTarget.CountObj();
-                if (num > 0)
+                int regionCount = outRegionTarget.CountObj();
+                if (regionCount > 0)
                 {
                     bool judge = false;
 

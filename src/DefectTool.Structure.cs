@@ -80,17 +80,17 @@ namespace Brivono.Algorithm.CSP
                 cornerRow[3] = row - ty;
                 cornerCol[3] = col + tx;
 
-                int Num = cornerRow.TupleLength();
+                int cornerCount = cornerRow.TupleLength();
 
                 // This bubble sort orders the corners by row + column, ascending, so index 0 is
                 // the corner nearest the image origin and index 3 the farthest. The edge pairs
                 // 0-1, 1-3, 3-2 and 2-0 below rely on this order, with 1 the upper of the two
                 // middle corners.
-                for (int i = 0; i < Num; i++)
+                for (int i = 0; i < cornerCount; i++)
                 {
-                    for (int j = 0; j < Num; j++)
+                    for (int j = 0; j < cornerCount; j++)
                     {
-                        if (j < Num - 1)
+                        if (j < cornerCount - 1)
                         {
                             if ((cornerRow[j] + cornerCol[j]) > (cornerRow[j + 1] + cornerCol[j + 1]))
                             {
