@@ -77,7 +77,7 @@ namespace Brivono.Algorithm.CSP
                     int obcount = obline.CountObj();
                     if (obcount > 0)
                     {
-                        HTuple arealine = (HTuple)obline.RegionFeatures("area");
+                        HTuple arealine = obline.RegionFeatures("area");
                         defectData.funtype = "大缺陷";
                         // The return value stays false. Callers must read defectData.Found.
                         bReturn = false;
@@ -94,7 +94,7 @@ namespace Brivono.Algorithm.CSP
                         // example, numsmall 3 needs 4 spots of at least areasmall pixels.
                         if (obcountspot > defect.numsmall)
                         {
-                            HTuple areaspot = (HTuple)obspot.RegionFeatures("area");
+                            HTuple areaspot = obspot.RegionFeatures("area");
                             defectData.funtype = "小缺陷";
                             bReturn = false;
                             if (AppCfg.Cfg.showMode) defectData.TransRegion = regionTrans.Clone();
@@ -240,13 +240,13 @@ namespace Brivono.Algorithm.CSP
                 // VarThreshold's 30x30 mean window near the border then averages in
                 // background-like values instead of whatever lies outside, so the edge is not
                 // flagged as dark.
-                HRegion foreach2 = regionTrans.DilationCircle(10);
-                HRegion foreach3 = foreach2.Difference(regionTrans);
+                HRegion dilatedRegion = regionTrans.DilationCircle(10);
+                HRegion bandRegion = dilatedRegion.Difference(regionTrans);
                 double gray;
-                gray = regionTrans.Intensity(image, out double devBcakground);
-                HImage foreimage = image.ReduceDomain(foreach2);
+                gray = regionTrans.Intensity(image, out double devBackground);
+                HImage foreimage = image.ReduceDomain(dilatedRegion);
                 image.GetImageSize(out int width, out int height);
-                foreach3.GetRegionPoints(out HTuple row, out HTuple col);
+                bandRegion.GetRegionPoints(out HTuple row, out HTuple col);
                 bool blurflag = false;
                 HTuple gray_values = new HTuple();
                 gray_values.Dispose();
@@ -275,8 +275,8 @@ namespace Brivono.Algorithm.CSP
                 HRegion black = foreimage1.VarThreshold(30, 30, 0.2, defect.threfun, "dark");
                 // The opening radius is never below 2, so one- or two-pixel specks are always
                 // removed, even when openvalue is 0 or 1.
-                double dilavalue = Math.Max(2, defect.openvalue);
-                black = black.OpeningCircle(dilavalue);
+                double openRadius = Math.Max(2, defect.openvalue);
+                black = black.OpeningCircle(openRadius);
                 black = black.Connection();
                 black = black.SelectShape("area", "and", defect.area, 9999999);
                 int black_cot = black.CountObj();
@@ -305,10 +305,10 @@ namespace Brivono.Algorithm.CSP
                 // Writes the saved gray values back into the band. foreimage is disposed right
                 // after this.
                 if (blurflag) foreimage.SetGrayval(row, col, gray_values);
-                foreach2.Dispose();
-                foreach2 = null;
-                foreach3.Dispose();
-                foreach3 = null;
+                dilatedRegion.Dispose();
+                dilatedRegion = null;
+                bandRegion.Dispose();
+                bandRegion = null;
                 foreimage.Dispose();
                 foreimage = null;
                 foreimage1.Dispose();
@@ -342,11 +342,11 @@ namespace Brivono.Algorithm.CSP
             {
                 // The search is limited to a band 10.5 pixels beyond the ring area, where the CB
                 // ring is expected.
-                HRegion WHITE = regionTrans.DilationCircle(10.5);
-                HImage Himage1 = image.ReduceDomain(WHITE);
+                HRegion searchRegion = regionTrans.DilationCircle(10.5);
+                HImage Himage1 = image.ReduceDomain(searchRegion);
                 // Bright pixels at or above thredown are closed, filled and opened. This gives the
                 // solid ring body, without small gaps and bright specks.
-                HRegion white3 = Himage1.Threshold((double)defect.thredown, 255);
+                HRegion white3 = Himage1.Threshold(defect.thredown, 255);
                 white3 = white3.ClosingCircle(8);
                 white3 = white3.FillUp();
                 white3 = white3.OpeningCircle(10.5);
@@ -363,7 +363,7 @@ namespace Brivono.Algorithm.CSP
 
                 // A 6x6 local window finds the ring's darker outline. Dilating by smoothvalue
                 // joins broken stretches before components are formed.
-                HRegion obregin = Himage2.VarThreshold(6, 6, 0.2, (double)defect.threfun, "dark");
+                HRegion obregin = Himage2.VarThreshold(6, 6, 0.2, defect.threfun, "dark");
                 if (defect.smoothvalue > 0) obregin = obregin.DilationCircle(defect.smoothvalue);
 
                 obregin = obregin.Connection();
@@ -372,10 +372,10 @@ namespace Brivono.Algorithm.CSP
                 obregin = obregin.SelectShapeStd("max_area", 70);
                 if (defect.smoothvalue > 0) obregin = obregin.ClosingCircle(defect.smoothvalue);
                 obregin = obregin.SelectShape("outer_radius", "and", defect.diameter / 2, 99999);
-                int slowdefectcot = obregin.CountObj();
+                int ringCount = obregin.CountObj();
                 // No ring large enough means the ring is missing. This is the only path that
                 // returns true together with Found set.
-                if (slowdefectcot == 0)
+                if (ringCount == 0)
                 {
                     if (AppCfg.Cfg.showMode)
                     {
@@ -497,8 +497,8 @@ namespace Brivono.Algorithm.CSP
                 Himage2.SetGrayval(ROWline, COLline, colorvalue);//还原像素
 
                 //回收资源
-                WHITE.Dispose();
-                WHITE = null;
+                searchRegion.Dispose();
+                searchRegion = null;
                 Himage1.Dispose();
                 Himage1 = null;
                 white3.Dispose();
@@ -556,7 +556,7 @@ namespace Brivono.Algorithm.CSP
                 {
                     HRegion regionobj = domainok.SelectObj(i);
                     double gray;
-                    gray = regionobj.Intensity(image, out double devBcakground);
+                    gray = regionobj.Intensity(image, out double devBackground);
                     // As in the finger check, a 10-pixel band around each part is painted with
                     // that part's mean gray. This only happens when the band lies fully inside the
                     // image, so that the 15x15 VarThreshold is not skewed at the border.
@@ -596,11 +596,11 @@ namespace Brivono.Algorithm.CSP
                     {
                         if (defect.thredown > 0)
                         {
-                            HRegion tmpspotobj1 = foreimage1.Threshold(0, (double)defect.thredown);
+                            HRegion tmpspotobj1 = foreimage1.Threshold(0, defect.thredown);
                             tmpspotobj1.GetRegionPoints(out ROW1, out COL1);
                             gray_values1 = image.GetGrayval(ROW1, COL1);
                             Length2 = ROW1.TupleLength();
-                            tpcon = HTuple.TupleGenConst(Length2, (double)defect.threpaint);
+                            tpcon = HTuple.TupleGenConst(Length2, defect.threpaint);
                             e_blurflag1 = true;
                         }
                         if (defect.threup > 0)
@@ -610,21 +610,21 @@ namespace Brivono.Algorithm.CSP
                             tmpspotobj2.GetRegionPoints(out ROW2, out COL2);
                             gray_values2 = image.GetGrayval(ROW2, COL2);
                             Length2 = ROW2.TupleLength();
-                            tpcon3 = HTuple.TupleGenConst(Length2, (double)defect.threpaint);
+                            tpcon3 = HTuple.TupleGenConst(Length2, defect.threpaint);
                             e_blurflag2 = true;
                         }
                         if (e_blurflag1) foreimage1.SetGrayval(ROW1, COL1, tpcon);
                         if (e_blurflag2) foreimage1.SetGrayval(ROW2, COL2, tpcon3);
                     }
                     HRegion black = null;
-                    string variationModel = (int)defect.contrast == 0 ? "dark" : "light";
+                    string variationModel = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
                     // funtype > 0 switches to a fixed threshold of the CB area's mean minus
                     // threfun. If that comes out at or below 0, it becomes 5. Otherwise a local
                     // threshold is used, dark or light depending on contrast.
                     if (defect.funtype > 0)
                     {
-                        double devBcakground1;
-                        double gray1 = image.Intensity(regionBase, out devBcakground1);
+                        double devBackground1;
+                        double gray1 = image.Intensity(regionBase, out devBackground1);
                         double thresholdvalue = gray1 - defect.threfun;
                         if (thresholdvalue <= 0)
                         {
@@ -695,7 +695,7 @@ namespace Brivono.Algorithm.CSP
                     }
                     defectData.funtype = "CB主条异常";
                     bReturn = false;
-                    defectData.area = (double)defectRegion.Area.TupleMax();
+                    defectData.area = defectRegion.Area.TupleMax();
                     defectData.Found = true;
                 }
                 domainok.Dispose();
@@ -731,9 +731,9 @@ namespace Brivono.Algorithm.CSP
                 // The search area is grown by 16x16 so the Mesa's outer edge lies inside it.
                 HRegion region1 = regionTrans.DilationRectangle1(16, 16);
                 HImage resImage = image.ReduceDomain(region1);
-                HRegion black = resImage.VarThreshold(15, 15, 0.2, 2, "light");
-                black = black.ClosingCircle(10.5);
-                black = black.FillUp();
+                HRegion lightRegion = resImage.VarThreshold(15, 15, 0.2, 2, "light");
+                lightRegion = lightRegion.ClosingCircle(10.5);
+                lightRegion = lightRegion.FillUp();
 
                 //用变异直接会漏孔
                 HRegion black1 = null;
@@ -741,8 +741,8 @@ namespace Brivono.Algorithm.CSP
                 // positive. Otherwise a local dark threshold with offset 2 is used.
                 if (defect.funtype > 0)
                 {
-                    double devBcakground1;
-                    double gray1 = image.Intensity(baseRegion, out devBcakground1);
+                    double devBackground1;
+                    double gray1 = image.Intensity(baseRegion, out devBackground1);
                     double thresholdvalue = gray1 - defect.threfun;
                     if (thresholdvalue <= 0)
                     {
@@ -790,8 +790,8 @@ namespace Brivono.Algorithm.CSP
                 region1 = null;
                 resImage.Dispose();
                 resImage = null;
-                black.Dispose();
-                black = null;
+                lightRegion.Dispose();
+                lightRegion = null;
                 black1.Dispose();
                 black1 = null;
                 Intersectionblack.Dispose();
@@ -831,7 +831,7 @@ namespace Brivono.Algorithm.CSP
                 // The band between thresholdDown and thresholdUp, taken within 8 pixels of the
                 // area, gives the main body. The largest filled piece of it and its convex hull
                 // set where residue can be.
-                black = resImage.Threshold((double)defect.thresholdDown, (double)defect.thresholdUp);
+                black = resImage.Threshold(defect.thresholdDown, defect.thresholdUp);
                 if (defect.openValue > 0)
                 {
                     black = black.ClosingCircle(defect.openValue);
@@ -844,7 +844,7 @@ namespace Brivono.Algorithm.CSP
                 // Pixels in the zhen band are also excluded from the result. When zhenDila is
                 // positive, they are first kept one pixel inside the hull and then grown by
                 // zhenDila.
-                black1 = resImage1.Threshold((double)defect.zhenthreDown, (double)defect.zhenthreUp);
+                black1 = resImage1.Threshold(defect.zhenthreDown, defect.zhenthreUp);
                 if (defect.zhenDila > 0)
                 {
                     black1 = black1.Intersection(temp.ErosionCircle(1));
@@ -883,14 +883,14 @@ namespace Brivono.Algorithm.CSP
                 int blackcot = black2.CountObj();
                 if (blackcot > 0)
                 {
-                    HTuple area = (HTuple)black2.RegionFeatures("area");
+                    HTuple area = black2.RegionFeatures("area");
                     defectData.funtype = "pv残留";
                     bReturn = true;
                     if (AppCfg.Cfg.showMode) //use for debug
                     {
                         // area and DefectRegion are filled in only in show mode. Otherwise area
                         // stays at its default.
-                        defectData.area = (double)area.TupleMax();
+                        defectData.area = area.TupleMax();
                         defectData.DefectRegion = black2.Union1();
                         int count = black2.CountObj();
                         for (int i = 1; i <= count; i++)
@@ -956,7 +956,7 @@ namespace Brivono.Algorithm.CSP
                 HRegion domain = regionTrans.DilationCircle(defect.dilavalue);
                 HRegion domainDif = domain.Difference(regionTrans);//获取两个绳域外扩的差异区域
                 HImage resimage11 = image.ReduceDomain(domainDif);//扩充域灰度
-                HRegion grayregiongood = resimage11.Threshold((double)defect.thredown, (double)defect.threup);//某些平台要设定最小100，大于目标灰度
+                HRegion grayregiongood = resimage11.Threshold(defect.thredown, defect.threup);//某些平台要设定最小100，大于目标灰度
                 grayregiongood = grayregiongood.Connection();
                 grayregiongood = grayregiongood.SelectShape("area", "and", defect.area, 99999);//选出所有区域
                 int grayregiongoodcot = grayregiongood.CountObj();
@@ -965,15 +965,15 @@ namespace Brivono.Algorithm.CSP
                     for (int i = 1; i <= grayregiongoodcot - 1; i++)
                     {
                         var objtmp1 = grayregiongood.SelectObj(i);
-                        double area1 = (double)objtmp1.Area;
-                        double Row1 = (double)objtmp1.Row;
-                        double Col1 = (double)objtmp1.Column;
+                        double area1 = objtmp1.Area;
+                        double Row1 = objtmp1.Row;
+                        double Col1 = objtmp1.Column;
                         for (int j = i + 1; j <= grayregiongoodcot; j++)
                         {
                             var objtmp2 = grayregiongood.SelectObj(j);
-                            double area2 = (double)objtmp2.Area;
-                            double Row2 = (double)objtmp2.Row;
-                            double Col2 = (double)objtmp2.Column;
+                            double area2 = objtmp2.Area;
+                            double Row2 = objtmp2.Row;
+                            double Col2 = objtmp2.Column;
 
                             double Dis = HMisc.DistancePp(Row1, Col1, Row2, Col2);
                             if (Dis >= defect.dismin && Dis <= defect.dismax)

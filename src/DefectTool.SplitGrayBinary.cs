@@ -25,7 +25,7 @@ namespace Brivono.Algorithm.CSP
             try
             {
                 HRegion regionSplit = regionTrans.Connection();
-                int Num = regionSplit.CountObj();
+                int strandCount = regionSplit.CountObj();
                 int statisticsNum = 0;
                 //统计所有绒毛区域
                 HRegion regionAll = new HRegion();
@@ -33,8 +33,8 @@ namespace Brivono.Algorithm.CSP
                 //防止图像越界
                 image.GetImageSize(out int width, out int height);
 
-                // HALCON object indices start at 1, so the loop runs from 1 to Num inclusive.
-                for (int index = 1; index <= Num; index++)
+                // HALCON object indices start at 1, so the loop runs from 1 to strandCount inclusive.
+                for (int index = 1; index <= strandCount; index++)
                 {
                     //单个绒毛区域
                     HRegion regionSinSplit = regionSplit.SelectObj(index);
@@ -52,15 +52,15 @@ namespace Brivono.Algorithm.CSP
                     int yMax = hv_outColsOrg.TupleMax()[0];
 
                     HTuple tupOriginE = new HTuple();
-                    bool exceed = false;
+                    bool ringInside = false;
                     int xMin = hv_outRowsOrg.TupleMin()[0];
                     int yMin = hv_outColsOrg.TupleMin()[0];
                     // GetGrayval and SetGrayval are used only when every ring point lies inside
-                    // the image. Otherwise exceed stays false, and the ring is neither overwritten
+                    // the image. Otherwise ringInside stays false, and the ring is neither overwritten
                     // nor restored.
                     if ((xMax < height) && (yMax < width) && (xMin >= 0) && (yMin >= 0))
                     {
-                        exceed = true;
+                        ringInside = true;
                         // The original ring grays are saved here, so they can be written back
                         // after thresholding.
                         tupOriginE = image.GetGrayval(hv_outRowsOrg, hv_outColsOrg);
@@ -84,7 +84,7 @@ namespace Brivono.Algorithm.CSP
                     // Dilation runs before Connection, so nearby fragments within dilaWidth merge
                     // into one region before the filters count them.
                     if (defect.dilaWidth > 0)
-                        regionDefects = regionDefects.DilationCircle((double)defect.dilaWidth);
+                        regionDefects = regionDefects.DilationCircle(defect.dilaWidth);
                     regionDefects = regionDefects.Connection();
                     //绒毛参数过滤
                     regionDefects = regionDefects.SelectShape("area", "and", defect.area, 99999);
@@ -142,14 +142,14 @@ namespace Brivono.Algorithm.CSP
                         defectData.funtype = "灰度差";
                         // Restores the saved ring grays before leaving the loop, as the normal
                         // path below does.
-                        if (exceed)
+                        if (ringInside)
                             imageBack.SetGrayval(hv_outRowsOrg, hv_outColsOrg, tupOriginE);
                         regionSinSplit.Dispose(); regionDilaSplit.Dispose(); regionSub.Dispose();
                         imageBack.Dispose(); imageBackRemove.Dispose(); regionDefects.Dispose();
                         break;
                     }
 
-                    if (exceed)
+                    if (ringInside)
                         imageBack.SetGrayval(hv_outRowsOrg, hv_outColsOrg, tupOriginE);
                     regionSinSplit.Dispose();
                     regionSinSplit = null;
@@ -212,8 +212,7 @@ namespace Brivono.Algorithm.CSP
 
                 // The mean gray of that band is rounded to the nearest integer. This method never
                 // changes IsNGResult, so it always returns false.
-                double grayvalue = Math.Round(image.Intensity(outRegionTarget, out double deviation), 0);
-                grayValue = (int)grayvalue;
+                grayValue = (int)Math.Round(image.Intensity(outRegionTarget, out double deviation), 0);
 
                 outRegionTarget.Dispose();
                 outRegionTarget = null;
@@ -260,10 +259,10 @@ namespace Brivono.Algorithm.CSP
                 outRegionTarget = outRegionTarget.Connection();
                 // Regions larger than half of the inspected area are dropped, along with those
                 // below defect.area.
-                outRegionTarget = outRegionTarget.SelectShape("area", "and", (double)defect.area, (double)regionTrans.Area / 2);
+                outRegionTarget = outRegionTarget.SelectShape("area", "and", defect.area, (double)regionTrans.Area / 2);
 
-                int num = outRegionTarget.CountObj();
-                if (num > 0)
+                int regionCount = outRegionTarget.CountObj();
+                if (regionCount > 0)
                 {
                     bool judge = false;
 

@@ -399,7 +399,7 @@ namespace Brivono.Algorithm.CSP
                 regionTrans.SmallestRectangle2(out double row, out double column, out double phi, out double length1, out double length2);
                 image.GetImageSize(out int width, out int height);
                 var edgePolarity = defect.edgePolarity == EdgePolarity.黑到白 ? "positive" : "negative";
-                var selectType = defect.selectType == 0 ? "first" : "last";
+                var selectType = defect.selectType == SelectType.第一个 ? "first" : "last";
 
                 HTuple scanArrowRow = new HTuple();
                 HTuple scanArrowColumn = new HTuple();
@@ -553,7 +553,7 @@ namespace Brivono.Algorithm.CSP
                 // and no defect is raised.
                 if (unitRegion.IsInitialized() & hMaxRegion.CountObj() > 0)
                 {
-                    var aera = unitRegion.AreaCenter(out double fRow, out double fCol);
+                    var area = unitRegion.AreaCenter(out double fRow, out double fCol);
                     // Pixels are converted with a linear K and B. For example, 100 px with K 0.01
                     // and B 0.02 gives 1.02. Width and height use the box sides in the same way.
                     defectData.edgeData.DistanceLeft = Math.Round(HMisc.DistancePl(fRow, fCol, edgeRow1, edgeCol1, edgeRow2, edgeCol1) * defect.SizeKValue + defect.SizeBValue, 2);
