@@ -387,7 +387,7 @@ namespace Brivono.Algorithm.CSP
 								// The minimum score is set up in percent and divided to get
 								// HALCON's 0..1 range, so 70 becomes 0.7. Only one match is asked
 								// for, so index [0] is the best one.
-								tempHalconImg.FindShapeModel(hModels[m], ((HTuple)matchInfo.angleStart).TupleRad(), ((HTuple)matchInfo.angleEnd).TupleRad(), (double)matchInfo.minScore / 100.0, 1, matchInfo.overLap,
+								tempHalconImg.FindShapeModel(hModels[m], ((HTuple)matchInfo.angleStart).TupleRad(), ((HTuple)matchInfo.angleEnd).TupleRad(), matchInfo.minScore / 100.0, 1, matchInfo.overLap,
 									"least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out tempRow, out tempCol, out tempAng, out tempScore);
 							}
 							else
@@ -762,7 +762,7 @@ namespace Brivono.Algorithm.CSP
 															cphi.Dispose();
 															cscore.Dispose();
 															matchImgItem.FindShapeModel(model, ((HTuple)matchInfo.angleStart).TupleRad(), ((HTuple)matchInfo.angleEnd).TupleRad(),
-																(double)matchInfo.minScore / 100.0, 1, matchInfo.overLap,
+																matchInfo.minScore / 100.0, 1, matchInfo.overLap,
 																"least_squares", matchInfo.numLevels, matchInfo.greediness, out rr, out cr, out cphi, out cscore);
 															if (rr.TupleLength() > 0)
 															{
