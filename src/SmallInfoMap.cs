@@ -363,7 +363,6 @@ namespace Brivono.Algorithm.CSP
 					#region 循环计算各个通道的模板匹配
 					// All four HTuples are indexed by channel m. An index that is not written here
 					// stays unset, and reading it later throws.
-					int conv1Im = 0;
 					for (int m = 0; m < smalInspectCutLineCount; m++)
 					{
 						HTuple tempRow = new HTuple();
