@@ -331,7 +331,7 @@ namespace Brivono.Algorithm.CSP
 					HTuple found = new HTuple();
 					// Channels searched for a match. When mul_model_channel is off, only channel 0
 					// is matched, and every later lookup by model channel falls back to index 0.
-					int smalInspectCutLineCount = CurrProduct.GetPos((int)Pos).mul_model_channel ? CurrProduct.GetPos((int)Pos).ChannelCount : 1;
+					int matchChannelCount = CurrProduct.GetPos((int)Pos).mul_model_channel ? CurrProduct.GetPos((int)Pos).ChannelCount : 1;
 					#endregion
 
 					#region 搜索主光一匹配粗略区域
@@ -363,7 +363,7 @@ namespace Brivono.Algorithm.CSP
 					#region 循环计算各个通道的模板匹配
 					// All four HTuples are indexed by channel m. An index that is not written here
 					// stays unset, and reading it later throws.
-					for (int m = 0; m < smalInspectCutLineCount; m++)
+					for (int m = 0; m < matchChannelCount; m++)
 					{
 						HTuple tempRow = new HTuple();
 						HTuple tempCol = new HTuple();
@@ -546,7 +546,7 @@ namespace Brivono.Algorithm.CSP
 												// With a single matched channel, only index 0 of
 												// lxr/lxc/lxa exists, so every check works from one
 												// transform on channel 0.
-												if (smalInspectCutLineCount == 1)
+												if (matchChannelCount == 1)
 												{
 													transIndex.Clear();
 													transIndex.Add(0);
@@ -619,7 +619,7 @@ namespace Brivono.Algorithm.CSP
 														if (lxr.TupleLength() > 0)
 														{
 															HHomMat2D lxhommat = new HHomMat2D();
-															int deformPose = smalInspectCutLineCount == 1 ? 0 : m;
+															int deformPose = matchChannelCount == 1 ? 0 : m;
 															lxhommat.VectorAngleToRigid(Deforms[m][j].Row, Deforms[m][j].Col, Deforms[m][j].Angle, (double)lxr[deformPose], (double)lxc[deformPose], (double)lxa[deformPose]);
 															HXLDCont contour = Deforms[m][j].deformedContour.AffineTransContourXld(lxhommat);
 															_regionTemp?.Dispose();
