@@ -418,18 +418,18 @@ namespace Brivono.Algorithm.CSP
 							{
 								// The match is done on the cropped image, so the crop origin is
 								// added to bring row and column back to full-image coordinates.
-								var tt1 = tempRow + mr1[0];
-								var tt2 = tempCol + mc1[0];
-								lxr[m] = tt1[0];
-								lxc[m] = tt2[0];
+								var fullRow = tempRow + mr1[0];
+								var fullCol = tempCol + mc1[0];
+								lxr[m] = fullRow[0];
+								lxc[m] = fullCol[0];
 								lxa[m] = tempAng[0];
 								found[m] = 1;
 								// A valid match at exactly row 0 would count as "not yet set" and
 								// be replaced by a later channel.
 								if (lxRowTemp == 0)
 								{
-									lxRowTemp = tt1[0];
-									lxColTemp = tt2[0];
+									lxRowTemp = fullRow[0];
+									lxColTemp = fullCol[0];
 									lxAngTemp = tempAng[0];
 								}
 							}
