@@ -323,8 +323,8 @@ namespace Brivono.Algorithm.CSP
 					// FindBlobDefect takes them as the chip origin.
 					double rowOffset = currSmallInfo.Row + CurrProduct.GetPos((int)Pos).RectOffRow;
 					double colOffset = currSmallInfo.Column + CurrProduct.GetPos((int)Pos).RectOffCol;
-					int wafeWidth = CurrProduct.GetPos((int)Pos).WaferWidth;
-					int wafeHeight = CurrProduct.GetPos((int)Pos).WaferHeight;
+					int waferWidth = CurrProduct.GetPos((int)Pos).WaferWidth;
+					int waferHeight = CurrProduct.GetPos((int)Pos).WaferHeight;
 					HTuple lxr = new HTuple();
 					HTuple lxc = new HTuple();
 					HTuple lxa = new HTuple();
@@ -1025,7 +1025,7 @@ namespace Brivono.Algorithm.CSP
 															flaw = _TDefect.FindBlobDefect(baiLouInfo
 															, conSelect, baiLouRegion
 															, imageReduced, Imgs, out heiDianFlawInfo, spaceimgs
-															, rowOffset, colOffset, wafeWidth, wafeHeight
+															, rowOffset, colOffset, waferWidth, waferHeight
 															);
 															conSelect.Dispose();
 															if (heiDianFlawInfo.Found)
@@ -1040,7 +1040,7 @@ namespace Brivono.Algorithm.CSP
 														flaw = _TDefect.FindBlobDefect(baiLouInfo
 														, baiLouFlawRegion, baiLouRegion
 														, imageReduced, Imgs, out heiDianFlawInfo, spaceimgs
-														, rowOffset, colOffset, wafeWidth, wafeHeight
+														, rowOffset, colOffset, waferWidth, waferHeight
 														);
 													}
 
