@@ -3399,7 +3399,7 @@ namespace Brivono.Algorithm.CSP
 								((int)currSmallInfo.Row + CurrProduct.GetPos((int)Pos).RectOffRow) + "_L" +
 								currSmallInfo.DLInfo.ChannelID + defect + ".jpg";
 
-								bool inuFlag = false;
+								bool saved = false;
 								if (driver == "D" || driver == "d")
 								{
 									//本机保存
@@ -3415,7 +3415,7 @@ namespace Brivono.Algorithm.CSP
                                     {
 										img.WriteImage("jpg", 0, filePath + fileName);
 									}
-									inuFlag = true;
+									saved = true;
 								}
 								else
 								{
@@ -3423,8 +3423,8 @@ namespace Brivono.Algorithm.CSP
 									{
 										//从机保存
 										string savePath = "\\\\" + CreateWaferPie.Address + "\\" + driver;
-										DirectoryInfo dirFF = new DirectoryInfo(savePath);
-										if (dirFF.Exists)
+										DirectoryInfo shareDir = new DirectoryInfo(savePath);
+										if (shareDir.Exists)
 										{
 											if (!Directory.Exists(savePath + path))
 											{
@@ -3440,14 +3440,14 @@ namespace Brivono.Algorithm.CSP
 											{
 												img.WriteImage("jpg", 0, savePath + path + fileName);
 											}
-											inuFlag = true;
+											saved = true;
 										}
 									}
 								}
 
 								// The file name is recorded even when saving fails.
 								currSmallInfo.fileName = fileName;
-								if (!inuFlag)
+								if (!saved)
 								{
 
 									AppLog.Error("saveReport小图保存失败，从机连接失败，请检查账号、密码、IP地址！");
