@@ -3604,15 +3604,15 @@ namespace Brivono.Algorithm.CSP
 						}
 					}
 				}
-				bool isAgreeMent = false;
+				bool anyChannelUsed = false;
 				for (int m = 0; m < CurrProduct.GetPos((int)Pos).ChannelCount; m++)
 				{
 					if (transIndex[m] != -1)
 					{
-						isAgreeMent = true;
+						anyChannelUsed = true;
 					}
 				}
-				if (!isAgreeMent)
+				if (!anyChannelUsed)
 				{
 					transIndex[0] = 0;
 				}
