@@ -1306,8 +1306,8 @@ namespace Brivono.Algorithm.CSP
 											CBHuanInfo cbHuanInfo = CurrProduct.GetPos((int)Pos).MulRegions[m][j].CBHuanDefect;
 											if (cbHuanInfo.enabled)
 											{
-												int cbHanChannel = (CurrProduct.GetPos((int)Pos).mul_model_channel ? cbHuanInfo.modelChannel - 1 : 0);
-												HRegion cbHanRegion = regTransTemps[cbHanChannel];
+												int cbHuanChannel = (CurrProduct.GetPos((int)Pos).mul_model_channel ? cbHuanInfo.modelChannel - 1 : 0);
+												HRegion cbHuanRegion = regTransTemps[cbHuanChannel];
 												if (Imgs[cbHuanInfo.imgchannel - 1] != null)
 												{
 													HImage imageReduced;
@@ -1319,15 +1319,15 @@ namespace Brivono.Algorithm.CSP
 													{
 														imageReduced = SpaceImgs[cbHuanInfo.imgchannel - 1][(int)cbHuanInfo.imgSpace - 1];
 													}
-													HImage imageReducedX = imageReduced.ReduceDomain(cbHanRegion);
-													flaw = _TDefect.FindCBHuan(cbHuanInfo, cbHanRegion, Imgs[cbHuanInfo.imgchannel - 1], out heiDianFlawInfo);
+													HImage imageReducedX = imageReduced.ReduceDomain(cbHuanRegion);
+													flaw = _TDefect.FindCBHuan(cbHuanInfo, cbHuanRegion, Imgs[cbHuanInfo.imgchannel - 1], out heiDianFlawInfo);
 													imageReducedX.Dispose();
 													imageReducedX = null;
 												}
 												if (AppCfg.Cfg.showMode)
 												{
 													cbHuanPreFlaws.AddRange(heiDianFlawInfo.preFlawInfos);
-													currSmallInfo.RegionTrans[m][j] = cbHanRegion;
+													currSmallInfo.RegionTrans[m][j] = cbHuanRegion;
 												}
 												if (heiDianFlawInfo.Found)
 												{
@@ -1357,7 +1357,7 @@ namespace Brivono.Algorithm.CSP
 														break;
 													if (AppCfg.Cfg.showMode)
 													{
-														currSmallInfo.RegionTrans[m][j] = cbHanRegion;
+														currSmallInfo.RegionTrans[m][j] = cbHuanRegion;
 														currSmallInfo.RegionResult[m][j].Add(false);
 														if (heiDianFlawInfo.flawInfos.Count > 0)
 														{
