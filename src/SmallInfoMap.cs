@@ -674,34 +674,34 @@ namespace Brivono.Algorithm.CSP
 													for (int i1 = 1; i1 <= umlRegionCount; i1++)
 													{
 														HImage tclippedImg1 = tclippedImg.ReduceDomain(tregionTemp.SelectObj(i1));
-														HRegion regFoudTempItem = tclippedImg1.Threshold(currRegion.minthreshold, currRegion.maxthreshold);
+														HRegion regFoundTempItem = tclippedImg1.Threshold(currRegion.minthreshold, currRegion.maxthreshold);
 
 														if (currRegion.openvalue > 0)
-															regFoudTempItem = regFoudTempItem.OpeningCircle(currRegion.openvalue);
+															regFoundTempItem = regFoundTempItem.OpeningCircle(currRegion.openvalue);
 														if (currRegion.closevalue > 0)
-															regFoudTempItem = regFoudTempItem.ClosingCircle(currRegion.closevalue);
+															regFoundTempItem = regFoundTempItem.ClosingCircle(currRegion.closevalue);
 														if (currRegion.selectstd)
 														{
-															regFoudTempItem = regFoudTempItem.Connection();
-															regFoudTempItem = regFoudTempItem.SelectShapeStd("max_area", 70);
+															regFoundTempItem = regFoundTempItem.Connection();
+															regFoundTempItem = regFoundTempItem.SelectShapeStd("max_area", 70);
 														}
 														if (currRegion.shapetrans)
-															regFoudTempItem = regFoudTempItem.ShapeTrans("convex");
+															regFoundTempItem = regFoundTempItem.ShapeTrans("convex");
 														// The clip comes after convex hull and selection but
 														// before erosion and dilation. Dilation can
 														// therefore grow past the original region.
-														regFoudTempItem = regFoudTempItem.Intersection(tregionTemp.SelectObj(i1));
+														regFoundTempItem = regFoundTempItem.Intersection(tregionTemp.SelectObj(i1));
 
 														if (currRegion.erovalue > 0)
-															regFoudTempItem = regFoudTempItem.ErosionCircle(currRegion.erovalue);
+															regFoundTempItem = regFoundTempItem.ErosionCircle(currRegion.erovalue);
 														if (currRegion.dilavalue > 0)
-															regFoudTempItem = regFoudTempItem.DilationCircle(currRegion.dilavalue);
+															regFoundTempItem = regFoundTempItem.DilationCircle(currRegion.dilavalue);
 
-														umlRegionTemp = umlRegionTemp.Union2(regFoudTempItem);
+														umlRegionTemp = umlRegionTemp.Union2(regFoundTempItem);
 														tclippedImg1.Dispose();
 														tclippedImg1 = null;
-														regFoudTempItem.Dispose();
-														regFoudTempItem = null;
+														regFoundTempItem.Dispose();
+														regFoundTempItem = null;
 													}
 													// This joins all the parts into a single region
 													// object, which the later checks expect.
