@@ -516,8 +516,8 @@ namespace Brivono.Algorithm.CSP
 								if (CurrProduct.GetPos((int)Pos).LightModelEnables[m]
 									&& CurrProduct.GetPos((int)Pos).MulRegions[m] != null && CurrProduct.GetPos((int)Pos).MulRegions[m].Count > 0)
 								{
-									HRegion hMuliRegionFlawsUnion = new HRegion();
-									hMuliRegionFlawsUnion.GenEmptyRegion();
+									HRegion hMulRegionFlawsUnion = new HRegion();
+									hMulRegionFlawsUnion.GenEmptyRegion();
 									for (int j = 0; j < CurrProduct.GetPos((int)Pos).MulRegions[m].Count; j++)
 									{
 										List<List<PreFlawInfo>> tempPreFlawInfos = new List<List<PreFlawInfo>>();
@@ -555,7 +555,7 @@ namespace Brivono.Algorithm.CSP
 											// Only FindChipError sets this. For any other region
 											// it stays null and is not merged into the removal
 											// union.
-											HRegion _muliRegionFlawsUnion = null;
+											HRegion _mulRegionFlawsUnion = null;
 
 											List<HRegion> regTransTemps = new List<HRegion>();
 
@@ -2249,7 +2249,7 @@ namespace Brivono.Algorithm.CSP
 													{
 														imageReduced = SpaceImgs[chipErrorCfg.imgchannel - 1][(int)chipErrorCfg.imgSpace - 1];
 													}
-													flaw = _TDefect.FindChipError(chipErrorCfg, chipErrorTransCfg, regotherTrans, imageReduced, ChipModel, out heiDianFlawInfo, out _muliRegionFlawsUnion);
+													flaw = _TDefect.FindChipError(chipErrorCfg, chipErrorTransCfg, regotherTrans, imageReduced, ChipModel, out heiDianFlawInfo, out _mulRegionFlawsUnion);
 												}
 												if (AppCfg.Cfg.showMode)
 												{
@@ -3330,9 +3330,9 @@ namespace Brivono.Algorithm.CSP
 											// Only regions marked as removal regions add to this
 											// union. It is freed after the channel and not used
 											// anywhere else.
-											if (CurrProduct.GetPos((int)Pos).MulRegions[m][j].GPType == GroupType.作为去除区域 && _muliRegionFlawsUnion != null)
+											if (CurrProduct.GetPos((int)Pos).MulRegions[m][j].GPType == GroupType.作为去除区域 && _mulRegionFlawsUnion != null)
 											{
-												hMuliRegionFlawsUnion = hMuliRegionFlawsUnion.Union2(_muliRegionFlawsUnion);
+												hMulRegionFlawsUnion = hMulRegionFlawsUnion.Union2(_mulRegionFlawsUnion);
 											}
 											// In showMode the transformed regions stay referenced
 											// from RegionTrans, so they must outlive this loop.
@@ -3358,8 +3358,8 @@ namespace Brivono.Algorithm.CSP
 										RegionTime[m][j] += tcRegion.GetTime();
 										regionPreFlaws.Add(j, tempPreFlawInfos);
 									}
-									hMuliRegionFlawsUnion.Dispose();
-									hMuliRegionFlawsUnion = null;
+									hMulRegionFlawsUnion.Dispose();
+									hMulRegionFlawsUnion = null;
 								}
 								currSmallInfo.PreFlaws.Add(regionPreFlaws);
 							}
