@@ -2234,7 +2234,7 @@ namespace Brivono.Algorithm.CSP
 												chipErrorTransCfg.MatchRow = (double)lxr[chipErrorChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetRow + RowOffset[m];
 												chipErrorTransCfg.MatchCol = (double)lxc[chipErrorChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetCol + ColOffset[m];
 												chipErrorTransCfg.MatchAngle = (double)lxa[chipErrorChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetAngle / 1000.0 + AngleOffset[m];
-												HRegion regotherTrans = hMulRegions[m][j].Clone();
+												HRegion untransRegion = hMulRegions[m][j].Clone();
 
 
 
@@ -2249,7 +2249,7 @@ namespace Brivono.Algorithm.CSP
 													{
 														imageReduced = SpaceImgs[chipErrorCfg.imgchannel - 1][(int)chipErrorCfg.imgSpace - 1];
 													}
-													flaw = _TDefect.FindChipError(chipErrorCfg, chipErrorTransCfg, regotherTrans, imageReduced, ChipModel, out heiDianFlawInfo, out _mulRegionFlawsUnion);
+													flaw = _TDefect.FindChipError(chipErrorCfg, chipErrorTransCfg, untransRegion, imageReduced, ChipModel, out heiDianFlawInfo, out _mulRegionFlawsUnion);
 												}
 												if (AppCfg.Cfg.showMode)
 												{
@@ -2483,7 +2483,7 @@ namespace Brivono.Algorithm.CSP
 												transCfg2.MatchCol = (double)lxc[sizeMeaChannel2] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetCol + ColOffset[m];
 												transCfg2.MatchAngle = (double)lxa[sizeMeaChannel2] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetAngle / 1000.0 + AngleOffset[m];
 
-												HRegion regotherTrans = hMulRegions[m][j].Clone();
+												HRegion untransRegion = hMulRegions[m][j].Clone();
 												HRegion srcRegion = new HRegion();
 												//获取图像
 												if (Imgs[sizeMeaCfg.imgchannel - 1] != null)
@@ -2512,7 +2512,7 @@ namespace Brivono.Algorithm.CSP
 													{
 														imgconfigs = SpaceImgs[sizeMeaCfg.imgchannel - 1];
 													}
-													flaw = _TDefect.FindMeasureDefect(transCfg1, transCfg2, sizeMeaCfg, regotherTrans, images, out srcRegion, out heiDianFlawInfo, imgconfigs);
+													flaw = _TDefect.FindMeasureDefect(transCfg1, transCfg2, sizeMeaCfg, untransRegion, images, out srcRegion, out heiDianFlawInfo, imgconfigs);
 
 													if (sizeMeaCfg.OutputType > 0)
 													{
@@ -3211,7 +3211,7 @@ namespace Brivono.Algorithm.CSP
 												extractTransCfg.MatchRow = (double)lxr[extractChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetRow + RowOffset[m];
 												extractTransCfg.MatchCol = (double)lxc[extractChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetCol + ColOffset[m];
 												extractTransCfg.MatchAngle = (double)lxa[extractChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetAngle / 1000.0 + AngleOffset[m];
-												HRegion regotherTrans = hMulRegions[m][j].Clone();
+												HRegion untransRegion = hMulRegions[m][j].Clone();
 												if (Imgs[extractChipLocInfo.imgchannel - 1] != null)
 												{
 													HImage imageReduced;
@@ -3231,7 +3231,7 @@ namespace Brivono.Algorithm.CSP
 													extractRegion.GenRectangle2(offx, offy, ang, CurrProduct.GetPos((int)Pos).WaferWidth * 0.7, CurrProduct.GetPos((int)Pos).WaferHeight * 0.7);
 													if (extractChipLocInfo.connInspect)
 													{
-														var extractRegionConn = regotherTrans.Connection();
+														var extractRegionConn = untransRegion.Connection();
 														int conCount = extractRegionConn.CountObj();
 														for (int i1 = 1; i1 <= conCount; i1++)
 														{
@@ -3253,7 +3253,7 @@ namespace Brivono.Algorithm.CSP
 													}
 													else
 													{
-														flaw = _TDefect.FindExtractDefect(extractChipLocInfo, ClassifyMlp, regotherTrans, extractRegion, Imgs[extractChipLocInfo.imgchannel - 1], imageReduced, SpaceImgs[extractChipLocInfo.imgchannel - 1], extractTransCfg, out heiDianFlawInfo);
+														flaw = _TDefect.FindExtractDefect(extractChipLocInfo, ClassifyMlp, untransRegion, extractRegion, Imgs[extractChipLocInfo.imgchannel - 1], imageReduced, SpaceImgs[extractChipLocInfo.imgchannel - 1], extractTransCfg, out heiDianFlawInfo);
 														currSmallInfo.ChipLocations.Add(heiDianFlawInfo.locationResult);
 														if (AppCfg.Cfg.showMode)
 														{
@@ -3320,7 +3320,7 @@ namespace Brivono.Algorithm.CSP
 															currSmallInfo.RegionResult[m][j].Add(true);
 													}
 												}
-												regotherTrans.Dispose();
+												untransRegion.Dispose();
 											}
 
 											tempPreFlawInfos.Add(extractPreFlaws);
