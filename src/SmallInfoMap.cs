@@ -3473,21 +3473,21 @@ namespace Brivono.Algorithm.CSP
 			if (Debugger.IsAttached)
 			{
 				Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ":rowIndex:" + RowIndex + "处理时间:" + ProcTime);
-				string msg1 = "\r\n";
+				string operatorTimeText = "\r\n";
 				foreach (var item in OperaterTime.Keys)
 				{
-					msg1 += item + ":" + OperaterTime[item] + "\r\n";
+					operatorTimeText += item + ":" + OperaterTime[item] + "\r\n";
 				}
-				string msg2 = "\r\n";
+				string regionTimeText = "\r\n";
 				for (int i = 0; i < RegionTime.Count; i++)
 				{
 					for (int j = 0; j < RegionTime[i].Count; j++)
 					{
-						msg2 += "通道:" + (i + 1) + ",区域:" + (j + 1) + ",time:" + RegionTime[i][j] + "\r\n";
+						regionTimeText += "通道:" + (i + 1) + ",区域:" + (j + 1) + ",time:" + RegionTime[i][j] + "\r\n";
 					}
 				}
-				Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ":OperatorTime:" + msg1);
-				Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ":RegionTime:" + msg2);
+				Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ":OperatorTime:" + operatorTimeText);
+				Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ":RegionTime:" + regionTimeText);
 			}
 			tcSmallMap = null;
 		}
