@@ -3223,12 +3223,12 @@ namespace Brivono.Algorithm.CSP
 													{
 														imageReduced = SpaceImgs[extractChipLocInfo.imgchannel - 1][(int)extractChipLocInfo.imgSpace - 1];
 													}
-													mainRect.SmallestRectangle2(out double offx, out double offy, out double ang, out double extl1, out double extl2);
+													mainRect.SmallestRectangle2(out double mainRow, out double mainCol, out double ang, out double extl1, out double extl2);
 													HRegion extractRegion = new HRegion();
 													// The search box is 70% of the chip size, given as
 													// half-lengths, centred on the matched main
 													// rectangle.
-													extractRegion.GenRectangle2(offx, offy, ang, CurrProduct.GetPos((int)Pos).WaferWidth * 0.7, CurrProduct.GetPos((int)Pos).WaferHeight * 0.7);
+													extractRegion.GenRectangle2(mainRow, mainCol, ang, CurrProduct.GetPos((int)Pos).WaferWidth * 0.7, CurrProduct.GetPos((int)Pos).WaferHeight * 0.7);
 													if (extractChipLocInfo.connInspect)
 													{
 														var extractRegionConn = untransRegion.Connection();
