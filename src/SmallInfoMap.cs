@@ -919,13 +919,13 @@ namespace Brivono.Algorithm.CSP
 													// configured NGLevel. AllDefectLevel keeps only the
 													// first defect seen at each NG level.
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(huiDianInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(huiDianInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
-														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, huiDianInfo.defectID, NgLevel, huiDianInfo.imgchannel,classID.ReportID, 1));
+														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, huiDianInfo.defectID, NgLevel, huiDianInfo.imgchannel,defectClass.ReportID, 1));
 													// Without procAll, the first defect found ends the
 													// region loop for this channel, so the checks and
 													// regions after it are not run.
@@ -1064,14 +1064,14 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(baiLouInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(baiLouInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(baiLouInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, baiLouInfo.defectID, NgLevel, baiLouInfo.imgchannel
-															, classID.ReportID
+															, defectClass.ReportID
 															, 1
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1157,16 +1157,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(fingerDuojin.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(fingerDuojin.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(fingerDuojin.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 1;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, fingerDuojin.defectID, NgLevel, fingerDuojin.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1251,16 +1251,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(duankaiInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(duankaiInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(duankaiInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = duankaiInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, duankaiInfo.defectID, NgLevel, duankaiInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1341,16 +1341,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(cbHuanInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(cbHuanInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(cbHuanInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 1;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, cbHuanInfo.defectID, NgLevel, cbHuanInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1469,16 +1469,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(cbZhutiaoInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(cbZhutiaoInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(cbZhutiaoInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = cbZhutiaoInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, cbZhutiaoInfo.defectID, NgLevel, cbZhutiaoInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1586,16 +1586,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(mesaLostInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(mesaLostInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(mesaLostInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 1;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, mesaLostInfo.defectID, NgLevel, mesaLostInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1677,16 +1677,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(annualInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(annualInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(annualInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 1;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, annualInfo.defectID, NgLevel, annualInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1771,16 +1771,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(binaryInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(binaryInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(binaryInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = binaryInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, binaryInfo.defectID, NgLevel, binaryInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1862,16 +1862,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(pVCanLiuInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(pVCanLiuInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(pVCanLiuInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = pVCanLiuInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, pVCanLiuInfo.defectID, NgLevel, pVCanLiuInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1953,16 +1953,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(straddleInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(straddleInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(straddleInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = straddleInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, straddleInfo.defectID, NgLevel, straddleInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2043,16 +2043,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(doubleDInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(doubleDInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(doubleDInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = doubleDInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, doubleDInfo.defectID, NgLevel, doubleDInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2163,16 +2163,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(darkSplitInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(darkSplitInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(darkSplitInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = darkSplitInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, darkSplitInfo.defectID, NgLevel, darkSplitInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2268,15 +2268,15 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(chipErrorCfg.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(chipErrorCfg.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(chipErrorCfg.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													int defectLevelID = 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, chipErrorCfg.defectID, NgLevel, chipErrorCfg.imgchannel,
-															classID.ReportID,
+															defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2367,16 +2367,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.ProcTime = tcSmallInfo.GetTime();
 													currSmallInfo.DefectLst.Add(scratchesInfo.defectID);
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(scratchesInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(scratchesInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = scratchesInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, scratchesInfo.defectID, NgLevel, scratchesInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2568,16 +2568,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(currSmallInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(sizeMeaCfg.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(sizeMeaCfg.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, sizeMeaCfg.defectID, NgLevel, sizeMeaCfg.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2674,16 +2674,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(offsetDefect.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(offsetDefect.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(offsetDefect.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 1;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, offsetDefect.defectID, NgLevel, offsetDefect.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2775,16 +2775,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(ocrCfg.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(ocrCfg.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(ocrCfg.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, ocrCfg.defectID, NgLevel, ocrCfg.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													// OCR, cut waves, chip edge, side size and extract
@@ -2872,16 +2872,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(cutWavesDefectInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(cutWavesDefectInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(cutWavesDefectInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, cutWavesDefectInfo.defectID, NgLevel, cutWavesDefectInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (AppCfg.Cfg.showMode)
@@ -2963,16 +2963,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(chip2EdgeInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(chip2EdgeInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(chip2EdgeInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, chip2EdgeInfo.defectID, NgLevel, chip2EdgeInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (AppCfg.Cfg.showMode)
@@ -3045,16 +3045,16 @@ namespace Brivono.Algorithm.CSP
 														currSmallInfo.DefectLst.Add(sideSizeCfg.defectID);
 														currSmallInfo.ChannelResult[m] = 1;
 														int NgLevel = 1000;
-														DefectClass classID = CurrProduct.GetDefectByID(sideSizeCfg.defectID);
-														if (classID == null)
-															classID = new DefectClass();
-														if (classID != null)
-															NgLevel = classID.NGLevel;
+														DefectClass defectClass = CurrProduct.GetDefectByID(sideSizeCfg.defectID);
+														if (defectClass == null)
+															defectClass = new DefectClass();
+														if (defectClass != null)
+															NgLevel = defectClass.NGLevel;
 														//defectLevelID:0OK;1轻微;2严重
 														int defectLevelID = 2;
 														if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 															currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, sideSizeCfg.defectID, NgLevel, sideSizeCfg.imgchannel,
-																 classID.ReportID,
+																 defectClass.ReportID,
 																 defectLevelID
 																));
 														if (AppCfg.Cfg.showMode)
@@ -3146,14 +3146,14 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(electrodeAreaInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(electrodeAreaInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(electrodeAreaInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, electrodeAreaInfo.defectID, NgLevel, electrodeAreaInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 1
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -3280,16 +3280,16 @@ namespace Brivono.Algorithm.CSP
 														currSmallInfo.DefectLst.Add(currSmallInfo.defectID);
 														currSmallInfo.ChannelResult[m] = 1;
 														int NgLevel = 1000;
-														DefectClass classID = CurrProduct.GetDefectByID(currSmallInfo.defectID);
-														if (classID == null)
-															classID = new DefectClass();
-														if (classID != null)
-															NgLevel = classID.NGLevel;
+														DefectClass defectClass = CurrProduct.GetDefectByID(currSmallInfo.defectID);
+														if (defectClass == null)
+															defectClass = new DefectClass();
+														if (defectClass != null)
+															NgLevel = defectClass.NGLevel;
 														//defectLevelID:0OK;1轻微;2严重
 														int defectLevelID = 2;
 														if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 															currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, currSmallInfo.defectID, NgLevel, extractChipLocInfo.imgchannel,
-																 classID.ReportID,
+																 defectClass.ReportID,
 																 defectLevelID
 																));
 														if (AppCfg.Cfg.showMode)
