@@ -323,15 +323,15 @@ namespace Brivono.Algorithm.CSP
 					// FindBlobDefect takes them as the chip origin.
 					double rowOffset = currSmallInfo.Row + CurrProduct.GetPos((int)Pos).RectOffRow;
 					double colOffset = currSmallInfo.Column + CurrProduct.GetPos((int)Pos).RectOffCol;
-					int wafeWidth = CurrProduct.GetPos((int)Pos).WaferWidth;
-					int wafeHeight = CurrProduct.GetPos((int)Pos).WaferHeight;
+					int waferWidth = CurrProduct.GetPos((int)Pos).WaferWidth;
+					int waferHeight = CurrProduct.GetPos((int)Pos).WaferHeight;
 					HTuple lxr = new HTuple();
 					HTuple lxc = new HTuple();
 					HTuple lxa = new HTuple();
 					HTuple found = new HTuple();
 					// Channels searched for a match. When mul_model_channel is off, only channel 0
 					// is matched, and every later lookup by model channel falls back to index 0.
-					int smalInspectCutLineCount = CurrProduct.GetPos((int)Pos).mul_model_channel ? CurrProduct.GetPos((int)Pos).ChannelCount : 1;
+					int matchChannelCount = CurrProduct.GetPos((int)Pos).mul_model_channel ? CurrProduct.GetPos((int)Pos).ChannelCount : 1;
 					#endregion
 
 					#region 搜索主光一匹配粗略区域
@@ -363,8 +363,7 @@ namespace Brivono.Algorithm.CSP
 					#region 循环计算各个通道的模板匹配
 					// All four HTuples are indexed by channel m. An index that is not written here
 					// stays unset, and reading it later throws.
-					int conv1Im = 0;
-					for (int m = 0; m < smalInspectCutLineCount; m++)
+					for (int m = 0; m < matchChannelCount; m++)
 					{
 						HTuple tempRow = new HTuple();
 						HTuple tempCol = new HTuple();
@@ -387,7 +386,7 @@ namespace Brivono.Algorithm.CSP
 								// The minimum score is set up in percent and divided to get
 								// HALCON's 0..1 range, so 70 becomes 0.7. Only one match is asked
 								// for, so index [0] is the best one.
-								tempHalconImg.FindShapeModel(hModels[m], ((HTuple)matchInfo.angleStart).TupleRad(), ((HTuple)matchInfo.angleEnd).TupleRad(), (double)matchInfo.minScore / 100.0, 1, matchInfo.overLap,
+								tempHalconImg.FindShapeModel(hModels[m], ((HTuple)matchInfo.angleStart).TupleRad(), ((HTuple)matchInfo.angleEnd).TupleRad(), matchInfo.minScore / 100.0, 1, matchInfo.overLap,
 									"least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out tempRow, out tempCol, out tempAng, out tempScore);
 							}
 							else
@@ -419,18 +418,18 @@ namespace Brivono.Algorithm.CSP
 							{
 								// The match is done on the cropped image, so the crop origin is
 								// added to bring row and column back to full-image coordinates.
-								var tt1 = tempRow + mr1[0];
-								var tt2 = tempCol + mc1[0];
-								lxr[m] = tt1[0];
-								lxc[m] = tt2[0];
+								var fullRow = tempRow + mr1[0];
+								var fullCol = tempCol + mc1[0];
+								lxr[m] = fullRow[0];
+								lxc[m] = fullCol[0];
 								lxa[m] = tempAng[0];
 								found[m] = 1;
 								// A valid match at exactly row 0 would count as "not yet set" and
 								// be replaced by a later channel.
 								if (lxRowTemp == 0)
 								{
-									lxRowTemp = tt1[0];
-									lxColTemp = tt2[0];
+									lxRowTemp = fullRow[0];
+									lxColTemp = fullCol[0];
 									lxAngTemp = tempAng[0];
 								}
 							}
@@ -517,8 +516,8 @@ namespace Brivono.Algorithm.CSP
 								if (CurrProduct.GetPos((int)Pos).LightModelEnables[m]
 									&& CurrProduct.GetPos((int)Pos).MulRegions[m] != null && CurrProduct.GetPos((int)Pos).MulRegions[m].Count > 0)
 								{
-									HRegion hMuliRegionFlawsUnion = new HRegion();
-									hMuliRegionFlawsUnion.GenEmptyRegion();
+									HRegion hMulRegionFlawsUnion = new HRegion();
+									hMulRegionFlawsUnion.GenEmptyRegion();
 									for (int j = 0; j < CurrProduct.GetPos((int)Pos).MulRegions[m].Count; j++)
 									{
 										List<List<PreFlawInfo>> tempPreFlawInfos = new List<List<PreFlawInfo>>();
@@ -547,7 +546,7 @@ namespace Brivono.Algorithm.CSP
 												// With a single matched channel, only index 0 of
 												// lxr/lxc/lxa exists, so every check works from one
 												// transform on channel 0.
-												if (smalInspectCutLineCount == 1)
+												if (matchChannelCount == 1)
 												{
 													transIndex.Clear();
 													transIndex.Add(0);
@@ -556,7 +555,7 @@ namespace Brivono.Algorithm.CSP
 											// Only FindChipError sets this. For any other region
 											// it stays null and is not merged into the removal
 											// union.
-											HRegion _muliRegionFlawsUnion = null;
+											HRegion _mulRegionFlawsUnion = null;
 
 											List<HRegion> regTransTemps = new List<HRegion>();
 
@@ -620,7 +619,7 @@ namespace Brivono.Algorithm.CSP
 														if (lxr.TupleLength() > 0)
 														{
 															HHomMat2D lxhommat = new HHomMat2D();
-															int deformPose = smalInspectCutLineCount == 1 ? 0 : m;
+															int deformPose = matchChannelCount == 1 ? 0 : m;
 															lxhommat.VectorAngleToRigid(Deforms[m][j].Row, Deforms[m][j].Col, Deforms[m][j].Angle, (double)lxr[deformPose], (double)lxc[deformPose], (double)lxa[deformPose]);
 															HXLDCont contour = Deforms[m][j].deformedContour.AffineTransContourXld(lxhommat);
 															_regionTemp?.Dispose();
@@ -675,34 +674,34 @@ namespace Brivono.Algorithm.CSP
 													for (int i1 = 1; i1 <= umlRegionCount; i1++)
 													{
 														HImage tclippedImg1 = tclippedImg.ReduceDomain(tregionTemp.SelectObj(i1));
-														HRegion regFoudTempItem = tclippedImg1.Threshold(currRegion.minthreshold, currRegion.maxthreshold);
+														HRegion regFoundTempItem = tclippedImg1.Threshold(currRegion.minthreshold, currRegion.maxthreshold);
 
 														if (currRegion.openvalue > 0)
-															regFoudTempItem = regFoudTempItem.OpeningCircle(currRegion.openvalue);
+															regFoundTempItem = regFoundTempItem.OpeningCircle(currRegion.openvalue);
 														if (currRegion.closevalue > 0)
-															regFoudTempItem = regFoudTempItem.ClosingCircle(currRegion.closevalue);
+															regFoundTempItem = regFoundTempItem.ClosingCircle(currRegion.closevalue);
 														if (currRegion.selectstd)
 														{
-															regFoudTempItem = regFoudTempItem.Connection();
-															regFoudTempItem = regFoudTempItem.SelectShapeStd("max_area", 70);
+															regFoundTempItem = regFoundTempItem.Connection();
+															regFoundTempItem = regFoundTempItem.SelectShapeStd("max_area", 70);
 														}
 														if (currRegion.shapetrans)
-															regFoudTempItem = regFoudTempItem.ShapeTrans("convex");
+															regFoundTempItem = regFoundTempItem.ShapeTrans("convex");
 														// The clip comes after convex hull and selection but
 														// before erosion and dilation. Dilation can
 														// therefore grow past the original region.
-														regFoudTempItem = regFoudTempItem.Intersection(tregionTemp.SelectObj(i1));
+														regFoundTempItem = regFoundTempItem.Intersection(tregionTemp.SelectObj(i1));
 
 														if (currRegion.erovalue > 0)
-															regFoudTempItem = regFoudTempItem.ErosionCircle(currRegion.erovalue);
+															regFoundTempItem = regFoundTempItem.ErosionCircle(currRegion.erovalue);
 														if (currRegion.dilavalue > 0)
-															regFoudTempItem = regFoudTempItem.DilationCircle(currRegion.dilavalue);
+															regFoundTempItem = regFoundTempItem.DilationCircle(currRegion.dilavalue);
 
-														umlRegionTemp = umlRegionTemp.Union2(regFoudTempItem);
+														umlRegionTemp = umlRegionTemp.Union2(regFoundTempItem);
 														tclippedImg1.Dispose();
 														tclippedImg1 = null;
-														regFoudTempItem.Dispose();
-														regFoudTempItem = null;
+														regFoundTempItem.Dispose();
+														regFoundTempItem = null;
 													}
 													// This joins all the parts into a single region
 													// object, which the later checks expect.
@@ -762,7 +761,7 @@ namespace Brivono.Algorithm.CSP
 															cphi.Dispose();
 															cscore.Dispose();
 															matchImgItem.FindShapeModel(model, ((HTuple)matchInfo.angleStart).TupleRad(), ((HTuple)matchInfo.angleEnd).TupleRad(),
-																(double)matchInfo.minScore / 100.0, 1, matchInfo.overLap,
+																matchInfo.minScore / 100.0, 1, matchInfo.overLap,
 																"least_squares", matchInfo.numLevels, matchInfo.greediness, out rr, out cr, out cphi, out cscore);
 															if (rr.TupleLength() > 0)
 															{
@@ -920,13 +919,13 @@ namespace Brivono.Algorithm.CSP
 													// configured NGLevel. AllDefectLevel keeps only the
 													// first defect seen at each NG level.
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(huiDianInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(huiDianInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
-														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, huiDianInfo.defectID, NgLevel, huiDianInfo.imgchannel,classID.ReportID, 1));
+														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, huiDianInfo.defectID, NgLevel, huiDianInfo.imgchannel,defectClass.ReportID, 1));
 													// Without procAll, the first defect found ends the
 													// region loop for this channel, so the checks and
 													// regions after it are not run.
@@ -1026,7 +1025,7 @@ namespace Brivono.Algorithm.CSP
 															flaw = _TDefect.FindBlobDefect(baiLouInfo
 															, conSelect, baiLouRegion
 															, imageReduced, Imgs, out heiDianFlawInfo, spaceimgs
-															, rowOffset, colOffset, wafeWidth, wafeHeight
+															, rowOffset, colOffset, waferWidth, waferHeight
 															);
 															conSelect.Dispose();
 															if (heiDianFlawInfo.Found)
@@ -1041,7 +1040,7 @@ namespace Brivono.Algorithm.CSP
 														flaw = _TDefect.FindBlobDefect(baiLouInfo
 														, baiLouFlawRegion, baiLouRegion
 														, imageReduced, Imgs, out heiDianFlawInfo, spaceimgs
-														, rowOffset, colOffset, wafeWidth, wafeHeight
+														, rowOffset, colOffset, waferWidth, waferHeight
 														);
 													}
 
@@ -1065,14 +1064,14 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(baiLouInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(baiLouInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(baiLouInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, baiLouInfo.defectID, NgLevel, baiLouInfo.imgchannel
-															, classID.ReportID
+															, defectClass.ReportID
 															, 1
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1158,16 +1157,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(fingerDuojin.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(fingerDuojin.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(fingerDuojin.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 1;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, fingerDuojin.defectID, NgLevel, fingerDuojin.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1252,16 +1251,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(duankaiInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(duankaiInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(duankaiInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = duankaiInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, duankaiInfo.defectID, NgLevel, duankaiInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1307,8 +1306,8 @@ namespace Brivono.Algorithm.CSP
 											CBHuanInfo cbHuanInfo = CurrProduct.GetPos((int)Pos).MulRegions[m][j].CBHuanDefect;
 											if (cbHuanInfo.enabled)
 											{
-												int cbHanChannel = (CurrProduct.GetPos((int)Pos).mul_model_channel ? cbHuanInfo.modelChannel - 1 : 0);
-												HRegion cbHanRegion = regTransTemps[cbHanChannel];
+												int cbHuanChannel = (CurrProduct.GetPos((int)Pos).mul_model_channel ? cbHuanInfo.modelChannel - 1 : 0);
+												HRegion cbHuanRegion = regTransTemps[cbHuanChannel];
 												if (Imgs[cbHuanInfo.imgchannel - 1] != null)
 												{
 													HImage imageReduced;
@@ -1320,15 +1319,15 @@ namespace Brivono.Algorithm.CSP
 													{
 														imageReduced = SpaceImgs[cbHuanInfo.imgchannel - 1][(int)cbHuanInfo.imgSpace - 1];
 													}
-													HImage imageReducedX = imageReduced.ReduceDomain(cbHanRegion);
-													flaw = _TDefect.FindCBHuan(cbHuanInfo, cbHanRegion, Imgs[cbHuanInfo.imgchannel - 1], out heiDianFlawInfo);
+													HImage imageReducedX = imageReduced.ReduceDomain(cbHuanRegion);
+													flaw = _TDefect.FindCBHuan(cbHuanInfo, cbHuanRegion, Imgs[cbHuanInfo.imgchannel - 1], out heiDianFlawInfo);
 													imageReducedX.Dispose();
 													imageReducedX = null;
 												}
 												if (AppCfg.Cfg.showMode)
 												{
 													cbHuanPreFlaws.AddRange(heiDianFlawInfo.preFlawInfos);
-													currSmallInfo.RegionTrans[m][j] = cbHanRegion;
+													currSmallInfo.RegionTrans[m][j] = cbHuanRegion;
 												}
 												if (heiDianFlawInfo.Found)
 												{
@@ -1342,23 +1341,23 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(cbHuanInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(cbHuanInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(cbHuanInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 1;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, cbHuanInfo.defectID, NgLevel, cbHuanInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
 														break;
 													if (AppCfg.Cfg.showMode)
 													{
-														currSmallInfo.RegionTrans[m][j] = cbHanRegion;
+														currSmallInfo.RegionTrans[m][j] = cbHuanRegion;
 														currSmallInfo.RegionResult[m][j].Add(false);
 														if (heiDianFlawInfo.flawInfos.Count > 0)
 														{
@@ -1470,16 +1469,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(cbZhutiaoInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(cbZhutiaoInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(cbZhutiaoInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = cbZhutiaoInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, cbZhutiaoInfo.defectID, NgLevel, cbZhutiaoInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1587,16 +1586,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(mesaLostInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(mesaLostInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(mesaLostInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 1;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, mesaLostInfo.defectID, NgLevel, mesaLostInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1678,16 +1677,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(annualInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(annualInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(annualInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 1;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, annualInfo.defectID, NgLevel, annualInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1772,16 +1771,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(binaryInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(binaryInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(binaryInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = binaryInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, binaryInfo.defectID, NgLevel, binaryInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1863,16 +1862,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(pVCanLiuInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(pVCanLiuInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(pVCanLiuInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = pVCanLiuInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, pVCanLiuInfo.defectID, NgLevel, pVCanLiuInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -1954,16 +1953,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(straddleInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(straddleInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(straddleInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = straddleInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, straddleInfo.defectID, NgLevel, straddleInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2044,16 +2043,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(doubleDInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(doubleDInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(doubleDInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = doubleDInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, doubleDInfo.defectID, NgLevel, doubleDInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2164,16 +2163,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(darkSplitInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(darkSplitInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(darkSplitInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = darkSplitInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, darkSplitInfo.defectID, NgLevel, darkSplitInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2235,7 +2234,7 @@ namespace Brivono.Algorithm.CSP
 												chipErrorTransCfg.MatchRow = (double)lxr[chipErrorChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetRow + RowOffset[m];
 												chipErrorTransCfg.MatchCol = (double)lxc[chipErrorChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetCol + ColOffset[m];
 												chipErrorTransCfg.MatchAngle = (double)lxa[chipErrorChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetAngle / 1000.0 + AngleOffset[m];
-												HRegion regotherTrans = hMulRegions[m][j].Clone();
+												HRegion untransRegion = hMulRegions[m][j].Clone();
 
 
 
@@ -2250,7 +2249,7 @@ namespace Brivono.Algorithm.CSP
 													{
 														imageReduced = SpaceImgs[chipErrorCfg.imgchannel - 1][(int)chipErrorCfg.imgSpace - 1];
 													}
-													flaw = _TDefect.FindChipError(chipErrorCfg, chipErrorTransCfg, regotherTrans, imageReduced, ChipModel, out heiDianFlawInfo, out _muliRegionFlawsUnion);
+													flaw = _TDefect.FindChipError(chipErrorCfg, chipErrorTransCfg, untransRegion, imageReduced, ChipModel, out heiDianFlawInfo, out _mulRegionFlawsUnion);
 												}
 												if (AppCfg.Cfg.showMode)
 												{
@@ -2269,15 +2268,15 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(chipErrorCfg.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(chipErrorCfg.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(chipErrorCfg.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													int defectLevelID = 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, chipErrorCfg.defectID, NgLevel, chipErrorCfg.imgchannel,
-															classID.ReportID,
+															defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2368,16 +2367,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.ProcTime = tcSmallInfo.GetTime();
 													currSmallInfo.DefectLst.Add(scratchesInfo.defectID);
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(scratchesInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(scratchesInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = scratchesInfo.contrast == 0 ? 1 : 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, scratchesInfo.defectID, NgLevel, scratchesInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2484,7 +2483,7 @@ namespace Brivono.Algorithm.CSP
 												transCfg2.MatchCol = (double)lxc[sizeMeaChannel2] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetCol + ColOffset[m];
 												transCfg2.MatchAngle = (double)lxa[sizeMeaChannel2] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetAngle / 1000.0 + AngleOffset[m];
 
-												HRegion regotherTrans = hMulRegions[m][j].Clone();
+												HRegion untransRegion = hMulRegions[m][j].Clone();
 												HRegion srcRegion = new HRegion();
 												//获取图像
 												if (Imgs[sizeMeaCfg.imgchannel - 1] != null)
@@ -2513,7 +2512,7 @@ namespace Brivono.Algorithm.CSP
 													{
 														imgconfigs = SpaceImgs[sizeMeaCfg.imgchannel - 1];
 													}
-													flaw = _TDefect.FindMeasureDefect(transCfg1, transCfg2, sizeMeaCfg, regotherTrans, images, out srcRegion, out heiDianFlawInfo, imgconfigs);
+													flaw = _TDefect.FindMeasureDefect(transCfg1, transCfg2, sizeMeaCfg, untransRegion, images, out srcRegion, out heiDianFlawInfo, imgconfigs);
 
 													if (sizeMeaCfg.OutputType > 0)
 													{
@@ -2569,16 +2568,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(currSmallInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(sizeMeaCfg.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(sizeMeaCfg.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, sizeMeaCfg.defectID, NgLevel, sizeMeaCfg.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2675,16 +2674,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(offsetDefect.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(offsetDefect.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(offsetDefect.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 1;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, offsetDefect.defectID, NgLevel, offsetDefect.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -2776,16 +2775,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(ocrCfg.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(ocrCfg.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(ocrCfg.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, ocrCfg.defectID, NgLevel, ocrCfg.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													// OCR, cut waves, chip edge, side size and extract
@@ -2873,16 +2872,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(cutWavesDefectInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(cutWavesDefectInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(cutWavesDefectInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, cutWavesDefectInfo.defectID, NgLevel, cutWavesDefectInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (AppCfg.Cfg.showMode)
@@ -2964,16 +2963,16 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(chip2EdgeInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(chip2EdgeInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(chip2EdgeInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													//defectLevelID:0OK;1轻微;2严重
 													int defectLevelID = 2;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, chip2EdgeInfo.defectID, NgLevel, chip2EdgeInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 defectLevelID
 															));
 													if (AppCfg.Cfg.showMode)
@@ -3046,16 +3045,16 @@ namespace Brivono.Algorithm.CSP
 														currSmallInfo.DefectLst.Add(sideSizeCfg.defectID);
 														currSmallInfo.ChannelResult[m] = 1;
 														int NgLevel = 1000;
-														DefectClass classID = CurrProduct.GetDefectByID(sideSizeCfg.defectID);
-														if (classID == null)
-															classID = new DefectClass();
-														if (classID != null)
-															NgLevel = classID.NGLevel;
+														DefectClass defectClass = CurrProduct.GetDefectByID(sideSizeCfg.defectID);
+														if (defectClass == null)
+															defectClass = new DefectClass();
+														if (defectClass != null)
+															NgLevel = defectClass.NGLevel;
 														//defectLevelID:0OK;1轻微;2严重
 														int defectLevelID = 2;
 														if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 															currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, sideSizeCfg.defectID, NgLevel, sideSizeCfg.imgchannel,
-																 classID.ReportID,
+																 defectClass.ReportID,
 																 defectLevelID
 																));
 														if (AppCfg.Cfg.showMode)
@@ -3147,14 +3146,14 @@ namespace Brivono.Algorithm.CSP
 													currSmallInfo.DefectLst.Add(electrodeAreaInfo.defectID);
 													currSmallInfo.ChannelResult[m] = 1;
 													int NgLevel = 1000;
-													DefectClass classID = CurrProduct.GetDefectByID(electrodeAreaInfo.defectID);
-													if (classID == null)
-														classID = new DefectClass();
-													if (classID != null)
-														NgLevel = classID.NGLevel;
+													DefectClass defectClass = CurrProduct.GetDefectByID(electrodeAreaInfo.defectID);
+													if (defectClass == null)
+														defectClass = new DefectClass();
+													if (defectClass != null)
+														NgLevel = defectClass.NGLevel;
 													if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 														currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, electrodeAreaInfo.defectID, NgLevel, electrodeAreaInfo.imgchannel,
-															 classID.ReportID,
+															 defectClass.ReportID,
 															 1
 															));
 													if (!AppCfg.Cfg.procAll)
@@ -3212,7 +3211,7 @@ namespace Brivono.Algorithm.CSP
 												extractTransCfg.MatchRow = (double)lxr[extractChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetRow + RowOffset[m];
 												extractTransCfg.MatchCol = (double)lxc[extractChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetCol + ColOffset[m];
 												extractTransCfg.MatchAngle = (double)lxa[extractChannel] + CurrProduct.GetPos((int)Pos).MulRegions[m][j].OffsetAngle / 1000.0 + AngleOffset[m];
-												HRegion regotherTrans = hMulRegions[m][j].Clone();
+												HRegion untransRegion = hMulRegions[m][j].Clone();
 												if (Imgs[extractChipLocInfo.imgchannel - 1] != null)
 												{
 													HImage imageReduced;
@@ -3224,15 +3223,15 @@ namespace Brivono.Algorithm.CSP
 													{
 														imageReduced = SpaceImgs[extractChipLocInfo.imgchannel - 1][(int)extractChipLocInfo.imgSpace - 1];
 													}
-													mainRect.SmallestRectangle2(out double offx, out double offy, out double ang, out double extl1, out double extl2);
+													mainRect.SmallestRectangle2(out double mainRow, out double mainCol, out double ang, out double extl1, out double extl2);
 													HRegion extractRegion = new HRegion();
 													// The search box is 70% of the chip size, given as
 													// half-lengths, centred on the matched main
 													// rectangle.
-													extractRegion.GenRectangle2(offx, offy, ang, CurrProduct.GetPos((int)Pos).WaferWidth * 0.7, CurrProduct.GetPos((int)Pos).WaferHeight * 0.7);
+													extractRegion.GenRectangle2(mainRow, mainCol, ang, CurrProduct.GetPos((int)Pos).WaferWidth * 0.7, CurrProduct.GetPos((int)Pos).WaferHeight * 0.7);
 													if (extractChipLocInfo.connInspect)
 													{
-														var extractRegionConn = regotherTrans.Connection();
+														var extractRegionConn = untransRegion.Connection();
 														int conCount = extractRegionConn.CountObj();
 														for (int i1 = 1; i1 <= conCount; i1++)
 														{
@@ -3254,7 +3253,7 @@ namespace Brivono.Algorithm.CSP
 													}
 													else
 													{
-														flaw = _TDefect.FindExtractDefect(extractChipLocInfo, ClassifyMlp, regotherTrans, extractRegion, Imgs[extractChipLocInfo.imgchannel - 1], imageReduced, SpaceImgs[extractChipLocInfo.imgchannel - 1], extractTransCfg, out heiDianFlawInfo);
+														flaw = _TDefect.FindExtractDefect(extractChipLocInfo, ClassifyMlp, untransRegion, extractRegion, Imgs[extractChipLocInfo.imgchannel - 1], imageReduced, SpaceImgs[extractChipLocInfo.imgchannel - 1], extractTransCfg, out heiDianFlawInfo);
 														currSmallInfo.ChipLocations.Add(heiDianFlawInfo.locationResult);
 														if (AppCfg.Cfg.showMode)
 														{
@@ -3281,16 +3280,16 @@ namespace Brivono.Algorithm.CSP
 														currSmallInfo.DefectLst.Add(currSmallInfo.defectID);
 														currSmallInfo.ChannelResult[m] = 1;
 														int NgLevel = 1000;
-														DefectClass classID = CurrProduct.GetDefectByID(currSmallInfo.defectID);
-														if (classID == null)
-															classID = new DefectClass();
-														if (classID != null)
-															NgLevel = classID.NGLevel;
+														DefectClass defectClass = CurrProduct.GetDefectByID(currSmallInfo.defectID);
+														if (defectClass == null)
+															defectClass = new DefectClass();
+														if (defectClass != null)
+															NgLevel = defectClass.NGLevel;
 														//defectLevelID:0OK;1轻微;2严重
 														int defectLevelID = 2;
 														if (!currSmallInfo.AllDefectLevel.Exists(d => d.LevelID == NgLevel))
 															currSmallInfo.AllDefectLevel.Add(new DefectLevelInfo(++repCount, currSmallInfo.defectID, NgLevel, extractChipLocInfo.imgchannel,
-																 classID.ReportID,
+																 defectClass.ReportID,
 																 defectLevelID
 																));
 														if (AppCfg.Cfg.showMode)
@@ -3321,7 +3320,7 @@ namespace Brivono.Algorithm.CSP
 															currSmallInfo.RegionResult[m][j].Add(true);
 													}
 												}
-												regotherTrans.Dispose();
+												untransRegion.Dispose();
 											}
 
 											tempPreFlawInfos.Add(extractPreFlaws);
@@ -3331,9 +3330,9 @@ namespace Brivono.Algorithm.CSP
 											// Only regions marked as removal regions add to this
 											// union. It is freed after the channel and not used
 											// anywhere else.
-											if (CurrProduct.GetPos((int)Pos).MulRegions[m][j].GPType == GroupType.作为去除区域 && _muliRegionFlawsUnion != null)
+											if (CurrProduct.GetPos((int)Pos).MulRegions[m][j].GPType == GroupType.作为去除区域 && _mulRegionFlawsUnion != null)
 											{
-												hMuliRegionFlawsUnion = hMuliRegionFlawsUnion.Union2(_muliRegionFlawsUnion);
+												hMulRegionFlawsUnion = hMulRegionFlawsUnion.Union2(_mulRegionFlawsUnion);
 											}
 											// In showMode the transformed regions stay referenced
 											// from RegionTrans, so they must outlive this loop.
@@ -3359,8 +3358,8 @@ namespace Brivono.Algorithm.CSP
 										RegionTime[m][j] += tcRegion.GetTime();
 										regionPreFlaws.Add(j, tempPreFlawInfos);
 									}
-									hMuliRegionFlawsUnion.Dispose();
-									hMuliRegionFlawsUnion = null;
+									hMulRegionFlawsUnion.Dispose();
+									hMulRegionFlawsUnion = null;
 								}
 								currSmallInfo.PreFlaws.Add(regionPreFlaws);
 							}
@@ -3400,7 +3399,7 @@ namespace Brivono.Algorithm.CSP
 								((int)currSmallInfo.Row + CurrProduct.GetPos((int)Pos).RectOffRow) + "_L" +
 								currSmallInfo.DLInfo.ChannelID + defect + ".jpg";
 
-								bool inuFlag = false;
+								bool saved = false;
 								if (driver == "D" || driver == "d")
 								{
 									//本机保存
@@ -3416,7 +3415,7 @@ namespace Brivono.Algorithm.CSP
                                     {
 										img.WriteImage("jpg", 0, filePath + fileName);
 									}
-									inuFlag = true;
+									saved = true;
 								}
 								else
 								{
@@ -3424,8 +3423,8 @@ namespace Brivono.Algorithm.CSP
 									{
 										//从机保存
 										string savePath = "\\\\" + CreateWaferPie.Address + "\\" + driver;
-										DirectoryInfo dirFF = new DirectoryInfo(savePath);
-										if (dirFF.Exists)
+										DirectoryInfo shareDir = new DirectoryInfo(savePath);
+										if (shareDir.Exists)
 										{
 											if (!Directory.Exists(savePath + path))
 											{
@@ -3441,14 +3440,14 @@ namespace Brivono.Algorithm.CSP
 											{
 												img.WriteImage("jpg", 0, savePath + path + fileName);
 											}
-											inuFlag = true;
+											saved = true;
 										}
 									}
 								}
 
 								// The file name is recorded even when saving fails.
 								currSmallInfo.fileName = fileName;
-								if (!inuFlag)
+								if (!saved)
 								{
 
 									AppLog.Error("saveReport小图保存失败，从机连接失败，请检查账号、密码、IP地址！");
@@ -3474,21 +3473,21 @@ namespace Brivono.Algorithm.CSP
 			if (Debugger.IsAttached)
 			{
 				Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ":rowIndex:" + RowIndex + "处理时间:" + ProcTime);
-				string msg1 = "\r\n";
+				string operatorTimeText = "\r\n";
 				foreach (var item in OperaterTime.Keys)
 				{
-					msg1 += item + ":" + OperaterTime[item] + "\r\n";
+					operatorTimeText += item + ":" + OperaterTime[item] + "\r\n";
 				}
-				string msg2 = "\r\n";
+				string regionTimeText = "\r\n";
 				for (int i = 0; i < RegionTime.Count; i++)
 				{
 					for (int j = 0; j < RegionTime[i].Count; j++)
 					{
-						msg2 += "通道:" + (i + 1) + ",区域:" + (j + 1) + ",time:" + RegionTime[i][j] + "\r\n";
+						regionTimeText += "通道:" + (i + 1) + ",区域:" + (j + 1) + ",time:" + RegionTime[i][j] + "\r\n";
 					}
 				}
-				Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ":OperatorTime:" + msg1);
-				Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ":RegionTime:" + msg2);
+				Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ":OperatorTime:" + operatorTimeText);
+				Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ":RegionTime:" + regionTimeText);
 			}
 			tcSmallMap = null;
 		}
@@ -3605,15 +3604,15 @@ namespace Brivono.Algorithm.CSP
 						}
 					}
 				}
-				bool isAgreeMent = false;
+				bool anyChannelUsed = false;
 				for (int m = 0; m < CurrProduct.GetPos((int)Pos).ChannelCount; m++)
 				{
 					if (transIndex[m] != -1)
 					{
-						isAgreeMent = true;
+						anyChannelUsed = true;
 					}
 				}
-				if (!isAgreeMent)
+				if (!anyChannelUsed)
 				{
 					transIndex[0] = 0;
 				}
