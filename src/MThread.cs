@@ -36,7 +36,7 @@ namespace Brivono.Algorithm.CSP
         /// <summary>
         /// 线程启动标志
         /// </summary>
-        private bool _IsRuning = false;
+        private bool _IsRunning = false;
 
         //发送缓存数组的最大长度
         private int MAX_Array = 100;
@@ -69,9 +69,9 @@ namespace Brivono.Algorithm.CSP
         /// <summary>
         /// 获取线程是否处于运行状态
         /// </summary>
-        public bool IsRuning
+        public bool IsRunning
         {
-            get { return _IsRuning; }
+            get { return _IsRunning; }
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace Brivono.Algorithm.CSP
             _newCmdEvent = new AutoResetEvent(false);
             TName = "";
             _StopFlag = false;
-            _IsRuning = false;
+            _IsRunning = false;
             SmallArray = new SmallInfoMap[MAX_Array];
 		}
 
@@ -215,7 +215,7 @@ namespace Brivono.Algorithm.CSP
             bool bRet = false;
             // Start does nothing if a thread is already running or not yet cleared by Stop; it
             // returns true only when the thread starts.
-            if (_IsRuning == false && _threadRun == null)
+            if (_IsRunning == false && _threadRun == null)
             {
                 _StopFlag = false;
                 // Pending work from a previous run is dropped before the new thread begins.
@@ -302,7 +302,7 @@ namespace Brivono.Algorithm.CSP
 			{
 				// Cleared in finally so Start can create a new thread even when stopping threw.
 				_threadRun = null;
-				_IsRuning = false;
+				_IsRunning = false;
 			}
 		}
 
@@ -317,8 +317,8 @@ namespace Brivono.Algorithm.CSP
             AppLog.Info("处理线程(" + this.TName + ")启动");
 			
 			
-			// Set inside the thread, so IsRuning reads false for a short time after Start returns.
-			_IsRuning = true;
+			// Set inside the thread, so IsRunning reads false for a short time after Start returns.
+			_IsRunning = true;
 			
 			while (true)
 			{
@@ -371,7 +371,7 @@ namespace Brivono.Algorithm.CSP
 			// request; a thread that Start replaced leaves the flags to the new one.
 			if (_threadRun == null || _threadRun == Thread.CurrentThread)
 			{
-				_IsRuning = false;
+				_IsRunning = false;
 				_StopFlag = false;
 			}
 			 
