@@ -264,14 +264,14 @@ namespace Brivono.Algorithm.CSP
                             {
                                 break;
                             }
-							bool LastRun = _threadRun.Join(1);
+							bool joined = _threadRun.Join(1);
 							if(_threadRun != null)
 							{
-								LastRun = LastRun && _threadRun.Join(1);
+								joined = joined && _threadRun.Join(1);
 							}
                             
                             Thread.Sleep(1);
-							if(LastRun)
+							if(joined)
 							{
 								break;
 							}

@@ -130,8 +130,8 @@ namespace Brivono.Algorithm.CSP
                     // in Receive if Close on the socket does not wake it.
                     for (int i = 0; i < 20; i++)
                     {
-                        bool LastRun = _threadRun.Join(1);
-                        if (LastRun)
+                        bool joined = _threadRun.Join(1);
+                        if (joined)
                         {
                             break;
                         }
