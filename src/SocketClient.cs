@@ -24,8 +24,8 @@ namespace Brivono.Algorithm.CSP
         private AutoResetEvent _dataEvent;
         private ArrayList _dataList;
 
-        string localIP;
-        int localPort;
+        string remoteIP;
+        int remotePort;
         string ipHost;
 
         /// <summary>
@@ -79,9 +79,8 @@ namespace Brivono.Algorithm.CSP
                 IPEndPoint _iPEndPoint = (IPEndPoint)client.Client.RemoteEndPoint;
                 ip = _iPEndPoint.Address.ToString();
  
-                // localIP and localPort hold the remote endpoint, not the local one.
-                localIP = _iPEndPoint.Address.ToString();
-                localPort = _iPEndPoint.Port;
+                remoteIP = _iPEndPoint.Address.ToString();
+                remotePort = _iPEndPoint.Port;
                 stopFlag = false;
 
 
