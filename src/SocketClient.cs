@@ -165,10 +165,10 @@ namespace Brivono.Algorithm.CSP
                 int socketbuflen = 1024;
                 AppLog.Info("接收客户端消息线程开启,待接收数据长度：" + socketbuflen);
                 // Collects partial frames until 1024 bytes are gathered; pos is the fill level and
-                // num the running frame index.
+                // frameIndex the running frame index.
                 byte[] incomplete_packet = new byte[socketbuflen];
                 int pos = 0;
-                int num = 0;
+                int frameIndex = 0;
                 while (true)
                 {
                     if (stopFlag)
@@ -190,58 +190,58 @@ namespace Brivono.Algorithm.CSP
                         
                         //开辟缓冲区接收服务端发来的消息
                         //开辟一块长度为socketbuflen的空缓冲区存储客户端发送的
-                        //int num 表示收到服务端送来的消息的长度 
+                        //int received 表示收到服务端送来的消息的长度 
                         byte[] packet = new byte[socketbuflen];
                         // A TCP receive may return fewer bytes than asked for, so a short read is
                         // not an error on its own.
-                        int num_value = client.Client.Receive(packet, socketbuflen - pos, SocketFlags.None);
+                        int received = client.Client.Receive(packet, socketbuflen - pos, SocketFlags.None);
 
                          
                         // A return of 0 means the peer closed the connection, and the loop ends.
-                        if (num_value != 0)
+                        if (received != 0)
                         {
                             //symbol server
                             if(clientID!=0)
                             {
                                 //socket每次接收为一帧数据
-                                if(num_value ==socketbuflen)
+                                if(received ==socketbuflen)
                                 {
                                     //这里就是每次接收一张图，生产者
 
 
                                     NewImgItem newitem = new NewImgItem();
-                                    newitem.rec_index = num;
+                                    newitem.rec_index = frameIndex;
 
                                     newitem.receive_length = socketbuflen;
                                     newitem.receive_data = packet;
 
                                     // new read 特征值srv
-                                    BaseSvr.ReadThreads[(num % BaseSvr.ReadThreads.Count)].AddReq(newitem);
-                                    num++;
+                                    BaseSvr.ReadThreads[(frameIndex % BaseSvr.ReadThreads.Count)].AddReq(newitem);
+                                    frameIndex++;
                                 }
                                 else
                                 {
                                     
-                                    AppLog.Error("socket丢包：" + num_value + "，暂存数据:" + pos);
-                                    byte[] temp_packet = new byte[num_value];
-                                    temp_packet = packet.Skip(0).Take(num_value).ToArray();
+                                    AppLog.Error("socket丢包：" + received + "，暂存数据:" + pos);
+                                    byte[] temp_packet = new byte[received];
+                                    temp_packet = packet.Skip(0).Take(received).ToArray();
                                     // The receive asks for at most the rest of the frame, so pos
-                                    // plus num_value never passes 1024.
+                                    // plus received never passes 1024.
                                     temp_packet.CopyTo(incomplete_packet, pos);
-                                    pos = pos + num_value;
+                                    pos = pos + received;
                                     if(pos >= socketbuflen)
                                     {
                                         //新分配空间,释放上一次的incomplete_packet
                                         byte[] b = new byte[socketbuflen];
                                         incomplete_packet.CopyTo(b, 0);
                                         NewImgItem newitem = new NewImgItem();
-                                        newitem.rec_index = num;
+                                        newitem.rec_index = frameIndex;
                                         newitem.receive_length = socketbuflen;
                                         newitem.receive_data = b;
 
                                         // new read 特征值srv
-                                        BaseSvr.ReadThreads[(num % BaseSvr.ReadThreads.Count)].AddReq(newitem);
-                                        num++;
+                                        BaseSvr.ReadThreads[(frameIndex % BaseSvr.ReadThreads.Count)].AddReq(newitem);
+                                        frameIndex++;
                                         pos = 0;
 
                                         // A new buffer is needed because b was copied out, and the
@@ -258,13 +258,13 @@ namespace Brivono.Algorithm.CSP
                                 NewImgItem newitem = new NewImgItem();
                                 // The data-server path forwards each read as it comes, with its
                                 // real length, and does no framing.
-                                newitem.receive_length = num_value;
+                                newitem.receive_length = received;
                                 newitem.receive_data = packet;
-                                newitem.rec_index = num;
+                                newitem.rec_index = frameIndex;
 
                                 // new read 特征值srv
-                                BaseSvr.ReadThreads[(num % BaseSvr.ReadThreads.Count)].AddReq(newitem);
-                                num++;
+                                BaseSvr.ReadThreads[(frameIndex % BaseSvr.ReadThreads.Count)].AddReq(newitem);
+                                frameIndex++;
                             }
  
 
