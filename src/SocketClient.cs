@@ -232,19 +232,19 @@ namespace Brivono.Algorithm.CSP
                                     if(pos >= socketbuflen)
                                     {
                                         //新分配空间,释放上一次的incomplete_packet
-                                        byte[] b = new byte[socketbuflen];
-                                        incomplete_packet.CopyTo(b, 0);
+                                        byte[] frame = new byte[socketbuflen];
+                                        incomplete_packet.CopyTo(frame, 0);
                                         NewImgItem newitem = new NewImgItem();
                                         newitem.rec_index = frameIndex;
                                         newitem.receive_length = socketbuflen;
-                                        newitem.receive_data = b;
+                                        newitem.receive_data = frame;
 
                                         // new read 特征值srv
                                         BaseSvr.ReadThreads[(frameIndex % BaseSvr.ReadThreads.Count)].AddReq(newitem);
                                         frameIndex++;
                                         pos = 0;
 
-                                        // A new buffer is needed because b was copied out, and the
+                                        // A new buffer is needed because frame was copied out, and the
                                         // old one may still be referenced in the queue.
                                         incomplete_packet = new byte[socketbuflen];
                                     }
