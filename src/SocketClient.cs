@@ -351,9 +351,8 @@ namespace Brivono.Algorithm.CSP
                     }
 
                 }
-                foreach (byte[] item in tmpSend)
+                foreach (byte[] datas in tmpSend)
                 {
-                    byte[] datas = (byte[])item;
 
                     // A write after the connection dropped or Close throws; the loop then ends on
                     // stopFlag or client.Connected.
