@@ -75,8 +75,7 @@ namespace Brivono.Algorithm.CSP
         {
             var b = ConvertToBytes(hexString);
             // Despite the names, both conversions use Encoding.Default, which is UTF-8 on .NET 6.
-            var s = Encoding.Default.GetString(b);
-            return s;
+            return Encoding.Default.GetString(b);
         }
         /// <summary>
         /// utf8转Hex编码字符串
@@ -86,8 +85,7 @@ namespace Brivono.Algorithm.CSP
         public static string UTF8ToHex(string utf8String)
         {
             var bytes = Encoding.Default.GetBytes(utf8String);
-            var s = ConvertToObject(bytes).ToString();
-            return s;
+            return ConvertToObject(bytes).ToString();
         }
     }
 }
