@@ -127,9 +127,7 @@ namespace Brivono.Algorithm.CSP
                     // running after an earlier Release.
                     stopFlag = false;
 
-                    bool ret0 = AppCfg.Instance.ReadCfg(out sMsg, update, offline, isHost, readAll);
-
-                    if (!ret0)
+                    if (!AppCfg.Instance.ReadCfg(out sMsg, update, offline, isHost, readAll))
                     {
                         string msg = "配置文件初始化失败，请检查是否缺失文件！";
 
@@ -314,8 +312,7 @@ namespace Brivono.Algorithm.CSP
 
         private static bool CreateShareList()
         {
-            bool ret = true;
-            return ret;
+            return true;
         }
 
         /// <summary>
@@ -391,8 +388,7 @@ namespace Brivono.Algorithm.CSP
             string[] teps = new string[1];
             string args = "config\\main_parallel_sa_multi_merge_temp.py";
             teps[0] = "start";
-            bool isFinish = RunPythonScript(args, "", teps);
-            if (!isFinish)
+            if (!RunPythonScript(args, "", teps))
             {
                 string msg = "Python脚本启动失败！";
 
