@@ -183,7 +183,7 @@ namespace Brivono.Algorithm.CSP
                     instance.isInited = true;
                     instance.isRunning = false;
 
-                    List<DefectClass> dclags = new List<DefectClass>();
+                    List<DefectClass> ranked = new List<DefectClass>();
                     List<DefectClass> oks = new List<DefectClass>();
                     foreach (DefectClass o in AppCfg.Cfg.CurrProduct.NGClasses)
                     {
@@ -193,7 +193,7 @@ namespace Brivono.Algorithm.CSP
                         {
                             if (o.NGLevel != 0)
                             {
-                                dclags.Add(o);
+                                ranked.Add(o);
                             }
                             else
                             {
@@ -204,11 +204,11 @@ namespace Brivono.Algorithm.CSP
                     // Example: NG levels 3, 1, 0, 2 with IDs A, B, C, D give priority B, D, A, C.
                     // Level-0 classes go last, in config order. OrderBy is stable, so equal levels
                     // keep config order.
-                    dclags = dclags.OrderBy(o => o.NGLevel).ToList();
-                    dclags.AddRange(oks);
-                    for (int i = 0; i < dclags.Count; i++)
+                    ranked = ranked.OrderBy(o => o.NGLevel).ToList();
+                    ranked.AddRange(oks);
+                    for (int i = 0; i < ranked.Count; i++)
                     {
-                        priority.Add(dclags[i].ID);
+                        priority.Add(ranked[i].ID);
                     }
 
                     ret = true;
