@@ -460,7 +460,7 @@ namespace Brivono.Algorithm.CSP
         /// Recreates each npy folder empty. A failed delete is only logged, and CreateDirectory
         /// then reuses the existing folder.
         /// </summary>
-        private static bool DelectDir()
+        private static bool RecreateNpyDirs()
         {
             string npyDir = "d:/npy_path/ing";
             if (Directory.Exists(npyDir))
