@@ -27,8 +27,8 @@ namespace Brivono.Algorithm.CSP
                     }
                     if (item != null)
                     {
-                        string text = Encoding.UTF8.GetString(item.receive_data, 0, item.receive_length).TrimEnd('\0');
-                        AppLog.Debug("读取线程(" + this.TName + ")第" + item.rec_index + "帧，长度" + item.receive_length + "：" + text);
+                        string json = Encoding.UTF8.GetString(item.receive_data, 0, item.receive_length).TrimEnd('\0');
+                        AppLog.Debug("读取线程(" + this.TName + ")第" + item.rec_index + "帧，长度" + item.receive_length + "：" + json);
                     }
                 }
                 catch (Exception ex)
