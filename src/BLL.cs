@@ -127,9 +127,7 @@ namespace Brivono.Algorithm.CSP
                     // running after an earlier Release.
                     stopFlag = false;
 
-                    bool ret0 = AppCfg.Instance.ReadCfg(out sMsg, update, offline, isHost, readAll);
-
-                    if (!ret0)
+                    if (!AppCfg.Instance.ReadCfg(out sMsg, update, offline, isHost, readAll))
                     {
                         string msg = "配置文件初始化失败，请检查是否缺失文件！";
 
@@ -185,7 +183,7 @@ namespace Brivono.Algorithm.CSP
                     instance.isInited = true;
                     instance.isRunning = false;
 
-                    List<DefectClass> dclags = new List<DefectClass>();
+                    List<DefectClass> ranked = new List<DefectClass>();
                     List<DefectClass> oks = new List<DefectClass>();
                     foreach (DefectClass o in AppCfg.Cfg.CurrProduct.NGClasses)
                     {
@@ -195,7 +193,7 @@ namespace Brivono.Algorithm.CSP
                         {
                             if (o.NGLevel != 0)
                             {
-                                dclags.Add(o);
+                                ranked.Add(o);
                             }
                             else
                             {
@@ -206,11 +204,11 @@ namespace Brivono.Algorithm.CSP
                     // Example: NG levels 3, 1, 0, 2 with IDs A, B, C, D give priority B, D, A, C.
                     // Level-0 classes go last, in config order. OrderBy is stable, so equal levels
                     // keep config order.
-                    dclags = dclags.OrderBy(o => o.NGLevel).ToList();
-                    dclags.AddRange(oks);
-                    for (int i = 0; i < dclags.Count; i++)
+                    ranked = ranked.OrderBy(o => o.NGLevel).ToList();
+                    ranked.AddRange(oks);
+                    for (int i = 0; i < ranked.Count; i++)
                     {
-                        priority.Add(dclags[i].ID);
+                        priority.Add(ranked[i].ID);
                     }
 
                     ret = true;
@@ -314,8 +312,7 @@ namespace Brivono.Algorithm.CSP
 
         private static bool CreateShareList()
         {
-            bool ret = true;
-            return ret;
+            return true;
         }
 
         /// <summary>
@@ -391,8 +388,7 @@ namespace Brivono.Algorithm.CSP
             string[] teps = new string[1];
             string args = "config\\main_parallel_sa_multi_merge_temp.py";
             teps[0] = "start";
-            bool isFinish = RunPythonScript(args, "", teps);
-            if (!isFinish)
+            if (!RunPythonScript(args, "", teps))
             {
                 string msg = "Python脚本启动失败！";
 
@@ -464,7 +460,7 @@ namespace Brivono.Algorithm.CSP
         /// Recreates each npy folder empty. A failed delete is only logged, and CreateDirectory
         /// then reuses the existing folder.
         /// </summary>
-        private static bool DelectDir()
+        private static bool RecreateNpyDirs()
         {
             string npyDir = "d:/npy_path/ing";
             if (Directory.Exists(npyDir))
