@@ -84,36 +84,36 @@ namespace Brivono.Algorithm.CSP
                 {
                     // Each step moves both markers past the previous comma. The markers only stay
                     // aligned if no value contains ':' or ','.
-                    string enable = v.Substring(start + 1, end - start - 1);
+                    string position = v.Substring(start + 1, end - start - 1);
                     // If a later ':' or ',' is missing, IndexOf returns -1 and Substring throws.
                     // Only the sixth value, the last one, has no closing comma and ends with the
                     // text.
                     start = v.IndexOf(':', end + 1);
                     end = v.IndexOf(',', end + 1);
-                    string w = v.Substring(start + 1, end - start - 1);
+                    string enabled = v.Substring(start + 1, end - start - 1);
                     start = v.IndexOf(':', end + 1);
                     end = v.IndexOf(',', end + 1);
-                    string h = v.Substring(start + 1, end - start - 1);
+                    string meaType = v.Substring(start + 1, end - start - 1);
                     start = v.IndexOf(':', end + 1);
                     end = v.IndexOf(',', end + 1);
-                    string c = v.Substring(start + 1, end - start - 1);
+                    string kValue = v.Substring(start + 1, end - start - 1);
                     start = v.IndexOf(':', end + 1);
                     end = v.IndexOf(',', end + 1);
-                    string a = v.Substring(start + 1, end - start - 1);
+                    string bValue = v.Substring(start + 1, end - start - 1);
                     start = v.IndexOf(':', end + 1);
                     end = v.IndexOf(',', end + 1);
                     if (end == -1) end = v.Length;
-                    string t = v.Substring(start + 1, end - start - 1);
+                    string realSizeDown = v.Substring(start + 1, end - start - 1);
                     // The values are, in order: position, enabled, measure type, scale, offset and
                     // lower bound. The fields the text does not carry keep the edited object's
                     // values: a copy of it when the property grid gives it, else the defaults.
                     MeasureInfo info = context?.PropertyDescriptor?.GetValue(context.Instance) is MeasureInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new MeasureInfo();
-                    info.MeaPosition = enable;
-                    info.Enabled = bool.Parse(w);
-                    info.MeaType = (MeaShapeType)Enum.Parse(typeof(MeaShapeType), h);
-                    info.SizeKValue = double.Parse(c, System.Globalization.CultureInfo.InvariantCulture);
-                    info.SizeBValue = double.Parse(a, System.Globalization.CultureInfo.InvariantCulture);
-                    info.RealSizeDown = double.Parse(t, System.Globalization.CultureInfo.InvariantCulture);
+                    info.MeaPosition = position;
+                    info.Enabled = bool.Parse(enabled);
+                    info.MeaType = (MeaShapeType)Enum.Parse(typeof(MeaShapeType), meaType);
+                    info.SizeKValue = double.Parse(kValue, System.Globalization.CultureInfo.InvariantCulture);
+                    info.SizeBValue = double.Parse(bValue, System.Globalization.CultureInfo.InvariantCulture);
+                    info.RealSizeDown = double.Parse(realSizeDown, System.Globalization.CultureInfo.InvariantCulture);
 
                     return info;
                 }
