@@ -272,15 +272,15 @@ public class LanInfoConverter : ExpandableObjectConverter
             {
                 // 获取从对象列表属性中选择的文本数据
                 string inputString = (string)value;
-                int nameLength = inputString.IndexOf(':');
-                int pswdLength = inputString.IndexOf(',');
+                int colonIndex = inputString.IndexOf(':');
+                int commaIndex = inputString.IndexOf(',');
                 // Without both a ':' and a ',', the text goes to the base converter, which handles
                 // plain strings in its own way.
-                if (nameLength != -1 && pswdLength != -1)
+                if (colonIndex != -1 && commaIndex != -1)
                 {
-                    string name = inputString.Substring(nameLength + 1, pswdLength - nameLength - 1);
-                    nameLength = inputString.IndexOf(':', pswdLength + 1);
-                    string pswd = inputString.Substring(nameLength + 1);
+                    string name = inputString.Substring(colonIndex + 1, commaIndex - colonIndex - 1);
+                    colonIndex = inputString.IndexOf(':', commaIndex + 1);
+                    string pswd = inputString.Substring(colonIndex + 1);
                     // The address and file name keep the edited object's values: a copy of it when
                     // the property grid gives it, else the defaults.
                     LanInfo lanInfo = context?.PropertyDescriptor?.GetValue(context.Instance) is LanInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new LanInfo();
