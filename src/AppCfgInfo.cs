@@ -37,16 +37,16 @@ public class AppCfgInfo
     /// </summary>
     public AIDefectClass GetAIDefect(int id)
     {
-        AIDefectClass temp = null;
+        AIDefectClass found = null;
         foreach (var item in this.AIDefects)
         {
             if (item.ID == id)
             {
-                temp = item;
+                found = item;
                 break;
             }
         }
-        return temp;
+        return found;
     }
 
     public bool saveRotate { set; get; } = false;
@@ -125,15 +125,15 @@ public class AppCfgInfo
     /// </summary>
     public DalvarixType GetDalvarixType(int id)
     {
-        DalvarixType b = null;
+        DalvarixType found = null;
         for (int i = 0; i < allTypeList.Count; i++)
         {
             if (allTypeList[i].AiId == id)
             {
-                b = allTypeList[i];
+                found = allTypeList[i];
             }
         }
-        return b;
+        return found;
     }
 
     [Category("1基本信息")]
@@ -181,16 +181,16 @@ public class AppCfgInfo
     /// </summary>
     public bool ExsitProduct(int nID)
     {
-        bool b = false;
+        bool exists = false;
         foreach (var item in this.products)
         {
             if (item.id == nID)
             {
-                b = true;
+                exists = true;
                 break;
             }
         }
-        return b;
+        return exists;
     }
 
     [Browsable(true)]
