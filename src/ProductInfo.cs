@@ -266,16 +266,16 @@ public class ProductInfo
     /// </summary>
     public int OKClassID()
     {
-        int markIndex = 0;
+        int okID = 0;
         foreach (var item in this.NGClasses)
         {
             if (item.DefectName == "ZZOK" || item.DefectName == "OK" || item.DefectName == "良品" || item.DefectName == "合格" || item.DefectName == "正常")
             {
-                markIndex = item.ID;
+                okID = item.ID;
                 break;
             }
         }
-        return markIndex;
+        return okID;
     }
     /// <summary>
     /// Unlike the other lookups, this does not stop early, so the last class whose name contains
@@ -283,18 +283,18 @@ public class ProductInfo
     /// </summary>
     public int ShuangBaoID()
     {
-        int markIndex = 0;
+        int shuangBaoID = 0;
         foreach (var item in this.NGClasses)
         {
             if (item.DefectName != "")
             {
                 if (item.DefectName.Contains("双胞"))
                 {
-                    markIndex = item.ID;
+                    shuangBaoID = item.ID;
                 }
             }
         }
-        return markIndex;
+        return shuangBaoID;
     }
 
     /// <summary>
@@ -303,16 +303,16 @@ public class ProductInfo
     /// </summary>
     public string GetNGClassName(int id)
     {
-        string sColor = "其他";
+        string className = "其他";
         foreach (var item in this.NGClasses)
         {
             if (item.ID == id)
             {
-                sColor = item.DefectName;
+                className = item.DefectName;
                 break;
             }
         }
-        return sColor;
+        return className;
     }
 
     /// <summary>
@@ -321,7 +321,7 @@ public class ProductInfo
     /// </summary>
     public DefectClass GetDefectByLevel(int id)
     {
-        DefectClass sColor = null;
+        DefectClass defect = null;
         foreach (var item in this.NGClasses)
         {
             if (item.NGLevel == id)
@@ -330,11 +330,11 @@ public class ProductInfo
                 {
                     continue;
                 }
-                sColor = item;
+                defect = item;
                 break;
             }
         }
-        return sColor;
+        return defect;
     }
 
     public DefectClass GetDefectByName(string name)
