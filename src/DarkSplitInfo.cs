@@ -329,7 +329,7 @@ namespace Brivono.Algorithm.CSP
 
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
                     endpos = input.IndexOf(',', endpos + 1);
-                    string p_constract = input.Substring(startpos + 1, endpos - startpos - 1);
+                    string p_contrast = input.Substring(startpos + 1, endpos - startpos - 1);
                     
                     startpos = input.IndexOf(':', endpos + 1);//冒号位置
                     endpos = input.IndexOf(',', endpos + 1);
@@ -403,9 +403,8 @@ namespace Brivono.Algorithm.CSP
                     SetValue.defectID = int.Parse(p_defectID);
                     SetValue.defectClass = p_defectClass;
                     SetValue.modelChannel = int.Parse(p_modelChannel);                    
-                    // The variable name p_constract holds the contrast value; the enum is parsed
-                    // by member name, as ConvertTo writes it.
-                    SetValue.contrast = (DefectContrast)Enum.Parse(typeof(DefectContrast), p_constract);
+                    // The contrast enum is parsed by member name, as ConvertTo writes it.
+                    SetValue.contrast = (DefectContrast)Enum.Parse(typeof(DefectContrast), p_contrast);
                     SetValue.isconnect = bool.Parse(p_isconnect);
                     SetValue.thretype = int.Parse(p_thretype);
                     SetValue.thredown = int.Parse(p_thredown);
