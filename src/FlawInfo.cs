@@ -218,9 +218,9 @@ public class FlawInfo : IDisposable
 
             // The skeleton's area is its pixel count, which serves as a length measure of the
             // flaw. The temporary region is released right away.
-            HRegion hregion = hRegion.Skeleton();
-            skeleton = hregion.Area[0].D;
-            hregion.Dispose();
+            HRegion skeletonRegion = hRegion.Skeleton();
+            skeleton = skeletonRegion.Area[0].D;
+            skeletonRegion.Dispose();
             features.Dispose();
             ho_RowsFeatures.Dispose();
             hv_Dis.Dispose();

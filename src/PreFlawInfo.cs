@@ -201,9 +201,9 @@ public class PreFlawInfo : IDisposable
             rect2_phi = new HTuple(Phi).TupleDeg()[0].D;
 
             // The pixel count of the skeleton is used as a length measure.
-            HRegion hregion = hRegion.Skeleton();
-            skeleton = hregion.Area[0].D;
-            hregion.Dispose();
+            HRegion skeletonRegion = hRegion.Skeleton();
+            skeleton = skeletonRegion.Area[0].D;
+            skeletonRegion.Dispose();
             features.Dispose();
             ho_RowsFeatures.Dispose();
             hv_Dis.Dispose();
