@@ -152,9 +152,9 @@ public class FlawInfo : IDisposable
 
                 double Row1, Column1, Phi, Length1, Length2;
                 hRegion.SmallestRectangle2(out Row1, out Column1, out Phi, out Length1, out Length2);
-                HTuple hv_Dis = new HTuple(Phi);
+                HTuple hv_Angle = new HTuple(Phi);
                 // Phi is in radians, so a Phi of -0.5236 gives a dif_angle of -30.
-                dif_angle = (double)hv_Dis.TupleDeg();
+                dif_angle = (double)hv_Angle.TupleDeg();
             }
         }
 
@@ -210,8 +210,8 @@ public class FlawInfo : IDisposable
             // Taking the absolute value makes dif_angle direction-free. For example, a Phi of
             // -0.5236 gives a dif_angle of 30 while rect2_phi stays at -30.
             double hv_PhiAbs = Math.Abs(Phi);
-            HTuple hv_Dis = new HTuple(hv_PhiAbs);
-            dif_angle = (double)hv_Dis.TupleDeg();
+            HTuple hv_Angle = new HTuple(hv_PhiAbs);
+            dif_angle = (double)hv_Angle.TupleDeg();
             // rect2_phi keeps its -1000 default until this line runs, so -1000 marks "never
             // measured".
             rect2_phi = new HTuple(Phi).TupleDeg()[0].D;
@@ -223,7 +223,7 @@ public class FlawInfo : IDisposable
             skeletonRegion.Dispose();
             features.Dispose();
             ho_RowsFeatures.Dispose();
-            hv_Dis.Dispose();
+            hv_Angle.Dispose();
         }
     }
 

@@ -142,8 +142,8 @@ public class PreFlawInfo : IDisposable
 
             double Row1, Column1, Phi, Length1, Length2;
             hRegion.SmallestRectangle2(out Row1, out Column1, out Phi, out Length1, out Length2);
-            HTuple hv_Dis = new HTuple(Phi);
-            dif_angle = (double)hv_Dis.TupleDeg();
+            HTuple hv_Angle = new HTuple(Phi);
+            dif_angle = (double)hv_Angle.TupleDeg();
         }
     }
 
@@ -195,8 +195,8 @@ public class PreFlawInfo : IDisposable
             hRegion.SmallestRectangle2(out Row1, out Column1, out Phi, out Length1, out Length2);
             // The absolute angle lies in 0 to 90 degrees, while rect2_phi keeps the sign.
             double hv_PhiAbs = Math.Abs(Phi);
-            HTuple hv_Dis = new HTuple(hv_PhiAbs);
-            dif_angle = (double)hv_Dis.TupleDeg();
+            HTuple hv_Angle = new HTuple(hv_PhiAbs);
+            dif_angle = (double)hv_Angle.TupleDeg();
             // The -1000 default of rect2_phi means this line has not run.
             rect2_phi = new HTuple(Phi).TupleDeg()[0].D;
 
@@ -206,7 +206,7 @@ public class PreFlawInfo : IDisposable
             skeletonRegion.Dispose();
             features.Dispose();
             ho_RowsFeatures.Dispose();
-            hv_Dis.Dispose();
+            hv_Angle.Dispose();
         }
     }
 
