@@ -121,24 +121,24 @@ public class PreFlawInfo : IDisposable
             features[11] = "area_holes";
             features[12] = "dist_deviation";
 
-            HTuple ho_RowsFeatures = hRegion.RegionFeatures(features);
+            HTuple hv_FeatureValues = hRegion.RegionFeatures(features);
             // With several components, the largest area is kept.
             area = Math.Round((double)hRegion.Area.TupleMax(), 2);
-            circularity = Math.Round((double)ho_RowsFeatures[1], 2);
-            width = Math.Round((double)ho_RowsFeatures[2], 2);
-            height = Math.Round((double)ho_RowsFeatures[3], 2);
+            circularity = Math.Round((double)hv_FeatureValues[1], 2);
+            width = Math.Round((double)hv_FeatureValues[2], 2);
+            height = Math.Round((double)hv_FeatureValues[3], 2);
 
-            roundness = Math.Round((double)ho_RowsFeatures[4], 2);
-            compactness = Math.Round((double)ho_RowsFeatures[5], 2);
-            convexty = Math.Round((double)ho_RowsFeatures[6], 2);
-            rectangularity = Math.Round((double)ho_RowsFeatures[7], 2);
-            rect2_len1 = Math.Round((double)ho_RowsFeatures[8], 2);
-            rect2_len2 = Math.Round((double)ho_RowsFeatures[9], 2);
+            roundness = Math.Round((double)hv_FeatureValues[4], 2);
+            compactness = Math.Round((double)hv_FeatureValues[5], 2);
+            convexty = Math.Round((double)hv_FeatureValues[6], 2);
+            rectangularity = Math.Round((double)hv_FeatureValues[7], 2);
+            rect2_len1 = Math.Round((double)hv_FeatureValues[8], 2);
+            rect2_len2 = Math.Round((double)hv_FeatureValues[9], 2);
             // Example: half-lengths of 12 and 4 give a ratio of 3.
             rect2_rate = Math.Round(rect2_len1 / rect2_len2, 2);
-            holenum = Math.Round((double)ho_RowsFeatures[10], 2);
-            holearea = Math.Round((double)ho_RowsFeatures[11], 2);
-            dis_dev = Math.Round((double)ho_RowsFeatures[12], 2);
+            holenum = Math.Round((double)hv_FeatureValues[10], 2);
+            holearea = Math.Round((double)hv_FeatureValues[11], 2);
+            dis_dev = Math.Round((double)hv_FeatureValues[12], 2);
 
             double Row1, Column1, Phi, Length1, Length2;
             hRegion.SmallestRectangle2(out Row1, out Column1, out Phi, out Length1, out Length2);
@@ -174,22 +174,22 @@ public class PreFlawInfo : IDisposable
             features[11] = "area_holes";
             features[12] = "dist_deviation";
 
-            HTuple ho_RowsFeatures = hRegion.RegionFeatures(features);
+            HTuple hv_FeatureValues = hRegion.RegionFeatures(features);
             area = Math.Round((double)hRegion.Area.TupleMax(), 2);
-            circularity = Math.Round((double)ho_RowsFeatures[1], 2);
-            width = Math.Round((double)ho_RowsFeatures[2], 2);
-            height = Math.Round((double)ho_RowsFeatures[3], 2);
+            circularity = Math.Round((double)hv_FeatureValues[1], 2);
+            width = Math.Round((double)hv_FeatureValues[2], 2);
+            height = Math.Round((double)hv_FeatureValues[3], 2);
 
-            roundness = Math.Round((double)ho_RowsFeatures[4], 2);
-            compactness = Math.Round((double)ho_RowsFeatures[5], 2);
-            convexty = Math.Round((double)ho_RowsFeatures[6], 2);
-            rectangularity = Math.Round((double)ho_RowsFeatures[7], 2);
-            rect2_len1 = Math.Round((double)ho_RowsFeatures[8], 2);
-            rect2_len2 = Math.Round((double)ho_RowsFeatures[9], 2);
+            roundness = Math.Round((double)hv_FeatureValues[4], 2);
+            compactness = Math.Round((double)hv_FeatureValues[5], 2);
+            convexty = Math.Round((double)hv_FeatureValues[6], 2);
+            rectangularity = Math.Round((double)hv_FeatureValues[7], 2);
+            rect2_len1 = Math.Round((double)hv_FeatureValues[8], 2);
+            rect2_len2 = Math.Round((double)hv_FeatureValues[9], 2);
             rect2_rate = Math.Round(rect2_len1 / rect2_len2, 2);
-            holenum = Math.Round((double)ho_RowsFeatures[10], 2);
-            holearea = Math.Round((double)ho_RowsFeatures[11], 2);
-            dis_dev = Math.Round((double)ho_RowsFeatures[12], 2);
+            holenum = Math.Round((double)hv_FeatureValues[10], 2);
+            holearea = Math.Round((double)hv_FeatureValues[11], 2);
+            dis_dev = Math.Round((double)hv_FeatureValues[12], 2);
 
             double Row1, Column1, Phi, Length1, Length2;
             hRegion.SmallestRectangle2(out Row1, out Column1, out Phi, out Length1, out Length2);
@@ -205,7 +205,7 @@ public class PreFlawInfo : IDisposable
             skeleton = skeletonRegion.Area[0].D;
             skeletonRegion.Dispose();
             features.Dispose();
-            ho_RowsFeatures.Dispose();
+            hv_FeatureValues.Dispose();
             hv_Angle.Dispose();
         }
     }
