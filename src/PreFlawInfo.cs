@@ -84,9 +84,8 @@ public class PreFlawInfo : IDisposable
         // Area is rounded to a whole number and circularity to two decimals. The other values
         // print as stored.
         double areas = Math.Round(area, 0);
-        int areaRate = area_rate;
         double circularitys = Math.Round(circularity, 2);
-        return "面积：" + areas.ToString() + ",面积比例:" + areaRate.ToString() + "%,个数:" + num.ToString()
+        return "面积：" + areas.ToString() + ",面积比例:" + area_rate.ToString() + "%,个数:" + num.ToString()
             + ",圆度:" + circularitys.ToString() + ",宽:" + width.ToString() + ",高:" + height.ToString()
             + ",圆满度:" + roundness.ToString() + ",紧密度:" + compactness.ToString() + "空洞个数:" + holenum.ToString()
             + ",空洞面积:" + holearea.ToString() + ",凸度:" + convexty.ToString() + ",矩形度:" + rectangularity.ToString()
