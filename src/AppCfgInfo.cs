@@ -37,16 +37,16 @@ public class AppCfgInfo
     /// </summary>
     public AIDefectClass GetAIDefect(int id)
     {
-        AIDefectClass temp = null;
+        AIDefectClass found = null;
         foreach (var item in this.AIDefects)
         {
             if (item.ID == id)
             {
-                temp = item;
+                found = item;
                 break;
             }
         }
-        return temp;
+        return found;
     }
 
     public bool saveRotate { set; get; } = false;
@@ -125,15 +125,15 @@ public class AppCfgInfo
     /// </summary>
     public DalvarixType GetDalvarixType(int id)
     {
-        DalvarixType b = null;
+        DalvarixType found = null;
         for (int i = 0; i < allTypeList.Count; i++)
         {
             if (allTypeList[i].AiId == id)
             {
-                b = allTypeList[i];
+                found = allTypeList[i];
             }
         }
-        return b;
+        return found;
     }
 
     [Category("1基本信息")]
@@ -181,16 +181,16 @@ public class AppCfgInfo
     /// </summary>
     public bool ExsitProduct(int nID)
     {
-        bool b = false;
+        bool exists = false;
         foreach (var item in this.products)
         {
             if (item.id == nID)
             {
-                b = true;
+                exists = true;
                 break;
             }
         }
-        return b;
+        return exists;
     }
 
     [Browsable(true)]
@@ -272,15 +272,15 @@ public class LanInfoConverter : ExpandableObjectConverter
             {
                 // 获取从对象列表属性中选择的文本数据
                 string inputString = (string)value;
-                int nameLength = inputString.IndexOf(':');
-                int pswdLength = inputString.IndexOf(',');
+                int colonIndex = inputString.IndexOf(':');
+                int commaIndex = inputString.IndexOf(',');
                 // Without both a ':' and a ',', the text goes to the base converter, which handles
                 // plain strings in its own way.
-                if (nameLength != -1 && pswdLength != -1)
+                if (colonIndex != -1 && commaIndex != -1)
                 {
-                    string name = inputString.Substring(nameLength + 1, pswdLength - nameLength - 1);
-                    nameLength = inputString.IndexOf(':', pswdLength + 1);
-                    string pswd = inputString.Substring(nameLength + 1);
+                    string name = inputString.Substring(colonIndex + 1, commaIndex - colonIndex - 1);
+                    colonIndex = inputString.IndexOf(':', commaIndex + 1);
+                    string pswd = inputString.Substring(colonIndex + 1);
                     // The address and file name keep the edited object's values: a copy of it when
                     // the property grid gives it, else the defaults.
                     LanInfo lanInfo = context?.PropertyDescriptor?.GetValue(context.Instance) is LanInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new LanInfo();

@@ -84,9 +84,8 @@ public class PreFlawInfo : IDisposable
         // Area is rounded to a whole number and circularity to two decimals. The other values
         // print as stored.
         double areas = Math.Round(area, 0);
-        int areaRate = area_rate;
         double circularitys = Math.Round(circularity, 2);
-        return "面积：" + areas.ToString() + ",面积比例:" + areaRate.ToString() + "%,个数:" + num.ToString()
+        return "面积：" + areas.ToString() + ",面积比例:" + area_rate.ToString() + "%,个数:" + num.ToString()
             + ",圆度:" + circularitys.ToString() + ",宽:" + width.ToString() + ",高:" + height.ToString()
             + ",圆满度:" + roundness.ToString() + ",紧密度:" + compactness.ToString() + "空洞个数:" + holenum.ToString()
             + ",空洞面积:" + holearea.ToString() + ",凸度:" + convexty.ToString() + ",矩形度:" + rectangularity.ToString()
@@ -121,29 +120,29 @@ public class PreFlawInfo : IDisposable
             features[11] = "area_holes";
             features[12] = "dist_deviation";
 
-            HTuple ho_RowsFeatures = hRegion.RegionFeatures(features);
+            HTuple hv_FeatureValues = hRegion.RegionFeatures(features);
             // With several components, the largest area is kept.
             area = Math.Round((double)hRegion.Area.TupleMax(), 2);
-            circularity = Math.Round((double)ho_RowsFeatures[1], 2);
-            width = Math.Round((double)ho_RowsFeatures[2], 2);
-            height = Math.Round((double)ho_RowsFeatures[3], 2);
+            circularity = Math.Round((double)hv_FeatureValues[1], 2);
+            width = Math.Round((double)hv_FeatureValues[2], 2);
+            height = Math.Round((double)hv_FeatureValues[3], 2);
 
-            roundness = Math.Round((double)ho_RowsFeatures[4], 2);
-            compactness = Math.Round((double)ho_RowsFeatures[5], 2);
-            convexty = Math.Round((double)ho_RowsFeatures[6], 2);
-            rectangularity = Math.Round((double)ho_RowsFeatures[7], 2);
-            rect2_len1 = Math.Round((double)ho_RowsFeatures[8], 2);
-            rect2_len2 = Math.Round((double)ho_RowsFeatures[9], 2);
+            roundness = Math.Round((double)hv_FeatureValues[4], 2);
+            compactness = Math.Round((double)hv_FeatureValues[5], 2);
+            convexty = Math.Round((double)hv_FeatureValues[6], 2);
+            rectangularity = Math.Round((double)hv_FeatureValues[7], 2);
+            rect2_len1 = Math.Round((double)hv_FeatureValues[8], 2);
+            rect2_len2 = Math.Round((double)hv_FeatureValues[9], 2);
             // Example: half-lengths of 12 and 4 give a ratio of 3.
             rect2_rate = Math.Round(rect2_len1 / rect2_len2, 2);
-            holenum = Math.Round((double)ho_RowsFeatures[10], 2);
-            holearea = Math.Round((double)ho_RowsFeatures[11], 2);
-            dis_dev = Math.Round((double)ho_RowsFeatures[12], 2);
+            holenum = Math.Round((double)hv_FeatureValues[10], 2);
+            holearea = Math.Round((double)hv_FeatureValues[11], 2);
+            dis_dev = Math.Round((double)hv_FeatureValues[12], 2);
 
             double Row1, Column1, Phi, Length1, Length2;
             hRegion.SmallestRectangle2(out Row1, out Column1, out Phi, out Length1, out Length2);
-            HTuple hv_Dis = new HTuple(Phi);
-            dif_angle = (double)hv_Dis.TupleDeg();
+            HTuple hv_Angle = new HTuple(Phi);
+            dif_angle = (double)hv_Angle.TupleDeg();
         }
     }
 
@@ -174,39 +173,39 @@ public class PreFlawInfo : IDisposable
             features[11] = "area_holes";
             features[12] = "dist_deviation";
 
-            HTuple ho_RowsFeatures = hRegion.RegionFeatures(features);
+            HTuple hv_FeatureValues = hRegion.RegionFeatures(features);
             area = Math.Round((double)hRegion.Area.TupleMax(), 2);
-            circularity = Math.Round((double)ho_RowsFeatures[1], 2);
-            width = Math.Round((double)ho_RowsFeatures[2], 2);
-            height = Math.Round((double)ho_RowsFeatures[3], 2);
+            circularity = Math.Round((double)hv_FeatureValues[1], 2);
+            width = Math.Round((double)hv_FeatureValues[2], 2);
+            height = Math.Round((double)hv_FeatureValues[3], 2);
 
-            roundness = Math.Round((double)ho_RowsFeatures[4], 2);
-            compactness = Math.Round((double)ho_RowsFeatures[5], 2);
-            convexty = Math.Round((double)ho_RowsFeatures[6], 2);
-            rectangularity = Math.Round((double)ho_RowsFeatures[7], 2);
-            rect2_len1 = Math.Round((double)ho_RowsFeatures[8], 2);
-            rect2_len2 = Math.Round((double)ho_RowsFeatures[9], 2);
+            roundness = Math.Round((double)hv_FeatureValues[4], 2);
+            compactness = Math.Round((double)hv_FeatureValues[5], 2);
+            convexty = Math.Round((double)hv_FeatureValues[6], 2);
+            rectangularity = Math.Round((double)hv_FeatureValues[7], 2);
+            rect2_len1 = Math.Round((double)hv_FeatureValues[8], 2);
+            rect2_len2 = Math.Round((double)hv_FeatureValues[9], 2);
             rect2_rate = Math.Round(rect2_len1 / rect2_len2, 2);
-            holenum = Math.Round((double)ho_RowsFeatures[10], 2);
-            holearea = Math.Round((double)ho_RowsFeatures[11], 2);
-            dis_dev = Math.Round((double)ho_RowsFeatures[12], 2);
+            holenum = Math.Round((double)hv_FeatureValues[10], 2);
+            holearea = Math.Round((double)hv_FeatureValues[11], 2);
+            dis_dev = Math.Round((double)hv_FeatureValues[12], 2);
 
             double Row1, Column1, Phi, Length1, Length2;
             hRegion.SmallestRectangle2(out Row1, out Column1, out Phi, out Length1, out Length2);
             // The absolute angle lies in 0 to 90 degrees, while rect2_phi keeps the sign.
             double hv_PhiAbs = Math.Abs(Phi);
-            HTuple hv_Dis = new HTuple(hv_PhiAbs);
-            dif_angle = (double)hv_Dis.TupleDeg();
+            HTuple hv_Angle = new HTuple(hv_PhiAbs);
+            dif_angle = (double)hv_Angle.TupleDeg();
             // The -1000 default of rect2_phi means this line has not run.
             rect2_phi = new HTuple(Phi).TupleDeg()[0].D;
 
             // The pixel count of the skeleton is used as a length measure.
-            HRegion hregion = hRegion.Skeleton();
-            skeleton = hregion.Area[0].D;
-            hregion.Dispose();
+            HRegion skeletonRegion = hRegion.Skeleton();
+            skeleton = skeletonRegion.Area[0].D;
+            skeletonRegion.Dispose();
             features.Dispose();
-            ho_RowsFeatures.Dispose();
-            hv_Dis.Dispose();
+            hv_FeatureValues.Dispose();
+            hv_Angle.Dispose();
         }
     }
 
