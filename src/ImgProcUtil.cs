@@ -60,13 +60,13 @@ namespace Brivono.Algorithm.CSP
                         {
                             HXLDCont xLDCont = new HXLDCont();
                             xLDCont.GenContourPolygonXld(sRows, sCols);
-                            HTuple vx, vy, x1, y1, x2, y2, RowComplementPoints;
-                            xLDCont.FitLineContourXld("tukey", -1, 0, 5, 2, out vx, out vy, out x1, out y1, out x2, out y2, out RowComplementPoints);
+                            HTuple rowBegin, colBegin, rowEnd, colEnd, nr, nc, dist;
+                            xLDCont.FitLineContourXld("tukey", -1, 0, 5, 2, out rowBegin, out colBegin, out rowEnd, out colEnd, out nr, out nc, out dist);
                             HTuple newX, newY, dis;
                             // A vertical line through the next hit is intersected with the fitted
                             // row line. The row distance between the two is how far the hit lies
                             // off the row.
-                            HOperatorSet.IntersectionLines(vx, vy, x1, y1, sortedRows.TupleSelect(i + 1),
+                            HOperatorSet.IntersectionLines(rowBegin, colBegin, rowEnd, colEnd, sortedRows.TupleSelect(i + 1),
                                                             sortedCols.TupleSelect(i + 1), sortedRows.TupleSelect(i + 1) - 250, sortedCols.TupleSelect(i + 1), out newX, out newY, out dis);
                             HOperatorSet.TupleAbs(sortedRows.TupleSelect(i + 1) - newX, out DistanceColum);
                             // The row is closed when the next hit is further off the line than
@@ -1242,18 +1242,18 @@ namespace Brivono.Algorithm.CSP
                                     {
                                         xLDCont.GenContourPolygonXld(sortedRows, sortedCols);
                                         xLDCont.FitLineContourXld("tukey", -1, 0, 5, 2,
-                                            out HTuple vx, out HTuple vy, out HTuple x1, out HTuple y1,
-                                            out HTuple x2, out HTuple y2, out HTuple RowComplementPoints);
+                                            out HTuple rowBegin, out HTuple colBegin, out HTuple rowEnd, out HTuple colEnd,
+                                            out HTuple nr, out HTuple nc, out HTuple dist);
                                         // The angle is taken between each fitted row line and a
                                         // fixed reference direction and collected for averaging.
-                                        vAngleHalconMean1 = vAngleHalconMean1.TupleConcat(HMisc.AngleLl(vx, vy, x1, y1, vx, vy, vx, vy + 200));
-                                        vx.Dispose();
-                                        vy.Dispose();
-                                        x1.Dispose();
-                                        y1.Dispose();
-                                        x2.Dispose();
-                                        y2.Dispose();
-                                        RowComplementPoints.Dispose();
+                                        vAngleHalconMean1 = vAngleHalconMean1.TupleConcat(HMisc.AngleLl(rowBegin, colBegin, rowEnd, colEnd, rowBegin, colBegin, rowBegin, colBegin + 200));
+                                        rowBegin.Dispose();
+                                        colBegin.Dispose();
+                                        rowEnd.Dispose();
+                                        colEnd.Dispose();
+                                        nr.Dispose();
+                                        nc.Dispose();
+                                        dist.Dispose();
                                     }
                                     xLDCont.Dispose();
                                     sortedRows.Dispose();
