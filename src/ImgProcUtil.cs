@@ -51,7 +51,7 @@ namespace Brivono.Algorithm.CSP
                     // 感应前后两个位置是否在同一行
                     if (i != tupleLength - 1)
                     {
-                        HTuple DistanceRow = new HTuple(), DistanceColum = new HTuple();
+                        HTuple DistanceRow = new HTuple(), DistanceToLine = new HTuple();
                         HOperatorSet.TupleAbs(sortedRows.TupleSelect(i) - sortedRows.TupleSelect(i + 1), out DistanceRow);
                         // Once the current row holds at least three hits, a line fitted through
                         // them decides whether the next hit belongs to the row. A plain row
@@ -62,16 +62,16 @@ namespace Brivono.Algorithm.CSP
                             xLDCont.GenContourPolygonXld(sRows, sCols);
                             HTuple rowBegin, colBegin, rowEnd, colEnd, nr, nc, dist;
                             xLDCont.FitLineContourXld("tukey", -1, 0, 5, 2, out rowBegin, out colBegin, out rowEnd, out colEnd, out nr, out nc, out dist);
-                            HTuple newX, newY, dis;
+                            HTuple crossRow, crossCol, isOverlapping;
                             // A vertical line through the next hit is intersected with the fitted
                             // row line. The row distance between the two is how far the hit lies
                             // off the row.
                             HOperatorSet.IntersectionLines(rowBegin, colBegin, rowEnd, colEnd, sortedRows.TupleSelect(i + 1),
-                                                            sortedCols.TupleSelect(i + 1), sortedRows.TupleSelect(i + 1) - 250, sortedCols.TupleSelect(i + 1), out newX, out newY, out dis);
-                            HOperatorSet.TupleAbs(sortedRows.TupleSelect(i + 1) - newX, out DistanceColum);
+                                                            sortedCols.TupleSelect(i + 1), sortedRows.TupleSelect(i + 1) - 250, sortedCols.TupleSelect(i + 1), out crossRow, out crossCol, out isOverlapping);
+                            HOperatorSet.TupleAbs(sortedRows.TupleSelect(i + 1) - crossRow, out DistanceToLine);
                             // The row is closed when the next hit is further off the line than
                             // DistanceY scaled by DisRate.
-                            if (DistanceColum.TupleLength() > 0 && (double)DistanceColum > (DistanceY * newProduct.GetPos((int)result.Pos).DisRate))
+                            if (DistanceToLine.TupleLength() > 0 && (double)DistanceToLine > (DistanceY * newProduct.GetPos((int)result.Pos).DisRate))
                             {
                                 SortY = sCols.TupleSortIndex();
                                 // OKRows and OKCols are filled crosswise: OKRows holds columns and
@@ -191,7 +191,7 @@ namespace Brivono.Algorithm.CSP
                             }
                         }
                         DistanceRow.Dispose();
-                        DistanceColum.Dispose();
+                        DistanceToLine.Dispose();
                     }
                     else
                     {
