@@ -74,21 +74,18 @@ namespace Brivono.Algorithm.CSP
                             if (DistanceToLine.TupleLength() > 0 && (double)DistanceToLine > (DistanceY * newProduct.GetPos((int)result.Pos).DisRate))
                             {
                                 SortY = sCols.TupleSortIndex();
-                                // OKRows and OKCols are filled crosswise: OKRows holds columns and
-                                // OKCols holds rows. They are assigned back crosswise below, so
-                                // each SmallInfo keeps its correct row and column.
-                                OKRows = sCols.TupleSelect(SortY);
-                                OKCols = sRows.TupleSelect(SortY);
+                                OKCols = sCols.TupleSelect(SortY);
+                                OKRows = sRows.TupleSelect(SortY);
                                 OKAngles = sAngles.TupleSelect(SortY);
                                 OKScores = sScores.TupleSelect(SortY);
-                                for (int j = 0; j < OKCols.TupleLength(); j++)
+                                for (int j = 0; j < OKRows.TupleLength(); j++)
                                 {
                                     SmallInfo small = new SmallInfo();
                                     small.CurrProduct = newProduct;
                                     small.defect = DefectType.OK;
                                     small.Score = OKScores[j];
-                                    small.Row = OKCols[j];
-                                    small.Column = OKRows[j];
+                                    small.Row = OKRows[j];
+                                    small.Column = OKCols[j];
                                     small.Angle = OKAngles[j];
                                     // Image crops are only built when results are shown or NG
                                     // images are saved, and never during angle estimation, because
@@ -148,18 +145,18 @@ namespace Brivono.Algorithm.CSP
                             if (DistanceRow > DistanceY / 2)
                             {
                                 SortY = sCols.TupleSortIndex();
-                                OKRows = sCols.TupleSelect(SortY);
-                                OKCols = sRows.TupleSelect(SortY);
+                                OKCols = sCols.TupleSelect(SortY);
+                                OKRows = sRows.TupleSelect(SortY);
                                 OKAngles = sAngles.TupleSelect(SortY);
                                 OKScores = sScores.TupleSelect(SortY);
-                                for (int j = 0; j < OKCols.TupleLength(); j++)
+                                for (int j = 0; j < OKRows.TupleLength(); j++)
                                 {
                                     SmallInfo small = new SmallInfo();
                                     small.CurrProduct = newProduct;
                                     small.defect = DefectType.OK;
                                     small.Score = OKScores[j];
-                                    small.Row = OKCols[j];
-                                    small.Column = OKRows[j];
+                                    small.Row = OKRows[j];
+                                    small.Column = OKCols[j];
                                     small.Angle = OKAngles[j];
                                     if ((AppCfg.Cfg.showMode || AppCfg.Cfg.save_ng) && !isAngle)
                                     {
@@ -198,18 +195,18 @@ namespace Brivono.Algorithm.CSP
                         // The last hit always closes whatever row is open, so every hit ends up in
                         // some row.
                         SortY = sCols.TupleSortIndex();
-                        OKRows = sCols.TupleSelect(SortY);
-                        OKCols = sRows.TupleSelect(SortY);
+                        OKCols = sCols.TupleSelect(SortY);
+                        OKRows = sRows.TupleSelect(SortY);
                         OKAngles = sAngles.TupleSelect(SortY);
                         OKScores = sScores.TupleSelect(SortY);
-                        for (int j = 0; j < OKCols.TupleLength(); j++)
+                        for (int j = 0; j < OKRows.TupleLength(); j++)
                         {
                             SmallInfo small = new SmallInfo();
                             small.CurrProduct = newProduct;
                             small.defect = DefectType.OK;
                             small.Score = OKScores[j];
-                            small.Row = OKCols[j];
-                            small.Column = OKRows[j];
+                            small.Row = OKRows[j];
+                            small.Column = OKCols[j];
                             small.Angle = OKAngles[j];
                             if ((AppCfg.Cfg.showMode || AppCfg.Cfg.save_ng) && !isAngle)
                             {
