@@ -304,9 +304,9 @@ namespace Brivono.Algorithm.CSP
                     {
 
                         double row = Row[j], col = Col[j], angle = Angle[j];
-                        HRegion tmpImg = new HRegion();
-                        tmpImg.GenEmptyRegion();
-                        tmpImg.GenRectangle2(row + newProduct.GetPos((int)result.Pos).RectOffRow, col + newProduct.GetPos((int)result.Pos).RectOffCol, angle,
+                        HRegion searchRect = new HRegion();
+                        searchRect.GenEmptyRegion();
+                        searchRect.GenRectangle2(row + newProduct.GetPos((int)result.Pos).RectOffRow, col + newProduct.GetPos((int)result.Pos).RectOffCol, angle,
                             newProduct.GetPos((int)result.Pos).WaferWidth * newProduct.GetPos((int)result.Pos).ModelZoomSize, newProduct.GetPos((int)result.Pos).WaferHeight * newProduct.GetPos((int)result.Pos).ModelZoomSize);
                         for (int i = 0; i < newProduct.GetPos((int)result.Pos).ChannelCount; i++)
                         {
@@ -314,7 +314,7 @@ namespace Brivono.Algorithm.CSP
                             {
                                 // The other channel's model is searched only inside an enlarged
                                 // rectangle around the hit, so each search finds at most this die.
-                                HImage image = result.Imgs[i].ReduceDomain(tmpImg);
+                                HImage image = result.Imgs[i].ReduceDomain(searchRect);
 
                                 HTuple MatchRowMark = new HTuple(), MatchColMark = new HTuple(), MatchAngleMark = new HTuple(), MatchScoreMark = new HTuple();
                                 MatchInfo minfo = newProduct.GetPos((int)result.Pos).FineMatchs[i];
@@ -345,7 +345,7 @@ namespace Brivono.Algorithm.CSP
                                 matchOffsetAngle[i].Add(0);
                             }
                         }
-                        tmpImg.Dispose();
+                        searchRect.Dispose();
                     }
                     for (int i = 1; i <= result.SmallsByRow.Count; i++)
                     {
