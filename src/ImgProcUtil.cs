@@ -449,7 +449,7 @@ namespace Brivono.Algorithm.CSP
                     // test runs. For example, a pitch of 200 allows up to 260 pixels on that axis.
                     int contour_width = (int)Math.Round(x_distance * (1 + min_conoutr));
                     int contour_height = (int)Math.Round(y_distance * (1 + min_conoutr));
-                    float angleScore = 10;
+                    float angleTolerance = 10;
                     // The column step may differ from x_distance by less than 20 percent of it.
                     // For example, a pitch of 200 accepts a step between 161 and 239 pixels.
                     int x_valid_pos = (int)(x_distance * 0.2);
@@ -522,8 +522,8 @@ namespace Brivono.Algorithm.CSP
                                             // The direction test compares the bearing from the
                                             // current hit to the candidate, in degrees from 0 to
                                             // 360, against a base angle with a tolerance of
-                                            // angleScore, which is 10 degrees.
-                                            if (fnCompareByAngleOK(temp1, temp2, 180, angleScore))
+                                            // angleTolerance, which is 10 degrees.
+                                            if (fnCompareByAngleOK(temp1, temp2, 180, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X - 1, temp.Y] = TmpData;
@@ -534,7 +534,7 @@ namespace Brivono.Algorithm.CSP
                                                 infoC1.IsSort = true;
                                                 if (count == 8) break;
                                             }
-                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle6, angleScore))
+                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle6, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X - 1, temp.Y + 1] = TmpData;
@@ -546,7 +546,7 @@ namespace Brivono.Algorithm.CSP
                                                 infoC1.IsSort = true;
                                                 if (count == 8) break;
                                             }
-                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle4, angleScore))
+                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle4, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X - 1, temp.Y - 1] = TmpData;
@@ -561,7 +561,7 @@ namespace Brivono.Algorithm.CSP
                                         }
                                         else if (Math.Abs(temp1.X - temp2.X + x_distance) < x_valid_pos)
                                         {
-                                            if (fnCompareByAngleOK(temp1, temp2, (float)angle8, angleScore))
+                                            if (fnCompareByAngleOK(temp1, temp2, (float)angle8, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X + 1, temp.Y + 1] = TmpData;
@@ -573,7 +573,7 @@ namespace Brivono.Algorithm.CSP
                                                 infoC1.IsSort = true;
                                                 if (count == 8) break;
                                             }
-                                            else if (fnCompareByAngleOK(temp1, temp2, 0, angleScore))
+                                            else if (fnCompareByAngleOK(temp1, temp2, 0, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X + 1, temp.Y] = TmpData;
@@ -584,7 +584,7 @@ namespace Brivono.Algorithm.CSP
                                                 infoC1.IsSort = true;
                                                 if (count == 8) break;
                                             }
-                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle0, angleScore))
+                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle0, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X + 1, temp.Y - 1] = TmpData;
@@ -599,7 +599,7 @@ namespace Brivono.Algorithm.CSP
                                         }
                                         else if (Math.Abs(temp1.X - temp2.X) < x_valid_pos)
                                         {
-                                            if (fnCompareByAngleOK(temp1, temp2, 90, angleScore))
+                                            if (fnCompareByAngleOK(temp1, temp2, 90, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X, temp.Y - 1] = TmpData;
@@ -610,7 +610,7 @@ namespace Brivono.Algorithm.CSP
                                                 infoC1.IsSort = true;
                                                 if (count == 8) break;
                                             }
-                                            else if (fnCompareByAngleOK(temp1, temp2, 270, angleScore))
+                                            else if (fnCompareByAngleOK(temp1, temp2, 270, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X, temp.Y + 1] = TmpData;
@@ -882,12 +882,12 @@ namespace Brivono.Algorithm.CSP
             }
         }
 
-        private static bool fnCompareByAngleOK(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTorlerance)
+        private static bool fnCompareByAngleOK(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTolerance)
         {
-            return fnCompareByAngleOKHMisc(Temp1, Temp2, sBaseAngle, sAngleTorlerance);
+            return fnCompareByAngleOKHMisc(Temp1, Temp2, sBaseAngle, sAngleTolerance);
         }
 
-        private static bool fnCompareByAngleOKHMisc(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTorlerance)
+        private static bool fnCompareByAngleOKHMisc(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTolerance)
         {
             bool fnCompareByAngleOKRet = false;
             // The reference line runs from Temp1 toward +X. Row and column are passed in the order
@@ -900,12 +900,12 @@ namespace Brivono.Algorithm.CSP
             {
                 angle_near = angle_near + 360;
             }
-            fnCompareByAngleOKRet = (Math.Abs((angle_near - sBaseAngle)) < sAngleTorlerance);
+            fnCompareByAngleOKRet = (Math.Abs((angle_near - sBaseAngle)) < sAngleTolerance);
             // For base angle 0 the wrap-around is also accepted, so a bearing of 355 degrees
             // matches 0 when the tolerance is 10.
             if (sBaseAngle == 0)
             {
-                fnCompareByAngleOKRet = Math.Abs(angle_near - sBaseAngle) < sAngleTorlerance || Math.Abs(angle_near - 360) < sAngleTorlerance;
+                fnCompareByAngleOKRet = Math.Abs(angle_near - sBaseAngle) < sAngleTolerance || Math.Abs(angle_near - 360) < sAngleTolerance;
             }
             return fnCompareByAngleOKRet;
         }
