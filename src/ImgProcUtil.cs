@@ -444,11 +444,11 @@ namespace Brivono.Algorithm.CSP
                                                                           (double)(0), (double)(0), (double)(y_distance), (double)(-x_distance)))).TupleDeg().D + 360;
                     double angle8 = (new HTuple(HMisc.AngleLl(0.000, (double)(0), (double)(0), (double)(x_distance),
                                                                           (double)(0), (double)(0), (double)(y_distance), (double)(x_distance)))).TupleDeg().D + 360;
-                    double min_conoutr = 0.3;
+                    double pitch_margin = 0.3;
                     // A candidate has to lie within 1.3 pitches on both axes before the direction
                     // test runs. For example, a pitch of 200 allows up to 260 pixels on that axis.
-                    int contour_width = (int)Math.Round(x_distance * (1 + min_conoutr));
-                    int contour_height = (int)Math.Round(y_distance * (1 + min_conoutr));
+                    int contour_width = (int)Math.Round(x_distance * (1 + pitch_margin));
+                    int contour_height = (int)Math.Round(y_distance * (1 + pitch_margin));
                     float angleTolerance = 10;
                     // The column step may differ from x_distance by less than 20 percent of it.
                     // For example, a pitch of 200 accepts a step between 161 and 239 pixels.
