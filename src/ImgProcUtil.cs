@@ -388,7 +388,7 @@ namespace Brivono.Algorithm.CSP
             try
             {
                 List<SmallInfo> infos = new List<SmallInfo>();
-                List<Algorithm.Chip.SortValue> infos1 = new List<Algorithm.Chip.SortValue>();
+                List<Algorithm.Chip.SortValue> unsortedValues = new List<Algorithm.Chip.SortValue>();
                 List<Point> comQue = new List<Point>();
                 int MatchCount = Row.TupleLength();
                 Algorithm.Chip.SortValue[,] TmpMap = new Algorithm.Chip.SortValue[1000, 1000];
@@ -425,7 +425,7 @@ namespace Brivono.Algorithm.CSP
 
 
                     infos.Add(small);
-                    infos1.Add(new Algorithm.Chip.SortValue(0, 0, i, (int)small.Row, (int)small.Column));
+                    unsortedValues.Add(new Algorithm.Chip.SortValue(0, 0, i, (int)small.Row, (int)small.Column));
                 }
                 int x_distance = newProduct.GetPos((int)result.Pos).DistanceX;
                 int y_distance = newProduct.GetPos((int)result.Pos).DistanceY;
@@ -454,7 +454,7 @@ namespace Brivono.Algorithm.CSP
                     // For example, a pitch of 200 accepts a step between 161 and 239 pixels.
                     int x_valid_pos = (int)(x_distance * 0.2);
                     int x_error = 80;  //换行点的偏差
-                    while (infos1.Count > 0)
+                    while (unsortedValues.Count > 0)
                     {
                         // UBound gives 999, so each cluster is seeded at cell 499,499. This leaves
                         // room to grow in every direction.
@@ -466,8 +466,8 @@ namespace Brivono.Algorithm.CSP
                         temp.X = col_start;
                         temp.Y = row_start;
                         comQue.Add(temp);
-                        TmpMap[temp.X, temp.Y] = infos1[0];
-                        infos1.RemoveAt(0);
+                        TmpMap[temp.X, temp.Y] = unsortedValues[0];
+                        unsortedValues.RemoveAt(0);
                         do
                         {
                             temp = comQue[0];
@@ -500,10 +500,10 @@ namespace Brivono.Algorithm.CSP
                             // soon as the cell is full.
                             if (count != 8)
                             {
-                                int ib = infos1.Count;
+                                int ib = unsortedValues.Count;
                                 for (int i = 0; i < ib; i++)
                                 {
-                                    Algorithm.Chip.SortValue TmpData = infos1[i];
+                                    Algorithm.Chip.SortValue TmpData = unsortedValues[i];
                                     SmallInfo infoC1 = infos[TmpData.CSI];
                                     Point temp2 = default; temp2.X = (int)infoC1.Column; temp2.Y = (int)infoC1.Row;
                                     double x_screen_move = Math.Abs(temp1.X - temp2.X);
@@ -629,7 +629,7 @@ namespace Brivono.Algorithm.CSP
                                 duplicateRemovalQueue.Sort();
                                 for (int i = duplicateRemovalQueue.Count - 1; i >= 0; i--)
                                 {
-                                    infos1.RemoveAt(duplicateRemovalQueue[i]);
+                                    unsortedValues.RemoveAt(duplicateRemovalQueue[i]);
                                 }
                                 duplicateRemovalQueue.Clear();
                             }
@@ -648,7 +648,7 @@ namespace Brivono.Algorithm.CSP
                             }
                         }
                         sortValueRects.Add(TmpMap1);
-                        if (infos1.Count > 0)
+                        if (unsortedValues.Count > 0)
                         {
                             // The scratch grid is reused for the next cluster and must start
                             // empty, because the neighbour counts read null as "no hit".
