@@ -778,25 +778,25 @@ namespace Brivono.Algorithm.CSP
                         int tmpCount1 = TmpMap1.GetLength(1);
 
                         // 添加匹配成功的数据
-                        for (int countX = 0; countX < tmpCount1; countX++)
+                        for (int countY = 0; countY < tmpCount1; countY++)
                         {
                             SmallInfoMap map = new SmallInfoMap(result.CmdIndex, result.WaferTitle, newProduct, result.Deforms, paramFile, result.Pos);
                             map.SmallInfos = new List<SmallInfo>();
                             map.ImgEmp = result.imgEmp;
-                            for (int countY = 0; countY < tmpCount; countY++)
+                            for (int countX = 0; countX < tmpCount; countX++)
                             {
-                                if (TmpMap1[countY, countX] != null)
+                                if (TmpMap1[countX, countY] != null)
                                 {
-                                    infos[TmpMap1[countY, countX].CSI].X = countY;
-                                    infos[TmpMap1[countY, countX].CSI].Y = countX;
-                                    infos[TmpMap1[countY, countX].CSI].RegionX = finalResult[z, 0];
-                                    infos[TmpMap1[countY, countX].CSI].RegionY = finalResult[z, 1];
-                                    map.SmallInfos.Add(infos[TmpMap1[countY, countX].CSI]);
+                                    infos[TmpMap1[countX, countY].CSI].X = countX;
+                                    infos[TmpMap1[countX, countY].CSI].Y = countY;
+                                    infos[TmpMap1[countX, countY].CSI].RegionX = finalResult[z, 0];
+                                    infos[TmpMap1[countX, countY].CSI].RegionY = finalResult[z, 1];
+                                    map.SmallInfos.Add(infos[TmpMap1[countX, countY].CSI]);
                                 }
                             }
                             // Rows are numbered from 1 across all clusters in turn. This cluster's
                             // tmpCount1 rows end just below index, so the fill step below finds
-                            // row countX at index - tmpCount1 + countX.
+                            // row countY at index - tmpCount1 + countY.
                             if (!result.SmallsByRow.ContainsKey(index))
                             {
                                 result.SmallsByRow.Add(index, map);
@@ -805,11 +805,11 @@ namespace Brivono.Algorithm.CSP
                         }
 
                         // 添加匹配失败的数据
-                        for (int countX = 0; countX < tmpCount1; countX++)
+                        for (int countY = 0; countY < tmpCount1; countY++)
                         {
-                            for (int countY = 0; countY < tmpCount; countY++)
+                            for (int countX = 0; countX < tmpCount; countX++)
                             {
-                                if (TmpMap1[countY, countX] == null)
+                                if (TmpMap1[countX, countY] == null)
                                 {
                                     SmallInfo info = new SmallInfo();
                                     info.CurrProduct = newProduct;
@@ -829,7 +829,7 @@ namespace Brivono.Algorithm.CSP
                                                 // The distance is measured in grid steps scaled by
                                                 // the pitch, so the nearest real hit is chosen in
                                                 // pixel terms rather than in cell count.
-                                                double distance = Math.Sqrt(Math.Pow(h - countX, 2) * y_distance * y_distance + Math.Pow(k - countY, 2) *
+                                                double distance = Math.Sqrt(Math.Pow(h - countY, 2) * y_distance * y_distance + Math.Pow(k - countX, 2) *
                                                     x_distance * x_distance);
                                                 if (distance < dMin)
                                                 {
@@ -847,8 +847,8 @@ namespace Brivono.Algorithm.CSP
                                         // hit by a whole number of pitches. For example, a hit at
                                         // column 300 two cells to the left gives 300 + 2 *
                                         // x_distance. The angle is not used to rotate this offset.
-                                        int dx = (int)(countY - cSmall.X);
-                                        int dy = (int)(countX - cSmall.Y);
+                                        int dx = (int)(countX - cSmall.X);
+                                        int dy = (int)(countY - cSmall.Y);
                                         dRow = cSmall.Row + (dy * y_distance);
                                         dCol = cSmall.Column + (dx * x_distance);
                                         dAng = cSmall.Angle;
@@ -856,13 +856,13 @@ namespace Brivono.Algorithm.CSP
                                         info.Row = dRow;
                                         info.Column = dCol;
                                         info.Angle = dAng;
-                                        info.X = countY;
-                                        info.Y = countX;
+                                        info.X = countX;
+                                        info.Y = countY;
 
                                         info.RegionX = finalResult[z, 0];
                                         info.RegionY = finalResult[z, 1];
 
-                                        result.SmallsByRow[index - tmpCount1 + countX].SmallInfos.Add(info);
+                                        result.SmallsByRow[index - tmpCount1 + countY].SmallInfos.Add(info);
                                     }
                                     else
                                     {
