@@ -667,15 +667,15 @@ namespace Brivono.Algorithm.CSP
                     for (int i = 0; i < sortValueRects.Count; i++)
                     {
                         Algorithm.Chip.SortValue[,] info = sortValueRects[i];
-                        int tmpCount = info.GetLength(0);
-                        int tmpCount1 = info.GetLength(1);
+                        int colCount = info.GetLength(0);
+                        int rowCount = info.GetLength(1);
                         if (newProduct.LaserConfig is not null)
                         {
                             var areaInfo = newProduct.LaserConfig.LaserAreas.FirstOrDefault();
                             // When a laser config exists, clusters holding fewer cells than half
                             // of ChipNumX times ChipNumY from the first laser area are dropped as
                             // fragments. The cell count includes empty cells in the bounding box.
-                            if (tmpCount1 * tmpCount < areaInfo.ChipNumX * areaInfo.ChipNumY / 2) continue;
+                            if (rowCount * colCount < areaInfo.ChipNumX * areaInfo.ChipNumY / 2) continue;
                         }
                         FinalTmpMap.Add(info);
                     }
@@ -774,16 +774,16 @@ namespace Brivono.Algorithm.CSP
                     {
                         Algorithm.Chip.SortValue[,] TmpMap1 = FinalTmpMap[z];
 
-                        int tmpCount = TmpMap1.GetLength(0);
-                        int tmpCount1 = TmpMap1.GetLength(1);
+                        int colCount = TmpMap1.GetLength(0);
+                        int rowCount = TmpMap1.GetLength(1);
 
                         // 添加匹配成功的数据
-                        for (int countY = 0; countY < tmpCount1; countY++)
+                        for (int countY = 0; countY < rowCount; countY++)
                         {
                             SmallInfoMap map = new SmallInfoMap(result.CmdIndex, result.WaferTitle, newProduct, result.Deforms, paramFile, result.Pos);
                             map.SmallInfos = new List<SmallInfo>();
                             map.ImgEmp = result.imgEmp;
-                            for (int countX = 0; countX < tmpCount; countX++)
+                            for (int countX = 0; countX < colCount; countX++)
                             {
                                 if (TmpMap1[countX, countY] != null)
                                 {
@@ -795,8 +795,8 @@ namespace Brivono.Algorithm.CSP
                                 }
                             }
                             // Rows are numbered from 1 across all clusters in turn. This cluster's
-                            // tmpCount1 rows end just below index, so the fill step below finds
-                            // row countY at index - tmpCount1 + countY.
+                            // rowCount rows end just below index, so the fill step below finds
+                            // row countY at index - rowCount + countY.
                             if (!result.SmallsByRow.ContainsKey(index))
                             {
                                 result.SmallsByRow.Add(index, map);
@@ -805,9 +805,9 @@ namespace Brivono.Algorithm.CSP
                         }
 
                         // 添加匹配失败的数据
-                        for (int countY = 0; countY < tmpCount1; countY++)
+                        for (int countY = 0; countY < rowCount; countY++)
                         {
-                            for (int countX = 0; countX < tmpCount; countX++)
+                            for (int countX = 0; countX < colCount; countX++)
                             {
                                 if (TmpMap1[countX, countY] == null)
                                 {
@@ -820,9 +820,9 @@ namespace Brivono.Algorithm.CSP
                                     SmallInfo cSmall = null;
                                     // 寻找距离最近的Mark点
                                     double dMin = double.MaxValue;
-                                    for (int h = 0; h < tmpCount1; h++)
+                                    for (int h = 0; h < rowCount; h++)
                                     {
-                                        for (int k = 0; k < tmpCount; k++)
+                                        for (int k = 0; k < colCount; k++)
                                         {
                                             if (TmpMap1[k, h] != null)
                                             {
@@ -862,7 +862,7 @@ namespace Brivono.Algorithm.CSP
                                         info.RegionX = finalResult[z, 0];
                                         info.RegionY = finalResult[z, 1];
 
-                                        result.SmallsByRow[index - tmpCount1 + countY].SmallInfos.Add(info);
+                                        result.SmallsByRow[index - rowCount + countY].SmallInfos.Add(info);
                                     }
                                     else
                                     {
