@@ -974,7 +974,7 @@ namespace Brivono.Algorithm.CSP
         {
             double fResult = 0;
             // 得到矩形坐标系原点坐标（行）、（列）、角度（弧度）、长度1以及长度2 
-            Region.SmallestRectangle2(out double Row, out double Col, out double Phi, out double Lenth1, out double Lenth2);
+            Region.SmallestRectangle2(out double Row, out double Col, out double Phi, out double Length1, out double Length2);
             // The returned value is the rectangle angle in radians. The corners go out through
             // pRows and pCols.
             fResult = Phi;
@@ -985,29 +985,29 @@ namespace Brivono.Algorithm.CSP
             double cosValue = Math.Cos(Phi);
             double sinValue = Math.Sin(Phi);
             //计算矩形左上角点坐标  
-            double dCol = -Lenth1 * cosValue - Lenth2 * sinValue;
-            double dRow = -Lenth1 * sinValue + Lenth2 * cosValue;
+            double dCol = -Length1 * cosValue - Length2 * sinValue;
+            double dRow = -Length1 * sinValue + Length2 * cosValue;
 
             pRows[0] = Row - dRow;
             pCols[0] = Col + dCol;
 
             //计算矩形右上角点坐标  
-            dCol = Lenth1 * cosValue - Lenth2 * sinValue;
-            dRow = Lenth1 * sinValue + Lenth2 * cosValue;
+            dCol = Length1 * cosValue - Length2 * sinValue;
+            dRow = Length1 * sinValue + Length2 * cosValue;
 
             pRows[1] = Row - dRow;
             pCols[1] = Col + dCol;
 
             //计算矩形右下角点坐标  
-            dCol = Lenth1 * cosValue + Lenth2 * sinValue;
-            dRow = Lenth1 * sinValue - Lenth2 * cosValue;
+            dCol = Length1 * cosValue + Length2 * sinValue;
+            dRow = Length1 * sinValue - Length2 * cosValue;
 
             pRows[2] = Row - dRow;
             pCols[2] = Col + dCol;
 
             //计算矩形左下角点坐标  
-            dCol = -Lenth1 * cosValue + Lenth2 * sinValue;
-            dRow = -Lenth1 * sinValue - Lenth2 * cosValue;
+            dCol = -Length1 * cosValue + Length2 * sinValue;
+            dRow = -Length1 * sinValue - Length2 * cosValue;
 
             pRows[3] = Row - dRow;
             pCols[3] = Col + dCol;
