@@ -1168,10 +1168,9 @@ namespace Brivono.Algorithm.CSP
                     HShapeModel model = paramFile.Models[(int)result.Pos][newProduct.GetPos((int)result.Pos).model_channel - 1];
 
                     HTuple Row, Col, Angle, Scor;
-                    HImage Imgx = image;
                     MatchInfo matchInfo = newProduct.GetPos((int)result.Pos).RotateMatch;
                     model.SetShapeModelParam("min_contrast", matchInfo.contrast);
-                    Imgx.FindShapeModel(model,
+                    image.FindShapeModel(model,
                         new HTuple(matchInfo.angleStart).TupleRad(),
                         new HTuple(matchInfo.angleEnd).TupleRad(),
                         matchInfo.minScore / 100.0, 0, matchInfo.overLap, "least_squares",
