@@ -926,7 +926,7 @@ namespace Brivono.Algorithm.CSP
             {
                 // Only three-channel images are split. Any other channel count returns false with
                 // all outputs null.
-                int channels = (int)imgOriginal.CountChannels();
+                int channels = imgOriginal.CountChannels();
                 if (channels == 3)
                 {
                     imgR = imgOriginal.Decompose3(out imgG, out imgB);
