@@ -147,12 +147,12 @@ namespace Brivono.Algorithm.PCB
                 HRegion delete2 = new HRegion();
                 delete1.GenRectangle2(974.661, -2.19049, new HTuple(-91.2546).TupleRad().D, 571.229, 22.6045);
                 delete2.GenRectangle2(1123.57, 5480.79, new HTuple(-89.0963).TupleRad().D, 660.798, 33.3502);
-                HRegion detete = delete1.Union2(delete2);
+                HRegion deleteRegion = delete1.Union2(delete2);
 
 
                 // The calibration domain minus the two fixed rectangles is the area searched for
                 // marks, so edge structures inside those rectangles never become points.
-                HRegion ROI = calibrationDomain.Difference(detete);
+                HRegion ROI = calibrationDomain.Difference(deleteRegion);
                 HImage reduced = image.ReduceDomain(ROI);
 
 
@@ -390,13 +390,13 @@ namespace Brivono.Algorithm.PCB
                 double tempY = double.Parse(tempInfoArray[1]);
                 double angle = double.Parse(tempInfoArray[2]);
 
-                string laserReionPath = Path.Combine(path, "laser_3.tif");
-                if (!File.Exists(laserReionPath))
+                string laserRegionPath = Path.Combine(path, "laser_3.tif");
+                if (!File.Exists(laserRegionPath))
                 {
                     return string.Empty;
                 }
                 HRegion laserRegion = new HRegion();
-                laserRegion.ReadRegion(laserReionPath);
+                laserRegion.ReadRegion(laserRegionPath);
 
                 string fileLaserModel = Path.Combine(path, "laser_2.shm");
                 if (!File.Exists(fileLaserModel))
@@ -405,10 +405,10 @@ namespace Brivono.Algorithm.PCB
                 }
                 HShapeModel chipModel = new HShapeModel();
                 chipModel.ReadShapeModel(fileLaserModel);
-                HImage iamgeToMatchReduced = imageLaser.ReduceDomain(laserRegion);
+                HImage imageToMatchReduced = imageLaser.ReduceDomain(laserRegion);
                 // The mark is searched only inside the laser region, within about ±0.39 rad
                 // (roughly ±22°); with no match the call returns empty.
-                iamgeToMatchReduced.FindShapeModel(markModel, -0.39, 0.78, 0.5, 1, 0.5, "least_squares", 0, 0.9, out HTuple findR, out HTuple findC, out HTuple scale, out HTuple score);
+                imageToMatchReduced.FindShapeModel(markModel, -0.39, 0.78, 0.5, 1, 0.5, "least_squares", 0, 0.9, out HTuple findR, out HTuple findC, out HTuple scale, out HTuple score);
                 if (findR.Length == 0)
                 {
                     return string.Empty;
