@@ -205,8 +205,8 @@ namespace Brivono.Algorithm.PCB
                         // Only marks within 50 pixels of the largest bright blob in
                         // ImageRotated.bmp are kept as calibration points; others are skipped
                         // before any tuple or list is filled.
-                        maxRegion.DistancePr(item2.Row, item2.Column, out double disX, out double disY);
-                        if (disX > 50)
+                        maxRegion.DistancePr(item2.Row, item2.Column, out double distMin, out double distMax);
+                        if (distMin > 50)
                         {
                             continue;
                         }
