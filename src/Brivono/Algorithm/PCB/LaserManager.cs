@@ -408,7 +408,7 @@ namespace Brivono.Algorithm.PCB
                 HImage imageToMatchReduced = imageLaser.ReduceDomain(laserRegion);
                 // The mark is searched only inside the laser region, within about ±0.39 rad
                 // (roughly ±22°); with no match the call returns empty.
-                imageToMatchReduced.FindShapeModel(markModel, -0.39, 0.78, 0.5, 1, 0.5, "least_squares", 0, 0.9, out HTuple findR, out HTuple findC, out HTuple scale, out HTuple score);
+                imageToMatchReduced.FindShapeModel(markModel, -0.39, 0.78, 0.5, 1, 0.5, "least_squares", 0, 0.9, out HTuple findR, out HTuple findC, out HTuple findAngle, out HTuple score);
                 if (findR.Length == 0)
                 {
                     return string.Empty;
@@ -445,7 +445,7 @@ namespace Brivono.Algorithm.PCB
                 HHomMat2D HomMat2D2 = new HHomMat2D();
                 // This rigid transform moves the reference pixel positions from the template pose
                 // to the mark found in the current image, following board shift and rotation.
-                HomMat2D2.VectorAngleToRigid(tempX, tempY, angle, findR[0].D, findC[0].D, scale[0].D);
+                HomMat2D2.VectorAngleToRigid(tempX, tempY, angle, findR[0].D, findC[0].D, findAngle[0].D);
                 HRegion regionDynThreshold1 = new HRegion();
                 HImage imageAssemblyChip = new HImage();
                 List<string[]> dataSearch = new List<string[]>();
@@ -540,7 +540,7 @@ namespace Brivono.Algorithm.PCB
                 MatchInfo chipMatch = productInfo.LaserConfig.ChipMatch;
                 // minScore is stored as a percentage and scaled to 0–1; angles are stored in
                 // degrees.
-                cropImage.FindShapeModels(models.ToArray(), new HTuple(chipMatch.angleStart).TupleRad(), new HTuple(chipMatch.angleEnd).TupleRad(), chipMatch.minScore / 100.0, 0, chipMatch.overLap, "least_squares", 0, chipMatch.greediness, out HTuple findR, out HTuple findC, out HTuple scale, out HTuple angle, out HTuple score);
+                cropImage.FindShapeModels(models.ToArray(), new HTuple(chipMatch.angleStart).TupleRad(), new HTuple(chipMatch.angleEnd).TupleRad(), chipMatch.minScore / 100.0, 0, chipMatch.overLap, "least_squares", 0, chipMatch.greediness, out HTuple findR, out HTuple findC, out HTuple findAngle, out HTuple findScore, out HTuple findModel);
 
                 ProductInfo sortInfo = new ProductInfo();
                 sortInfo.Positions.Add(new PositionInfo { id = 1, DistanceY = productInfo.LaserConfig.DistanceY, DistanceX = productInfo.LaserConfig.DistanceX });
