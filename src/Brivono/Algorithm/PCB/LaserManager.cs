@@ -446,7 +446,7 @@ namespace Brivono.Algorithm.PCB
                 // This rigid transform moves the reference pixel positions from the template pose
                 // to the mark found in the current image, following board shift and rotation.
                 HomMat2D2.VectorAngleToRigid(tempX, tempY, angle, findR[0].D, findC[0].D, findAngle[0].D);
-                HRegion regionDynThreshold1 = new HRegion();
+                HRegion searchBox = new HRegion();
                 HImage imageAssemblyChip = new HImage();
                 List<string[]> dataSearch = new List<string[]>();
 
@@ -457,13 +457,13 @@ namespace Brivono.Algorithm.PCB
                     point.TransRow = transRow1;
                     point.TransColumn = transCol1;
 
-                    regionDynThreshold1.Dispose();
+                    searchBox.Dispose();
                     // Each chip is searched in an axis-aligned box of half size half a pitch,
                     // centered on its shifted reference position, so neighboring chips cannot
                     // match.
-                    regionDynThreshold1.GenRectangle2(transRow1, transCol1, 0, chipWidth * 0.5, chipHeight * 0.5);
+                    searchBox.GenRectangle2(transRow1, transCol1, 0, chipWidth * 0.5, chipHeight * 0.5);
                     imageAssemblyChip.Dispose();
-                    imageAssemblyChip = imageLaser.ReduceDomain(regionDynThreshold1);
+                    imageAssemblyChip = imageLaser.ReduceDomain(searchBox);
 
                     // The chip search range starts at -60° and spans 120° of extent.
                     imageAssemblyChip.FindShapeModel(chipModel, new HTuple(-60).TupleRad().D, new HTuple(120).TupleRad().D, 0.5, 1, 0.5, "least_squares", 0, 0.9, out HTuple findResultR, out HTuple findResultC, out HTuple findResultParam, out HTuple findResultScore);
