@@ -561,9 +561,9 @@ namespace Brivono.Algorithm.PCB
                 // 1..N with no gaps or the lookup throws.
                 for (int j = 1; j <= resultInfo.SmallsByRow.Count; j++)
                 {
-                    SmallInfoMap dic = resultInfo.SmallsByRow[j];
+                    SmallInfoMap rowMap = resultInfo.SmallsByRow[j];
 
-                    foreach (var item2 in dic.SmallInfos)
+                    foreach (var item2 in rowMap.SmallInfos)
                     {
                         // Points whose region has no matching laser area are logged and skipped,
                         // so they never appear in the output.
