@@ -496,8 +496,7 @@ namespace Brivono.Algorithm.PCB
                 #endregion
 
                 LaserResultLED data = new LaserResultLED { title = title, result_list = dataSearch };
-                string json = Newtonsoft.Json.JsonConvert.SerializeObject(data);
-                return json;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(data);
             }
             catch (Exception ex)
             {
@@ -635,8 +634,7 @@ namespace Brivono.Algorithm.PCB
                 #endregion
 
                 LaserResultLED data = new LaserResultLED { title = title, result_list = dataSearch };
-                string json = Newtonsoft.Json.JsonConvert.SerializeObject(data);
-                return json;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(data);
             }
             catch (Exception ex)
             {
