@@ -260,23 +260,23 @@ namespace Brivono.Algorithm.PCB
                 {
                     // 在网格内查找最近的点（距离大于阈值）
                     CalibrationPoint bestInGrid = null;
-                    double minDispose = double.MaxValue;
+                    double minDist = double.MaxValue;
 
                     foreach (var p in gridPoints)
                     {
                         double dist = DistanceSquared(pointA.PixelRow, pointA.PixelCol, p.PixelRow, p.PixelCol);
                         // Squared distance above 10 means at least about 3.2 pixels away, so
                         // coincident or near-duplicate points are skipped.
-                        if (dist < minDispose && dist > 10) // 排除太近的点
+                        if (dist < minDist && dist > 10) // 排除太近的点
                         {
-                            minDispose = dist;
+                            minDist = dist;
                             bestInGrid = p;
                         }
                     }
 
-                    // If nothing passed the filter, minDispose stays at MaxValue and this
+                    // If nothing passed the filter, minDist stays at MaxValue and this
                     // condition still holds, so bestInGrid can be returned as null.
-                    if (minDispose > 10) // 如果在网格内找到了距离足够的点
+                    if (minDist > 10) // 如果在网格内找到了距离足够的点
                         return bestInGrid;
                 }
             }
