@@ -103,15 +103,13 @@ namespace Brivono.Algorithm.PCB
             // it go right, so ties on the split value can end up on either side.
             int mid = points.Length / 2;
 
-            KdTreeNode node = new KdTreeNode
+            return new KdTreeNode
             {
                 Point = points[mid],
                 SplitDimension = dim,
                 Left = BuildKdTree(points.Take(mid).ToArray(), depth + 1),
                 Right = BuildKdTree(points.Skip(mid + 1).ToArray(), depth + 1)
             };
-
-            return node;
         }
 
         // 超快转换方法
