@@ -243,9 +243,9 @@ namespace Brivono.Algorithm.CSP
                         double col2 = result.SmallsByRow[i].SmallInfos[j + 1].Column;
                         double row1 = result.SmallsByRow[i].SmallInfos[j].Row;
                         double row2 = result.SmallsByRow[i].SmallInfos[j + 1].Row;
-                        double dy = Math.Abs(col1 - col2), dx = Math.Abs(row1 - row2);
+                        double colGap = Math.Abs(col1 - col2), rowGap = Math.Abs(row1 - row2);
 
-                        if (dy < newProduct.GetPos((int)result.Pos).DistanceX * 0.6 && dx < newProduct.GetPos((int)result.Pos).DistanceY * 0.6)
+                        if (colGap < newProduct.GetPos((int)result.Pos).DistanceX * 0.6 && rowGap < newProduct.GetPos((int)result.Pos).DistanceY * 0.6)
                         {
                             result.SmallsByRow[i].SmallInfos[j + 1].IsRepeat = true;
                         }
