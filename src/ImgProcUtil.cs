@@ -51,7 +51,7 @@ namespace Brivono.Algorithm.CSP
                     // 感应前后两个位置是否在同一行
                     if (i != tupleLength - 1)
                     {
-                        HTuple DistanceRow = new HTuple(), DistanceColum = new HTuple();
+                        HTuple DistanceRow = new HTuple(), DistanceToLine = new HTuple();
                         HOperatorSet.TupleAbs(sortedRows.TupleSelect(i) - sortedRows.TupleSelect(i + 1), out DistanceRow);
                         // Once the current row holds at least three hits, a line fitted through
                         // them decides whether the next hit belongs to the row. A plain row
@@ -60,35 +60,32 @@ namespace Brivono.Algorithm.CSP
                         {
                             HXLDCont xLDCont = new HXLDCont();
                             xLDCont.GenContourPolygonXld(sRows, sCols);
-                            HTuple vx, vy, x1, y1, x2, y2, RowComplementPoints;
-                            xLDCont.FitLineContourXld("tukey", -1, 0, 5, 2, out vx, out vy, out x1, out y1, out x2, out y2, out RowComplementPoints);
-                            HTuple newX, newY, dis;
+                            HTuple rowBegin, colBegin, rowEnd, colEnd, nr, nc, dist;
+                            xLDCont.FitLineContourXld("tukey", -1, 0, 5, 2, out rowBegin, out colBegin, out rowEnd, out colEnd, out nr, out nc, out dist);
+                            HTuple crossRow, crossCol, isOverlapping;
                             // A vertical line through the next hit is intersected with the fitted
                             // row line. The row distance between the two is how far the hit lies
                             // off the row.
-                            HOperatorSet.IntersectionLines(vx, vy, x1, y1, sortedRows.TupleSelect(i + 1),
-                                                            sortedCols.TupleSelect(i + 1), sortedRows.TupleSelect(i + 1) - 250, sortedCols.TupleSelect(i + 1), out newX, out newY, out dis);
-                            HOperatorSet.TupleAbs(sortedRows.TupleSelect(i + 1) - newX, out DistanceColum);
+                            HOperatorSet.IntersectionLines(rowBegin, colBegin, rowEnd, colEnd, sortedRows.TupleSelect(i + 1),
+                                                            sortedCols.TupleSelect(i + 1), sortedRows.TupleSelect(i + 1) - 250, sortedCols.TupleSelect(i + 1), out crossRow, out crossCol, out isOverlapping);
+                            HOperatorSet.TupleAbs(sortedRows.TupleSelect(i + 1) - crossRow, out DistanceToLine);
                             // The row is closed when the next hit is further off the line than
                             // DistanceY scaled by DisRate.
-                            if (DistanceColum.TupleLength() > 0 && (double)DistanceColum > (DistanceY * newProduct.GetPos((int)result.Pos).DisRate))
+                            if (DistanceToLine.TupleLength() > 0 && (double)DistanceToLine > (DistanceY * newProduct.GetPos((int)result.Pos).DisRate))
                             {
                                 SortY = sCols.TupleSortIndex();
-                                // OKRows and OKCols are filled crosswise: OKRows holds columns and
-                                // OKCols holds rows. They are assigned back crosswise below, so
-                                // each SmallInfo keeps its correct row and column.
-                                OKRows = sCols.TupleSelect(SortY);
-                                OKCols = sRows.TupleSelect(SortY);
+                                OKCols = sCols.TupleSelect(SortY);
+                                OKRows = sRows.TupleSelect(SortY);
                                 OKAngles = sAngles.TupleSelect(SortY);
                                 OKScores = sScores.TupleSelect(SortY);
-                                for (int j = 0; j < OKCols.TupleLength(); j++)
+                                for (int j = 0; j < OKRows.TupleLength(); j++)
                                 {
                                     SmallInfo small = new SmallInfo();
                                     small.CurrProduct = newProduct;
                                     small.defect = DefectType.OK;
                                     small.Score = OKScores[j];
-                                    small.Row = OKCols[j];
-                                    small.Column = OKRows[j];
+                                    small.Row = OKRows[j];
+                                    small.Column = OKCols[j];
                                     small.Angle = OKAngles[j];
                                     // Image crops are only built when results are shown or NG
                                     // images are saved, and never during angle estimation, because
@@ -148,18 +145,18 @@ namespace Brivono.Algorithm.CSP
                             if (DistanceRow > DistanceY / 2)
                             {
                                 SortY = sCols.TupleSortIndex();
-                                OKRows = sCols.TupleSelect(SortY);
-                                OKCols = sRows.TupleSelect(SortY);
+                                OKCols = sCols.TupleSelect(SortY);
+                                OKRows = sRows.TupleSelect(SortY);
                                 OKAngles = sAngles.TupleSelect(SortY);
                                 OKScores = sScores.TupleSelect(SortY);
-                                for (int j = 0; j < OKCols.TupleLength(); j++)
+                                for (int j = 0; j < OKRows.TupleLength(); j++)
                                 {
                                     SmallInfo small = new SmallInfo();
                                     small.CurrProduct = newProduct;
                                     small.defect = DefectType.OK;
                                     small.Score = OKScores[j];
-                                    small.Row = OKCols[j];
-                                    small.Column = OKRows[j];
+                                    small.Row = OKRows[j];
+                                    small.Column = OKCols[j];
                                     small.Angle = OKAngles[j];
                                     if ((AppCfg.Cfg.showMode || AppCfg.Cfg.save_ng) && !isAngle)
                                     {
@@ -191,25 +188,25 @@ namespace Brivono.Algorithm.CSP
                             }
                         }
                         DistanceRow.Dispose();
-                        DistanceColum.Dispose();
+                        DistanceToLine.Dispose();
                     }
                     else
                     {
                         // The last hit always closes whatever row is open, so every hit ends up in
                         // some row.
                         SortY = sCols.TupleSortIndex();
-                        OKRows = sCols.TupleSelect(SortY);
-                        OKCols = sRows.TupleSelect(SortY);
+                        OKCols = sCols.TupleSelect(SortY);
+                        OKRows = sRows.TupleSelect(SortY);
                         OKAngles = sAngles.TupleSelect(SortY);
                         OKScores = sScores.TupleSelect(SortY);
-                        for (int j = 0; j < OKCols.TupleLength(); j++)
+                        for (int j = 0; j < OKRows.TupleLength(); j++)
                         {
                             SmallInfo small = new SmallInfo();
                             small.CurrProduct = newProduct;
                             small.defect = DefectType.OK;
                             small.Score = OKScores[j];
-                            small.Row = OKCols[j];
-                            small.Column = OKRows[j];
+                            small.Row = OKRows[j];
+                            small.Column = OKCols[j];
                             small.Angle = OKAngles[j];
                             if ((AppCfg.Cfg.showMode || AppCfg.Cfg.save_ng) && !isAngle)
                             {
@@ -246,9 +243,9 @@ namespace Brivono.Algorithm.CSP
                         double col2 = result.SmallsByRow[i].SmallInfos[j + 1].Column;
                         double row1 = result.SmallsByRow[i].SmallInfos[j].Row;
                         double row2 = result.SmallsByRow[i].SmallInfos[j + 1].Row;
-                        double dy = Math.Abs(col1 - col2), dx = Math.Abs(row1 - row2);
+                        double colGap = Math.Abs(col1 - col2), rowGap = Math.Abs(row1 - row2);
 
-                        if (dy < newProduct.GetPos((int)result.Pos).DistanceX * 0.6 && dx < newProduct.GetPos((int)result.Pos).DistanceY * 0.6)
+                        if (colGap < newProduct.GetPos((int)result.Pos).DistanceX * 0.6 && rowGap < newProduct.GetPos((int)result.Pos).DistanceY * 0.6)
                         {
                             result.SmallsByRow[i].SmallInfos[j + 1].IsRepeat = true;
                         }
@@ -307,9 +304,9 @@ namespace Brivono.Algorithm.CSP
                     {
 
                         double row = Row[j], col = Col[j], angle = Angle[j];
-                        HRegion tmpImg = new HRegion();
-                        tmpImg.GenEmptyRegion();
-                        tmpImg.GenRectangle2(row + newProduct.GetPos((int)result.Pos).RectOffRow, col + newProduct.GetPos((int)result.Pos).RectOffCol, angle,
+                        HRegion searchRect = new HRegion();
+                        searchRect.GenEmptyRegion();
+                        searchRect.GenRectangle2(row + newProduct.GetPos((int)result.Pos).RectOffRow, col + newProduct.GetPos((int)result.Pos).RectOffCol, angle,
                             newProduct.GetPos((int)result.Pos).WaferWidth * newProduct.GetPos((int)result.Pos).ModelZoomSize, newProduct.GetPos((int)result.Pos).WaferHeight * newProduct.GetPos((int)result.Pos).ModelZoomSize);
                         for (int i = 0; i < newProduct.GetPos((int)result.Pos).ChannelCount; i++)
                         {
@@ -317,7 +314,7 @@ namespace Brivono.Algorithm.CSP
                             {
                                 // The other channel's model is searched only inside an enlarged
                                 // rectangle around the hit, so each search finds at most this die.
-                                HImage image = result.Imgs[i].ReduceDomain(tmpImg);
+                                HImage image = result.Imgs[i].ReduceDomain(searchRect);
 
                                 HTuple MatchRowMark = new HTuple(), MatchColMark = new HTuple(), MatchAngleMark = new HTuple(), MatchScoreMark = new HTuple();
                                 MatchInfo minfo = newProduct.GetPos((int)result.Pos).FineMatchs[i];
@@ -348,7 +345,7 @@ namespace Brivono.Algorithm.CSP
                                 matchOffsetAngle[i].Add(0);
                             }
                         }
-                        tmpImg.Dispose();
+                        searchRect.Dispose();
                     }
                     for (int i = 1; i <= result.SmallsByRow.Count; i++)
                     {
@@ -391,7 +388,7 @@ namespace Brivono.Algorithm.CSP
             try
             {
                 List<SmallInfo> infos = new List<SmallInfo>();
-                List<Algorithm.Chip.SortValue> infos1 = new List<Algorithm.Chip.SortValue>();
+                List<Algorithm.Chip.SortValue> unsortedValues = new List<Algorithm.Chip.SortValue>();
                 List<Point> comQue = new List<Point>();
                 int MatchCount = Row.TupleLength();
                 Algorithm.Chip.SortValue[,] TmpMap = new Algorithm.Chip.SortValue[1000, 1000];
@@ -428,7 +425,7 @@ namespace Brivono.Algorithm.CSP
 
 
                     infos.Add(small);
-                    infos1.Add(new Algorithm.Chip.SortValue(0, 0, i, (int)small.Row, (int)small.Column));
+                    unsortedValues.Add(new Algorithm.Chip.SortValue(0, 0, i, (int)small.Row, (int)small.Column));
                 }
                 int x_distance = newProduct.GetPos((int)result.Pos).DistanceX;
                 int y_distance = newProduct.GetPos((int)result.Pos).DistanceY;
@@ -447,17 +444,17 @@ namespace Brivono.Algorithm.CSP
                                                                           (double)(0), (double)(0), (double)(y_distance), (double)(-x_distance)))).TupleDeg().D + 360;
                     double angle8 = (new HTuple(HMisc.AngleLl(0.000, (double)(0), (double)(0), (double)(x_distance),
                                                                           (double)(0), (double)(0), (double)(y_distance), (double)(x_distance)))).TupleDeg().D + 360;
-                    double min_conoutr = 0.3;
+                    double pitch_margin = 0.3;
                     // A candidate has to lie within 1.3 pitches on both axes before the direction
                     // test runs. For example, a pitch of 200 allows up to 260 pixels on that axis.
-                    int contour_width = (int)Math.Round(x_distance * (1 + min_conoutr));
-                    int contour_height = (int)Math.Round(y_distance * (1 + min_conoutr));
-                    float angleScore = 10;
+                    int contour_width = (int)Math.Round(x_distance * (1 + pitch_margin));
+                    int contour_height = (int)Math.Round(y_distance * (1 + pitch_margin));
+                    float angleTolerance = 10;
                     // The column step may differ from x_distance by less than 20 percent of it.
                     // For example, a pitch of 200 accepts a step between 161 and 239 pixels.
                     int x_valid_pos = (int)(x_distance * 0.2);
                     int x_error = 80;  //换行点的偏差
-                    while (infos1.Count > 0)
+                    while (unsortedValues.Count > 0)
                     {
                         // UBound gives 999, so each cluster is seeded at cell 499,499. This leaves
                         // room to grow in every direction.
@@ -469,8 +466,8 @@ namespace Brivono.Algorithm.CSP
                         temp.X = col_start;
                         temp.Y = row_start;
                         comQue.Add(temp);
-                        TmpMap[temp.X, temp.Y] = infos1[0];
-                        infos1.RemoveAt(0);
+                        TmpMap[temp.X, temp.Y] = unsortedValues[0];
+                        unsortedValues.RemoveAt(0);
                         do
                         {
                             temp = comQue[0];
@@ -503,10 +500,10 @@ namespace Brivono.Algorithm.CSP
                             // soon as the cell is full.
                             if (count != 8)
                             {
-                                int ib = infos1.Count;
+                                int ib = unsortedValues.Count;
                                 for (int i = 0; i < ib; i++)
                                 {
-                                    Algorithm.Chip.SortValue TmpData = infos1[i];
+                                    Algorithm.Chip.SortValue TmpData = unsortedValues[i];
                                     SmallInfo infoC1 = infos[TmpData.CSI];
                                     Point temp2 = default; temp2.X = (int)infoC1.Column; temp2.Y = (int)infoC1.Row;
                                     double x_screen_move = Math.Abs(temp1.X - temp2.X);
@@ -525,8 +522,8 @@ namespace Brivono.Algorithm.CSP
                                             // The direction test compares the bearing from the
                                             // current hit to the candidate, in degrees from 0 to
                                             // 360, against a base angle with a tolerance of
-                                            // angleScore, which is 10 degrees.
-                                            if (fnCompareByAngleOK(temp1, temp2, 180, angleScore))
+                                            // angleTolerance, which is 10 degrees.
+                                            if (fnCompareByAngleOK(temp1, temp2, 180, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X - 1, temp.Y] = TmpData;
@@ -537,7 +534,7 @@ namespace Brivono.Algorithm.CSP
                                                 infoC1.IsSort = true;
                                                 if (count == 8) break;
                                             }
-                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle6, angleScore))
+                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle6, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X - 1, temp.Y + 1] = TmpData;
@@ -549,7 +546,7 @@ namespace Brivono.Algorithm.CSP
                                                 infoC1.IsSort = true;
                                                 if (count == 8) break;
                                             }
-                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle4, angleScore))
+                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle4, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X - 1, temp.Y - 1] = TmpData;
@@ -564,7 +561,7 @@ namespace Brivono.Algorithm.CSP
                                         }
                                         else if (Math.Abs(temp1.X - temp2.X + x_distance) < x_valid_pos)
                                         {
-                                            if (fnCompareByAngleOK(temp1, temp2, (float)angle8, angleScore))
+                                            if (fnCompareByAngleOK(temp1, temp2, (float)angle8, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X + 1, temp.Y + 1] = TmpData;
@@ -576,7 +573,7 @@ namespace Brivono.Algorithm.CSP
                                                 infoC1.IsSort = true;
                                                 if (count == 8) break;
                                             }
-                                            else if (fnCompareByAngleOK(temp1, temp2, 0, angleScore))
+                                            else if (fnCompareByAngleOK(temp1, temp2, 0, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X + 1, temp.Y] = TmpData;
@@ -587,7 +584,7 @@ namespace Brivono.Algorithm.CSP
                                                 infoC1.IsSort = true;
                                                 if (count == 8) break;
                                             }
-                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle0, angleScore))
+                                            else if (fnCompareByAngleOK(temp1, temp2, (float)angle0, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X + 1, temp.Y - 1] = TmpData;
@@ -602,7 +599,7 @@ namespace Brivono.Algorithm.CSP
                                         }
                                         else if (Math.Abs(temp1.X - temp2.X) < x_valid_pos)
                                         {
-                                            if (fnCompareByAngleOK(temp1, temp2, 90, angleScore))
+                                            if (fnCompareByAngleOK(temp1, temp2, 90, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X, temp.Y - 1] = TmpData;
@@ -613,7 +610,7 @@ namespace Brivono.Algorithm.CSP
                                                 infoC1.IsSort = true;
                                                 if (count == 8) break;
                                             }
-                                            else if (fnCompareByAngleOK(temp1, temp2, 270, angleScore))
+                                            else if (fnCompareByAngleOK(temp1, temp2, 270, angleTolerance))
                                             {
                                                 duplicateRemovalQueue.Add(i);
                                                 TmpMap[temp.X, temp.Y + 1] = TmpData;
@@ -632,7 +629,7 @@ namespace Brivono.Algorithm.CSP
                                 duplicateRemovalQueue.Sort();
                                 for (int i = duplicateRemovalQueue.Count - 1; i >= 0; i--)
                                 {
-                                    infos1.RemoveAt(duplicateRemovalQueue[i]);
+                                    unsortedValues.RemoveAt(duplicateRemovalQueue[i]);
                                 }
                                 duplicateRemovalQueue.Clear();
                             }
@@ -651,7 +648,7 @@ namespace Brivono.Algorithm.CSP
                             }
                         }
                         sortValueRects.Add(TmpMap1);
-                        if (infos1.Count > 0)
+                        if (unsortedValues.Count > 0)
                         {
                             // The scratch grid is reused for the next cluster and must start
                             // empty, because the neighbour counts read null as "no hit".
@@ -670,15 +667,15 @@ namespace Brivono.Algorithm.CSP
                     for (int i = 0; i < sortValueRects.Count; i++)
                     {
                         Algorithm.Chip.SortValue[,] info = sortValueRects[i];
-                        int tmpCount = info.GetLength(0);
-                        int tmpCount1 = info.GetLength(1);
+                        int colCount = info.GetLength(0);
+                        int rowCount = info.GetLength(1);
                         if (newProduct.LaserConfig is not null)
                         {
                             var areaInfo = newProduct.LaserConfig.LaserAreas.FirstOrDefault();
                             // When a laser config exists, clusters holding fewer cells than half
                             // of ChipNumX times ChipNumY from the first laser area are dropped as
                             // fragments. The cell count includes empty cells in the bounding box.
-                            if (tmpCount1 * tmpCount < areaInfo.ChipNumX * areaInfo.ChipNumY / 2) continue;
+                            if (rowCount * colCount < areaInfo.ChipNumX * areaInfo.ChipNumY / 2) continue;
                         }
                         FinalTmpMap.Add(info);
                     }
@@ -777,29 +774,29 @@ namespace Brivono.Algorithm.CSP
                     {
                         Algorithm.Chip.SortValue[,] TmpMap1 = FinalTmpMap[z];
 
-                        int tmpCount = TmpMap1.GetLength(0);
-                        int tmpCount1 = TmpMap1.GetLength(1);
+                        int colCount = TmpMap1.GetLength(0);
+                        int rowCount = TmpMap1.GetLength(1);
 
                         // 添加匹配成功的数据
-                        for (int countX = 0; countX < tmpCount1; countX++)
+                        for (int countY = 0; countY < rowCount; countY++)
                         {
                             SmallInfoMap map = new SmallInfoMap(result.CmdIndex, result.WaferTitle, newProduct, result.Deforms, paramFile, result.Pos);
                             map.SmallInfos = new List<SmallInfo>();
                             map.ImgEmp = result.imgEmp;
-                            for (int countY = 0; countY < tmpCount; countY++)
+                            for (int countX = 0; countX < colCount; countX++)
                             {
-                                if (TmpMap1[countY, countX] != null)
+                                if (TmpMap1[countX, countY] != null)
                                 {
-                                    infos[TmpMap1[countY, countX].CSI].X = countY;
-                                    infos[TmpMap1[countY, countX].CSI].Y = countX;
-                                    infos[TmpMap1[countY, countX].CSI].RegionX = finalResult[z, 0];
-                                    infos[TmpMap1[countY, countX].CSI].RegionY = finalResult[z, 1];
-                                    map.SmallInfos.Add(infos[TmpMap1[countY, countX].CSI]);
+                                    infos[TmpMap1[countX, countY].CSI].X = countX;
+                                    infos[TmpMap1[countX, countY].CSI].Y = countY;
+                                    infos[TmpMap1[countX, countY].CSI].RegionX = finalResult[z, 0];
+                                    infos[TmpMap1[countX, countY].CSI].RegionY = finalResult[z, 1];
+                                    map.SmallInfos.Add(infos[TmpMap1[countX, countY].CSI]);
                                 }
                             }
                             // Rows are numbered from 1 across all clusters in turn. This cluster's
-                            // tmpCount1 rows end just below index, so the fill step below finds
-                            // row countX at index - tmpCount1 + countX.
+                            // rowCount rows end just below index, so the fill step below finds
+                            // row countY at index - rowCount + countY.
                             if (!result.SmallsByRow.ContainsKey(index))
                             {
                                 result.SmallsByRow.Add(index, map);
@@ -808,11 +805,11 @@ namespace Brivono.Algorithm.CSP
                         }
 
                         // 添加匹配失败的数据
-                        for (int countX = 0; countX < tmpCount1; countX++)
+                        for (int countY = 0; countY < rowCount; countY++)
                         {
-                            for (int countY = 0; countY < tmpCount; countY++)
+                            for (int countX = 0; countX < colCount; countX++)
                             {
-                                if (TmpMap1[countY, countX] == null)
+                                if (TmpMap1[countX, countY] == null)
                                 {
                                     SmallInfo info = new SmallInfo();
                                     info.CurrProduct = newProduct;
@@ -823,16 +820,16 @@ namespace Brivono.Algorithm.CSP
                                     SmallInfo cSmall = null;
                                     // 寻找距离最近的Mark点
                                     double dMin = double.MaxValue;
-                                    for (int h = 0; h < tmpCount1; h++)
+                                    for (int h = 0; h < rowCount; h++)
                                     {
-                                        for (int k = 0; k < tmpCount; k++)
+                                        for (int k = 0; k < colCount; k++)
                                         {
                                             if (TmpMap1[k, h] != null)
                                             {
                                                 // The distance is measured in grid steps scaled by
                                                 // the pitch, so the nearest real hit is chosen in
                                                 // pixel terms rather than in cell count.
-                                                double distance = Math.Sqrt(Math.Pow(h - countX, 2) * y_distance * y_distance + Math.Pow(k - countY, 2) *
+                                                double distance = Math.Sqrt(Math.Pow(h - countY, 2) * y_distance * y_distance + Math.Pow(k - countX, 2) *
                                                     x_distance * x_distance);
                                                 if (distance < dMin)
                                                 {
@@ -850,8 +847,8 @@ namespace Brivono.Algorithm.CSP
                                         // hit by a whole number of pitches. For example, a hit at
                                         // column 300 two cells to the left gives 300 + 2 *
                                         // x_distance. The angle is not used to rotate this offset.
-                                        int dx = (int)(countY - cSmall.X);
-                                        int dy = (int)(countX - cSmall.Y);
+                                        int dx = (int)(countX - cSmall.X);
+                                        int dy = (int)(countY - cSmall.Y);
                                         dRow = cSmall.Row + (dy * y_distance);
                                         dCol = cSmall.Column + (dx * x_distance);
                                         dAng = cSmall.Angle;
@@ -859,13 +856,13 @@ namespace Brivono.Algorithm.CSP
                                         info.Row = dRow;
                                         info.Column = dCol;
                                         info.Angle = dAng;
-                                        info.X = countY;
-                                        info.Y = countX;
+                                        info.X = countX;
+                                        info.Y = countY;
 
                                         info.RegionX = finalResult[z, 0];
                                         info.RegionY = finalResult[z, 1];
 
-                                        result.SmallsByRow[index - tmpCount1 + countX].SmallInfos.Add(info);
+                                        result.SmallsByRow[index - rowCount + countY].SmallInfos.Add(info);
                                     }
                                     else
                                     {
@@ -885,12 +882,12 @@ namespace Brivono.Algorithm.CSP
             }
         }
 
-        private static bool fnCompareByAngleOK(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTorlerance)
+        private static bool fnCompareByAngleOK(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTolerance)
         {
-            return fnCompareByAngleOKHMisc(Temp1, Temp2, sBaseAngle, sAngleTorlerance);
+            return fnCompareByAngleOKHMisc(Temp1, Temp2, sBaseAngle, sAngleTolerance);
         }
 
-        private static bool fnCompareByAngleOKHMisc(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTorlerance)
+        private static bool fnCompareByAngleOKHMisc(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTolerance)
         {
             bool fnCompareByAngleOKRet = false;
             // The reference line runs from Temp1 toward +X. Row and column are passed in the order
@@ -903,12 +900,12 @@ namespace Brivono.Algorithm.CSP
             {
                 angle_near = angle_near + 360;
             }
-            fnCompareByAngleOKRet = (Math.Abs((angle_near - sBaseAngle)) < sAngleTorlerance);
+            fnCompareByAngleOKRet = (Math.Abs((angle_near - sBaseAngle)) < sAngleTolerance);
             // For base angle 0 the wrap-around is also accepted, so a bearing of 355 degrees
             // matches 0 when the tolerance is 10.
             if (sBaseAngle == 0)
             {
-                fnCompareByAngleOKRet = Math.Abs(angle_near - sBaseAngle) < sAngleTorlerance || Math.Abs(angle_near - 360) < sAngleTorlerance;
+                fnCompareByAngleOKRet = Math.Abs(angle_near - sBaseAngle) < sAngleTolerance || Math.Abs(angle_near - 360) < sAngleTolerance;
             }
             return fnCompareByAngleOKRet;
         }
@@ -929,7 +926,7 @@ namespace Brivono.Algorithm.CSP
             {
                 // Only three-channel images are split. Any other channel count returns false with
                 // all outputs null.
-                int channels = (int)imgOriginal.CountChannels();
+                int channels = imgOriginal.CountChannels();
                 if (channels == 3)
                 {
                     imgR = imgOriginal.Decompose3(out imgG, out imgB);
@@ -977,7 +974,7 @@ namespace Brivono.Algorithm.CSP
         {
             double fResult = 0;
             // 得到矩形坐标系原点坐标（行）、（列）、角度（弧度）、长度1以及长度2 
-            Region.SmallestRectangle2(out double Row, out double Col, out double Phi, out double Lenth1, out double Lenth2);
+            Region.SmallestRectangle2(out double Row, out double Col, out double Phi, out double Length1, out double Length2);
             // The returned value is the rectangle angle in radians. The corners go out through
             // pRows and pCols.
             fResult = Phi;
@@ -988,29 +985,29 @@ namespace Brivono.Algorithm.CSP
             double cosValue = Math.Cos(Phi);
             double sinValue = Math.Sin(Phi);
             //计算矩形左上角点坐标  
-            double dCol = -Lenth1 * cosValue - Lenth2 * sinValue;
-            double dRow = -Lenth1 * sinValue + Lenth2 * cosValue;
+            double dCol = -Length1 * cosValue - Length2 * sinValue;
+            double dRow = -Length1 * sinValue + Length2 * cosValue;
 
             pRows[0] = Row - dRow;
             pCols[0] = Col + dCol;
 
             //计算矩形右上角点坐标  
-            dCol = Lenth1 * cosValue - Lenth2 * sinValue;
-            dRow = Lenth1 * sinValue + Lenth2 * cosValue;
+            dCol = Length1 * cosValue - Length2 * sinValue;
+            dRow = Length1 * sinValue + Length2 * cosValue;
 
             pRows[1] = Row - dRow;
             pCols[1] = Col + dCol;
 
             //计算矩形右下角点坐标  
-            dCol = Lenth1 * cosValue + Lenth2 * sinValue;
-            dRow = Lenth1 * sinValue - Lenth2 * cosValue;
+            dCol = Length1 * cosValue + Length2 * sinValue;
+            dRow = Length1 * sinValue - Length2 * cosValue;
 
             pRows[2] = Row - dRow;
             pCols[2] = Col + dCol;
 
             //计算矩形左下角点坐标  
-            dCol = -Lenth1 * cosValue + Lenth2 * sinValue;
-            dRow = -Lenth1 * sinValue - Lenth2 * cosValue;
+            dCol = -Length1 * cosValue + Length2 * sinValue;
+            dRow = -Length1 * sinValue - Length2 * cosValue;
 
             pRows[3] = Row - dRow;
             pCols[3] = Col + dCol;
@@ -1171,10 +1168,9 @@ namespace Brivono.Algorithm.CSP
                     HShapeModel model = paramFile.Models[(int)result.Pos][newProduct.GetPos((int)result.Pos).model_channel - 1];
 
                     HTuple Row, Col, Angle, Scor;
-                    HImage Imgx = image;
                     MatchInfo matchInfo = newProduct.GetPos((int)result.Pos).RotateMatch;
                     model.SetShapeModelParam("min_contrast", matchInfo.contrast);
-                    Imgx.FindShapeModel(model,
+                    image.FindShapeModel(model,
                         new HTuple(matchInfo.angleStart).TupleRad(),
                         new HTuple(matchInfo.angleEnd).TupleRad(),
                         matchInfo.minScore / 100.0, 0, matchInfo.overLap, "least_squares",
@@ -1242,18 +1238,18 @@ namespace Brivono.Algorithm.CSP
                                     {
                                         xLDCont.GenContourPolygonXld(sortedRows, sortedCols);
                                         xLDCont.FitLineContourXld("tukey", -1, 0, 5, 2,
-                                            out HTuple vx, out HTuple vy, out HTuple x1, out HTuple y1,
-                                            out HTuple x2, out HTuple y2, out HTuple RowComplementPoints);
+                                            out HTuple rowBegin, out HTuple colBegin, out HTuple rowEnd, out HTuple colEnd,
+                                            out HTuple nr, out HTuple nc, out HTuple dist);
                                         // The angle is taken between each fitted row line and a
                                         // fixed reference direction and collected for averaging.
-                                        vAngleHalconMean1 = vAngleHalconMean1.TupleConcat(HMisc.AngleLl(vx, vy, x1, y1, vx, vy, vx, vy + 200));
-                                        vx.Dispose();
-                                        vy.Dispose();
-                                        x1.Dispose();
-                                        y1.Dispose();
-                                        x2.Dispose();
-                                        y2.Dispose();
-                                        RowComplementPoints.Dispose();
+                                        vAngleHalconMean1 = vAngleHalconMean1.TupleConcat(HMisc.AngleLl(rowBegin, colBegin, rowEnd, colEnd, rowBegin, colBegin, rowBegin, colBegin + 200));
+                                        rowBegin.Dispose();
+                                        colBegin.Dispose();
+                                        rowEnd.Dispose();
+                                        colEnd.Dispose();
+                                        nr.Dispose();
+                                        nc.Dispose();
+                                        dist.Dispose();
                                     }
                                     xLDCont.Dispose();
                                     sortedRows.Dispose();

@@ -147,12 +147,12 @@ namespace Brivono.Algorithm.PCB
                 HRegion delete2 = new HRegion();
                 delete1.GenRectangle2(974.661, -2.19049, new HTuple(-91.2546).TupleRad().D, 571.229, 22.6045);
                 delete2.GenRectangle2(1123.57, 5480.79, new HTuple(-89.0963).TupleRad().D, 660.798, 33.3502);
-                HRegion detete = delete1.Union2(delete2);
+                HRegion deleteRegion = delete1.Union2(delete2);
 
 
                 // The calibration domain minus the two fixed rectangles is the area searched for
                 // marks, so edge structures inside those rectangles never become points.
-                HRegion ROI = calibrationDomain.Difference(detete);
+                HRegion ROI = calibrationDomain.Difference(deleteRegion);
                 HImage reduced = image.ReduceDomain(ROI);
 
 
@@ -205,8 +205,8 @@ namespace Brivono.Algorithm.PCB
                         // Only marks within 50 pixels of the largest bright blob in
                         // ImageRotated.bmp are kept as calibration points; others are skipped
                         // before any tuple or list is filled.
-                        maxRegion.DistancePr(item2.Row, item2.Column, out double disX, out double disY);
-                        if (disX > 50)
+                        maxRegion.DistancePr(item2.Row, item2.Column, out double distMin, out double distMax);
+                        if (distMin > 50)
                         {
                             continue;
                         }
@@ -390,13 +390,13 @@ namespace Brivono.Algorithm.PCB
                 double tempY = double.Parse(tempInfoArray[1]);
                 double angle = double.Parse(tempInfoArray[2]);
 
-                string laserReionPath = Path.Combine(path, "laser_3.tif");
-                if (!File.Exists(laserReionPath))
+                string laserRegionPath = Path.Combine(path, "laser_3.tif");
+                if (!File.Exists(laserRegionPath))
                 {
                     return string.Empty;
                 }
                 HRegion laserRegion = new HRegion();
-                laserRegion.ReadRegion(laserReionPath);
+                laserRegion.ReadRegion(laserRegionPath);
 
                 string fileLaserModel = Path.Combine(path, "laser_2.shm");
                 if (!File.Exists(fileLaserModel))
@@ -405,10 +405,10 @@ namespace Brivono.Algorithm.PCB
                 }
                 HShapeModel chipModel = new HShapeModel();
                 chipModel.ReadShapeModel(fileLaserModel);
-                HImage iamgeToMatchReduced = imageLaser.ReduceDomain(laserRegion);
+                HImage imageToMatchReduced = imageLaser.ReduceDomain(laserRegion);
                 // The mark is searched only inside the laser region, within about ±0.39 rad
                 // (roughly ±22°); with no match the call returns empty.
-                iamgeToMatchReduced.FindShapeModel(markModel, -0.39, 0.78, 0.5, 1, 0.5, "least_squares", 0, 0.9, out HTuple findR, out HTuple findC, out HTuple scale, out HTuple score);
+                imageToMatchReduced.FindShapeModel(markModel, -0.39, 0.78, 0.5, 1, 0.5, "least_squares", 0, 0.9, out HTuple findR, out HTuple findC, out HTuple findAngle, out HTuple score);
                 if (findR.Length == 0)
                 {
                     return string.Empty;
@@ -445,8 +445,8 @@ namespace Brivono.Algorithm.PCB
                 HHomMat2D HomMat2D2 = new HHomMat2D();
                 // This rigid transform moves the reference pixel positions from the template pose
                 // to the mark found in the current image, following board shift and rotation.
-                HomMat2D2.VectorAngleToRigid(tempX, tempY, angle, findR[0].D, findC[0].D, scale[0].D);
-                HRegion regionDynThreshold1 = new HRegion();
+                HomMat2D2.VectorAngleToRigid(tempX, tempY, angle, findR[0].D, findC[0].D, findAngle[0].D);
+                HRegion searchBox = new HRegion();
                 HImage imageAssemblyChip = new HImage();
                 List<string[]> dataSearch = new List<string[]>();
 
@@ -457,13 +457,13 @@ namespace Brivono.Algorithm.PCB
                     point.TransRow = transRow1;
                     point.TransColumn = transCol1;
 
-                    regionDynThreshold1.Dispose();
+                    searchBox.Dispose();
                     // Each chip is searched in an axis-aligned box of half size half a pitch,
                     // centered on its shifted reference position, so neighboring chips cannot
                     // match.
-                    regionDynThreshold1.GenRectangle2(transRow1, transCol1, 0, chipWidth * 0.5, chipHeight * 0.5);
+                    searchBox.GenRectangle2(transRow1, transCol1, 0, chipWidth * 0.5, chipHeight * 0.5);
                     imageAssemblyChip.Dispose();
-                    imageAssemblyChip = imageLaser.ReduceDomain(regionDynThreshold1);
+                    imageAssemblyChip = imageLaser.ReduceDomain(searchBox);
 
                     // The chip search range starts at -60° and spans 120° of extent.
                     imageAssemblyChip.FindShapeModel(chipModel, new HTuple(-60).TupleRad().D, new HTuple(120).TupleRad().D, 0.5, 1, 0.5, "least_squares", 0, 0.9, out HTuple findResultR, out HTuple findResultC, out HTuple findResultParam, out HTuple findResultScore);
@@ -496,8 +496,7 @@ namespace Brivono.Algorithm.PCB
                 #endregion
 
                 LaserResultLED data = new LaserResultLED { title = title, result_list = dataSearch };
-                string json = Newtonsoft.Json.JsonConvert.SerializeObject(data);
-                return json;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(data);
             }
             catch (Exception ex)
             {
@@ -540,7 +539,7 @@ namespace Brivono.Algorithm.PCB
                 MatchInfo chipMatch = productInfo.LaserConfig.ChipMatch;
                 // minScore is stored as a percentage and scaled to 0–1; angles are stored in
                 // degrees.
-                cropImage.FindShapeModels(models.ToArray(), new HTuple(chipMatch.angleStart).TupleRad(), new HTuple(chipMatch.angleEnd).TupleRad(), chipMatch.minScore / 100.0, 0, chipMatch.overLap, "least_squares", 0, chipMatch.greediness, out HTuple findR, out HTuple findC, out HTuple scale, out HTuple angle, out HTuple score);
+                cropImage.FindShapeModels(models.ToArray(), new HTuple(chipMatch.angleStart).TupleRad(), new HTuple(chipMatch.angleEnd).TupleRad(), chipMatch.minScore / 100.0, 0, chipMatch.overLap, "least_squares", 0, chipMatch.greediness, out HTuple findR, out HTuple findC, out HTuple findAngle, out HTuple findScore, out HTuple findModel);
 
                 ProductInfo sortInfo = new ProductInfo();
                 sortInfo.Positions.Add(new PositionInfo { id = 1, DistanceY = productInfo.LaserConfig.DistanceY, DistanceX = productInfo.LaserConfig.DistanceX });
@@ -561,9 +560,9 @@ namespace Brivono.Algorithm.PCB
                 // 1..N with no gaps or the lookup throws.
                 for (int j = 1; j <= resultInfo.SmallsByRow.Count; j++)
                 {
-                    SmallInfoMap dic = resultInfo.SmallsByRow[j];
+                    SmallInfoMap rowMap = resultInfo.SmallsByRow[j];
 
-                    foreach (var item2 in dic.SmallInfos)
+                    foreach (var item2 in rowMap.SmallInfos)
                     {
                         // Points whose region has no matching laser area are logged and skipped,
                         // so they never appear in the output.
@@ -635,8 +634,7 @@ namespace Brivono.Algorithm.PCB
                 #endregion
 
                 LaserResultLED data = new LaserResultLED { title = title, result_list = dataSearch };
-                string json = Newtonsoft.Json.JsonConvert.SerializeObject(data);
-                return json;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(data);
             }
             catch (Exception ex)
             {
