@@ -64,7 +64,7 @@ namespace Brivono.Algorithm.CSP
 
         #region 对外结果
         private bool _isRunning = false;
-        public List<MThread> ProcTheads = null;
+        public List<MThread> ProcThreads = null;
         #endregion 对外结果
 
         #region 保存相关
@@ -732,7 +732,7 @@ namespace Brivono.Algorithm.CSP
                                             // entry.
                                             CmdResults[key].result.SmallsByRow[k].Imgs = CmdResults[key].result.Imgs;
                                             CmdResults[key].result.SmallsByRow[k].SpaceImgs = CmdResults[key].result.SpaceImgs;
-                                            ProcTheads[k % ProcTheads.Count].AddSmall(CmdResults[key].result.SmallsByRow[k]);
+                                            ProcThreads[k % ProcThreads.Count].AddSmall(CmdResults[key].result.SmallsByRow[k]);
                                         }
 
                                         #endregion 队列任务增加
@@ -1799,7 +1799,7 @@ namespace Brivono.Algorithm.CSP
             writeThread = new Thread(WriteRun);
             writeThread.Start();
 
-            ProcTheads = new List<MThread>();
+            ProcThreads = new List<MThread>();
             // A single worker runs while a debugger is attached and 12 otherwise.
             int threadCount = Debugger.IsAttached ? 1 : 12;
             for (int i = 0; i < threadCount; i++)
@@ -1807,10 +1807,10 @@ namespace Brivono.Algorithm.CSP
                 MThread thread = new MThread();
                 thread.TName = "Proc-" + (i + 1);
                 thread.SmallMapDone += OnSmallMapProcDone;
-                ProcTheads.Add(thread);
+                ProcThreads.Add(thread);
             }
 
-            foreach (var item in ProcTheads)
+            foreach (var item in ProcThreads)
                 item.Start();
 
 
@@ -1870,16 +1870,16 @@ namespace Brivono.Algorithm.CSP
                 shapeModel.Dispose();
                 shapeModel = null;
             }
-            if (ProcTheads != null && ProcTheads.Count > 0)
+            if (ProcThreads != null && ProcThreads.Count > 0)
             {
-                foreach (var item in ProcTheads)
+                foreach (var item in ProcThreads)
                 {
                     item.SmallMapDone -= OnSmallMapProcDone;
                     item.Stop(200);
                 }
 
-                ProcTheads.Clear();
-                ProcTheads = null;
+                ProcThreads.Clear();
+                ProcThreads = null;
             }
 
             // All pending big images are disposed, and the table is replaced with an empty one for
@@ -2156,7 +2156,7 @@ namespace Brivono.Algorithm.CSP
             {
                 // Requests are queued only while worker threads exist, that is between Start and
                 // Stop.
-                if (ProcTheads != null && ProcTheads.Count > 0)
+                if (ProcThreads != null && ProcThreads.Count > 0)
                 {
                     AddReq(cmd.CmdIndex);
                     Notify();
