@@ -202,9 +202,9 @@ namespace Brivono.Algorithm.CSP
                         HHomMat2D affine = new HHomMat2D();
                         affine.VectorAngleToRigid(AppCfg.Cfg.CenterY, AppCfg.Cfg.CenterX, 0, AppCfg.Cfg.CenterY, AppCfg.Cfg.CenterX, si.Angle);
 
-                        affine.AffineTransPixel(result.Row, result.Column, out double rowRotated, out double colRotared);
+                        affine.AffineTransPixel(result.Row, result.Column, out double rowRotated, out double colRotated);
                         result.RowRotated = rowRotated;
-                        result.ColumnRotated = colRotared;
+                        result.ColumnRotated = colRotated;
                         result.EdgeData = si.edgeData;
                         result.UngroudRate = si.ungroudRate;
                         result.ElectrodeData = si.electrodeData;
