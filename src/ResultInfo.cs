@@ -222,8 +222,7 @@ namespace Brivono.Algorithm.CSP
             {
                 // Deep copies are returned so callers can change them without touching the
                 // is_merge flags that GetSendStr relies on.
-                var tmp = DeepCopyHelper.DeepCopyWithXmlSerializer(this.AIDetects[m]);
-                lst.Add(tmp);
+                lst.Add(DeepCopyHelper.DeepCopyWithXmlSerializer(this.AIDetects[m]));
             }
             return lst;
         }
