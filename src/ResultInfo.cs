@@ -104,20 +104,20 @@ namespace Brivono.Algorithm.CSP
 
 
         /// <summary>
-        /// The lock is the static _Obj, so every ResultInfo instance shares one lock.
+        /// The lock is the static _sortLock, so every ResultInfo instance shares one lock.
         /// </summary>
         public int SortStatus 
         {
             get
             {
-                lock (_Obj)
+                lock (_sortLock)
                 {
                     return sortStatus;
                 }
             }
             set
             {
-                lock (_Obj)
+                lock (_sortLock)
                 {
                     sortStatus = value;
                 }
@@ -476,7 +476,7 @@ namespace Brivono.Algorithm.CSP
         /// <summary>
         /// This is static, so all instances serialize on it.
         /// </summary>
-        private static readonly object _Obj = new object();
+        private static readonly object _sortLock = new object();
 
 
 
