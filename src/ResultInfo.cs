@@ -231,11 +231,11 @@ namespace Brivono.Algorithm.CSP
         {
             // The remote format starts with this header, then one '|'-terminated record per chip;
             // the local format drops the header and ends each record with CRLF instead.
-            string data = "#|5|" + this.WaferTitle + "|" + this.BigIndex.ToString() + "|";
+            string header = "#|5|" + this.WaferTitle + "|" + this.BigIndex.ToString() + "|";
             string sendStr = "";
             if (!isLocal)
             {
-                sendStr = data;
+                sendStr = header;
             }
             
             string info2="";
