@@ -458,10 +458,10 @@ namespace Brivono.Algorithm.CSP
             {
                 // Rows are searched in ascending key order, and the first chip with this X and Y
                 // is returned, or null if there is none.
-                var tmp = this.SmallsByRow[m].SmallInfos.Where(r => r.X == x && r.Y == y).OrderBy(r => r.X);
-                if (tmp.Count() > 0)
+                var matches = this.SmallsByRow[m].SmallInfos.Where(r => r.X == x && r.Y == y).OrderBy(r => r.X);
+                if (matches.Count() > 0)
                 {
-                    result = tmp.First();
+                    result = matches.First();
                     break;
                 }
             }
