@@ -857,10 +857,9 @@ namespace Brivono.Algorithm.CSP
                     {
                         string remotePath = "\\\\" + Address + "\\" + AppCfg.Cfg.SaveDisk;
                         DirectoryInfo folder = new DirectoryInfo(remotePath);
-                        bool result = folder.Exists;
 
 
-                        if (result)
+                        if (folder.Exists)
                         {
                             if (!Directory.Exists(remotePath + path))
                             {
@@ -2006,9 +2005,8 @@ namespace Brivono.Algorithm.CSP
                                         {
                                             string remotePath = "\\\\" + Address + "\\" + diskPos;
                                             DirectoryInfo folder = new DirectoryInfo(remotePath);
-                                            bool result1 = folder.Exists;
 
-                                            if (result1)
+                                            if (folder.Exists)
                                             {
 
 
@@ -2450,8 +2448,7 @@ namespace Brivono.Algorithm.CSP
                                                                 {
                                                                     string remotePath = "\\\\" + Address + "\\" + diskPos;
                                                                     DirectoryInfo folder = new DirectoryInfo(remotePath);
-                                                                    bool result = folder.Exists;
-                                                                    if (result)
+                                                                    if (folder.Exists)
                                                                     {
                                                                         success = true;
                                                                         if (!Directory.Exists(remotePath + localPath))
