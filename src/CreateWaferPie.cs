@@ -817,8 +817,7 @@ namespace Brivono.Algorithm.CSP
                     int currTime = 0;
                     while (true)
                     {
-                        bool flag = TryWrite(item.Path, mainName, item.Data);
-                        if (flag)
+                        if (TryWrite(item.Path, mainName, item.Data))
                             break;
                         currTime++;
                     }
