@@ -814,15 +814,15 @@ namespace Brivono.Algorithm.CSP
                 if (item != null)
                 {
                     string mainName = item.bigIndex + ".txt";
-                    int currTime = 0;
+                    int failedTries = 0;
                     while (true)
                     {
                         if (TryWrite(item.Path, mainName, item.Data))
                             break;
-                        currTime++;
+                        failedTries++;
                     }
-                    if (currTime > 1)
-                        AppLog.Warn("尝试写入次数:" + currTime);
+                    if (failedTries > 1)
+                        AppLog.Warn("尝试写入次数:" + failedTries);
                 }
                 Thread.Sleep(100);
             }
