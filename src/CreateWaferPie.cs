@@ -2676,16 +2676,16 @@ namespace Brivono.Algorithm.CSP
         /// </summary>
         public bool IsSortDone()
         {
-            bool flag = true;
+            bool allSorted = true;
             foreach (var item in CmdResults.Values)
             {
                 if (item.result.SortStatus != (int)SortStatus.DONE)
                 {
-                    flag = false;
+                    allSorted = false;
                     break;
                 }
             }
-            return flag;
+            return allSorted;
         }
         #endregion 判断结束
 
