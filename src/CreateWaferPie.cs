@@ -901,11 +901,11 @@ namespace Brivono.Algorithm.CSP
             fs.Write(bt, 0, bt.Length);
             fs.Close();
         }
-        private void AddTxt(TxtItem text)
+        private void AddTxt(TxtItem item)
         {
             lock (locker2)
             {
-                txtItems.Enqueue(text);
+                txtItems.Enqueue(item);
             }
         }
 
