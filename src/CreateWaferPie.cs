@@ -170,8 +170,8 @@ namespace Brivono.Algorithm.CSP
                             // disposed without any matching.
                             if (TimeOutTitles != null && TimeOutTitles.Count > 0)
                             {
-                                string pattern1 = key.Split('|')[0];
-                                if (TimeOutTitles.Contains(pattern1))
+                                string titlePrefix = key.Split('|')[0];
+                                if (TimeOutTitles.Contains(titlePrefix))
                                 {
                                     AppLog.Error("此图片为超时料片图片，不进行处理");
                                     CmdResults[key].result.Dispose();
@@ -1922,10 +1922,10 @@ namespace Brivono.Algorithm.CSP
                 }
                 // The key is "prefix|pos|bigIndex", where prefix is the title up to its first
                 // underscore. SegRun compares the first '|' segment with the time-out titles.
-                string pattern = title.Split('_')[0];
+                string titlePrefix = title.Split('_')[0];
                 resultInfo.KeyTitle = title;
                 resultInfo.BigIndex = bigIndex;
-                resultInfo.CmdIndex = pattern + "|" + posIndex + "|" + bigIndex;
+                resultInfo.CmdIndex = titlePrefix + "|" + posIndex + "|" + bigIndex;
                 resultInfo.CurrProduct = AppCfg.Cfg.CurrProduct;
                 resultInfo.Pos = (InspectPos)posIndex;
                 for (int i = 0; i < ImagesData.Count; i++)
@@ -2048,10 +2048,10 @@ namespace Brivono.Algorithm.CSP
 
                 }
                 ICmd cmd = new ICmd(resultInfo);
-                cmd.title = pattern;
-                cmd.result.WaferTitle = pattern;
+                cmd.title = titlePrefix;
+                cmd.result.WaferTitle = titlePrefix;
                 cmd.result.BigIndex = bigIndex;
-                cmd.CmdIndex = pattern + "|" + posIndex + "|" + bigIndex;
+                cmd.CmdIndex = titlePrefix + "|" + posIndex + "|" + bigIndex;
                 AddShmImg(cmd);
 
             }
@@ -2324,19 +2324,19 @@ namespace Brivono.Algorithm.CSP
                                                         requireSave = true;
                                                         var img = smalls.SmallInfos[j].Imgs[z];
                                                         string filePos = "Pos" + (int)CmdResults[key].result.Pos;
-                                                        string pattenTitle = CmdResults[key].result.WaferTitle;
+                                                        string titlePrefix = CmdResults[key].result.WaferTitle;
                                                         try
                                                         {
-                                                            pattenTitle = CmdResults[key].result.WaferTitle.Split('_')[0];
+                                                            titlePrefix = CmdResults[key].result.WaferTitle.Split('_')[0];
 
                                                         }
                                                         catch (Exception)
                                                         {
                                                             AppLog.Error("title 传入格式有误！" + CmdResults[key].result.WaferTitle);
                                                         }
-                                                        if (!IsSingleFolderName(pattenTitle))
+                                                        if (!IsSingleFolderName(titlePrefix))
                                                         {
-                                                            AppLog.Error("title 不能作为文件夹名称：" + pattenTitle);
+                                                            AppLog.Error("title 不能作为文件夹名称：" + titlePrefix);
                                                             continue;
                                                         }
 
@@ -2354,11 +2354,11 @@ namespace Brivono.Algorithm.CSP
                                                         //判断是否区分文件夹
                                                         if (currProduct.SaveType == SaveNGType.区分Title)
                                                         {
-                                                            localPath = localPath + "\\" + pattenTitle + "\\";
+                                                            localPath = localPath + "\\" + titlePrefix + "\\";
                                                         }
                                                         else if (currProduct.SaveType == SaveNGType.区分Title工位缺陷类别)
                                                         {
-                                                            localPath = localPath + "\\" + pattenTitle + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "\\";
+                                                            localPath = localPath + "\\" + titlePrefix + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "\\";
                                                         }
                                                         else if (currProduct.SaveType == SaveNGType.区分工位缺陷类别)
                                                         {
@@ -2370,7 +2370,7 @@ namespace Brivono.Algorithm.CSP
                                                         }
                                                         else if (currProduct.SaveType == SaveNGType.区分Title工位缺陷名称)
                                                         {
-                                                            localPath = localPath + "\\" + pattenTitle + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "_" + currProduct.GetNGClassName(smalls.SmallInfos[j].defectID) + "\\";
+                                                            localPath = localPath + "\\" + titlePrefix + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "_" + currProduct.GetNGClassName(smalls.SmallInfos[j].defectID) + "\\";
                                                         }
                                                         else if (currProduct.SaveType == SaveNGType.区分Title工位缺陷拼音名称)
                                                         {
@@ -2380,7 +2380,7 @@ namespace Brivono.Algorithm.CSP
                                                                 pinyinName = "OK";
 
                                                             }
-                                                            localPath = localPath + "\\" + pattenTitle + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "_" + pinyinName + "\\";
+                                                            localPath = localPath + "\\" + titlePrefix + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "_" + pinyinName + "\\";
                                                         }
 
                                                         string mainName = "";
@@ -2406,7 +2406,7 @@ namespace Brivono.Algorithm.CSP
                                                             // The title-based names use smallIndex, the running
                                                             // chip number across all rows of this big image,
                                                             // instead of the row x column pair.
-                                                            mainName = pattenTitle + "-" + index + "-" + smallIndex + "-" + (z + 1) + "." + ext;
+                                                            mainName = titlePrefix + "-" + index + "-" + smallIndex + "-" + (z + 1) + "." + ext;
                                                         }
                                                         else if (CurrProduct.SaveMode == SaveNGMode.titleBigindexabc)
                                                         {
@@ -2414,7 +2414,7 @@ namespace Brivono.Algorithm.CSP
                                                             byte[] byteArray = new byte[] { (byte)(97 + z) };//转ASCII码
                                                             string abcTitle = asciiEncoding.GetString(byteArray);
 
-                                                            mainName = (pattenTitle + "-" + index + "-" + smallIndex + "_" + abcTitle + "." + ext);
+                                                            mainName = (titlePrefix + "-" + index + "-" + smallIndex + "_" + abcTitle + "." + ext);
                                                         }
 
 
