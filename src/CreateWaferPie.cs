@@ -280,27 +280,27 @@ namespace Brivono.Algorithm.CSP
                                     {
                                         if (CmdResults[key].result.Imgs[m] != null)
                                         {
-                                            int PartionChannel = (int)CmdResults[key].result.Imgs[m].CountChannels();
-                                            if (PartionChannel == 3)
+                                            int channelCount = (int)CmdResults[key].result.Imgs[m].CountChannels();
+                                            if (channelCount == 3)
                                             {
                                                 // Each colour image becomes seven planes in fixed
                                                 // order: gray, red, green, blue, hue, saturation,
                                                 // value. roughMatch.imgspace picks one of them by
                                                 // position, so this order must not change.
-                                                var rgb3Img = CmdResults[key].result.Imgs[m].Decompose3(out HImage Pimg, out HImage Qimg);
-                                                var graykimg = rgb3Img.Rgb3ToGray(Pimg, Qimg);//灰度图
-                                                var trusimg = rgb3Img.TransFromRgb(Pimg, Qimg, out HImage image2, out HImage image3, "hsv");
-                                                List<HImage> List3 = new List<HImage>();
-                                                List3.Add(graykimg);//gray
-                                                List3.Add(rgb3Img);//RED
+                                                var redImg = CmdResults[key].result.Imgs[m].Decompose3(out HImage greenImg, out HImage blueImg);
+                                                var grayImg = redImg.Rgb3ToGray(greenImg, blueImg);//灰度图
+                                                var hueImg = redImg.TransFromRgb(greenImg, blueImg, out HImage satImg, out HImage valImg, "hsv");
+                                                List<HImage> planes = new List<HImage>();
+                                                planes.Add(grayImg);//gray
+                                                planes.Add(redImg);//RED
 
-                                                List3.Add(Pimg);//GRREN
+                                                planes.Add(greenImg);//GRREN
 
-                                                List3.Add(Qimg);//BLUE
-                                                List3.Add(trusimg);//hue
-                                                List3.Add(image2);//saturation
-                                                List3.Add(image3);//value
-                                                SpaceImgs.Add(List3);
+                                                planes.Add(blueImg);//BLUE
+                                                planes.Add(hueImg);//hue
+                                                planes.Add(satImg);//saturation
+                                                planes.Add(valImg);//value
+                                                SpaceImgs.Add(planes);
                                             }
                                             else
                                             {
