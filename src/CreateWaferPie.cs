@@ -743,14 +743,14 @@ namespace Brivono.Algorithm.CSP
 
                                         // With no chips, the result is reported at once, with only
                                         // mark and AI detections, and no worker is involved.
-                                        BigResult smallResult = new BigResult();
-                                        smallResult.SmallLst = CmdResults[key].result.GetSmallResult();
-                                        smallResult.AIDetectInfos = CmdResults[key].result.GetAIDetects();
+                                        BigResult bigResult = new BigResult();
+                                        bigResult.SmallLst = CmdResults[key].result.GetSmallResult();
+                                        bigResult.AIDetectInfos = CmdResults[key].result.GetAIDetects();
 
-                                        smallResult.SmallMark = CmdResults[key].result.SmallMark;
+                                        bigResult.SmallMark = CmdResults[key].result.SmallMark;
 
                                         if (ImageProcDoneEvent != null)
-                                            ImageProcDoneEvent(CmdResults[key].result.BigIndex, (int)CmdResults[key].result.Pos, CmdResults[key].result.KeyTitle, smallResult);
+                                            ImageProcDoneEvent(CmdResults[key].result.BigIndex, (int)CmdResults[key].result.Pos, CmdResults[key].result.KeyTitle, bigResult);
 
                                         string datasend = CmdResults[key].result.GetSendStr(true);
                                         //保存npy文件及txt
@@ -2588,14 +2588,14 @@ namespace Brivono.Algorithm.CSP
                             {
                                 lock (locker1)
                                 {
-                                    BigResult smallResult = new BigResult();
+                                    BigResult bigResult = new BigResult();
                                     //整机发送模式和调试模式，需要把结果给到：SerialPortSvr的HandleSizeResult处理
-                                    smallResult.SmallLst = CmdResults[key].result.GetSmallResult();
-                                    smallResult.AIDetectInfos = CmdResults[key].result.GetAIDetects();
-                                    smallResult.SmallMark = CmdResults[key].result.SmallMark;
+                                    bigResult.SmallLst = CmdResults[key].result.GetSmallResult();
+                                    bigResult.AIDetectInfos = CmdResults[key].result.GetAIDetects();
+                                    bigResult.SmallMark = CmdResults[key].result.SmallMark;
                                     if (ImageProcDoneEvent != null)
                                     {
-                                        ImageProcDoneEvent(CmdResults[key].result.BigIndex, (int)CmdResults[key].result.Pos, CmdResults[key].result.KeyTitle, smallResult);
+                                        ImageProcDoneEvent(CmdResults[key].result.BigIndex, (int)CmdResults[key].result.Pos, CmdResults[key].result.KeyTitle, bigResult);
                                         AppLog.Info("大图：" + CmdResults[key].result.BigIndex + "，结果传输完成");
                                     }
                                     // The last row map is disposed separately; its images are also
