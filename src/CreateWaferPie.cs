@@ -2275,10 +2275,10 @@ namespace Brivono.Algorithm.CSP
                             #endregion 暗裂检测
 
                             //发送大图总结果
-                            string vv = CmdResults[key].result.GetSendStr(true);
+                            string datasend = CmdResults[key].result.GetSendStr(true);
                             //保存npy文件及txt
                             string pos_path = "/npy_path/pos_set/" + CmdResults[key].result.WaferTitle + "/";
-                            TxtItem pos_item = new TxtItem(vv, (int)CmdResults[key].result.Pos + "-" + CmdResults[key].result.BigIndex, pos_path);
+                            TxtItem pos_item = new TxtItem(datasend, (int)CmdResults[key].result.Pos + "-" + CmdResults[key].result.BigIndex, pos_path);
                             AddTxt(pos_item);
 
                             AppLog.Info(index.ToString() + ".txt------>");
