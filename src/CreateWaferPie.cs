@@ -1234,10 +1234,10 @@ namespace Brivono.Algorithm.CSP
                                     {
                                         // One region match model is expected per connected part of
                                         // the region, named ..._1.shm, ..._2.shm and so on.
-                                        int num = region.Connection().CountObj();
-                                        if (num > 0)
+                                        int partCount = region.Connection().CountObj();
+                                        if (partCount > 0)
                                         {
-                                            for (int n = 1; n <= num; n++)
+                                            for (int n = 1; n <= partCount; n++)
                                             {
                                                 regName = "region_" + i + "_" + (j + 1) + "_" + n + ".shm";
                                                 HShapeModel mtModel = null;
