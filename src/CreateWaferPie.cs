@@ -626,8 +626,8 @@ namespace Brivono.Algorithm.CSP
                                             var Deformables = paramFile.Deformables[pos];
                                             for (int i = 0; i < Deformables.Count; i++)
                                             {
-                                                var idmg = CmdResults[key].result.Imgs[i].ReduceDomain(SearchRegion);
-                                                idmg = idmg.CropDomain();
+                                                var searchImg = CmdResults[key].result.Imgs[i].ReduceDomain(SearchRegion);
+                                                searchImg = searchImg.CropDomain();
                                                 var defs = new List<DeformInfo>();
                                                 for (int j = 0; j < Deformables[i].Count; j++)
                                                 {
@@ -638,7 +638,7 @@ namespace Brivono.Algorithm.CSP
                                                     if (Deformables[i][j] != null && reg.enabled)
                                                     {
                                                         AppLog.Error("工位:" + channel + ",通道:" + (i + 1) + ",区域:" + (j + 1) + "，形变模板开始");
-                                                        idmg.FindLocalDeformableModel(out HImage image, out HXLDCont deformedContour, Deformables[i][j],
+                                                        searchImg.FindLocalDeformableModel(out HImage image, out HXLDCont deformedContour, Deformables[i][j],
                                                             ((new HTuple(-10)).TupleRad()).D, ((new HTuple(20)).TupleRad()).D, reg.ScalRMin, reg.ScalRMax, reg.ScalCMin, reg.ScalCMax, 0.5, 1, 0.001, 0, 0.9, "deformed_contours", new HTuple(), new HTuple(), out HTuple defRows, out HTuple defCols, out HTuple defAngles);
                                                         deformedContour.WriteObject("deformedContours.hobj");
                                                         var tModel = paramFile.Models[pos][i];
@@ -646,7 +646,7 @@ namespace Brivono.Algorithm.CSP
                                                         HTuple rows = new HTuple(), cols = new HTuple(), angle = new HTuple(), matchScores = new HTuple();
 
                                                         var fMatch = CurrProduct.GetPos(pos).FineMatchs[i];
-                                                        idmg.FindShapeModel(tModel,//模板 
+                                                        searchImg.FindShapeModel(tModel,//模板 
                                                             (double)(new HTuple(fMatch.angleStart)).TupleRad(),//起始角度
                                                             (double)(new HTuple(fMatch.angleEnd)).TupleRad(),//终止角度
                                                             fMatch.minScore / 100.0,//最低模板相似度 
@@ -682,7 +682,7 @@ namespace Brivono.Algorithm.CSP
                                                     }
                                                 }
                                                 deforms.Add(defs);
-                                                idmg.Dispose();
+                                                searchImg.Dispose();
                                             }
                                             AppLog.Info("CmdIndex:" + CmdResults[key].result.CmdIndex + "，形变匹配耗时：" + tk.GetTime().ToString());
                                         }
