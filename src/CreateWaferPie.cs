@@ -1421,7 +1421,7 @@ namespace Brivono.Algorithm.CSP
 
                                 string filename = "smallrough.shm";
                                 // In single-NCC mode a missing file stores null for this position.
-                                HNCCModel shapeModel = null;
+                                HNCCModel roughModel = null;
                                 if (!offline && !isHost)
                                 {
                                     var rest = PlatformSocketHandler.GetBlobConfigByName(PlatformSocketClient.Instance, product.materialID, filename, pos);
@@ -1430,13 +1430,13 @@ namespace Brivono.Algorithm.CSP
 
                                         AppLog.Debug("读取rough模板:" + mPath + filename);
                                         AppCfg.ByteToFile(mPath + filename, rest.Datas[0].Content.ToArray());
-                                        shapeModel = new HNCCModel();
-                                        shapeModel.ReadNccModel(mPath + filename);
+                                        roughModel = new HNCCModel();
+                                        roughModel.ReadNccModel(mPath + filename);
                                     }
                                     else
                                     {
-                                        shapeModel?.Dispose();
-                                        shapeModel = null;
+                                        roughModel?.Dispose();
+                                        roughModel = null;
                                         AppLog.Error("粗定位模板" + filename + "远程数据加载失败，将使用精定位模板做匹配！");
                                     }
 
@@ -1445,17 +1445,17 @@ namespace Brivono.Algorithm.CSP
                                 {
                                     if (File.Exists(mPath + filename))
                                     {
-                                        shapeModel = new HNCCModel();
-                                        shapeModel.ReadNccModel(mPath + filename);
+                                        roughModel = new HNCCModel();
+                                        roughModel.ReadNccModel(mPath + filename);
                                     }
                                     else
                                     {
-                                        shapeModel?.Dispose();
-                                        shapeModel = null;
+                                        roughModel?.Dispose();
+                                        roughModel = null;
                                         AppLog.Error("粗定位模板" + mPath + filename + "本地数据加载失败，将使用精定位模板做匹配！");
                                     }
                                 }
-                                paramFile.RoughModels.Add(k, shapeModel);
+                                paramFile.RoughModels.Add(k, roughModel);
                             }
                         }
 
