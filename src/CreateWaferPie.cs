@@ -326,8 +326,8 @@ namespace Brivono.Algorithm.CSP
                                     // used to size the search. For example, 8000 x 6000 pixels
                                     // with 100 x 100 pitch gives 4800, and the 300 added on the
                                     // next line gives 5100.
-                                    int maxLines = (currProduct.GetPos(pos).ShmWidth * currProduct.GetPos(pos).ShmHeight) / (currProduct.GetPos(pos).DistanceX * currProduct.GetPos(pos).DistanceY); //晶圆数目（此数只用来当做参数来开辟内存）
-                                    maxLines += 300;
+                                    int maxMatches = (currProduct.GetPos(pos).ShmWidth * currProduct.GetPos(pos).ShmHeight) / (currProduct.GetPos(pos).DistanceX * currProduct.GetPos(pos).DistanceY); //晶圆数目（此数只用来当做参数来开辟内存）
+                                    maxMatches += 300;
                                     HTuple tuple_rs_ncc = new HTuple();
                                     HTuple tuple_cs_ncc = new HTuple();
                                     HTuple tuple_scores_ncc = new HTuple();
@@ -484,12 +484,12 @@ namespace Brivono.Algorithm.CSP
                                         double minScore_shape = roughMatch.minScore / 100.0;
                                         AppLog.Debug("halcon粗定位shape！");
                                         // Shape matching uses the per-channel fine model of the
-                                        // coarse channel, up to maxLines hits.
+                                        // coarse channel, up to maxMatches hits.
                                         images.FindShapeModel(paramFile.Models[pos][currProduct.GetPos(pos).model_channel - 1],//模板 
                                                                     (double)(new HTuple(roughMatch.angleStart)).TupleRad(),//起始角度
                                                                     (double)(new HTuple(roughMatch.angleEnd)).TupleRad(),//终止角度
                                                                     minScore_shape,//最低模板相似度 
-                                                                    maxLines,//匹配数目
+                                                                    maxMatches,//匹配数目
                                                                     roughMatch.overLap,//重复叠加率
                                                                     "least_squares",//亚像素精度最小二乘法
                                                                     roughMatch.numLevels,//查找过程中的图像层数
