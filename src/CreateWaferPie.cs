@@ -421,10 +421,10 @@ namespace Brivono.Algorithm.CSP
                                             if (roughMatch.isClosing && cAngle.TupleLength() > 0)
                                             {
                                                 HRegion hRegion = new HRegion();
-                                                HOperatorSet.TupleGenConst(cri.TupleLength(), 0, out HTuple hv_PointOrder);
+                                                HOperatorSet.TupleGenConst(cri.TupleLength(), 0, out HTuple hv_Phi);
                                                 HOperatorSet.TupleGenConst(cri.TupleLength(), currProduct.GetPos(pos).CropWidth, out HTuple hv_Length1);
                                                 HOperatorSet.TupleGenConst(cri.TupleLength(), currProduct.GetPos(pos).CropHeight, out HTuple hv_Length2);
-                                                hRegion.GenRectangle2(cri, crj, hv_PointOrder, hv_Length1, hv_Length2);
+                                                hRegion.GenRectangle2(cri, crj, hv_Phi, hv_Length1, hv_Length2);
                                                 HRegion smallRegion = hRegion.Union1();
                                                 // The closing sizes are truncated to int. For
                                                 // example, CropWidth 40 with close_rate 0.3 gives
@@ -444,7 +444,7 @@ namespace Brivono.Algorithm.CSP
                                                         tuple_phi.Append(cAngle[i]);
                                                     }
                                                 }
-                                                hv_PointOrder?.Dispose();
+                                                hv_Phi?.Dispose();
                                                 hv_Length1?.Dispose();
                                                 hv_Length2?.Dispose();
                                                 closeRegion?.Dispose();
