@@ -531,7 +531,7 @@ namespace Brivono.Algorithm.CSP
 
                                             AppLog.Debug("opencv粗定位！");
 
-                                            IntPtr rpst = shape_match("test",
+                                            IntPtr resultPtr = shape_match("test",
                                                                                  pointer,
                                                                                  widths,
                                                                                  heights,
@@ -551,7 +551,7 @@ namespace Brivono.Algorithm.CSP
 
                                             if (result_number > 0)
                                             {
-                                                long rrc = rpst.ToInt64();
+                                                long resultAddr = resultPtr.ToInt64();
                                                 int index_tuple_s = 0;
                                                 // The native result is a flat int array of
                                                 // column/row pairs: even slots are columns and odd
@@ -561,11 +561,11 @@ namespace Brivono.Algorithm.CSP
                                                 {
                                                     if (i % 2 == 0)
                                                     {
-                                                        tuple_c[index_tuple_s] = (int)Marshal.PtrToStructure(((IntPtr)(rrc + i * Marshal.SizeOf(typeof(int)))), typeof(int));
+                                                        tuple_c[index_tuple_s] = (int)Marshal.PtrToStructure(((IntPtr)(resultAddr + i * Marshal.SizeOf(typeof(int)))), typeof(int));
                                                     }
                                                     else
                                                     {
-                                                        tuple_r[index_tuple_s] = (int)Marshal.PtrToStructure(((IntPtr)(rrc + i * Marshal.SizeOf(typeof(int)))), typeof(int));
+                                                        tuple_r[index_tuple_s] = (int)Marshal.PtrToStructure(((IntPtr)(resultAddr + i * Marshal.SizeOf(typeof(int)))), typeof(int));
                                                         index_tuple_s++;
                                                     }
                                                 }
