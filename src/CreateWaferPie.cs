@@ -1365,7 +1365,7 @@ namespace Brivono.Algorithm.CSP
                             {
                                 HTuple tm = new HTuple();
                                 tm.Dispose();
-                                bool result = false;
+                                bool anyLoaded = false;
                                 var names = new List<string>() { "smallrough.shm" };
                                 // Multi-NCC mode tries smallrough.shm plus smallrough0 to
                                 // smallrough{roughModelCount-1}.shm and concatenates every handle
@@ -1387,7 +1387,7 @@ namespace Brivono.Algorithm.CSP
 
                                             AppCfg.ByteToFile(mPath + name, rest.Datas[0].Content.ToArray());
                                             HOperatorSet.ReadNccModel(mPath + name, out onem);
-                                            result = true;
+                                            anyLoaded = true;
                                             current = true;
                                         }
 
@@ -1399,7 +1399,7 @@ namespace Brivono.Algorithm.CSP
                                             onem = new HTuple();
                                             HOperatorSet.ReadNccModel(mPath + name, out onem);
                                             current = true;
-                                            result = true;
+                                            anyLoaded = true;
                                         }
                                     }
                                     if (current)
@@ -1408,7 +1408,7 @@ namespace Brivono.Algorithm.CSP
                                         tm = tm.TupleConcat(onem);
                                     }
                                 }
-                                if (!result)
+                                if (!anyLoaded)
                                 {
                                     tm.Dispose();
                                     tm = null;
