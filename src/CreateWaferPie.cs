@@ -1941,10 +1941,10 @@ namespace Brivono.Algorithm.CSP
 
                         HImage image = new HImage();
                         image.GenEmptyObj();
-                        GCHandle hObject1 = GCHandle.Alloc(managedArray, GCHandleType.Pinned);
+                        GCHandle pinHandle = GCHandle.Alloc(managedArray, GCHandleType.Pinned);
                         try
                         {
-                            IntPtr pObject1 = hObject1.AddrOfPinnedObject();
+                            IntPtr pixelPtr = pinHandle.AddrOfPinnedObject();
 
                             // Raw bytes are read as ShmWidth x ShmHeight. Single-channel products
                             // use one byte per pixel; all others are treated as interleaved BGR,
@@ -1954,11 +1954,11 @@ namespace Brivono.Algorithm.CSP
                                 image.GenImage1("byte",
                                                AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth,
                                                AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight,
-                                               pObject1);
+                                               pixelPtr);
                             }
                             else
                             {
-                                Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pObject1);
+                                Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pixelPtr);
                                 image.GenImageInterleaved(ms.Data, "bgr", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, -1, "byte", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, 0, 0, -1, 0);
 
                                 ms?.Dispose();
@@ -2036,7 +2036,7 @@ namespace Brivono.Algorithm.CSP
                         }
                         finally
                         {
-                            hObject1.Free();
+                            pinHandle.Free();
                             managedArray = null;
                             Marshal.FreeHGlobal(unmanagedPointer);
                         }
@@ -2073,23 +2073,23 @@ namespace Brivono.Algorithm.CSP
             image.GenEmptyObj();
             try
             {
-                GCHandle hObject1 = GCHandle.Alloc(ImageData, GCHandleType.Pinned);
-                IntPtr pObject1 = hObject1.AddrOfPinnedObject();
+                GCHandle pinHandle = GCHandle.Alloc(ImageData, GCHandleType.Pinned);
+                IntPtr pixelPtr = pinHandle.AddrOfPinnedObject();
                 if (AppCfg.Cfg.CurrProduct.GetPos(posIndex).ImageChannelCount == 1)
                 {
                     image.GenImage1("byte",
                                    AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth,
                                    AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight,
-                                   pObject1);
+                                   pixelPtr);
                 }
                 else
                 {
-                    Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pObject1);
+                    Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pixelPtr);
                     image.GenImageInterleaved(ms.Data, "bgr", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, -1, "byte", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, 0, 0, -1, 0);
 
                     ms?.Dispose();
                 }
-                hObject1.Free();
+                pinHandle.Free();
 
 
                 Angle = ImgProcUtil.CalAngle(AppCfg.Cfg.CurrProduct, image, out resultInfo1, out ErrorMsg, posIndex);
