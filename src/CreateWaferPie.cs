@@ -509,12 +509,12 @@ namespace Brivono.Algorithm.CSP
                                             // train.png and the yaml files there when MatchType is
                                             // 1.
                                             string path_smallrough = unit_id.ToString() + "\\Pos" + pos.ToString() + "\\";
-                                            float angle_min = (float)currProduct.GetPos(pos).angle_min;
-                                            float angle_max = (float)currProduct.GetPos(pos).angle_max;
+                                            float angle_min = currProduct.GetPos(pos).angle_min;
+                                            float angle_max = currProduct.GetPos(pos).angle_max;
                                             // The weak threshold is always half the strong one.
                                             // For example, strong 60 gives weak 30.
                                             float weak_thresh = (float)(currProduct.GetPos(pos).strong_thresh / 2d);
-                                            float strong_thresh = (float)currProduct.GetPos(pos).strong_thresh;
+                                            float strong_thresh = currProduct.GetPos(pos).strong_thresh;
                                             // The mode value and the other constants here are
                                             // passed straight to the native matcher, and their
                                             // meaning is defined there.
