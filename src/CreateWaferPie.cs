@@ -1982,7 +1982,7 @@ namespace Brivono.Algorithm.CSP
                                     string diskPos = alls1[0];
                                     // The file name is "bigIndex-channel-bigIndex.bmp", for
                                     // example "7-2-7.bmp".
-                                    string chipName = bigIndex + "-" + (i + 1) + "-" + bigIndex + ".bmp";
+                                    string imageName = bigIndex + "-" + (i + 1) + "-" + bigIndex + ".bmp";
 
 
                                     if (diskPos == "D" || diskPos == "d")
@@ -1994,7 +1994,7 @@ namespace Brivono.Algorithm.CSP
                                             Directory.CreateDirectory(path);
                                         }
 
-                                        image.WriteImage("bmp", 0, path + chipName);
+                                        image.WriteImage("bmp", 0, path + imageName);
 
 
                                     }
@@ -2013,7 +2013,7 @@ namespace Brivono.Algorithm.CSP
                                                 {
                                                     Directory.CreateDirectory(remotePath + localPath);
                                                 }
-                                                image.WriteImage("bmp", 0, remotePath + localPath + chipName);
+                                                image.WriteImage("bmp", 0, remotePath + localPath + imageName);
 
                                             }
 
