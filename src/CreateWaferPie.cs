@@ -64,7 +64,7 @@ namespace Brivono.Algorithm.CSP
 
         #region 对外结果
         private bool _isRunning = false;
-        public List<MThread> ProcTheads = null;
+        public List<MThread> ProcThreads = null;
         #endregion 对外结果
 
         #region 保存相关
@@ -170,8 +170,8 @@ namespace Brivono.Algorithm.CSP
                             // disposed without any matching.
                             if (TimeOutTitles != null && TimeOutTitles.Count > 0)
                             {
-                                string pattern1 = key.Split('|')[0];
-                                if (TimeOutTitles.Contains(pattern1))
+                                string titlePrefix = key.Split('|')[0];
+                                if (TimeOutTitles.Contains(titlePrefix))
                                 {
                                     AppLog.Error("此图片为超时料片图片，不进行处理");
                                     CmdResults[key].result.Dispose();
@@ -280,27 +280,27 @@ namespace Brivono.Algorithm.CSP
                                     {
                                         if (CmdResults[key].result.Imgs[m] != null)
                                         {
-                                            int PartionChannel = (int)CmdResults[key].result.Imgs[m].CountChannels();
-                                            if (PartionChannel == 3)
+                                            int channelCount = (int)CmdResults[key].result.Imgs[m].CountChannels();
+                                            if (channelCount == 3)
                                             {
                                                 // Each colour image becomes seven planes in fixed
                                                 // order: gray, red, green, blue, hue, saturation,
                                                 // value. roughMatch.imgspace picks one of them by
                                                 // position, so this order must not change.
-                                                var rgb3Img = CmdResults[key].result.Imgs[m].Decompose3(out HImage Pimg, out HImage Qimg);
-                                                var graykimg = rgb3Img.Rgb3ToGray(Pimg, Qimg);//灰度图
-                                                var trusimg = rgb3Img.TransFromRgb(Pimg, Qimg, out HImage image2, out HImage image3, "hsv");
-                                                List<HImage> List3 = new List<HImage>();
-                                                List3.Add(graykimg);//gray
-                                                List3.Add(rgb3Img);//RED
+                                                var redImg = CmdResults[key].result.Imgs[m].Decompose3(out HImage greenImg, out HImage blueImg);
+                                                var grayImg = redImg.Rgb3ToGray(greenImg, blueImg);//灰度图
+                                                var hueImg = redImg.TransFromRgb(greenImg, blueImg, out HImage satImg, out HImage valImg, "hsv");
+                                                List<HImage> planes = new List<HImage>();
+                                                planes.Add(grayImg);//gray
+                                                planes.Add(redImg);//RED
 
-                                                List3.Add(Pimg);//GRREN
+                                                planes.Add(greenImg);//GRREN
 
-                                                List3.Add(Qimg);//BLUE
-                                                List3.Add(trusimg);//hue
-                                                List3.Add(image2);//saturation
-                                                List3.Add(image3);//value
-                                                SpaceImgs.Add(List3);
+                                                planes.Add(blueImg);//BLUE
+                                                planes.Add(hueImg);//hue
+                                                planes.Add(satImg);//saturation
+                                                planes.Add(valImg);//value
+                                                SpaceImgs.Add(planes);
                                             }
                                             else
                                             {
@@ -326,8 +326,8 @@ namespace Brivono.Algorithm.CSP
                                     // used to size the search. For example, 8000 x 6000 pixels
                                     // with 100 x 100 pitch gives 4800, and the 300 added on the
                                     // next line gives 5100.
-                                    int maxLines = (currProduct.GetPos(pos).ShmWidth * currProduct.GetPos(pos).ShmHeight) / (currProduct.GetPos(pos).DistanceX * currProduct.GetPos(pos).DistanceY); //晶圆数目（此数只用来当做参数来开辟内存）
-                                    maxLines += 300;
+                                    int maxMatches = (currProduct.GetPos(pos).ShmWidth * currProduct.GetPos(pos).ShmHeight) / (currProduct.GetPos(pos).DistanceX * currProduct.GetPos(pos).DistanceY); //晶圆数目（此数只用来当做参数来开辟内存）
+                                    maxMatches += 300;
                                     HTuple tuple_rs_ncc = new HTuple();
                                     HTuple tuple_cs_ncc = new HTuple();
                                     HTuple tuple_scores_ncc = new HTuple();
@@ -421,10 +421,10 @@ namespace Brivono.Algorithm.CSP
                                             if (roughMatch.isClosing && cAngle.TupleLength() > 0)
                                             {
                                                 HRegion hRegion = new HRegion();
-                                                HOperatorSet.TupleGenConst(cri.TupleLength(), 0, out HTuple hv_PointOrder);
+                                                HOperatorSet.TupleGenConst(cri.TupleLength(), 0, out HTuple hv_Phi);
                                                 HOperatorSet.TupleGenConst(cri.TupleLength(), currProduct.GetPos(pos).CropWidth, out HTuple hv_Length1);
                                                 HOperatorSet.TupleGenConst(cri.TupleLength(), currProduct.GetPos(pos).CropHeight, out HTuple hv_Length2);
-                                                hRegion.GenRectangle2(cri, crj, hv_PointOrder, hv_Length1, hv_Length2);
+                                                hRegion.GenRectangle2(cri, crj, hv_Phi, hv_Length1, hv_Length2);
                                                 HRegion smallRegion = hRegion.Union1();
                                                 // The closing sizes are truncated to int. For
                                                 // example, CropWidth 40 with close_rate 0.3 gives
@@ -444,7 +444,7 @@ namespace Brivono.Algorithm.CSP
                                                         tuple_phi.Append(cAngle[i]);
                                                     }
                                                 }
-                                                hv_PointOrder?.Dispose();
+                                                hv_Phi?.Dispose();
                                                 hv_Length1?.Dispose();
                                                 hv_Length2?.Dispose();
                                                 closeRegion?.Dispose();
@@ -484,12 +484,12 @@ namespace Brivono.Algorithm.CSP
                                         double minScore_shape = roughMatch.minScore / 100.0;
                                         AppLog.Debug("halcon粗定位shape！");
                                         // Shape matching uses the per-channel fine model of the
-                                        // coarse channel, up to maxLines hits.
+                                        // coarse channel, up to maxMatches hits.
                                         images.FindShapeModel(paramFile.Models[pos][currProduct.GetPos(pos).model_channel - 1],//模板 
                                                                     (double)(new HTuple(roughMatch.angleStart)).TupleRad(),//起始角度
                                                                     (double)(new HTuple(roughMatch.angleEnd)).TupleRad(),//终止角度
                                                                     minScore_shape,//最低模板相似度 
-                                                                    maxLines,//匹配数目
+                                                                    maxMatches,//匹配数目
                                                                     roughMatch.overLap,//重复叠加率
                                                                     "least_squares",//亚像素精度最小二乘法
                                                                     roughMatch.numLevels,//查找过程中的图像层数
@@ -509,12 +509,12 @@ namespace Brivono.Algorithm.CSP
                                             // train.png and the yaml files there when MatchType is
                                             // 1.
                                             string path_smallrough = unit_id.ToString() + "\\Pos" + pos.ToString() + "\\";
-                                            float angle_min = (float)currProduct.GetPos(pos).angle_min;
-                                            float angle_max = (float)currProduct.GetPos(pos).angle_max;
+                                            float angle_min = currProduct.GetPos(pos).angle_min;
+                                            float angle_max = currProduct.GetPos(pos).angle_max;
                                             // The weak threshold is always half the strong one.
                                             // For example, strong 60 gives weak 30.
                                             float weak_thresh = (float)(currProduct.GetPos(pos).strong_thresh / 2d);
-                                            float strong_thresh = (float)currProduct.GetPos(pos).strong_thresh;
+                                            float strong_thresh = currProduct.GetPos(pos).strong_thresh;
                                             // The mode value and the other constants here are
                                             // passed straight to the native matcher, and their
                                             // meaning is defined there.
@@ -531,7 +531,7 @@ namespace Brivono.Algorithm.CSP
 
                                             AppLog.Debug("opencv粗定位！");
 
-                                            IntPtr rpst = shape_match("test",
+                                            IntPtr resultPtr = shape_match("test",
                                                                                  pointer,
                                                                                  widths,
                                                                                  heights,
@@ -551,7 +551,7 @@ namespace Brivono.Algorithm.CSP
 
                                             if (result_number > 0)
                                             {
-                                                long rrc = rpst.ToInt64();
+                                                long resultAddr = resultPtr.ToInt64();
                                                 int index_tuple_s = 0;
                                                 // The native result is a flat int array of
                                                 // column/row pairs: even slots are columns and odd
@@ -561,11 +561,11 @@ namespace Brivono.Algorithm.CSP
                                                 {
                                                     if (i % 2 == 0)
                                                     {
-                                                        tuple_c[index_tuple_s] = (int)Marshal.PtrToStructure(((IntPtr)(rrc + i * Marshal.SizeOf(typeof(int)))), typeof(int));
+                                                        tuple_c[index_tuple_s] = (int)Marshal.PtrToStructure(((IntPtr)(resultAddr + i * Marshal.SizeOf(typeof(int)))), typeof(int));
                                                     }
                                                     else
                                                     {
-                                                        tuple_r[index_tuple_s] = (int)Marshal.PtrToStructure(((IntPtr)(rrc + i * Marshal.SizeOf(typeof(int)))), typeof(int));
+                                                        tuple_r[index_tuple_s] = (int)Marshal.PtrToStructure(((IntPtr)(resultAddr + i * Marshal.SizeOf(typeof(int)))), typeof(int));
                                                         index_tuple_s++;
                                                     }
                                                 }
@@ -626,8 +626,8 @@ namespace Brivono.Algorithm.CSP
                                             var Deformables = paramFile.Deformables[pos];
                                             for (int i = 0; i < Deformables.Count; i++)
                                             {
-                                                var idmg = CmdResults[key].result.Imgs[i].ReduceDomain(SearchRegion);
-                                                idmg = idmg.CropDomain();
+                                                var searchImg = CmdResults[key].result.Imgs[i].ReduceDomain(SearchRegion);
+                                                searchImg = searchImg.CropDomain();
                                                 var defs = new List<DeformInfo>();
                                                 for (int j = 0; j < Deformables[i].Count; j++)
                                                 {
@@ -638,7 +638,7 @@ namespace Brivono.Algorithm.CSP
                                                     if (Deformables[i][j] != null && reg.enabled)
                                                     {
                                                         AppLog.Error("工位:" + channel + ",通道:" + (i + 1) + ",区域:" + (j + 1) + "，形变模板开始");
-                                                        idmg.FindLocalDeformableModel(out HImage image, out HXLDCont deformedContour, Deformables[i][j],
+                                                        searchImg.FindLocalDeformableModel(out HImage image, out HXLDCont deformedContour, Deformables[i][j],
                                                             ((new HTuple(-10)).TupleRad()).D, ((new HTuple(20)).TupleRad()).D, reg.ScalRMin, reg.ScalRMax, reg.ScalCMin, reg.ScalCMax, 0.5, 1, 0.001, 0, 0.9, "deformed_contours", new HTuple(), new HTuple(), out HTuple defRows, out HTuple defCols, out HTuple defAngles);
                                                         deformedContour.WriteObject("deformedContours.hobj");
                                                         var tModel = paramFile.Models[pos][i];
@@ -646,7 +646,7 @@ namespace Brivono.Algorithm.CSP
                                                         HTuple rows = new HTuple(), cols = new HTuple(), angle = new HTuple(), matchScores = new HTuple();
 
                                                         var fMatch = CurrProduct.GetPos(pos).FineMatchs[i];
-                                                        idmg.FindShapeModel(tModel,//模板 
+                                                        searchImg.FindShapeModel(tModel,//模板 
                                                             (double)(new HTuple(fMatch.angleStart)).TupleRad(),//起始角度
                                                             (double)(new HTuple(fMatch.angleEnd)).TupleRad(),//终止角度
                                                             fMatch.minScore / 100.0,//最低模板相似度 
@@ -682,7 +682,7 @@ namespace Brivono.Algorithm.CSP
                                                     }
                                                 }
                                                 deforms.Add(defs);
-                                                idmg.Dispose();
+                                                searchImg.Dispose();
                                             }
                                             AppLog.Info("CmdIndex:" + CmdResults[key].result.CmdIndex + "，形变匹配耗时：" + tk.GetTime().ToString());
                                         }
@@ -732,7 +732,7 @@ namespace Brivono.Algorithm.CSP
                                             // entry.
                                             CmdResults[key].result.SmallsByRow[k].Imgs = CmdResults[key].result.Imgs;
                                             CmdResults[key].result.SmallsByRow[k].SpaceImgs = CmdResults[key].result.SpaceImgs;
-                                            ProcTheads[k % ProcTheads.Count].AddSmall(CmdResults[key].result.SmallsByRow[k]);
+                                            ProcThreads[k % ProcThreads.Count].AddSmall(CmdResults[key].result.SmallsByRow[k]);
                                         }
 
                                         #endregion 队列任务增加
@@ -743,14 +743,14 @@ namespace Brivono.Algorithm.CSP
 
                                         // With no chips, the result is reported at once, with only
                                         // mark and AI detections, and no worker is involved.
-                                        BigResult smallResult = new BigResult();
-                                        smallResult.SmallLst = CmdResults[key].result.GetSmallResult();
-                                        smallResult.AIDetectInfos = CmdResults[key].result.GetAIDetects();
+                                        BigResult bigResult = new BigResult();
+                                        bigResult.SmallLst = CmdResults[key].result.GetSmallResult();
+                                        bigResult.AIDetectInfos = CmdResults[key].result.GetAIDetects();
 
-                                        smallResult.SmallMark = CmdResults[key].result.SmallMark;
+                                        bigResult.SmallMark = CmdResults[key].result.SmallMark;
 
                                         if (ImageProcDoneEvent != null)
-                                            ImageProcDoneEvent(CmdResults[key].result.BigIndex, (int)CmdResults[key].result.Pos, CmdResults[key].result.KeyTitle, smallResult);
+                                            ImageProcDoneEvent(CmdResults[key].result.BigIndex, (int)CmdResults[key].result.Pos, CmdResults[key].result.KeyTitle, bigResult);
 
                                         string datasend = CmdResults[key].result.GetSendStr(true);
                                         //保存npy文件及txt
@@ -814,16 +814,15 @@ namespace Brivono.Algorithm.CSP
                 if (item != null)
                 {
                     string mainName = item.bigIndex + ".txt";
-                    int currTime = 0;
+                    int failedTries = 0;
                     while (true)
                     {
-                        bool flag = TryWrite(item.Path, mainName, item.Data);
-                        if (flag)
+                        if (TryWrite(item.Path, mainName, item.Data))
                             break;
-                        currTime++;
+                        failedTries++;
                     }
-                    if (currTime > 1)
-                        AppLog.Warn("尝试写入次数:" + currTime);
+                    if (failedTries > 1)
+                        AppLog.Warn("尝试写入次数:" + failedTries);
                 }
                 Thread.Sleep(100);
             }
@@ -857,10 +856,9 @@ namespace Brivono.Algorithm.CSP
                     {
                         string remotePath = "\\\\" + Address + "\\" + AppCfg.Cfg.SaveDisk;
                         DirectoryInfo folder = new DirectoryInfo(remotePath);
-                        bool result = folder.Exists;
 
 
-                        if (result)
+                        if (folder.Exists)
                         {
                             if (!Directory.Exists(remotePath + path))
                             {
@@ -903,11 +901,11 @@ namespace Brivono.Algorithm.CSP
             fs.Write(bt, 0, bt.Length);
             fs.Close();
         }
-        private void AddTxt(TxtItem text)
+        private void AddTxt(TxtItem item)
         {
             lock (locker2)
             {
-                txtItems.Enqueue(text);
+                txtItems.Enqueue(item);
             }
         }
 
@@ -1236,10 +1234,10 @@ namespace Brivono.Algorithm.CSP
                                     {
                                         // One region match model is expected per connected part of
                                         // the region, named ..._1.shm, ..._2.shm and so on.
-                                        int num = region.Connection().CountObj();
-                                        if (num > 0)
+                                        int partCount = region.Connection().CountObj();
+                                        if (partCount > 0)
                                         {
-                                            for (int n = 1; n <= num; n++)
+                                            for (int n = 1; n <= partCount; n++)
                                             {
                                                 regName = "region_" + i + "_" + (j + 1) + "_" + n + ".shm";
                                                 HShapeModel mtModel = null;
@@ -1367,7 +1365,7 @@ namespace Brivono.Algorithm.CSP
                             {
                                 HTuple tm = new HTuple();
                                 tm.Dispose();
-                                bool result = false;
+                                bool anyLoaded = false;
                                 var names = new List<string>() { "smallrough.shm" };
                                 // Multi-NCC mode tries smallrough.shm plus smallrough0 to
                                 // smallrough{roughModelCount-1}.shm and concatenates every handle
@@ -1389,7 +1387,7 @@ namespace Brivono.Algorithm.CSP
 
                                             AppCfg.ByteToFile(mPath + name, rest.Datas[0].Content.ToArray());
                                             HOperatorSet.ReadNccModel(mPath + name, out onem);
-                                            result = true;
+                                            anyLoaded = true;
                                             current = true;
                                         }
 
@@ -1401,7 +1399,7 @@ namespace Brivono.Algorithm.CSP
                                             onem = new HTuple();
                                             HOperatorSet.ReadNccModel(mPath + name, out onem);
                                             current = true;
-                                            result = true;
+                                            anyLoaded = true;
                                         }
                                     }
                                     if (current)
@@ -1410,7 +1408,7 @@ namespace Brivono.Algorithm.CSP
                                         tm = tm.TupleConcat(onem);
                                     }
                                 }
-                                if (!result)
+                                if (!anyLoaded)
                                 {
                                     tm.Dispose();
                                     tm = null;
@@ -1423,7 +1421,7 @@ namespace Brivono.Algorithm.CSP
 
                                 string filename = "smallrough.shm";
                                 // In single-NCC mode a missing file stores null for this position.
-                                HNCCModel shapeModel = null;
+                                HNCCModel roughModel = null;
                                 if (!offline && !isHost)
                                 {
                                     var rest = PlatformSocketHandler.GetBlobConfigByName(PlatformSocketClient.Instance, product.materialID, filename, pos);
@@ -1432,13 +1430,13 @@ namespace Brivono.Algorithm.CSP
 
                                         AppLog.Debug("读取rough模板:" + mPath + filename);
                                         AppCfg.ByteToFile(mPath + filename, rest.Datas[0].Content.ToArray());
-                                        shapeModel = new HNCCModel();
-                                        shapeModel.ReadNccModel(mPath + filename);
+                                        roughModel = new HNCCModel();
+                                        roughModel.ReadNccModel(mPath + filename);
                                     }
                                     else
                                     {
-                                        shapeModel?.Dispose();
-                                        shapeModel = null;
+                                        roughModel?.Dispose();
+                                        roughModel = null;
                                         AppLog.Error("粗定位模板" + filename + "远程数据加载失败，将使用精定位模板做匹配！");
                                     }
 
@@ -1447,17 +1445,17 @@ namespace Brivono.Algorithm.CSP
                                 {
                                     if (File.Exists(mPath + filename))
                                     {
-                                        shapeModel = new HNCCModel();
-                                        shapeModel.ReadNccModel(mPath + filename);
+                                        roughModel = new HNCCModel();
+                                        roughModel.ReadNccModel(mPath + filename);
                                     }
                                     else
                                     {
-                                        shapeModel?.Dispose();
-                                        shapeModel = null;
+                                        roughModel?.Dispose();
+                                        roughModel = null;
                                         AppLog.Error("粗定位模板" + mPath + filename + "本地数据加载失败，将使用精定位模板做匹配！");
                                     }
                                 }
-                                paramFile.RoughModels.Add(k, shapeModel);
+                                paramFile.RoughModels.Add(k, roughModel);
                             }
                         }
 
@@ -1799,7 +1797,7 @@ namespace Brivono.Algorithm.CSP
             writeThread = new Thread(WriteRun);
             writeThread.Start();
 
-            ProcTheads = new List<MThread>();
+            ProcThreads = new List<MThread>();
             // A single worker runs while a debugger is attached and 12 otherwise.
             int threadCount = Debugger.IsAttached ? 1 : 12;
             for (int i = 0; i < threadCount; i++)
@@ -1807,10 +1805,10 @@ namespace Brivono.Algorithm.CSP
                 MThread thread = new MThread();
                 thread.TName = "Proc-" + (i + 1);
                 thread.SmallMapDone += OnSmallMapProcDone;
-                ProcTheads.Add(thread);
+                ProcThreads.Add(thread);
             }
 
-            foreach (var item in ProcTheads)
+            foreach (var item in ProcThreads)
                 item.Start();
 
 
@@ -1870,16 +1868,16 @@ namespace Brivono.Algorithm.CSP
                 shapeModel.Dispose();
                 shapeModel = null;
             }
-            if (ProcTheads != null && ProcTheads.Count > 0)
+            if (ProcThreads != null && ProcThreads.Count > 0)
             {
-                foreach (var item in ProcTheads)
+                foreach (var item in ProcThreads)
                 {
                     item.SmallMapDone -= OnSmallMapProcDone;
                     item.Stop(200);
                 }
 
-                ProcTheads.Clear();
-                ProcTheads = null;
+                ProcThreads.Clear();
+                ProcThreads = null;
             }
 
             // All pending big images are disposed, and the table is replaced with an empty one for
@@ -1924,10 +1922,10 @@ namespace Brivono.Algorithm.CSP
                 }
                 // The key is "prefix|pos|bigIndex", where prefix is the title up to its first
                 // underscore. SegRun compares the first '|' segment with the time-out titles.
-                string pattern = title.Split('_')[0];
+                string titlePrefix = title.Split('_')[0];
                 resultInfo.KeyTitle = title;
                 resultInfo.BigIndex = bigIndex;
-                resultInfo.CmdIndex = pattern + "|" + posIndex + "|" + bigIndex;
+                resultInfo.CmdIndex = titlePrefix + "|" + posIndex + "|" + bigIndex;
                 resultInfo.CurrProduct = AppCfg.Cfg.CurrProduct;
                 resultInfo.Pos = (InspectPos)posIndex;
                 for (int i = 0; i < ImagesData.Count; i++)
@@ -1943,10 +1941,10 @@ namespace Brivono.Algorithm.CSP
 
                         HImage image = new HImage();
                         image.GenEmptyObj();
-                        GCHandle hObject1 = GCHandle.Alloc(managedArray, GCHandleType.Pinned);
+                        GCHandle pinHandle = GCHandle.Alloc(managedArray, GCHandleType.Pinned);
                         try
                         {
-                            IntPtr pObject1 = hObject1.AddrOfPinnedObject();
+                            IntPtr pixelPtr = pinHandle.AddrOfPinnedObject();
 
                             // Raw bytes are read as ShmWidth x ShmHeight. Single-channel products
                             // use one byte per pixel; all others are treated as interleaved BGR,
@@ -1956,11 +1954,11 @@ namespace Brivono.Algorithm.CSP
                                 image.GenImage1("byte",
                                                AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth,
                                                AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight,
-                                               pObject1);
+                                               pixelPtr);
                             }
                             else
                             {
-                                Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pObject1);
+                                Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pixelPtr);
                                 image.GenImageInterleaved(ms.Data, "bgr", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, -1, "byte", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, 0, 0, -1, 0);
 
                                 ms?.Dispose();
@@ -1984,7 +1982,7 @@ namespace Brivono.Algorithm.CSP
                                     string diskPos = alls1[0];
                                     // The file name is "bigIndex-channel-bigIndex.bmp", for
                                     // example "7-2-7.bmp".
-                                    string chipName = bigIndex + "-" + (i + 1) + "-" + bigIndex + ".bmp";
+                                    string imageName = bigIndex + "-" + (i + 1) + "-" + bigIndex + ".bmp";
 
 
                                     if (diskPos == "D" || diskPos == "d")
@@ -1996,7 +1994,7 @@ namespace Brivono.Algorithm.CSP
                                             Directory.CreateDirectory(path);
                                         }
 
-                                        image.WriteImage("bmp", 0, path + chipName);
+                                        image.WriteImage("bmp", 0, path + imageName);
 
 
                                     }
@@ -2006,9 +2004,8 @@ namespace Brivono.Algorithm.CSP
                                         {
                                             string remotePath = "\\\\" + Address + "\\" + diskPos;
                                             DirectoryInfo folder = new DirectoryInfo(remotePath);
-                                            bool result1 = folder.Exists;
 
-                                            if (result1)
+                                            if (folder.Exists)
                                             {
 
 
@@ -2016,7 +2013,7 @@ namespace Brivono.Algorithm.CSP
                                                 {
                                                     Directory.CreateDirectory(remotePath + localPath);
                                                 }
-                                                image.WriteImage("bmp", 0, remotePath + localPath + chipName);
+                                                image.WriteImage("bmp", 0, remotePath + localPath + imageName);
 
                                             }
 
@@ -2039,7 +2036,7 @@ namespace Brivono.Algorithm.CSP
                         }
                         finally
                         {
-                            hObject1.Free();
+                            pinHandle.Free();
                             managedArray = null;
                             Marshal.FreeHGlobal(unmanagedPointer);
                         }
@@ -2051,10 +2048,10 @@ namespace Brivono.Algorithm.CSP
 
                 }
                 ICmd cmd = new ICmd(resultInfo);
-                cmd.title = pattern;
-                cmd.result.WaferTitle = pattern;
+                cmd.title = titlePrefix;
+                cmd.result.WaferTitle = titlePrefix;
                 cmd.result.BigIndex = bigIndex;
-                cmd.CmdIndex = pattern + "|" + posIndex + "|" + bigIndex;
+                cmd.CmdIndex = titlePrefix + "|" + posIndex + "|" + bigIndex;
                 AddShmImg(cmd);
 
             }
@@ -2076,23 +2073,23 @@ namespace Brivono.Algorithm.CSP
             image.GenEmptyObj();
             try
             {
-                GCHandle hObject1 = GCHandle.Alloc(ImageData, GCHandleType.Pinned);
-                IntPtr pObject1 = hObject1.AddrOfPinnedObject();
+                GCHandle pinHandle = GCHandle.Alloc(ImageData, GCHandleType.Pinned);
+                IntPtr pixelPtr = pinHandle.AddrOfPinnedObject();
                 if (AppCfg.Cfg.CurrProduct.GetPos(posIndex).ImageChannelCount == 1)
                 {
                     image.GenImage1("byte",
                                    AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth,
                                    AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight,
-                                   pObject1);
+                                   pixelPtr);
                 }
                 else
                 {
-                    Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pObject1);
+                    Mat ms = Mat.FromPixelData(AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, MatType.CV_8UC3, pixelPtr);
                     image.GenImageInterleaved(ms.Data, "bgr", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, -1, "byte", AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth, AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight, 0, 0, -1, 0);
 
                     ms?.Dispose();
                 }
-                hObject1.Free();
+                pinHandle.Free();
 
 
                 Angle = ImgProcUtil.CalAngle(AppCfg.Cfg.CurrProduct, image, out resultInfo1, out ErrorMsg, posIndex);
@@ -2156,7 +2153,7 @@ namespace Brivono.Algorithm.CSP
             {
                 // Requests are queued only while worker threads exist, that is between Start and
                 // Stop.
-                if (ProcTheads != null && ProcTheads.Count > 0)
+                if (ProcThreads != null && ProcThreads.Count > 0)
                 {
                     AddReq(cmd.CmdIndex);
                     Notify();
@@ -2278,10 +2275,10 @@ namespace Brivono.Algorithm.CSP
                             #endregion 暗裂检测
 
                             //发送大图总结果
-                            string vv = CmdResults[key].result.GetSendStr(true);
+                            string datasend = CmdResults[key].result.GetSendStr(true);
                             //保存npy文件及txt
                             string pos_path = "/npy_path/pos_set/" + CmdResults[key].result.WaferTitle + "/";
-                            TxtItem pos_item = new TxtItem(vv, (int)CmdResults[key].result.Pos + "-" + CmdResults[key].result.BigIndex, pos_path);
+                            TxtItem pos_item = new TxtItem(datasend, (int)CmdResults[key].result.Pos + "-" + CmdResults[key].result.BigIndex, pos_path);
                             AddTxt(pos_item);
 
                             AppLog.Info(index.ToString() + ".txt------>");
@@ -2327,19 +2324,19 @@ namespace Brivono.Algorithm.CSP
                                                         requireSave = true;
                                                         var img = smalls.SmallInfos[j].Imgs[z];
                                                         string filePos = "Pos" + (int)CmdResults[key].result.Pos;
-                                                        string pattenTitle = CmdResults[key].result.WaferTitle;
+                                                        string titlePrefix = CmdResults[key].result.WaferTitle;
                                                         try
                                                         {
-                                                            pattenTitle = CmdResults[key].result.WaferTitle.Split('_')[0];
+                                                            titlePrefix = CmdResults[key].result.WaferTitle.Split('_')[0];
 
                                                         }
                                                         catch (Exception)
                                                         {
                                                             AppLog.Error("title 传入格式有误！" + CmdResults[key].result.WaferTitle);
                                                         }
-                                                        if (!IsSingleFolderName(pattenTitle))
+                                                        if (!IsSingleFolderName(titlePrefix))
                                                         {
-                                                            AppLog.Error("title 不能作为文件夹名称：" + pattenTitle);
+                                                            AppLog.Error("title 不能作为文件夹名称：" + titlePrefix);
                                                             continue;
                                                         }
 
@@ -2357,11 +2354,11 @@ namespace Brivono.Algorithm.CSP
                                                         //判断是否区分文件夹
                                                         if (currProduct.SaveType == SaveNGType.区分Title)
                                                         {
-                                                            localPath = localPath + "\\" + pattenTitle + "\\";
+                                                            localPath = localPath + "\\" + titlePrefix + "\\";
                                                         }
                                                         else if (currProduct.SaveType == SaveNGType.区分Title工位缺陷类别)
                                                         {
-                                                            localPath = localPath + "\\" + pattenTitle + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "\\";
+                                                            localPath = localPath + "\\" + titlePrefix + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "\\";
                                                         }
                                                         else if (currProduct.SaveType == SaveNGType.区分工位缺陷类别)
                                                         {
@@ -2373,7 +2370,7 @@ namespace Brivono.Algorithm.CSP
                                                         }
                                                         else if (currProduct.SaveType == SaveNGType.区分Title工位缺陷名称)
                                                         {
-                                                            localPath = localPath + "\\" + pattenTitle + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "_" + currProduct.GetNGClassName(smalls.SmallInfos[j].defectID) + "\\";
+                                                            localPath = localPath + "\\" + titlePrefix + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "_" + currProduct.GetNGClassName(smalls.SmallInfos[j].defectID) + "\\";
                                                         }
                                                         else if (currProduct.SaveType == SaveNGType.区分Title工位缺陷拼音名称)
                                                         {
@@ -2383,7 +2380,7 @@ namespace Brivono.Algorithm.CSP
                                                                 pinyinName = "OK";
 
                                                             }
-                                                            localPath = localPath + "\\" + pattenTitle + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "_" + pinyinName + "\\";
+                                                            localPath = localPath + "\\" + titlePrefix + "\\" + filePos + "\\" + smalls.SmallInfos[j].defectID + "_" + pinyinName + "\\";
                                                         }
 
                                                         string mainName = "";
@@ -2409,7 +2406,7 @@ namespace Brivono.Algorithm.CSP
                                                             // The title-based names use smallIndex, the running
                                                             // chip number across all rows of this big image,
                                                             // instead of the row x column pair.
-                                                            mainName = pattenTitle + "-" + index + "-" + smallIndex + "-" + (z + 1) + "." + ext;
+                                                            mainName = titlePrefix + "-" + index + "-" + smallIndex + "-" + (z + 1) + "." + ext;
                                                         }
                                                         else if (CurrProduct.SaveMode == SaveNGMode.titleBigindexabc)
                                                         {
@@ -2417,7 +2414,7 @@ namespace Brivono.Algorithm.CSP
                                                             byte[] byteArray = new byte[] { (byte)(97 + z) };//转ASCII码
                                                             string abcTitle = asciiEncoding.GetString(byteArray);
 
-                                                            mainName = (pattenTitle + "-" + index + "-" + smallIndex + "_" + abcTitle + "." + ext);
+                                                            mainName = (titlePrefix + "-" + index + "-" + smallIndex + "_" + abcTitle + "." + ext);
                                                         }
 
 
@@ -2450,8 +2447,7 @@ namespace Brivono.Algorithm.CSP
                                                                 {
                                                                     string remotePath = "\\\\" + Address + "\\" + diskPos;
                                                                     DirectoryInfo folder = new DirectoryInfo(remotePath);
-                                                                    bool result = folder.Exists;
-                                                                    if (result)
+                                                                    if (folder.Exists)
                                                                     {
                                                                         success = true;
                                                                         if (!Directory.Exists(remotePath + localPath))
@@ -2592,14 +2588,14 @@ namespace Brivono.Algorithm.CSP
                             {
                                 lock (locker1)
                                 {
-                                    BigResult smallResult = new BigResult();
+                                    BigResult bigResult = new BigResult();
                                     //整机发送模式和调试模式，需要把结果给到：SerialPortSvr的HandleSizeResult处理
-                                    smallResult.SmallLst = CmdResults[key].result.GetSmallResult();
-                                    smallResult.AIDetectInfos = CmdResults[key].result.GetAIDetects();
-                                    smallResult.SmallMark = CmdResults[key].result.SmallMark;
+                                    bigResult.SmallLst = CmdResults[key].result.GetSmallResult();
+                                    bigResult.AIDetectInfos = CmdResults[key].result.GetAIDetects();
+                                    bigResult.SmallMark = CmdResults[key].result.SmallMark;
                                     if (ImageProcDoneEvent != null)
                                     {
-                                        ImageProcDoneEvent(CmdResults[key].result.BigIndex, (int)CmdResults[key].result.Pos, CmdResults[key].result.KeyTitle, smallResult);
+                                        ImageProcDoneEvent(CmdResults[key].result.BigIndex, (int)CmdResults[key].result.Pos, CmdResults[key].result.KeyTitle, bigResult);
                                         AppLog.Info("大图：" + CmdResults[key].result.BigIndex + "，结果传输完成");
                                     }
                                     // The last row map is disposed separately; its images are also
@@ -2680,16 +2676,16 @@ namespace Brivono.Algorithm.CSP
         /// </summary>
         public bool IsSortDone()
         {
-            bool flag = true;
+            bool allSorted = true;
             foreach (var item in CmdResults.Values)
             {
                 if (item.result.SortStatus != (int)SortStatus.DONE)
                 {
-                    flag = false;
+                    allSorted = false;
                     break;
                 }
             }
-            return flag;
+            return allSorted;
         }
         #endregion 判断结束
 

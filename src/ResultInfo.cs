@@ -104,20 +104,20 @@ namespace Brivono.Algorithm.CSP
 
 
         /// <summary>
-        /// The lock is the static _Obj, so every ResultInfo instance shares one lock.
+        /// The lock is the static _sortLock, so every ResultInfo instance shares one lock.
         /// </summary>
         public int SortStatus 
         {
             get
             {
-                lock (_Obj)
+                lock (_sortLock)
                 {
                     return sortStatus;
                 }
             }
             set
             {
-                lock (_Obj)
+                lock (_sortLock)
                 {
                     sortStatus = value;
                 }
@@ -202,9 +202,9 @@ namespace Brivono.Algorithm.CSP
                         HHomMat2D affine = new HHomMat2D();
                         affine.VectorAngleToRigid(AppCfg.Cfg.CenterY, AppCfg.Cfg.CenterX, 0, AppCfg.Cfg.CenterY, AppCfg.Cfg.CenterX, si.Angle);
 
-                        affine.AffineTransPixel(result.Row, result.Column, out double rowRotated, out double colRotared);
+                        affine.AffineTransPixel(result.Row, result.Column, out double rowRotated, out double colRotated);
                         result.RowRotated = rowRotated;
-                        result.ColumnRotated = colRotared;
+                        result.ColumnRotated = colRotated;
                         result.EdgeData = si.edgeData;
                         result.UngroudRate = si.ungroudRate;
                         result.ElectrodeData = si.electrodeData;
@@ -222,8 +222,7 @@ namespace Brivono.Algorithm.CSP
             {
                 // Deep copies are returned so callers can change them without touching the
                 // is_merge flags that GetSendStr relies on.
-                var tmp = DeepCopyHelper.DeepCopyWithXmlSerializer(this.AIDetects[m]);
-                lst.Add(tmp);
+                lst.Add(DeepCopyHelper.DeepCopyWithXmlSerializer(this.AIDetects[m]));
             }
             return lst;
         }
@@ -232,11 +231,11 @@ namespace Brivono.Algorithm.CSP
         {
             // The remote format starts with this header, then one '|'-terminated record per chip;
             // the local format drops the header and ends each record with CRLF instead.
-            string data = "#|5|" + this.WaferTitle + "|" + this.BigIndex.ToString() + "|";
+            string header = "#|5|" + this.WaferTitle + "|" + this.BigIndex.ToString() + "|";
             string sendStr = "";
             if (!isLocal)
             {
-                sendStr = data;
+                sendStr = header;
             }
             
             string info2="";
@@ -459,10 +458,10 @@ namespace Brivono.Algorithm.CSP
             {
                 // Rows are searched in ascending key order, and the first chip with this X and Y
                 // is returned, or null if there is none.
-                var tmp = this.SmallsByRow[m].SmallInfos.Where(r => r.X == x && r.Y == y).OrderBy(r => r.X);
-                if (tmp.Count() > 0)
+                var matches = this.SmallsByRow[m].SmallInfos.Where(r => r.X == x && r.Y == y).OrderBy(r => r.X);
+                if (matches.Count() > 0)
                 {
-                    result = tmp.First();
+                    result = matches.First();
                     break;
                 }
             }
@@ -477,7 +476,7 @@ namespace Brivono.Algorithm.CSP
         /// <summary>
         /// This is static, so all instances serialize on it.
         /// </summary>
-        private static readonly object _Obj = new object();
+        private static readonly object _sortLock = new object();
 
 
 
