@@ -931,7 +931,7 @@ namespace Brivono.Algorithm.CSP
 													// regions after it are not run.
 													if (!AppCfg.Cfg.procAll)
 														break;
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 													{
 														currSmallInfo.RegionTrans[m][j] = huiDianFlawRegion;
 														currSmallInfo.RegionResult[m][j].Add(false);
@@ -956,13 +956,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(preFlaws);
@@ -1076,7 +1076,7 @@ namespace Brivono.Algorithm.CSP
 															));
 													if (!AppCfg.Cfg.procAll)
 														break;
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 													{
 														currSmallInfo.RegionTrans[m][j] = baiLouFlawRegion;
 														currSmallInfo.RegionResult[m][j].Add(false);
@@ -1101,13 +1101,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(baiLouPreFlaws);
@@ -1171,7 +1171,7 @@ namespace Brivono.Algorithm.CSP
 															));
 													if (!AppCfg.Cfg.procAll)
 														break;
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 													{
 														currSmallInfo.RegionTrans[m][j] = duojinFlawRegion;
 														currSmallInfo.RegionResult[m][j].Add(false);
@@ -1195,13 +1195,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(duojinPreFlaws);
@@ -1288,7 +1288,7 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
@@ -1380,13 +1380,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(cbHuanPreFlaws);
@@ -1507,13 +1507,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(cbZhutiaoPreFlaws);
@@ -1626,13 +1626,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(mesaLostPreFlaws);
@@ -1720,13 +1720,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(annualPreFlaws);
@@ -1811,13 +1811,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(binaryPreFlaws);
@@ -1902,13 +1902,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(pVCanLiuPreFlaws);
@@ -1993,13 +1993,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(straddlePreFlaws);
@@ -2083,13 +2083,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(doublePreFlaws);
@@ -2203,13 +2203,13 @@ namespace Brivono.Algorithm.CSP
 												}
 												else
 												{
-													if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+													if (AppCfg.Cfg.showMode)
 														currSmallInfo.RegionResult[m][j].Add(true);
 												}
 											}
 											else
 											{
-												if (AppCfg.Cfg.showMode && AppCfg.Cfg.showMode)
+												if (AppCfg.Cfg.showMode)
 													currSmallInfo.RegionResult[m][j].Add(true);
 											}
 											tempPreFlawInfos.Add(darkSplitPreFlaws);
